@@ -1,0 +1,7 @@
+/// <summary>
+/// INVENTORY is the only loot type.
+/// </summary>
+public enum LootType
+{
+	INVENTORY
+}

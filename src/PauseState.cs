@@ -1,0 +1,20 @@
+using UnityEngine;
+using DarkTonic.MasterAudio;
+
+/// <summary>
+/// Game-flow state for pausing; its hooks are empty, so nothing happens on entry, update or exit.
+/// </summary>
+public class PauseState : SceneState<PauseState>
+{
+	protected override void OnActive()
+	{
+	}
+
+	protected override void OnUpdate () 
+	{
+	}
+	
+	protected override void OnInactive()
+	{
+	}
+}

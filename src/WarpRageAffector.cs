@@ -1,0 +1,6 @@
+/// <summary>
+/// Has no behaviour of its own.
+/// </summary>
+public class WarpRageAffector : RoomBehaviour
+{
+}
