@@ -292,7 +292,7 @@ public class AimLineRenderer : MonoBehaviour
     void UpdateIndicators()
     {
         // Early out if the aimline mode is set to None.
-        if (m_aimline.GetMode() == AimLineGenerator.Mode.None)
+        if (m_aimline.GetMode() == AimLine.Mode.UNINITIALIZED)
         {
             return;
         }
@@ -560,7 +560,7 @@ public class AimLineRenderer : MonoBehaviour
     void UpdateAimArrow()
     {
         // Most setting off should be enough to disable aim arrow.
-        if (m_aimline.GetMode() == AimLineGenerator.Mode.None)
+        if (m_aimline.GetMode() == AimLine.Mode.UNINITIALIZED)
         {
             return;
         }

@@ -1100,7 +1100,7 @@ public class AimingSystem : SceneSingleton<AimingSystem>
 
         // The player's line is drawn as BONUS while it adheres and BAD otherwise.
         // DisableGuideAimLine sets it back to NORMAL.
-        m_renderer.SetVisualType(m_aimingAdheresToGuide ? AimLineRenderer.VisualType.BONUS : AimLineRenderer.VisualType.BAD );
+        m_renderer.SetVisualType(m_aimingAdheresToGuide ? AimLineRenderer.VisualType.GOOD : AimLineRenderer.VisualType.BAD );
     }
 
     bool DoesAimlineTouchActiveGuide(AimLine in_aimline)

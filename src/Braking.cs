@@ -31,7 +31,7 @@ public class Braking : RoomBehaviour
 		{
 			shouldBraking = true;
 		}
-		else if(m_birdController.GetGroundState() == BirdController.GroundedState.GROUNDED)
+		else if(m_birdController.GetGroundState() == BirdController.GroundState.RUNNING)
 		{
 			shouldBraking = true;
 		}

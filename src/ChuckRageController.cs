@@ -120,7 +120,7 @@ public class ChuckRageController : RageController, IAimLineTravellerInwardCollis
 
     public void OnTravelEnded(AimLine in_aimLine, AimLineTraveller.EndReason in_reason)
     {
-        if (in_reason == AimLineTraveller.EndReason.TERMINUS)
+        if (in_reason == AimLineTraveller.EndReason.FINISHED)
         {
             switch (in_aimLine.GetTerminusType())
             {

@@ -123,7 +123,7 @@ public class ImpactEarlyWarning : RoomBehaviour
 		AimLine.AimLineEvent.AimLineEventType eventType = in_event.m_type;
 		switch(eventType)
 		{
-			case AimLine.AimLineEvent.AimLineEventType.ENDED_IN_COLLISION	:
+			case AimLine.AimLineEvent.AimLineEventType.REBOUND	:
 				// Observed collisions only warn when m_allowObservedEvents is set.
 				return !in_event.m_observed || m_allowObservedEvents;
 		}

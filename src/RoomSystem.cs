@@ -1,7 +1,7 @@
 using UnityEngine;
 
 // Base class for all room level systems
-public abstract class RoomSystem : MonoBehaviour
+public abstract class RoomSystem : MonoBehaviour, IRoomSystem
 {
     // Variables
     private int m_roomIndex = 0;
