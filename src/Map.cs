@@ -302,7 +302,7 @@ public class Map : MonoBehaviour
                 () =>
                 {
                     // Quit the app!
-                    Application.Quit();
+                    UnityEngine.Application.Quit();
                 },
                 () =>
                 {

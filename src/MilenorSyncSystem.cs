@@ -4,15 +4,12 @@ using System.Collections.Generic;
 using DG.Tweening;
 
 using Rcs;
-using Rcs.DevOverrides;
 
 using TMPro;
 
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-
-using Rewards;
 
 public class MilenorSyncSystem : SceneSingleton<MilenorSyncSystem>
 {
@@ -422,7 +419,7 @@ public class MilenorSyncSystem : SceneSingleton<MilenorSyncSystem>
 									ok,
 									delegate()
 									{
-										Application.OpenURL( "https://play.google.com/store/apps/details?id=com.cytavik.popcorn" );
+										UnityEngine.Application.OpenURL( "https://play.google.com/store/apps/details?id=com.cytavik.popcorn" );
 									} );
 		}
 		else if ( currentVersion < softMinVersion )
