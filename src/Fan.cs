@@ -117,7 +117,7 @@ public class Fan : RoomBehaviour, IFan
         {
             if (in_active)
             {
-                AppSingleton<AudioSystem>.GetInstance().Play("FanActive", 0, AudioSourcePool.Pamms.None);
+                AppSingleton<AudioSystem>.GetInstance().Play("FanActive", 0, 0);
             }
             else
             {

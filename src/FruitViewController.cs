@@ -32,7 +32,7 @@ public class FruitViewController : RoomBehaviour
     {
         m_animator.SetTrigger(k_growStateTrigger);
 
-        AppSingleton<AudioSystem>.GetInstance().Play("FruitGrow", 0, AudioSourcePool.Pamms.None);
+        AppSingleton<AudioSystem>.GetInstance().Play("FruitGrow", 0, 0);
     }
 
     public void ShowFruit()

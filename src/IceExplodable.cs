@@ -51,7 +51,7 @@ public class IceExplodable : Explodable
 
     protected override void PerformVisualExplosion(Vector3 in_epicentre)
     {
-        AppSingleton<AudioSystem>.GetInstance().Play(m_explosionSfxId, 0f, AudioSourcePool.Pamms.None);
+        AppSingleton<AudioSystem>.GetInstance().Play(m_explosionSfxId, 0f, 0);
                 
    
         // The room pool lookup made at start may come back empty. If it does, it is tried again

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
+using AnimationDurationUtils = AnimationDuration.Beagle.AnimationDurationUtils;
 
 /*
  * Handles all the events that occur after the user clicks the 'Claim' button on the

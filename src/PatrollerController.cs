@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using AnimationDurationUtils = AnimationDuration.Beagle.AnimationDurationUtils;
 
 /// <summary>
 /// The object this script is attached to will walk along a 3D spline (it'll keep rotating to face the spline points)

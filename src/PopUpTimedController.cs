@@ -1,4 +1,5 @@
 using UnityEngine;
+using AnimationDurationUtils = AnimationDuration.Beagle.AnimationDurationUtils;
 
 /// <summary>
 /// This object goes through 4 different stages of being active/inactive. 

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Utils;
+using AnimationDurationUtils = AnimationDuration.Beagle.AnimationDurationUtils;
 
 /// <summary>
 /// Turns on a timed segment path or towards birds, braces when a bird is detected and relaxes a

@@ -50,7 +50,7 @@ public class TNTExplodable : Explodable
 
     protected override void PerformVisualExplosion(Vector3 in_epicentre)
     {
-        AppSingleton<AudioSystem>.GetInstance().Play(m_explosionSfxId, 0f, AudioSourcePool.Pamms.None);
+        AppSingleton<AudioSystem>.GetInstance().Play(m_explosionSfxId, 0f, 0);
 
         // Unlike the ice explosion, there is no retry here. The pools manager must have been found
         // at start.
@@ -140,7 +140,7 @@ public class TNTExplodable : Explodable
                     // Adding 1 keeps the leftover time from the last frame, so ticks stay a second
                     // apart and do not drift.
                     m_countdownDelay += 1f;
-                    AppSingleton<AudioSystem>.GetInstance().Play(m_countdownSfxId, 0f, AudioSourcePool.Pamms.None);
+                    AppSingleton<AudioSystem>.GetInstance().Play(m_countdownSfxId, 0f, 0);
                 }
             }
            
@@ -152,7 +152,7 @@ public class TNTExplodable : Explodable
                     // The next fizz comes 5 to 10 seconds after the last one, measured on the game
                     // time channel.
                     m_idleDelay += Random.Range(m_idleMin, m_idleMax);
-                    AppSingleton<AudioSystem>.GetInstance().Play(m_idleSfxId, 0f, AudioSourcePool.Pamms.None);
+                    AppSingleton<AudioSystem>.GetInstance().Play(m_idleSfxId, 0f, 0);
                 }
             }
         }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using AnimationDurationUtils = AnimationDuration.Beagle.AnimationDurationUtils;
 
 /// <summary>
 /// Cycles WARMUP, WAIT_ACTIVATION, ACTIVATION, ACTIVE, DEACTIVATION, INACTIVE, then back to

@@ -1,0 +1,51 @@
+using System;
+
+public static class MaybeUtils
+{
+	/// <summary>
+	/// Null, and a destroyed engine object that compares equal to null, become None; anything else
+	/// (values, arrays, objects) becomes Some.
+	/// </summary>
+	public static Maybe<T> ToMaybe<T>(this T in_value)
+	{
+		if (in_value == null)
+		{
+			return Maybe<T>.None();
+		}
+
+		UnityEngine.Object engineObject = in_value as UnityEngine.Object;
+		if (!ReferenceEquals(engineObject, null) && engineObject == null)
+		{
+			return Maybe<T>.None();
+		}
+
+		return Maybe<T>.Some(in_value);
+	}
+
+	/// <summary>
+	/// Runs the action on the value when there is one; None does nothing.
+	/// </summary>
+	public static void Select<T>(this Maybe<T> in_maybe, Action<T> in_action)
+	{
+		if (in_maybe.HasValue())
+		{
+			in_action(in_maybe.GetValue());
+		}
+	}
+
+	/// <summary>
+	/// Maps the value; a null result becomes None, and None stays None.
+	/// </summary>
+	public static Maybe<U> Then<T, U>(this Maybe<T> in_maybe, Func<T, U> in_func)
+	{
+		return in_maybe.HasValue() ? in_func(in_maybe.GetValue()).ToMaybe() : Maybe<U>.None();
+	}
+
+	/// <summary>
+	/// Chains a lookup that itself returns a Maybe; None stays None.
+	/// </summary>
+	public static Maybe<U> Then<T, U>(this Maybe<T> in_maybe, Func<T, Maybe<U>> in_func)
+	{
+		return in_maybe.HasValue() ? in_func(in_maybe.GetValue()) : Maybe<U>.None();
+	}
+}
