@@ -49,7 +49,7 @@ public partial class InventoryStorage
     {
         // Real amount plus the withheld offset: 20 held with 5 withheld shows 15.
         int actualAmount = GetAmount(in_itemType);
-        int deltaAmount = DictionaryUtils.TryGetValue(m_displayDeltaAmounts, in_itemType).GetValueOrDefault(0);
+        int deltaAmount = DictionaryUtils.TryGetValue(m_displayDeltaAmounts, in_itemType) ?? 0;
 
         return actualAmount + deltaAmount;
     }
@@ -139,7 +139,7 @@ public partial class InventoryStorage
             // AddItemToDisplay or ClearDisplayDeltaAmounts releases it.
             if (in_withholdFromDisplay)
             {
-                int existingDisplayDelta = DictionaryUtils.TryGetValue(m_displayDeltaAmounts, in_itemType).GetValueOrDefault(0);
+                int existingDisplayDelta = DictionaryUtils.TryGetValue(m_displayDeltaAmounts, in_itemType) ?? 0;
                 m_displayDeltaAmounts.AddOrUpdate(in_itemType, existingDisplayDelta - amountToAdd);
             }
         
@@ -160,7 +160,7 @@ public partial class InventoryStorage
     {
         // Releases withheld amount, clamped at zero so over-releasing cannot lift the display
         // above the real amount: offset -5, release 3 gives -2, then release 4 gives 0, not +1.
-        int existingDisplayDelta = DictionaryUtils.TryGetValue(m_displayDeltaAmounts, in_itemType).GetValueOrDefault(0);
+        int existingDisplayDelta = DictionaryUtils.TryGetValue(m_displayDeltaAmounts, in_itemType) ?? 0;
         m_displayDeltaAmounts.AddOrUpdate(in_itemType, Mathf.Clamp(existingDisplayDelta + in_amount, int.MinValue, 0));
     }
 

@@ -1,23 +1,20 @@
-using System;
-
 /// <summary>
-/// A value that may be absent: either Some(value) or None. It is a struct, so a field that was
-/// never assigned reads as None rather than null.
+/// A value that may be absent. None is null, so an unassigned Maybe field reads as None and
+/// "?? fallback" gives the fallback; HasValue, GetValue and GetValueOrDefault are the null-safe
+/// extensions in MaybeUtils. Converts implicitly to T (default(T) for None) and from T (via ToMaybe).
 /// </summary>
-public struct Maybe<T>
+public sealed class Maybe<T>
 {
 	private readonly T m_value;
-	private readonly bool m_hasValue;
 
 	private Maybe(T in_value)
 	{
 		m_value = in_value;
-		m_hasValue = true;
 	}
 
 	public static Maybe<T> None()
 	{
-		return new Maybe<T>();
+		return null;
 	}
 
 	public static Maybe<T> Some(T in_value)
@@ -25,35 +22,26 @@ public struct Maybe<T>
 		return new Maybe<T>(in_value);
 	}
 
-	public bool HasValue()
-	{
-		return m_hasValue;
-	}
-
 	/// <summary>
-	/// Throws on None; callers that cannot be sure of a value check HasValue first.
+	/// The held value; MaybeUtils.GetValue reaches it once it has checked for None.
 	/// </summary>
-	public T GetValue()
+	internal T Value
 	{
-		if (!m_hasValue)
-		{
-			throw new InvalidOperationException("Maybe<" + typeof(T).Name + ">::GetValue called on None");
-		}
-		return m_value;
+		get { return m_value; }
 	}
 
-	public T GetValueOrDefault()
+	public static implicit operator T(Maybe<T> in_maybe)
 	{
-		return m_hasValue ? m_value : default(T);
+		return in_maybe.GetValueOrDefault();
 	}
 
-	public T GetValueOrDefault(T in_default)
+	public static implicit operator Maybe<T>(T in_value)
 	{
-		return m_hasValue ? m_value : in_default;
+		return in_value.ToMaybe();
 	}
 
 	public override string ToString()
 	{
-		return m_hasValue ? "Some(" + m_value + ")" : "None";
+		return "Some(" + m_value + ")";
 	}
 }

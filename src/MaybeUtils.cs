@@ -22,14 +22,41 @@ public static class MaybeUtils
 		return Maybe<T>.Some(in_value);
 	}
 
+	public static bool HasValue<T>(this Maybe<T> in_maybe)
+	{
+		return !(in_maybe is null);
+	}
+
+	/// <summary>
+	/// Throws on None; callers that cannot be sure of a value check HasValue first.
+	/// </summary>
+	public static T GetValue<T>(this Maybe<T> in_maybe)
+	{
+		if (in_maybe is null)
+		{
+			throw new InvalidOperationException("Maybe<" + typeof(T).Name + ">::GetValue called on None");
+		}
+		return in_maybe.Value;
+	}
+
+	public static T GetValueOrDefault<T>(this Maybe<T> in_maybe)
+	{
+		return in_maybe is null ? default(T) : in_maybe.Value;
+	}
+
+	public static T GetValueOrDefault<T>(this Maybe<T> in_maybe, T in_default)
+	{
+		return in_maybe is null ? in_default : in_maybe.Value;
+	}
+
 	/// <summary>
 	/// Runs the action on the value when there is one; None does nothing.
 	/// </summary>
 	public static void Select<T>(this Maybe<T> in_maybe, Action<T> in_action)
 	{
-		if (in_maybe.HasValue())
+		if (!(in_maybe is null))
 		{
-			in_action(in_maybe.GetValue());
+			in_action(in_maybe.Value);
 		}
 	}
 
@@ -38,7 +65,7 @@ public static class MaybeUtils
 	/// </summary>
 	public static Maybe<U> Then<T, U>(this Maybe<T> in_maybe, Func<T, U> in_func)
 	{
-		return in_maybe.HasValue() ? in_func(in_maybe.GetValue()).ToMaybe() : Maybe<U>.None();
+		return in_maybe is null ? Maybe<U>.None() : in_func(in_maybe.Value).ToMaybe();
 	}
 
 	/// <summary>
@@ -46,6 +73,6 @@ public static class MaybeUtils
 	/// </summary>
 	public static Maybe<U> Then<T, U>(this Maybe<T> in_maybe, Func<T, Maybe<U>> in_func)
 	{
-		return in_maybe.HasValue() ? in_func(in_maybe.GetValue()) : Maybe<U>.None();
+		return in_maybe is null ? Maybe<U>.None() : in_func(in_maybe.Value);
 	}
 }

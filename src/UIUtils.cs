@@ -26,9 +26,16 @@ public static class UIUtils
 			in_camera = Camera.main;
 		}
 
-		Vector3 screenPoint = in_camera.WorldToScreenPoint(in_worldPosition);
+		return in_canvas.ScreenPointToCanvas(in_camera.WorldToScreenPoint(in_worldPosition));
+	}
+
+	/// <summary>
+	/// A screen point in the canvas's local space.
+	/// </summary>
+	public static Vector2 ScreenPointToCanvas(this Canvas in_canvas, Vector3 in_screenPoint)
+	{
 		Vector2 canvasPoint;
-		RectTransformUtility.ScreenPointToLocalPointInRectangle(in_canvas.GetComponent<RectTransform>(), screenPoint, GetCanvasCamera(in_canvas), out canvasPoint);
+		RectTransformUtility.ScreenPointToLocalPointInRectangle(in_canvas.GetComponent<RectTransform>(), in_screenPoint, GetCanvasCamera(in_canvas), out canvasPoint);
 		return canvasPoint;
 	}
 
