@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Enumerations;
 
 /**
  * Renders the AimLine by placing PooledGameObjects at quantised intersections along the path.

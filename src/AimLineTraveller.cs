@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using PolyUnity.Pool;
 
 /// <summary>
 /// Drives its own transform along an AimLine each frame while TRAVELLING; every other state leaves

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using PolyUnity.Pool;
 
 // Simple Script for displaying when a user has a touch and where they are dragging
 // Shoudl really only display the visuals, and not be responsibel for poooling

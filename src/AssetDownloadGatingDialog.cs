@@ -1,4 +1,3 @@
-using Assets.Scripts.UI.MessageBox;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

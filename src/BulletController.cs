@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utils;
 
 /// <summary>
 /// Pooled projectile. It moves at a fixed velocity, hands its status effects to what it hits,

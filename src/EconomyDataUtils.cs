@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Text;
-using Generic.Data;
 
 public static class EconomyDataUtils
 {

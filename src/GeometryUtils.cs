@@ -1,5 +1,4 @@
 using UnityEngine;
-using Poly2Tri;
 
 
 public static class GeometryUtils {

@@ -1,15 +1,9 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using Core.CommonUI;
-using Core;
-using UI;
-using Core.CommonUI.Randos;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UI.Common;
-using UI.FrontEnd.Stage;
 
 /// <summary>
 /// Marks a UI subtree for guidance: Stun locks its buttons and drops the selectable layer,

@@ -1,5 +1,3 @@
-using ChestDefs;
-using GambitReward;
 using UnityEngine;
 
 public enum LuckyDropType

@@ -1,5 +1,5 @@
 using UnityEngine;
-using ThemeTypes;
+using static ThemeTypes;
 
 public class MapSegmentTrigger : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DarkTonic.MasterAudio;
 
 /// <summary>
 /// Game-flow state for pausing; its hooks are empty, so nothing happens on entry, update or exit.

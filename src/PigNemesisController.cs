@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using DG.Tweening;
-using FullSerializer;
 
 /// <summary>
 /// Scene-wide rival that sits a few levels ahead of the player's highest unlocked level on each

@@ -4,7 +4,6 @@ using DG.Tweening;
 using TMPro;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
-using upx;
 
 public static class PopupIDs
 {

@@ -1,14 +1,3 @@
-using LeTai.Asset.TranslucentImage;
-using Browser;
-using Core.Environment.Logging.Extension;
-using Core.WebApi;
-using Fabric;
-using UI.Common;
-using UI.Common.Announcements;
-using UI.Donation;
-using UI.Fabric;
-using UI.Platform;
-using UI.Store.Shop;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

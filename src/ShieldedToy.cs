@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Utils;
 
 /// <summary>
 /// Turns on a timed segment path or towards birds, braces when a bird is detected and relaxes a

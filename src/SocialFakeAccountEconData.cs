@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using MiniJSON;
 
 /// <summary>
 /// Static holder for the simulated rival players: difficulty-keyed score and rank tweaks plus a

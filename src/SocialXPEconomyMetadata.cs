@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using MiniJSON;
 
 /// <summary>
 /// Rank thresholds and rewards read from the rank file; Load must run before any getter.

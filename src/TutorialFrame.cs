@@ -1,7 +1,6 @@
 using UnityEngine;
 
 
-using Com.Cytavik.Ark.HighlightingSystem;
 
 
 public class TutorialFrame

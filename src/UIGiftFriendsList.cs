@@ -1,4 +1,3 @@
-using Rewards;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PlayFab.ClientModels;
 using DG.Tweening;
 
 /// <summary>

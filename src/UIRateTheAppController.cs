@@ -1,7 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 using System;
-using Multiversal;
 
 /// <summary>
 /// Rate-the-app popup: ACTIVE while queued or shown, RATING while the player is away in the store,

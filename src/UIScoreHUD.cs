@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using MelvaLix.Game;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using TMPro;
 using DG.Tweening;
 
-using DragonU3DSDK;
 
 public class UISocialChallengeController : SceneSingleton<UISocialChallengeController>
 {

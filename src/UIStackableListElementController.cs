@@ -2,8 +2,6 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using DarkTonic.MasterAudio;
-using MelvaLix.Game;
 using DG.Tweening;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
-using MelvaLix.Game;
 
 /// <summary>
 /// Free-chest button on the map: shows up to two chests, a countdown while none are available, and

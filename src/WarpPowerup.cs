@@ -1,5 +1,4 @@
 using UnityEngine;
-using Generated.DataAccessLayer;
 
 /// <summary>
 /// Powerup that asks WarpDrive for a timed warp on the parent bird and gives it back on release.

@@ -1,0 +1,87 @@
+// The start: a short console host that does the engine's part. It creates each scene's objects as the scene
+// holds them (one GameObject a system, named after it) and runs the frame loop until the app quits or the
+// frame count given on the command line (default 600, about 20 s of game time) runs out.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Program
+{
+    /// <summary>The app-wide systems that the boot scene holds; InitialiseSystem comes first.</summary>
+    private static readonly string[] k_appSystems =
+    {
+        "InitialiseSystem", "GameEventSystem", "TimedEventSystem", "SceneLoadSystem", "TransitionSystem", "FadeScreenController",
+        "AudioSystem", "AssetBundleLoaderSystem", "TaggedResourceLoadSystem", "LocalisationSystem", "FontLocalisationSystem",
+        "ToggleLocalisationSystem", "AnalyticsEventSystem", "MilenorInitSystem", "LocalUserSystem", "ServerTime", "AssetsSystem",
+        "MultiPartDownloadSystem", "DownloadManager", "AssetDownloadGatingDialog", "OnlineStorageSystem", "AvatarSystem",
+        "FriendsManager", "FriendsStorageSystem", "FakeFriendDataSystem", "MessageCenter", "ToonsManager", "LeaderboardSystem",
+        "IAPSystem", "AdsSystem", "NotificationSystem", "PlayerInventory", "DiffInventory", "PlayerXP", "BirdXPSystem",
+        "LevelsListSystem", "LevelProgressSystem", "MapDataSystem", "MapPiecesSystem", "VillageStorageSystem",
+        "SalesProgressSystem", "SocialChallengeSystem", "GiftingSystem", "TutorialSystem", "GoldChestCeremonySystem",
+        "AdaptiveDifficultySystem", "AchievementSystem", "ContentTriggeringSystem", "GatingSystem", "ContentGatingSystem",
+        "ThemeTimeOfDaySystem", "BlurSystem", "MessageBoxSystem", "PluginHandler", "DigimarcStateSystem", "InputSystem",
+        "CutsceneManager", "DebugUIToggleSystem", "OnScreenLog", "GoogleCloudMessagingListener",
+    };
+
+    /// <summary>Each scene's own systems, by the scene's name in SceneLoadSystem.</summary>
+    private static readonly Dictionary<string, string[]> k_sceneSystems = new Dictionary<string, string[]>
+    {
+        { "HatchSync", new[] { "TimeScaleSystem", "SplashScreenSystem", "MilenorSyncSystem" } },
+        { "Transition", new[] { "TimeScaleSystem" } },
+        { "Map", new[] { "TimeScaleSystem", "PopupManager", "MapStreamingSystem", "LevelMarkersSystem", "IslandSelectionSystem",
+                         "UIMapHudController", "MysteryBoxSystem", "TimedRewardSystem", "VillageBuildingSystem",
+                         "VillageConstructionSystem", "MapCeremonyController" } },
+        { "Level", new[] { "TimeScaleSystem", "SceneStateSystem", "PopupManager", "RoomSystemManager", "LauncherSystem",
+                           "AimingSystem", "PowerUpSystem", "ObjectiveHUDSystem", "UILevelHUDController", "PauseSystem",
+                           "WinSequenceController", "FailSequenceController" } },
+    };
+
+    private static Assembly s_game;
+
+    public static void Main(string[] args)
+    {
+        int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
+        s_game = typeof(AppSingleton<>).Assembly;
+        EngineLoop.SceneBuilder = BuildScene;
+        SceneManager.BuildScenes.AddRange(new[] { "HatchSync", "Level", "Map", "UISocialChallenge", "Transition" });
+
+        Debug.Log("[host] loading scene HatchSync");
+        SceneManager.LoadSceneNow("HatchSync");
+        string scene = SceneManager.GetActiveScene().name;
+        for (int i = 0; i < frames && !EngineLoop.QuitRequested; i++)
+        {
+            EngineLoop.Tick(1f / 30f);
+            if (SceneManager.GetActiveScene().name != scene)
+            {
+                scene = SceneManager.GetActiveScene().name;
+                Debug.Log("[host] frame " + i + ": now in scene " + scene);
+            }
+        }
+        Debug.Log("[host] stopped after " + Time.frameCount + " frames in scene " + scene);
+    }
+
+    private static void BuildScene(string in_name)
+    {
+        List<string> names = new List<string>();
+        if (in_name == "HatchSync") names.AddRange(k_appSystems);
+        if (k_sceneSystems.TryGetValue(in_name, out string[] own)) names.AddRange(own);
+        else names.AddRange(k_sceneSystems["Level"]);
+
+        List<string> missing = new List<string>();
+        foreach (string typeName in names)
+        {
+            Type type = s_game.GetType(typeName);
+            if (type == null || !typeof(Component).IsAssignableFrom(type))
+            {
+                missing.Add(typeName);
+                continue;
+            }
+            new GameObject(typeName).AddComponent(type);
+        }
+        Debug.Log("[host] scene " + in_name + ": " + (names.Count - missing.Count) + " systems created" +
+                  (missing.Count > 0 ? "; not in the build yet: " + string.Join(", ", missing) : ""));
+    }
+}
