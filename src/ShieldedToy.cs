@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Utils;
 using AnimationDurationUtils = AnimationDuration.Beagle.AnimationDurationUtils;
 
 /// <summary>
