@@ -50,6 +50,8 @@ namespace Rcs
         }
 
         private const string k_accountFile = "account.json";
+        private static string s_accountId;
+        private static string s_accountDir;
         private bool m_loggedIn;
 
         /// <summary>The device's account id, made on first use and kept in the account file.</summary>
@@ -57,13 +59,19 @@ namespace Rcs
         {
             get
             {
-                AccountFile account = LocalFiles.Load<AccountFile>(k_accountFile);
-                if (string.IsNullOrEmpty(account.AccountId))
+                string dir = LocalFiles.DataDir;
+                if (s_accountId == null || s_accountDir != dir)
                 {
-                    account.AccountId = Guid.NewGuid().ToString("N");
-                    LocalFiles.Save(k_accountFile, account);
+                    AccountFile account = LocalFiles.Load<AccountFile>(k_accountFile);
+                    if (string.IsNullOrEmpty(account.AccountId))
+                    {
+                        account.AccountId = Guid.NewGuid().ToString("N");
+                        LocalFiles.Save(k_accountFile, account);
+                    }
+                    s_accountId = account.AccountId;
+                    s_accountDir = dir;
                 }
-                return account.AccountId;
+                return s_accountId;
             }
         }
 
