@@ -101,14 +101,14 @@ public class BirdBounceMomentumController : RoomBehaviour, IAimLineTravellerColl
 		SimpleCollisionData in_data
 		)
 	{
-		Vector3? normal = in_data.GetCollisionNormal();
-		if( normal.HasValue )
+		Maybe<Vector3> normal = in_data.GetCollisionNormal();
+		if( normal.HasValue() )
 		{
 			BirdBounceMomentumController travellerBirdBounceMomentumController = in_travellerThatHitUs.gameObject.GetComponent<BirdBounceMomentumController>();
 			// The traveller's velocity is replaced with the rebound before resolving. Passing true
 			// skips the faster-body check, so the traveller always reacts.
 			travellerBirdBounceMomentumController.velocity = in_data.GetReboundVelocity();
-			travellerBirdBounceMomentumController.ResolveCollision(gameObject, normal.Value, true);
+			travellerBirdBounceMomentumController.ResolveCollision(gameObject, normal.GetValue(), true);
 		}
 	}
 

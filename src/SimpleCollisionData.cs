@@ -7,8 +7,8 @@ using UnityEngine;
 /// </summary>
 public class SimpleCollisionData
 {
-	private Vector3? m_collisionPoint;
-	private Vector3? m_collisionNormal;
+	private Maybe<Vector3> m_collisionPoint;
+	private Maybe<Vector3> m_collisionNormal;
 	/// <summary>
 	/// Where the travelling object was at the collision.
 	/// </summary>
@@ -23,8 +23,8 @@ public class SimpleCollisionData
 
 	public SimpleCollisionData(Maybe<Vector3> in_collisionPoint, Maybe<Vector3> in_collisionNormal, Vector3 in_position, Vector3 in_impactVelocity, Vector3 in_reboundVelocity, GameObject in_object)
 	{
-		m_collisionPoint = in_collisionPoint.HasValue() ? in_collisionPoint.GetValue() : (Vector3?)null;
-		m_collisionNormal = in_collisionNormal.HasValue() ? in_collisionNormal.GetValue() : (Vector3?)null;
+		m_collisionPoint = in_collisionPoint;
+		m_collisionNormal = in_collisionNormal;
 		m_position = in_position;
 		m_impactVelocity = in_impactVelocity;
 		m_reboundVelocity = in_reboundVelocity;
@@ -33,8 +33,8 @@ public class SimpleCollisionData
 
 	public SimpleCollisionData(RaycastHit in_hit, Vector3 in_position, Vector3 in_impactVelocity, Vector3 in_reboundVelocity, GameObject in_object)
 	{
-		m_collisionPoint = in_hit.point;
-		m_collisionNormal = in_hit.normal;
+		m_collisionPoint = Maybe<Vector3>.Some(in_hit.point);
+		m_collisionNormal = Maybe<Vector3>.Some(in_hit.normal);
 		m_position = in_position;
 		m_impactVelocity = in_impactVelocity;
 		m_reboundVelocity = in_reboundVelocity;
@@ -70,12 +70,12 @@ public class SimpleCollisionData
 		return m_object != null ? m_object.layer : 0;
 	}
 
-	public Vector3? GetCollisionPoint()
+	public Maybe<Vector3> GetCollisionPoint()
 	{
 		return m_collisionPoint;
 	}
 
-	public Vector3? GetCollisionNormal()
+	public Maybe<Vector3> GetCollisionNormal()
 	{
 		return m_collisionNormal;
 	}
