@@ -82,7 +82,7 @@ public class RebuilderDropGenerator : LuckyDropGenerator
 	public FreeLocations GetFreeClassifiedLocations()
 	{
 		FreeLocations freeLocations = new FreeLocations();
-		RoomStreamingSegment currentSegment = SceneSingleton<RoomStreamingSystem>.GetInstance().GetCurrentSegment();
+		Transform currentSegment = SceneSingleton<RoomStreamingSystem>.GetInstance().GetCurrentSegment();
 		LuckyDropLocation[] array = FilterLocationsByType(currentSegment.GetComponentsInChildren<LuckyDropLocation>(), LuckyDropType.TOY_CRATE);
 		array = FilterLocationsByAlreadyInUse(array);
 		if (array.Length == 0)
