@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Keeps the footprints of the objectives in play. The one nearest the launcher is shown as the
-/// priority; the others are shown faded.
+/// Keeps the footprints of the objectives in play. The one nearest the bird in play (or the first
+/// registered, without one) is shown as the priority; the others are shown faded.
 /// </summary>
 public class FootprintVisibilitySystem : SceneSingleton<FootprintVisibilitySystem>
 {
@@ -34,8 +34,12 @@ public class FootprintVisibilitySystem : SceneSingleton<FootprintVisibilitySyste
 		}
 
 		LauncherSystem launcher = SceneSingleton<LauncherSystem>.GetInstance();
-		Vector3 origin = launcher != null ? launcher.GetLauncherPosition() : Vector3.zero;
-		m_footprints.Sort((a, b) => (a.transform.position - origin).sqrMagnitude.CompareTo((b.transform.position - origin).sqrMagnitude));
+		Maybe<GameObject> bird = launcher != null ? launcher.GetCurrentLaunchable() : Maybe<GameObject>.None();
+		if (bird.HasValue())
+		{
+			Vector3 origin = bird.GetValue().transform.position;
+			m_footprints.Sort((a, b) => (a.transform.position - origin).sqrMagnitude.CompareTo((b.transform.position - origin).sqrMagnitude));
+		}
 
 		for (int i = 0; i < m_footprints.Count; i++)
 		{
