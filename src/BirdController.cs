@@ -243,6 +243,7 @@ public class BirdController : RoomBehaviour, IAimLineTravellerInwardCollision
 		SetState(State.AIMING);
 		m_view.ShowAimingIdle();
 		StartLaunchAimingSession();
+		SetAimReminderActive(true);
 		if (m_launcherball != null)
 		{
 			m_launcherball.NotifyReadyToAim();
@@ -276,6 +277,7 @@ public class BirdController : RoomBehaviour, IAimLineTravellerInwardCollision
 
 	private void Launch(AimLine in_aimLine)
 	{
+		SetAimReminderActive(false);
 		m_hasBeenLaunched = true;
 		m_turnsController.DecrementTurns();
 		StartMoving(GroundState.RUNNING);
@@ -315,6 +317,7 @@ public class BirdController : RoomBehaviour, IAimLineTravellerInwardCollision
 			m_rageController.CancelRageAiming();
 		}
 		CancelAimingSession();
+		SetAimReminderActive(false);
 		SetState(State.IDLE);
 	}
 
@@ -785,6 +788,15 @@ public class BirdController : RoomBehaviour, IAimLineTravellerInwardCollision
 		else
 		{
 			m_groundState = in_groundState;
+		}
+	}
+
+	private void SetAimReminderActive(bool in_active)
+	{
+		AimReminderSystem aimReminder = SceneSingleton<AimReminderSystem>.GetInstance();
+		if (aimReminder != null)
+		{
+			aimReminder.SetAimReminderActive(in_active, false);
 		}
 	}
 
