@@ -642,6 +642,7 @@ public class BirdController : RoomBehaviour, IAimLineTravellerInwardCollision
 			return;
 		}
 
+		SetAimReminderActive(false);
 		if (!m_isRaging)
 		{
 			if (m_rageStorage != null)
