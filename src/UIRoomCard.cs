@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using TMPro;
-using TMPro.Examples;
 using UnityEngine;
 
 /// <summary>
