@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour
     {
         private Vector2 m_normalizedPosition;
@@ -37,6 +38,7 @@ namespace UnityEngine.UI
     {
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour
     {
     }
@@ -46,6 +48,7 @@ namespace UnityEngine.UI
         public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
     }
 
+    [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode
@@ -58,6 +61,7 @@ namespace UnityEngine.UI
         public ScaleMode uiScaleMode { get; set; }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class AspectRatioFitter : UIBehaviour
     {
         public float aspectRatio { get; set; } = 1f;

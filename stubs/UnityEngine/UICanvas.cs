@@ -9,6 +9,7 @@ namespace UnityEngine
         WorldSpace = 2
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
