@@ -1,0 +1,170 @@
+// Stand-in for UnityEngine's animation: Animator (with AnimatorStateInfo, AnimatorClipInfo, AnimationClip),
+// StateMachineBehaviour, the legacy Animation component, AnimationCurve and Keyframe. Nothing animates: an
+// Animator keeps the states, parameters, weights and speed the game sets (it has no controller, so it names
+// no clips and calls no StateMachineBehaviour; the host may). AnimationCurve evaluates for real.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class AnimationClip : Object
+	{
+		public float length { get; set; }
+	}
+
+	public struct AnimatorClipInfo
+	{
+		public AnimationClip clip { get; internal set; }
+		public float weight { get; internal set; }
+	}
+
+	public struct AnimatorStateInfo
+	{
+		internal string m_name;
+
+		public float normalizedTime { get; internal set; }
+
+		public bool IsName(string in_name)
+		{
+			return m_name == in_name;
+		}
+	}
+
+	public class Animator : Behaviour
+	{
+		private readonly Dictionary<string, object> m_parameters = new Dictionary<string, object>();
+		private readonly Dictionary<int, AnimatorStateInfo> m_states = new Dictionary<int, AnimatorStateInfo>();
+		private readonly Dictionary<int, float> m_layerWeights = new Dictionary<int, float>();
+
+		public float speed { get; set; } = 1.0f;
+
+		public void SetTrigger(string in_name) { m_parameters[in_name] = true; }
+		public void SetBool(string in_name, bool in_value) { m_parameters[in_name] = in_value; }
+		public void SetFloat(string in_name, float in_value) { m_parameters[in_name] = in_value; }
+		public bool GetBool(string in_name) { object value; return m_parameters.TryGetValue(in_name, out value) && value is bool && (bool)value; }
+		public float GetFloat(string in_name) { object value; return m_parameters.TryGetValue(in_name, out value) && value is float ? (float)value : 0.0f; }
+
+		public void SetLayerWeight(int in_layer, float in_weight) { m_layerWeights[in_layer] = in_weight; }
+		public float GetLayerWeight(int in_layer) { float weight; return m_layerWeights.TryGetValue(in_layer, out weight) ? weight : (in_layer == 0 ? 1.0f : 0.0f); }
+
+		/// <summary>IK is not worked out: look-at targets and weights are dropped.</summary>
+		public void SetLookAtPosition(Vector3 in_position) { }
+		public void SetLookAtWeight(float in_weight, float in_bodyWeight = 0.0f, float in_headWeight = 1.0f, float in_eyesWeight = 0.0f, float in_clampWeight = 0.5f) { }
+
+		/// <summary>No playback recording is kept, so there is nothing to stop.</summary>
+		public void StopPlayback() { }
+
+		/// <summary>Layer -1 means the first layer; a missing time starts the state at 0.</summary>
+		public void Play(string in_stateName, int in_layer = -1, float in_normalizedTime = float.NegativeInfinity)
+		{
+			m_states[Mathf.Max(0, in_layer)] = new AnimatorStateInfo { m_name = in_stateName, normalizedTime = float.IsNegativeInfinity(in_normalizedTime) ? 0.0f : in_normalizedTime };
+		}
+
+		/// <summary>Switches at once: with no clips there is no length to turn the offset into a fraction.</summary>
+		public void CrossFadeInFixedTime(string in_stateName, float in_fixedTransitionDuration, int in_layer = -1, float in_fixedTimeOffset = 0.0f)
+		{
+			Play(in_stateName, in_layer, 0.0f);
+		}
+
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int in_layer)
+		{
+			AnimatorStateInfo state;
+			return m_states.TryGetValue(in_layer, out state) ? state : default(AnimatorStateInfo);
+		}
+
+		/// <summary>Empty: there is no controller holding clips.</summary>
+		public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int in_layer)
+		{
+			return new AnimatorClipInfo[0];
+		}
+	}
+
+	/// <summary>Unity calls these from the states of a controller; here the host or a test does.</summary>
+	public abstract class StateMachineBehaviour : ScriptableObject
+	{
+		public virtual void OnStateEnter(Animator in_animator, AnimatorStateInfo in_stateInfo, int in_layerIndex)
+		{
+		}
+	}
+
+	/// <summary>The legacy animation component; named by the game, no members called.</summary>
+	public class Animation : Behaviour
+	{
+	}
+
+	public struct Keyframe
+	{
+		public Keyframe(float in_time, float in_value) : this(in_time, in_value, 0.0f, 0.0f)
+		{
+		}
+
+		public Keyframe(float in_time, float in_value, float in_inTangent, float in_outTangent)
+		{
+			time = in_time;
+			value = in_value;
+			inTangent = in_inTangent;
+			outTangent = in_outTangent;
+		}
+
+		public float time { get; set; }
+		public float value { get; set; }
+		public float inTangent { get; set; }
+		public float outTangent { get; set; }
+	}
+
+	/// <summary>Cubic Hermite between keys by their tangents (an infinite tangent steps); held at the end values outside them.</summary>
+	public class AnimationCurve
+	{
+		private Keyframe[] m_keys;
+
+		public AnimationCurve(params Keyframe[] in_keys)
+		{
+			keys = in_keys;
+		}
+
+		public Keyframe[] keys
+		{
+			get { return (Keyframe[])m_keys.Clone(); }
+			set
+			{
+				m_keys = (Keyframe[])(value ?? new Keyframe[0]).Clone();
+				System.Array.Sort(m_keys, (a, b) => a.time.CompareTo(b.time));
+			}
+		}
+
+		public int length { get { return m_keys.Length; } }
+
+		public float Evaluate(float in_time)
+		{
+			if (m_keys.Length == 0)
+			{
+				return 0.0f;
+			}
+			if (in_time <= m_keys[0].time)
+			{
+				return m_keys[0].value;
+			}
+			int last = m_keys.Length - 1;
+			if (in_time >= m_keys[last].time)
+			{
+				return m_keys[last].value;
+			}
+			int i = 0;
+			while (m_keys[i + 1].time < in_time)
+			{
+				++i;
+			}
+			Keyframe from = m_keys[i];
+			Keyframe to = m_keys[i + 1];
+			if (float.IsInfinity(from.outTangent) || float.IsInfinity(to.inTangent))
+			{
+				return from.value;
+			}
+			float span = to.time - from.time;
+			float t = (in_time - from.time) / span;
+			float t2 = t * t;
+			float t3 = t2 * t;
+			return (2.0f * t3 - 3.0f * t2 + 1.0f) * from.value + (t3 - 2.0f * t2 + t) * span * from.outTangent
+				+ (-2.0f * t3 + 3.0f * t2) * to.value + (t3 - t2) * span * to.inTangent;
+		}
+	}
+}
