@@ -50,6 +50,9 @@ namespace UnityEngine
 		public void SetLookAtPosition(Vector3 in_position) { }
 		public void SetLookAtWeight(float in_weight, float in_bodyWeight = 0.0f, float in_headWeight = 1.0f, float in_eyesWeight = 0.0f, float in_clampWeight = 0.5f) { }
 
+		/// <summary>Poses nothing: there are no clips to sample.</summary>
+		public void Update(float in_deltaTime) { }
+
 		/// <summary>No playback recording is kept, so there is nothing to stop.</summary>
 		public void StopPlayback() { }
 

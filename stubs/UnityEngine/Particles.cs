@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's ParticleSystem (with its Particle and EmissionModule). Nothing is emitted: it
+// Stand-in for UnityEngine's ParticleSystem (with its Particle and EmissionModule) and ParticleSystemRenderer. Nothing is emitted: it
 // keeps the play state, time, emission and start settings the game sets, and the particles it is given.
 namespace UnityEngine
 {
@@ -68,5 +68,9 @@ namespace UnityEngine
 				set { m_system.m_emissionEnabled = value; }
 			}
 		}
+	}
+
+	public class ParticleSystemRenderer : Renderer
+	{
 	}
 }

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine's rendering types: Renderer and its kinds, Material, Shader, Texture, Texture2D,
-// RenderTexture, Sprite, Mesh, MeshFilter, Projector, Skybox, Graphics, GL-free drawing. Nothing is drawn:
+// Stand-in for UnityEngine's rendering types: Renderer and its kinds, Material, Texture, Texture2D,
+// RenderTexture, Sprite, Mesh, MeshFilter, Projector, Skybox and Graphics. Nothing is drawn:
 // each keeps the state the game sets and gives it back; bounds are worked out from meshes and sprites.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -17,34 +17,18 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine
 {
-	public class Shader : Object
-	{
-		public static Shader Find(string in_name)
-		{
-			return new Shader { name = in_name };
-		}
-	}
-
 	/// <summary>Keeps the values set on it by property name.</summary>
 	public class Material : Object
 	{
 		private readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
 
-		public Material(Shader in_shader)
-		{
-			shader = in_shader;
-		}
-
 		public Material(Material in_source)
 		{
 			name = in_source.name;
-			shader = in_source.shader;
 			m_values = new Dictionary<string, object>(in_source.m_values);
 		}
 
-		public Shader shader { get; set; }
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 		public Vector2 mainTextureOffset { get { return Get("_MainTex_ST_Offset", Vector2.zero); } set { m_values["_MainTex_ST_Offset"] = value; } }
 
 		public void SetFloat(string in_name, float in_value) { m_values[in_name] = in_value; }
@@ -395,7 +379,6 @@ namespace UnityEngine
 	public class SpriteRenderer : Renderer
 	{
 		public Sprite sprite { get; set; }
-		public Color color { get; set; } = Color.white;
 
 		protected override bool LocalBounds(out Bounds out_bounds)
 		{
