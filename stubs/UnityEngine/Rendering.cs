@@ -1,19 +1,9 @@
 // Stand-in for UnityEngine's rendering types: Renderer and its kinds, Material, Texture, Texture2D,
 // RenderTexture, Sprite, Mesh, MeshFilter, Projector, Skybox and Graphics. Nothing is drawn:
 // each keeps the state the game sets and gives it back; bounds are worked out from meshes and sprites.
+// Renderer.shadowCastingMode takes UnityEngine.Rendering.ShadowCastingMode from the ui stand-ins.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
-
-namespace UnityEngine.Rendering
-{
-	public enum ShadowCastingMode
-	{
-		Off,
-		On,
-		TwoSided,
-		ShadowsOnly
-	}
-}
 
 namespace UnityEngine
 {
@@ -315,13 +305,7 @@ namespace UnityEngine
 			{
 				if (!m_ownMaterials)
 				{
-					for (int i = 0; i < m_materials.Length; ++i)
-					{
-						if (m_materials[i] != null)
-						{
-							m_materials[i] = new Material(m_materials[i]) { name = m_materials[i].name + " (Instance)" };
-						}
-					}
+					m_materials = System.Array.ConvertAll(m_materials, m => m != null ? new Material(m) { name = m.name + " (Instance)" } : null);
 					m_ownMaterials = true;
 				}
 				return (Material[])m_materials.Clone();
