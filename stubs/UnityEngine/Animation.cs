@@ -31,11 +31,20 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		private readonly Dictionary<string, object> m_parameters = new Dictionary<string, object>();
-		private readonly Dictionary<int, AnimatorStateInfo> m_states = new Dictionary<int, AnimatorStateInfo>();
-		private readonly Dictionary<int, float> m_layerWeights = new Dictionary<int, float>();
+		private Dictionary<string, object> m_parameters = new Dictionary<string, object>();
+		private Dictionary<int, AnimatorStateInfo> m_states = new Dictionary<int, AnimatorStateInfo>();
+		private Dictionary<int, float> m_layerWeights = new Dictionary<int, float>();
 
 		public float speed { get; set; } = 1.0f;
+
+		/// <summary>A copy made by Instantiate starts from the defaults, as a fresh Unity animator does.</summary>
+		internal override void ResetRuntimeState()
+		{
+			base.ResetRuntimeState();
+			m_parameters = new Dictionary<string, object>();
+			m_states = new Dictionary<int, AnimatorStateInfo>();
+			m_layerWeights = new Dictionary<int, float>();
+		}
 
 		public void SetTrigger(string in_name) { m_parameters[in_name] = true; }
 		public void SetBool(string in_name, bool in_value) { m_parameters[in_name] = in_value; }

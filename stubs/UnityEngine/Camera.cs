@@ -11,8 +11,10 @@ namespace UnityEngine
 
 		private float m_aspect = -1.0f;
 
-		public Camera()
+		/// <summary>Joins the registry when added to an object or copied with one.</summary>
+		internal override void Attach(GameObject in_gameObject)
 		{
+			base.Attach(in_gameObject);
 			s_cameras.Add(this);
 		}
 

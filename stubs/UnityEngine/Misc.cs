@@ -201,6 +201,7 @@ namespace UnityEngine
 		internal AssetBundleRequest(Object in_asset)
 		{
 			asset = in_asset;
+			Complete();
 		}
 
 		public Object asset { get; private set; }

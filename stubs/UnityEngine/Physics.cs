@@ -230,8 +230,10 @@ namespace UnityEngine
 
 		private bool m_enabled = true;
 
-		public Collider()
+		/// <summary>Joins the registry when added to an object or copied with one.</summary>
+		internal override void Attach(GameObject in_gameObject)
 		{
+			base.Attach(in_gameObject);
 			s_live.Add(this);
 		}
 

@@ -10,7 +10,11 @@ namespace UnityEngine
 	/// <summary>Keeps the values set on it by property name.</summary>
 	public class Material : Object
 	{
-		private readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
+		private Dictionary<string, object> m_values = new Dictionary<string, object>();
+
+		private Material()
+		{
+		}
 
 		public Material(Material in_source)
 		{
@@ -19,14 +23,20 @@ namespace UnityEngine
 		}
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Vector2 mainTextureOffset { get { return Get("_MainTex_ST_Offset", Vector2.zero); } set { m_values["_MainTex_ST_Offset"] = value; } }
+		public Vector2 mainTextureOffset { get { return Get("_MainTex_Offset", Vector2.zero); } set { Set("_MainTex_Offset", value); } }
 
-		public void SetFloat(string in_name, float in_value) { m_values[in_name] = in_value; }
+		public void SetFloat(string in_name, float in_value) { Set(in_name, in_value); }
 		public float GetFloat(string in_name) { return Get(in_name, 0.0f); }
-		public void SetColor(string in_name, Color in_value) { m_values[in_name] = in_value; }
+		public void SetColor(string in_name, Color in_value) { Set(in_name, in_value); }
 		public Color GetColor(string in_name) { return Get(in_name, Color.white); }
-		public void SetTexture(string in_name, Texture in_value) { m_values[in_name] = in_value; }
+		public void SetTexture(string in_name, Texture in_value) { Set(in_name, in_value); }
 		public Texture GetTexture(string in_name) { return Get<Texture>(in_name, null); }
+
+		/// <summary>Writes a fresh table, so a copy made by Instantiate keeps its own values.</summary>
+		private void Set(string in_name, object in_value)
+		{
+			m_values = new Dictionary<string, object>(m_values) { [in_name] = in_value };
+		}
 
 		private T Get<T>(string in_name, T in_default)
 		{
@@ -46,6 +56,10 @@ namespace UnityEngine
 	{
 		private Color[] m_pixels;
 
+		private Texture2D()
+		{
+		}
+
 		public Texture2D(int in_width, int in_height)
 		{
 			width = in_width;
@@ -59,7 +73,9 @@ namespace UnityEngine
 
 		public void SetPixels(Color[] in_colors)
 		{
-			System.Array.Copy(in_colors, Pixels(), System.Math.Min(in_colors.Length, Pixels().Length));
+			Color[] pixels = GetPixels();
+			System.Array.Copy(in_colors, pixels, System.Math.Min(in_colors.Length, pixels.Length));
+			m_pixels = pixels;
 		}
 
 		public void Apply()
@@ -159,7 +175,7 @@ namespace UnityEngine
 		public Rect rect { get; private set; }
 		/// <summary>In pixels from the rect's bottom-left corner.</summary>
 		public Vector2 pivot { get; private set; }
-		public float pixelsPerUnit { get; private set; }
+		public float pixelsPerUnit { get; private set; } = 100.0f;
 
 		/// <summary>In local units about the pivot; 0.2 deep, as Unity gives sprites.</summary>
 		public Bounds bounds
