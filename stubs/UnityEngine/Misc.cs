@@ -1,6 +1,6 @@
 // Stand-in for the rest of UnityEngine the game names: SystemInfo, QualitySettings, GUI (GUISkin, GUIStyle),
-// Gizmos, Handheld, WWW, AssetBundle, AssetBundleRequest, Font, CharacterInfo, PrimitiveType and the Android
-// bridge (AndroidJavaObject, AndroidJavaClass). Nothing is drawn or played and there is no Android: calls
+// Gizmos, Handheld, WWW, AssetBundle, AssetBundleRequest, Font, CharacterInfo, PrimitiveType with
+// GameObject.CreatePrimitive, and the Android bridge (AndroidJavaObject, AndroidJavaClass). Nothing is drawn or played and there is no Android: calls
 // reach nothing and give defaults; settings keep what the game sets.
 using System;
 using System.Collections.Generic;
@@ -109,6 +109,46 @@ namespace UnityEngine
 		Cube,
 		Plane,
 		Quad
+	}
+
+	public partial class GameObject
+	{
+		/// <summary>
+		/// An object named after the shape with a MeshFilter, a MeshRenderer and Unity's collider for it. The mesh
+		/// holds the shape's corner points only: enough for its bounds, nothing is drawn.
+		/// </summary>
+		public static GameObject CreatePrimitive(PrimitiveType in_type)
+		{
+			GameObject go = new GameObject(in_type.ToString());
+			bool flat = in_type == PrimitiveType.Plane || in_type == PrimitiveType.Quad;
+			bool tall = in_type == PrimitiveType.Capsule || in_type == PrimitiveType.Cylinder;
+			Vector3 half = in_type == PrimitiveType.Plane ? new Vector3(5.0f, 0.0f, 5.0f) : new Vector3(0.5f, tall ? 1.0f : 0.5f, in_type == PrimitiveType.Quad ? 0.0f : 0.5f);
+			Vector3[] corners = new Vector3[8];
+			for (int i = 0; i < 8; ++i)
+			{
+				corners[i] = Vector3.Scale(half, new Vector3((i & 1) != 0 ? 1 : -1, (i & 2) != 0 ? 1 : -1, (i & 4) != 0 ? 1 : -1));
+			}
+			Mesh mesh = new Mesh { name = in_type.ToString(), vertices = corners };
+			go.AddComponent<MeshFilter>().sharedMesh = mesh;
+			go.AddComponent<MeshRenderer>();
+			if (flat)
+			{
+				go.AddComponent<MeshCollider>().sharedMesh = mesh;
+			}
+			else if (tall)
+			{
+				go.AddComponent<CapsuleCollider>();
+			}
+			else if (in_type == PrimitiveType.Sphere)
+			{
+				go.AddComponent<SphereCollider>();
+			}
+			else
+			{
+				go.AddComponent<BoxCollider>();
+			}
+			return go;
+		}
 	}
 
 	/// <summary>

@@ -15,6 +15,7 @@ namespace UnityEngine
 
 		private static Vector3 s_gravity = new Vector3(0.0f, -9.81f, 0.0f);
 		private static readonly HashSet<(Collider, Collider)> s_ignored = new HashSet<(Collider, Collider)>();
+		private static readonly int[] s_ignoredLayers = new int[32];
 
 		public static Vector3 gravity
 		{
@@ -39,6 +40,26 @@ namespace UnityEngine
 		public static bool GetIgnoreCollision(Collider in_a, Collider in_b)
 		{
 			return s_ignored.Contains((in_a, in_b)) || s_ignored.Contains((in_b, in_a));
+		}
+
+		/// <summary>The layer collision matrix: every pair collides until set otherwise.</summary>
+		public static void IgnoreLayerCollision(int in_layer1, int in_layer2, bool in_ignore = true)
+		{
+			if (in_ignore)
+			{
+				s_ignoredLayers[in_layer1] |= 1 << in_layer2;
+				s_ignoredLayers[in_layer2] |= 1 << in_layer1;
+			}
+			else
+			{
+				s_ignoredLayers[in_layer1] &= ~(1 << in_layer2);
+				s_ignoredLayers[in_layer2] &= ~(1 << in_layer1);
+			}
+		}
+
+		public static bool GetIgnoreLayerCollision(int in_layer1, int in_layer2)
+		{
+			return (s_ignoredLayers[in_layer1] & (1 << in_layer2)) != 0;
 		}
 
 		public static bool Raycast(Ray in_ray, out RaycastHit out_hit, float in_maxDistance = Mathf.Infinity, int in_layerMask = DefaultRaycastLayers)
@@ -165,11 +186,11 @@ namespace UnityEngine
 
 		static LayerMask()
 		{
-			string[] named = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "EDITOR_ONLY", "GROUND",
+			string[] named = { "Default", "TransparentFX", "Ignore Raycast", "UNAIMABLE", "Water", "UI", "WORLD_GEOMETRY_PASS_THROUGH", "", "EDITOR_ONLY", "GROUND",
 				"WORLD_GEOMETRY", "WORLD_COLLISION_ONLY", "CHARACTER", "COLLECTABLE_TRIGGER", "NPC_WARPABLE", "VALID_DROP_LOCATION",
 				"GHOST", "SELECTABLE", "SLOPE", "CHARACTER_WARPING", "WORLD_GEOMETRY_DESTRUCTIBLE", "DECAL_PROJECTION", "ARENA_BOUNDS",
 				"TERENCE_RAGE", "DIALOGUE", "POST_PROCESS_CAMERA", "ROAMER_DETECTION", "WORLD_GEOMETRY_NO_GROUND", "REFLECTION_CAMERA",
-				"CHARACTER_NO_GROUND", "", "" };
+				"CHARACTER_NO_GROUND", "BIRD", "ADDITIONAL_BIRD_SLOT" };
 			Array.Copy(named, s_names, 32);
 		}
 
