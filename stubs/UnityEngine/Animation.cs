@@ -143,8 +143,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int length { get { return m_keys.Length; } }
-
 		public float Evaluate(float in_time)
 		{
 			if (m_keys.Length == 0)

@@ -5,13 +5,12 @@ namespace UnityEngine
 	public class AudioClip : Object
 	{
 		public int samples { get; private set; }
-		public int channels { get; private set; } = 1;
 		public int frequency { get; private set; } = 44100;
 		public float length { get { return frequency > 0 ? (float)samples / frequency : 0.0f; } }
 
 		public static AudioClip Create(string in_name, int in_lengthSamples, int in_channels, int in_frequency, bool in_stream)
 		{
-			return new AudioClip { name = in_name, samples = in_lengthSamples, channels = in_channels, frequency = in_frequency };
+			return new AudioClip { name = in_name, samples = in_lengthSamples, frequency = in_frequency };
 		}
 	}
 

@@ -22,7 +22,6 @@ namespace UnityEngine
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5.0f;
 		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000.0f;
 		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
 		public RenderTexture targetTexture { get; set; }
@@ -74,7 +73,6 @@ namespace UnityEngine
 			orthographic = in_other.orthographic;
 			orthographicSize = in_other.orthographicSize;
 			nearClipPlane = in_other.nearClipPlane;
-			farClipPlane = in_other.farClipPlane;
 			depth = in_other.depth;
 			cullingMask = in_other.cullingMask;
 			targetTexture = in_other.targetTexture;

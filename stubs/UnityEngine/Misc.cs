@@ -161,7 +161,6 @@ namespace UnityEngine
 
 		public WWW(string in_url)
 		{
-			url = in_url;
 			string path = in_url.StartsWith(k_filePrefix, StringComparison.OrdinalIgnoreCase) ? in_url.Substring(k_filePrefix.Length) : in_url;
 			if (in_url.Contains("://") && !in_url.StartsWith(k_filePrefix, StringComparison.OrdinalIgnoreCase))
 			{
@@ -177,10 +176,8 @@ namespace UnityEngine
 			}
 		}
 
-		public string url { get; private set; }
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; } = new byte[0];
-		public bool isDone { get { return true; } }
 		public override bool keepWaiting { get { return false; } }
 
 		public Texture2D texture

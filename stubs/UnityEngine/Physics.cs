@@ -69,19 +69,9 @@ namespace UnityEngine
 			return hits.Length > 0;
 		}
 
-		public static bool Raycast(Vector3 in_origin, Vector3 in_direction, out RaycastHit out_hit, float in_maxDistance = Mathf.Infinity, int in_layerMask = DefaultRaycastLayers)
-		{
-			return Raycast(new Ray(in_origin, in_direction), out out_hit, in_maxDistance, in_layerMask);
-		}
-
 		public static RaycastHit[] RaycastAll(Vector3 in_origin, Vector3 in_direction, float in_maxDistance = Mathf.Infinity, int in_layerMask = DefaultRaycastLayers)
 		{
 			return Cast(in_origin, in_direction.normalized, 0.0f, in_maxDistance, in_layerMask);
-		}
-
-		public static RaycastHit[] RaycastAll(Ray in_ray, float in_maxDistance = Mathf.Infinity, int in_layerMask = DefaultRaycastLayers)
-		{
-			return Cast(in_ray.origin, in_ray.direction, 0.0f, in_maxDistance, in_layerMask);
 		}
 
 		public static RaycastHit[] SphereCastAll(Ray in_ray, float in_radius, float in_maxDistance = Mathf.Infinity, int in_layerMask = DefaultRaycastLayers)
@@ -136,21 +126,18 @@ namespace UnityEngine
 
 	public struct Ray
 	{
-		private Vector3 m_origin;
-		private Vector3 m_direction;
-
 		public Ray(Vector3 in_origin, Vector3 in_direction)
 		{
-			m_origin = in_origin;
-			m_direction = in_direction.normalized;
+			origin = in_origin;
+			direction = in_direction.normalized;
 		}
 
-		public Vector3 origin { get { return m_origin; } set { m_origin = value; } }
-		public Vector3 direction { get { return m_direction; } set { m_direction = value.normalized; } }
+		public Vector3 origin { get; }
+		public Vector3 direction { get; }
 
 		public Vector3 GetPoint(float in_distance)
 		{
-			return m_origin + m_direction * in_distance;
+			return origin + direction * in_distance;
 		}
 	}
 
@@ -629,16 +616,14 @@ namespace UnityEngine
 	/// <summary>Made by the host or a test that sends OnCollision messages.</summary>
 	public class Collision
 	{
-		public Collision(Collider in_other, ContactPoint[] in_contacts, Vector3 in_relativeVelocity)
+		public Collision(Collider in_other, ContactPoint[] in_contacts)
 		{
 			collider = in_other;
 			contacts = in_contacts ?? new ContactPoint[0];
-			relativeVelocity = in_relativeVelocity;
 		}
 
 		public Collider collider { get; }
 		public ContactPoint[] contacts { get; }
-		public Vector3 relativeVelocity { get; }
 		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
 		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }

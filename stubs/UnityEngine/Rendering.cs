@@ -114,8 +114,6 @@ namespace UnityEngine
 
 	public struct RenderBuffer
 	{
-		internal RenderTexture m_owner;
-		internal bool m_depth;
 	}
 
 	public class RenderTexture : Texture
@@ -131,8 +129,8 @@ namespace UnityEngine
 		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
 		public bool isPowerOfTwo { get; set; }
-		public RenderBuffer colorBuffer { get { return new RenderBuffer { m_owner = this }; } }
-		public RenderBuffer depthBuffer { get { return new RenderBuffer { m_owner = this, m_depth = true }; } }
+		public RenderBuffer colorBuffer { get { return new RenderBuffer(); } }
+		public RenderBuffer depthBuffer { get { return new RenderBuffer(); } }
 
 		public static RenderTexture GetTemporary(int in_width, int in_height, int in_depth = 0, RenderTextureFormat in_format = RenderTextureFormat.Default, RenderTextureReadWrite in_readWrite = RenderTextureReadWrite.Default)
 		{
@@ -152,16 +150,11 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Draws nothing; keeps the render target last set.</summary>
+	/// <summary>Draws nothing.</summary>
 	public static class Graphics
 	{
-		public static RenderBuffer activeColorBuffer { get; private set; }
-		public static RenderBuffer activeDepthBuffer { get; private set; }
-
 		public static void SetRenderTarget(RenderBuffer in_colorBuffer, RenderBuffer in_depthBuffer)
 		{
-			activeColorBuffer = in_colorBuffer;
-			activeDepthBuffer = in_depthBuffer;
 		}
 
 		public static void Blit(Texture in_source, Material in_material)
