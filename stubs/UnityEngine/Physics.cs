@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine's physics: Physics queries, Collider and its sphere/box/capsule/mesh kinds,
 // Rigidbody, Collision, ContactPoint, RaycastHit, Ray, Plane and LayerMask. Nothing is simulated: a
 // Rigidbody keeps the velocity it is given. The queries (Raycast, RaycastAll, SphereCastAll, OverlapSphere)
-// answer from the enabled sphere and box colliders on active GameObjects, filtered by layer mask.
+// answer from the enabled sphere and box colliders on active GameObjects, filtered by layer mask. The
+// ignored collider pairs and the layer collision matrix keep what is set, for the host to read.
 using System;
 using System.Collections.Generic;
 
@@ -13,15 +14,10 @@ namespace UnityEngine
 		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
 		public const int AllLayers = ~0;
 
-		private static Vector3 s_gravity = new Vector3(0.0f, -9.81f, 0.0f);
 		private static readonly HashSet<(Collider, Collider)> s_ignored = new HashSet<(Collider, Collider)>();
 		private static readonly int[] s_ignoredLayers = new int[32];
 
-		public static Vector3 gravity
-		{
-			get { return s_gravity; }
-			set { s_gravity = value; }
-		}
+		public static Vector3 gravity { get; set; } = new Vector3(0.0f, -9.81f, 0.0f);
 
 		/// <summary>Records the pair; no collisions are simulated, so the host reads it back.</summary>
 		public static void IgnoreCollision(Collider in_a, Collider in_b, bool in_ignore = true)
@@ -236,8 +232,6 @@ namespace UnityEngine
 	{
 		private static readonly List<Collider> s_live = new List<Collider>();
 
-		private bool m_enabled = true;
-
 		/// <summary>Joins the registry when added to an object or copied with one.</summary>
 		internal override void Attach(GameObject in_gameObject)
 		{
@@ -245,7 +239,7 @@ namespace UnityEngine
 			s_live.Add(this);
 		}
 
-		public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
+		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
 		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
@@ -270,7 +264,7 @@ namespace UnityEngine
 
 		private bool IsLive()
 		{
-			return m_enabled && (object)gameObject != null && gameObject.activeInHierarchy;
+			return enabled && (object)gameObject != null && gameObject.activeInHierarchy;
 		}
 
 		protected virtual Bounds WorldBounds()
