@@ -33,9 +33,10 @@ public class CurvySpline : MonoBehaviour
     /// <summary>A closed spline also runs from its last control point back to its first.</summary>
     public bool Closed;
 
-    private readonly List<Vector3> m_points = new List<Vector3>();
+    private Vector3[] m_points = new Vector3[0];
     private float[] m_distances = new float[1];
     private int m_segmentCount;
+    private bool m_builtClosed;
 
     public bool IsInitialized
     {
@@ -61,7 +62,7 @@ public class CurvySpline : MonoBehaviour
         Refresh();
         if (m_segmentCount == 0)
         {
-            return m_points.Count > 0 ? m_points[0] : transform.position;
+            return m_points.Length > 0 ? m_points[0] : transform.position;
         }
         float x = Mathf.Clamp01(in_tf) * m_segmentCount;
         int segment = Math.Min(m_segmentCount - 1, (int)x);
@@ -155,7 +156,7 @@ public class CurvySpline : MonoBehaviour
 
     private Vector3 PointOnSegment(int in_segment, float in_u)
     {
-        int count = m_points.Count;
+        int count = m_points.Length;
         Vector3 p0 = m_points[Closed ? (in_segment - 1 + count) % count : Math.Max(0, in_segment - 1)];
         Vector3 p1 = m_points[in_segment];
         Vector3 p2 = m_points[(in_segment + 1) % count];
@@ -163,7 +164,8 @@ public class CurvySpline : MonoBehaviour
         return Curvy.CurvySplineMath.CatmullRom(p0, p1, p2, p3, in_u);
     }
 
-    /// <summary>Re-reads the control points and rebuilds the distance table when any of them moved.</summary>
+    /// <summary>Re-reads the control points and rebuilds the distance table when any of them moved.
+    /// The cache is only ever replaced, never changed in place, as a shallow-copied clone shares it.</summary>
     private void Refresh()
     {
         List<Vector3> points = new List<Vector3>();
@@ -175,17 +177,17 @@ public class CurvySpline : MonoBehaviour
                 points.Add(child.position);
             }
         }
-        bool same = points.Count == m_points.Count;
+        bool same = points.Count == m_points.Length;
         for (int i = 0; same && i < points.Count; i++)
         {
             same = points[i] == m_points[i];
         }
-        if (same && m_distances.Length > 1 == points.Count > 1)
+        if (same && m_builtClosed == Closed)
         {
             return;
         }
-        m_points.Clear();
-        m_points.AddRange(points);
+        m_points = points.ToArray();
+        m_builtClosed = Closed;
         m_segmentCount = points.Count < 2 ? 0 : (Closed ? points.Count : points.Count - 1);
         m_distances = new float[m_segmentCount * k_samplesPerSegment + 1];
         Vector3 previous = m_segmentCount > 0 ? m_points[0] : Vector3.zero;

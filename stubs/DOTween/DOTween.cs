@@ -104,7 +104,7 @@ namespace DG.Tweening
 
         internal static bool Matches(Tween in_tween, object in_targetOrId)
         {
-            return in_targetOrId != null && (Equals(in_tween.target, in_targetOrId) || Equals(in_tween.id, in_targetOrId));
+            return in_targetOrId != null && Equals(in_tween.target, in_targetOrId);
         }
 
         internal static void Kill(Tween in_tween)

@@ -9,9 +9,7 @@ namespace DG.Tweening
 {
     public abstract class Tween
     {
-        public object id;
-        public object target;
-        public float timeScale = 1f;
+        internal object target;
 
         internal float m_duration;
         internal int m_loops = 1;
@@ -145,7 +143,7 @@ namespace DG.Tweening
                 TweenManager.Kill(this);
                 return;
             }
-            float dt = in_deltaTime * timeScale;
+            float dt = in_deltaTime;
             if (m_elapsedDelay < m_delay)
             {
                 m_elapsedDelay += dt;
