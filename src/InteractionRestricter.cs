@@ -4,7 +4,6 @@ using UnityEngine;
 /// <summary>
 /// Shared asset that names the tags an object reacts to; objects with any other tag are ignored.
 /// </summary>
-[CreateAssetMenu]
 public class InteractionRestricter : ScriptableObject
 {
 	[Tooltip("Tags of the objects that interact")]
