@@ -88,7 +88,7 @@ public class AimLineTraveller : MonoBehaviour
 				// holds the last valid position.
 				AimLineIterator newIterator = new AimLineIterator( m_iterator );
 				float prevTime = newIterator.GetTime();
-				float deltaTime = Time.getDeltaTime( m_unscaledTime ? Time.Channel.GAME_UNSCALED : Time.Channel.GAME_SCALED );
+				float deltaTime = Time.getDeltaTime( m_unscaledTime ? Time.Channel.GAME_UNSCALED : Time.Channel.GAME );
 
 				int state = newIterator.AddTime( deltaTime, m_events );
 
@@ -672,7 +672,7 @@ public class AimLineTraveller : MonoBehaviour
 				// The stored normal is negated to face the way the contact normal faces; with
 				// in_reverse the dot is negated again since the contact is seen from the other
 				// body.
-				float dot = Vector3.Dot( -( processedCollisions[ i ].m_collision.GetCollisionNormal() ?? Vector3.forward ), in_collision.contacts[ 0 ].normal );
+				float dot = -Vector3.Dot( processedCollisions[ i ].m_collision.GetCollisionNormal() ?? Vector3.forward, in_collision.contacts[ 0 ].normal );
 
 				if( ( !in_reverse && dot < k_expectedCollisionNormalDotThreshold ) || ( in_reverse && -dot < k_expectedCollisionNormalDotThreshold ) )
 				{

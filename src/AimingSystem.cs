@@ -1109,7 +1109,7 @@ public class AimingSystem : SceneSingleton<AimingSystem>
         int eventCount = in_aimline.GetEventCount();
         for (int eventIter = 0; eventIter < eventCount; ++eventIter)
         {
-            AimLine.Event theEvent = in_aimline.GetEventAtIndex(eventIter);
+            AimLine.AimLineEvent theEvent = in_aimline.GetEventAtIndex(eventIter);
             if (theEvent.m_target == m_activeGuide.gameObject)
             {
                 return true;

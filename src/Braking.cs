@@ -42,7 +42,7 @@ public class Braking : RoomBehaviour
 			// At zero velocity normalized is the zero vector, so the new velocity stays zero.
 			Vector3 direction = m_rigidBody.velocity.normalized;
 
-			speed = ApplyBrakeToSpeed(speed, Time.getDeltaTime());
+			speed = ApplyBrakeToSpeed(speed, Time.getDeltaTime(Time.Channel.GAME));
 
 			Vector3 newVelocity = direction * speed;
 

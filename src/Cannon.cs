@@ -219,7 +219,7 @@ public class Cannon : RoomBehaviour
             m_startAirborne = true,
             m_startVelocity = GetFiringVelocityVector(),
             m_maxSpeed = 100,
-            m_extent = new AimLineGenerator.ExtentParameters(20, 10)
+            m_extent = new AimLineGenerator.ExtentParameters(20, 10, AimLineGenerator.k_defaultMaxBounces)
         }, m_aimLine);
     }
 
