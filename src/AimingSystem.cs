@@ -231,7 +231,7 @@ public class AimingSystem : SceneSingleton<AimingSystem>
         return m_actualExtentParams;
     }
 
-    public void SetDefaultAimlineExtents(bool in_extendedMarkers, bool in_extendedActual)
+    public void SetDefaultAimlineExtents(bool in_extendedMarkers, bool in_extendedActual = false)
     {
         m_visualExtentParams = new AimLineGenerator.ExtentParameters(k_normalAimlineLength,
                                                                      k_quasiInfiniteAimlineTime,

@@ -107,7 +107,7 @@ public class AssetBundleLoaderSystem : AppSingleton<AssetBundleLoaderSystem> {
 		}
 	}
 
-	public static T LoadResource<T>(string in_resourcePath, string in_fileExtension) where T : UnityEngine.Object {
+	public static T LoadResource<T>(string in_resourcePath, string in_fileExtension = "") where T : UnityEngine.Object {
 		T resultAsset = null;
 		// Load from built-in location
 		resultAsset = Resources.Load<T>(in_resourcePath);

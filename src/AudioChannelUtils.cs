@@ -5,7 +5,7 @@ public static class AudioChannelUtils
     /// <summary>
     /// Limits for simultaneous instances, per channel.
     /// </summary>
-    private static readonly int[] k_channelLimits = new int[(int)AudioChannel.TOTAL]
+    private static readonly int[] k_channelLimits = new int[]
     {
         5, //sfx
         2, //dialog
@@ -22,7 +22,7 @@ public static class AudioChannelUtils
     /// <summary>
     /// Same ordering rule as the limits; ambient scene is silenced at volume 0.
     /// </summary>
-    private static readonly float[] k_channelVolumes = new float[(int)AudioChannel.TOTAL]
+    private static readonly float[] k_channelVolumes = new float[]
     {
         1f, //sfx
         1f, //dialog
@@ -42,7 +42,7 @@ public static class AudioChannelUtils
     /// <param name="in_channel">the channel to get the limit for.</param>
     public static int GetLimit(this AudioChannel in_channel)
     {
-        // Passing AudioChannel.TOTAL or any out-of-range value throws IndexOutOfRangeException.
+        // Passing a value past the last entry throws IndexOutOfRangeException.
         return k_channelLimits[(int)in_channel];
     }
 
