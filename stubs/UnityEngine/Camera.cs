@@ -190,5 +190,20 @@ namespace UnityEngine
 		{
 			s_touches = in_touches ?? new Touch[0];
 		}
+
+		private static KeyCode[] s_keysDown = new KeyCode[0];
+
+		public static bool GetKeyDown(KeyCode in_key)
+		{
+			return System.Array.IndexOf(s_keysDown, in_key) >= 0;
+		}
+
+		/// <summary>Not Unity's: the host's way in for the keys pressed this frame (Escape is the Android back button).</summary>
+		public static void SetKeysDown(params KeyCode[] in_keys)
+		{
+			s_keysDown = in_keys ?? new KeyCode[0];
+		}
 	}
+
+	public enum KeyCode { None = 0, Escape = 27 }
 }
