@@ -156,9 +156,9 @@ public class AchievementSystem : AppSingleton<AchievementSystem>
 				{
 					switch ( achievementData.IslandType )
 					{
-						// Only achievements whose IslandType is BIRD_ISLAND are reported; within
+						// Only achievements whose IslandType is SAGA_MAP_ISLAND are reported; within
 						// that case the IslandName string picks the counter.
-						case ( LevelsListSystem.IslandType.BIRD_ISLAND ):
+						case ( LevelsListSystem.IslandType.SAGA_MAP_ISLAND ):
 						{
 							if ( achievementData.IslandName == "BirdIsland" )
 							{

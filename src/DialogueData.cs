@@ -6,6 +6,15 @@ public class DialogueData {
 		TOTAL
 	}
 
+	public enum ActionEnum {
+		NEUTRAL,
+		ANGRY,
+		HAPPY,
+		SHOCKED,
+		THOUGHT,
+		QUIZZICAL
+	}
+
 	public class DialoguePart {
 		public string StringID;
 		public DialoguePositionEnum DialoguePos = DialoguePositionEnum.BOTTOM;

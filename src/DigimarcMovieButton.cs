@@ -62,7 +62,7 @@ public class DigimarcMovieButton : MonoBehaviour
 			AppSingleton<DigimarcStateSystem>.GetInstance().StartTutorialFlow();
 
 			// analytic: log first tutorial progress event
-			AppSingleton<AnalyticsEventSystem>.GetInstance().CreateData( AnalyticMicroEvents.DIGIMARC_TUTORIAL_PROGRESS, new string[] { DigimarcTutorialProgressEvent.k_buttonStartMovieButton } );
+			AppSingleton<AnalyticsEventSystem>.GetInstance().CreateData( AnalyticMicroEvents.DIGIMARC_TUTORIAL_PROGRESS, new string[] { DigimarcTutorialProgressEvent.k_buttonMovie } );
 		}
 	}
 }

@@ -197,6 +197,18 @@ public class DigimarcStateSystem : AppSingleton<DigimarcStateSystem>, IPopupInte
 	}
 
 	/// <summary>
+	/// Opens the flow straight on the movie page, which shows the download progress.
+	/// </summary>
+	public void StartContentNotReadyFlow()
+	{
+		StartTutorialFlow();
+		if (m_currentState == State.REWARD_INFO_GENERAL)
+		{
+			OnMoviePressed();
+		}
+	}
+
+	/// <summary>
 	/// Returns to READY and empties both stacks. OnShow refuses to start from any other state.
 	/// </summary>
 	void ResetState()
@@ -1012,9 +1024,9 @@ public class DigimarcStateSystem : AppSingleton<DigimarcStateSystem>, IPopupInte
 	// Restart handling on unpause if we've started before!
 	private void OnApplicationPause(bool in_paused)
 	{
-		// This retries only after the user has decided in-app, and never in a DIALOG scene. After
+		// This retries only after the user has decided in-app. After
 		// a grant, the enable lock turns the call into a no-op.
-		if (!in_paused && HasMicPermissionDecisionBeenMade() && AppSingleton<SceneLoadSystem>.GetInstance().GetCurrentSceneType() != SceneLoadSystem.SceneType.DIALOG )
+		if (!in_paused && HasMicPermissionDecisionBeenMade())
 		{
 			InitDigimarcAndTryGetMicPermission();
 		}

@@ -39,7 +39,7 @@ public class GatingSystem : AppSingleton<GatingSystem>
 
     public static void LoadMetadata()
     {
-        m_metadata = JsonUtils.ParseJsonFileFromResources<Metadata>(k_JSONMetadataFilename, JsonUtils.LoadType.DOWNLOAD).GetValue();
+        m_metadata = JsonUtils.ParseJsonFileFromAssetBundle<Metadata>(k_JSONMetadataFilename, JsonUtils.LoadType.DOWNLOAD).GetValue();
     }
 
     private Maybe<string> TryGetGatingBird(LevelsListSystem.LevelInfo in_levelInfo)

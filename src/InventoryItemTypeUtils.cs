@@ -267,6 +267,32 @@ public static class InventoryItemTypeUtils
         }
     }
 
+    /// <summary>
+    /// The four building mappings rely on VillageBuilding.Type, the power-ups and the building
+    /// currencies listing aimline, sticky, warp, icewand and bouncy in the same order. Types that
+    /// belong to no building give VillageBuilding.Type.NONE.
+    /// </summary>
+    public static InventoryItemType GetPowerUpForBuilding(VillageBuilding.Type in_buildingType)
+    {
+        return InventoryItemType.POWERUP_AIMLINE + (int)in_buildingType;
+    }
+
+    public static InventoryItemType GetPowerUpTokenTypeForBuildingType(VillageBuilding.Type in_buildingType)
+    {
+        return InventoryItemType.AIMLINE_BUILDING_CURRENCY + (int)in_buildingType;
+    }
+
+    public static VillageBuilding.Type GetBuildingTypeForPowerUpType(InventoryItemType in_type)
+    {
+        return IsPowerUpType(in_type) ? (VillageBuilding.Type)(in_type - InventoryItemType.POWERUP_AIMLINE) : VillageBuilding.Type.NONE;
+    }
+
+    public static VillageBuilding.Type GetBuildingTypeForPowerUpTokenType(InventoryItemType in_type)
+    {
+        bool isToken = in_type >= InventoryItemType.AIMLINE_BUILDING_CURRENCY && in_type <= InventoryItemType.BOUNCY_BUILDING_CURRENCY;
+        return isToken ? (VillageBuilding.Type)(in_type - InventoryItemType.AIMLINE_BUILDING_CURRENCY) : VillageBuilding.Type.NONE;
+    }
+
     public static int GetNumberOfTypes()
     {
         // Fixed count; the loops in InventoryStorage cast 0 to 24 to InventoryItemType, so this

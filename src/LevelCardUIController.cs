@@ -117,7 +117,7 @@ public class LevelCardUIController : MonoBehaviour
 		{
 			// When gating does not allow continuing, nothing happens here; the callback passed in
 			// calls OnClickGo again afterwards.
-			if( ContentGatingResponse.kCanContinueTransaction == m_levelcardController.CheckContentGating(() => OnClickGo()) )
+			if( AssetDownloadGatingDialog.State.READY == m_levelcardController.CheckContentGating(() => OnClickGo()) )
 			{
 				m_goButton.interactable = false;
 				

@@ -57,12 +57,12 @@ public class LootCollectable : Collectable
     {
         this.m_collected = true;
         LootType lootType = this.m_lootType;
-        if (lootType == LootType.Farm)
+        if (lootType == LootType.INVENTORY)
         {
             SceneSingleton<StagingInventory>.GetInstance().GetStorage().AddItem(this.m_inventoryType, 1, false, false, false);
             AnalyticsEventSystem.TrySendCollectedEvent(this.m_inventoryType);
         }
-        // Score is added for every loot type; only Farm loot also goes into the staging inventory
+        // Score is added for every loot type; only INVENTORY loot also goes into the staging inventory
         // and analytics.
         SceneSingleton<LevelScoreSystem>.GetInstance().AddScore(this.m_score.General, base.transform.position, true, default(Vector3));
     }

@@ -35,6 +35,12 @@ public class MapDataSystem : AppSingleton<MapDataSystem>
 		m_currentIsland = nextIsland;
 	}
 
+	public void SetCurrentIsland(string in_islandName)
+	{
+		AppSingleton<AnalyticsEventSystem>.GetInstance().CreateData(AnalyticMicroEvents.ISLAND_SELECTED, in_islandName);
+		m_currentIsland = in_islandName;
+	}
+
 	public string GetCurrentIsland()
 	{
 		// Resolved lazily on first read and then cached, so later progress does not move the

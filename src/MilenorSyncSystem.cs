@@ -152,9 +152,9 @@ public class MilenorSyncSystem : SceneSingleton<MilenorSyncSystem>
 
 	private void Start()
 	{
-		// Only fade from black if our previous scene was not a Unity scene
-		if ( AppSingleton<SceneLoadSystem>.GetInstance().GetPreviousSceneType() !=
-				SceneLoadSystem.SceneType.UNITY )
+		// Only fade from black if no scene came before this one (the app has just started)
+		if ( AppSingleton<SceneLoadSystem>.GetInstance().GetPreviousSceneType() ==
+				SceneLoadSystem.Scenes.HATCH_SYNC )
 		{
 			AppSingleton<TransitionSystem>.GetInstance().BanishAsync();
 		}
@@ -561,7 +561,7 @@ public class MilenorSyncSystem : SceneSingleton<MilenorSyncSystem>
 	{
 		// Only an UNKNOWN account logs in. Any other status skips straight to the metadata
 		// download.
-		if ( AppSingleton<LocalUserSystem>.GetInstance().GetAccountStatus() == LocalUserSystem.AccountStatus.UNKNOWN )
+		if ( AppSingleton<LocalUserSystem>.GetInstance().GetAccountStatus() == LocalUserSystem.AccountStatus.UNKNOWN_USER )
 		{
 			AppSingleton<LocalUserSystem>.GetInstance().LoginAuto(
 					delegate()
@@ -651,7 +651,7 @@ public class MilenorSyncSystem : SceneSingleton<MilenorSyncSystem>
 	{
 		LocalUserSystem.AccountStatus accountStatus = AppSingleton<LocalUserSystem>.GetInstance().GetAccountStatus();
 		// An UNKNOWN account shows a message and never advances from this state.
-		if ( accountStatus == LocalUserSystem.AccountStatus.UNKNOWN )
+		if ( accountStatus == LocalUserSystem.AccountStatus.UNKNOWN_USER )
 		{
 			ShowLoadingScreen( AppSingleton<LocalisationSystem>.GetInstance().GetLocalisedText( "LOADING_UNKNOWN_USER_DATA_TEXT" ) );
 		}

@@ -375,7 +375,7 @@ public class MultiPartDownloadSystem : AppSingleton<MultiPartDownloadSystem>
 			m_errorString += "(" + in_assetsMissing[i] + ") ";
 		}
 
-		if(in_status == AssetsSystem.ErrorCode.ASSET_NOT_FOUND_BLOCKING || in_status == AssetsSystem.ErrorCode.ASSET_NOT_FOUND_WITH_FAILOVER)
+		if(in_status == AssetsSystem.ErrorCode.ASSET_NOT_FOUND_BLOCKING || in_status == AssetsSystem.ErrorCode.ASSET_NOT_FOUND_NON_BLOCKING)
 		{
 			// A missing asset waits 1800 s (30 minutes) before the next attempt; any other error
 			// waits 30 s.

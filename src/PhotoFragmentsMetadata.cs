@@ -35,7 +35,7 @@ public static class PhotoFragmentsMetadata
         // next sprite.
         var fragmentsUsage = new Dictionary<string, int>();
 
-        var metadata = JsonUtils.ParseJsonFileFromResources<Metadata>(k_JSONMetadataFilename, JsonUtils.LoadType.DOWNLOAD);
+        var metadata = JsonUtils.ParseJsonFileFromAssetBundle<Metadata>(k_JSONMetadataFilename, JsonUtils.LoadType.DOWNLOAD);
 
         m_metadata = metadata.GetValue();
 

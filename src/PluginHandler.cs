@@ -35,6 +35,7 @@ public class PluginHandler : AppSingleton<PluginHandler>
 	bool m_zapparCompatibilityRetrieved = false;
 	UIUnlockedHatchlings m_hatchlingUnlockedPanel = null;
 	UIUnlockedEagle m_eagleUnlockedPanel = null;
+	UIPigsUnlocked m_pigsUnlockedPanel = null;
 
 	
 	const string k_digimarcStatusImageName = "DigimarcStatusImage";
@@ -135,6 +136,11 @@ public class PluginHandler : AppSingleton<PluginHandler>
 		m_eagleUnlockedPanel = in_unlockedPanel;
 		m_eagleUnlockedPanel.SetDismissDelegate(DigimarcPayloadUnlockComplete);
 	}	
+
+	public void OnPigsUnlockedPanelAvailable(UIPigsUnlocked in_unlockedPanel)
+	{
+		m_pigsUnlockedPanel = in_unlockedPanel;
+	}
 
 	/// <summary>
 	/// Restarts audio only once a mic decision exists and it was a grant; either missing leaves the

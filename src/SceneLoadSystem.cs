@@ -20,7 +20,8 @@ public class SceneLoadSystem : AppSingleton<SceneLoadSystem>
     LEVEL,
     MAP,
     SOCIAL_CHALLENGE_UI,
-    TRANSITION
+    TRANSITION,
+    ISLAND_SELECTION
   }
 
   /// <summary>
@@ -33,7 +34,8 @@ public class SceneLoadSystem : AppSingleton<SceneLoadSystem>
     "Level",
     "Map",
     "UISocialChallenge",
-    "Transition"};
+    "Transition",
+    "IslandSelection"};
 
   /// <summary>
   /// Also indexed by the Scenes enum; a null entry means that scene loads no local audio banks.
@@ -47,6 +49,7 @@ public class SceneLoadSystem : AppSingleton<SceneLoadSystem>
     new string[]{"Audio/Banks/MapAudioBank"},
     new string[]{"Audio/Banks/SocialChallengeAudioBank",
                  "Audio/Banks/MysteryBoxAudioBank"},
+    null,
     null};
 
   private List<Scenes> m_sceneTimeLine = new List<Scenes>();

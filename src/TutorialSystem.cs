@@ -275,4 +275,23 @@ public class TutorialSystem : AppSingleton<TutorialSystem>, IOnlineStorage
             }
         }
     }
+
+    /// <summary>
+    /// Marks complete the tutorials that this building's collect events start (those ending in
+    /// "_POWERUP_AIMLINE" for the aimline building), for a building the player already has.
+    /// </summary>
+    public void MarkBuildingTutorialsComplete(VillageBuilding.Type in_buildingType)
+    {
+        string eventSuffix = "_" + InventoryItemTypeUtils.GetPowerUpForBuilding(in_buildingType).ToString();
+        foreach (KeyValuePair<string, string[]> trigger in this.m_TutorialFilesForEvents)
+        {
+            if (trigger.Key.EndsWith(eventSuffix))
+            {
+                for (int i = 0; i < trigger.Value.Length; i++)
+                {
+                    this.MarkTutorialComplete(trigger.Value[i]);
+                }
+            }
+        }
+    }
 }

@@ -469,9 +469,9 @@ public class UIBirdXpProgressBar : MonoBehaviour
         {
             // show what level it unlocks at
             int unlockLevel = 0;
-            // Bird Eight skips the per-island lookup and shows level 0. Other birds need an unlock
+            // Red skips the per-island lookup and shows level 0. Other birds need an unlock
             // entry for the current island, or the indexer throws.
-            if (m_bird != BirdTypes.Birds.Eight)
+            if (m_bird != BirdTypes.Birds.RED)
             {
                 string currentIsland = AppSingleton<LevelsListSystem>.GetInstance().GetLevelInfoForLevelName(SceneLoadSystem.GetCurrentSceneName()).IslandName;
                 unlockLevel = UnlockEconomyMetadata.GetUnlockInfo(UnlockEconomyMetadata.TryConvertBirdToUnlockable(m_bird).GetValue())[currentIsland];

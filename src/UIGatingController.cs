@@ -53,8 +53,8 @@ public class UIGatingController : MonoBehaviour
         BirdTypes.Birds[] birds = (BirdTypes.Birds[])Enum.GetValues(typeof(BirdTypes.Birds));
         for (int i = 0; i < birds.Length; ++i)
         {
-            // NONE and TYPE_1 get no avatar, so showing either one activates nothing.
-            if (birds[i] != BirdTypes.Birds.NONE && birds[i] != BirdTypes.Birds.TYPE_1)
+            // NONE and RED get no avatar, so showing either one activates nothing.
+            if (birds[i] != BirdTypes.Birds.NONE && birds[i] != BirdTypes.Birds.RED)
             {
                 GameObject birdAvatar = GameObjectUtils.FindChildByName(m_root.gameObject, BirdTypes.GetBirdTypeAsString(birds[i])).GetValueOrDefault(null);
                 m_birdAvatars.Add(birds[i], birdAvatar);

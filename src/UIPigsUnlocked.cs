@@ -317,4 +317,9 @@ public class UIPigsUnlocked : MonoBehaviour, IPopupInternal, IPopup
 			m_isShowing = false;
 		}
 	}
+
+	public bool HandleBackButtonPress()
+	{
+		return false;
+	}
 }

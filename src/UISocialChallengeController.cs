@@ -794,7 +794,7 @@ public class UISocialChallengeController : SceneSingleton<UISocialChallengeContr
 				// Content gating is given this handler again as a retry to run once the gate
 				// resolves.
 				OnClickPlaySocialChallenge();
-			}) == ContentGatingSystem.LevelState.OPEN
+			}) == AssetDownloadGatingDialog.State.READY
 			&& AppSingleton<PlayerInventory>.GetInstance().CanAfford(1, InventoryItemType.SOCIAL_CURRENCY))
 		{
 			//If Challenge is not started then it's a buy in

@@ -59,7 +59,7 @@ public class UISocialInviteController : MonoBehaviour {
   }
 
   void HandleInviteSent(MessageCenter.SendStatus in_status, JSONMessage in_sentMessage) {
-    if (in_status == MessageCenter.SendStatus.OK) {
+    if (in_status == MessageCenter.SendStatus.SUCCESS) {
       NegateInviteButton();
     } else if (in_status == MessageCenter.SendStatus.FAILED) {
       // On failure the player leaves the invite list and the button stays interactable.

@@ -148,7 +148,7 @@ public class WinReviewLeaderboardElementController : LeaderboardElementControlle
 	}
 
 	/// <summary>
-	/// FAILED puts the button back to GIFT and shows one error box; OK_SENT shows the tick; any
+	/// FAILED puts the button back to GIFT and shows one error box; SUCCESS shows the tick; any
 	/// other status keeps the spinner.
 	/// </summary>
 	private void GiftingCallback(MessageCenter.SendStatus in_status, string in_hatchID)
@@ -167,7 +167,7 @@ public class WinReviewLeaderboardElementController : LeaderboardElementControlle
 				}, true);
 			}
 		}
-		else if (in_status == MessageCenter.SendStatus.OK_SENT)
+		else if (in_status == MessageCenter.SendStatus.SUCCESS)
 		{
 			SetButtonState(ButtonState.TICK);
 		}
