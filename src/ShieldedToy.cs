@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using AnimationDurationUtils = AnimationDuration.Beagle.AnimationDurationUtils;
 
 /// <summary>
 /// Turns on a timed segment path or towards birds, braces when a bird is detected and relaxes a
