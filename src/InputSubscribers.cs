@@ -26,8 +26,7 @@ public static class InputSubscribers
 	public static readonly Desc k_darkening = new Desc("Darkening", 100, true);
 	public static readonly Desc k_selecting = new Desc("Selecting", 40, false);
 	public static readonly Desc k_launchable = new Desc("Launchable", 30, false);
-	public static readonly Desc k_aiming = new Desc("Aiming", 20, false);
-	public static readonly Desc k_panning = new Desc("Panning", 10, false);
+	public static readonly Desc k_panning = new Desc("Panning", 20, false);
 
 	// Back button subscribers, topmost layer first.
 	public static readonly Desc k_UIMessageBox = new Desc("UIMessageBox", 40, true);
