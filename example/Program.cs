@@ -21,20 +21,20 @@ public static class Program
         "IAPSystem", "AdsSystem", "NotificationSystem", "PlayerInventory", "DiffInventory", "PlayerXP", "BirdXPSystem",
         "LevelsListSystem", "LevelProgressSystem", "MapDataSystem", "MapPiecesSystem", "VillageStorageSystem",
         "SalesProgressSystem", "SocialChallengeSystem", "GiftingSystem", "TutorialSystem", "GoldChestCeremonySystem",
-        "AdaptiveDifficultySystem", "AchievementSystem", "ContentTriggeringSystem", "GatingSystem", "ContentGatingSystem",
-        "ThemeTimeOfDaySystem", "BlurSystem", "MessageBoxSystem", "PluginHandler", "DigimarcStateSystem", "InputSystem",
-        "CutsceneManager", "DebugUIToggleSystem", "OnScreenLog", "GoogleCloudMessagingListener",
+        "AdaptiveDifficultySystem", "AchievementSystem", "ContentTriggeringSystem", "GatingSystem", "WoFDataSystem",
+        "ThemeTimeOfDaySystem", "BlurSystem", "MessageBoxSystem", "PluginHandler", "DigimarcStateSystem", "DebugUIToggleSystem", "OnScreenLog", "GoogleCloudMessagingListener",
     };
 
     /// <summary>Each scene's own systems, by the scene's name in SceneLoadSystem.</summary>
     private static readonly Dictionary<string, string[]> k_sceneSystems = new Dictionary<string, string[]>
     {
-        { "HatchSync", new[] { "TimeScaleSystem", "SplashScreenSystem", "MilenorSyncSystem" } },
-        { "Transition", new[] { "TimeScaleSystem" } },
-        { "Map", new[] { "TimeScaleSystem", "PopupManager", "MapStreamingSystem", "LevelMarkersSystem", "IslandSelectionSystem",
-                         "UIMapHudController", "MysteryBoxSystem", "TimedRewardSystem", "VillageBuildingSystem",
+        { "HatchSync", new[] { "TimeScaleSystem", "InputSystem", "SplashScreenSystem", "MilenorSyncSystem" } },
+        { "Transition", new[] { "TimeScaleSystem", "InputSystem" } },
+        { "IslandSelection", new[] { "TimeScaleSystem", "InputSystem", "IslandSelectionSystem" } },
+        { "Map", new[] { "TimeScaleSystem", "InputSystem", "PopupManager", "HighlightingSystem", "CreditsScreenManager",
+                         "MapStreamingSystem", "LevelMarkersSystem", "UIMapHudController", "MysteryBoxSystem", "TimedRewardSystem", "VillageBuildingSystem",
                          "VillageConstructionSystem", "MapCeremonyController" } },
-        { "Level", new[] { "TimeScaleSystem", "SceneStateSystem", "PopupManager", "RoomSystemManager", "LauncherSystem",
+        { "Level", new[] { "TimeScaleSystem", "InputSystem", "CutsceneManager", "SceneStateSystem", "PopupManager", "RoomSystemManager", "LauncherSystem",
                            "AimingSystem", "PowerUpSystem", "ObjectiveHUDSystem", "UILevelHUDController", "PauseSystem",
                            "WinSequenceController", "FailSequenceController" } },
     };
@@ -46,7 +46,7 @@ public static class Program
         int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
         s_game = typeof(AppSingleton<>).Assembly;
         EngineLoop.SceneBuilder = BuildScene;
-        SceneManager.BuildScenes.AddRange(new[] { "HatchSync", "Level", "Map", "UISocialChallenge", "Transition" });
+        SceneManager.BuildScenes.AddRange(new[] { "HatchSync", "Level", "Map", "UISocialChallenge", "Transition", "IslandSelection" });
 
         Debug.Log("[host] loading scene HatchSync");
         SceneManager.LoadSceneNow("HatchSync");
