@@ -45,6 +45,18 @@ public partial class InventoryStorage
         return amount;
     }
 
+    /// <summary>
+    /// Base amount plus delta, kept between zero and the larger of the limit and the base, then
+    /// the protected delta on top with a floor of zero; the same sum SolveConflict stores.
+    /// </summary>
+    public int GetAmount(InventoryItemType in_itemType)
+    {
+        int baseAmount = m_saveData.m_amounts.GetValueOrDefault(in_itemType, 0);
+        int amount = Mathf.Min(Mathf.Max(baseAmount + GetDeltaAmount(in_itemType), 0), Mathf.Max(GetLimit(in_itemType), baseAmount));
+
+        return Mathf.Max(amount + GetProtectedDeltaAmount(in_itemType), 0);
+    }
+
     public int GetDisplayAmount(InventoryItemType in_itemType)
     {
         // Real amount plus the withheld offset: 20 held with 5 withheld shows 15.

@@ -53,7 +53,7 @@ public class PowerUpSystem : SceneSingleton<PowerUpSystem>
 
     void ConsumePowerUp(InventoryItemType in_powerType, int in_amount = 1)
     {
-        StagingInventoryStorage stagingStorage = SceneSingleton<StagingInventory>.GetInstance().GetStorage();
+        InventoryStorage stagingStorage = SceneSingleton<StagingInventory>.GetInstance().GetStorage();
         // Staged items are spent first; player storage is only touched when staging lacks the
         // amount, and the event fires even if neither removal succeeds.
         if (!InventoryStorageUtils.TryRemoveItem(stagingStorage, in_powerType, in_amount))

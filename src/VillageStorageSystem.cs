@@ -78,6 +78,14 @@ public class VillageStorageSystem : AppSingleton<VillageStorageSystem>, IOnlineS
 	}
 
 
+	public void OnPushedPublic()
+	{}
+
+
+	public void OnPushedPrivate()
+	{}
+
+
 	public void OnPullSuccess(string in_data)
 	{
         // The remote sentinel is turned back into an empty string, so OnBuildingsLoaded fires only
