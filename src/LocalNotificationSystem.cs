@@ -25,6 +25,11 @@ public class LocalNotificationSystem
 		MOVIE_RELEASED,
 		TIMED_REWARD_PENDING,
 		TIMED_REWARDS_FULL,
+		AIMLINE_POWER_UP_READY,
+		ICE_POWER_UP_READY,
+		STICKY_POWER_UP_READY,
+		WARP_POWER_UP_READY,
+		SUPER_BOUNCE_POWER_UP_READY,
 		TOTAL,
 	};
 
@@ -90,6 +95,11 @@ public class LocalNotificationSystem
         m_notificationsInfo.Add( NotificationTypes.MOVIE_RELEASED, new NotificationTextKeys( "NOTIFICATION_MOVIE_OUT_NOW_HEADLINE", "NOTIFICATION_MOVIE_OUT_NOW" ) );
 		m_notificationsInfo.Add( NotificationTypes.TIMED_REWARD_PENDING, new NotificationTextKeys( "NOTIFICATION_MOVIE_OUT_NOW_HEADLINE", "TIMED_REWARD_NOTIFICATION_BODY" ) );
 		m_notificationsInfo.Add( NotificationTypes.TIMED_REWARDS_FULL, new NotificationTextKeys( "NOTIFICATION_MOVIE_OUT_NOW_HEADLINE", "TIMED_REWARDS_NOTIFICATION_BODY" ) );
+		m_notificationsInfo.Add( NotificationTypes.AIMLINE_POWER_UP_READY, new NotificationTextKeys( "NOTIFICATION_POWER_UP_READY_HEADLINE", "NOTIFICATION_POWER_UP_READY_BODY" ) );
+		m_notificationsInfo.Add( NotificationTypes.ICE_POWER_UP_READY, new NotificationTextKeys( "NOTIFICATION_POWER_UP_READY_HEADLINE", "NOTIFICATION_POWER_UP_READY_BODY" ) );
+		m_notificationsInfo.Add( NotificationTypes.STICKY_POWER_UP_READY, new NotificationTextKeys( "NOTIFICATION_POWER_UP_READY_HEADLINE", "NOTIFICATION_POWER_UP_READY_BODY" ) );
+		m_notificationsInfo.Add( NotificationTypes.WARP_POWER_UP_READY, new NotificationTextKeys( "NOTIFICATION_POWER_UP_READY_HEADLINE", "NOTIFICATION_POWER_UP_READY_BODY" ) );
+		m_notificationsInfo.Add( NotificationTypes.SUPER_BOUNCE_POWER_UP_READY, new NotificationTextKeys( "NOTIFICATION_POWER_UP_READY_HEADLINE", "NOTIFICATION_POWER_UP_READY_BODY" ) );
 	}
 
 	// the fireDate param will accept both UTC or local time
