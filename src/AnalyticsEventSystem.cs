@@ -141,8 +141,12 @@ public class AnalyticsEventSystem : AppSingleton<AnalyticsEventSystem>, IAnalyti
         Debug.Log(line.ToString());
     }
 
-    public void TrackAdjustEvent(AppTrack.Event in_event)
+    /// <summary>
+    /// Install-tracking milestones go to the AppTrack service as well as the log.
+    /// </summary>
+    public void TrackAdjustEvent(Rcs.AppTrack.Event in_event)
     {
+        Rcs.AppTrack.TrackEvent(in_event);
         Debug.Log(k_logPrefix + "AppTrack " + in_event);
     }
 

@@ -3,10 +3,11 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// The local user on this device. Signing in gives a local account whose id is kept in
-/// PlayerPrefs: LoginAuto resumes the last account, or creates one, as a guest unless it was
-/// already a full user; LoginFull makes the same account a full user. Once the post-session init
-/// has run, every IMilenorSystem is told when the account or its status changes.
+/// The local user on this device, signed in through the Rcs session, which gives the device's
+/// local account. LoginAuto signs in as a guest unless the account was already a full user;
+/// LoginFull makes the same account a full user. The last user is remembered in PlayerPrefs. Once
+/// the post-session init has run, every IMilenorSystem is told when the account or its status
+/// changes.
 /// </summary>
 public class LocalUserSystemHatch : ILocalUserSystem
 {
@@ -15,6 +16,7 @@ public class LocalUserSystemHatch : ILocalUserSystem
     private const string k_lastSessionFullUserKey = "LastSessionFullUser";
 
     private Rcs.ServiceManager m_serviceManager = null;
+    private Rcs.ServiceSession m_session = null;
     private IMilenorSystem[] m_milenorSystems = new IMilenorSystem[0];
     private FriendsManager m_friendsManager = new FriendsManager();
     private Maybe<string> m_accountId = Maybe<string>.None();
@@ -39,30 +41,35 @@ public class LocalUserSystemHatch : ILocalUserSystem
     }
 
     /// <summary>
-    /// Always succeeds: there is no server that could refuse the local account.
+    /// Signs the session in to its local account; a full user stays one across sessions.
     /// </summary>
     public void LoginAuto(Action in_successDelegate, Action<LocalUserSystem.ErrorCode> in_failDelegate, Action<LocalUserSystem.ErrorCode> in_createAccountFailDelegate)
     {
-        Maybe<string> lastUser = LoadLastSessionUser();
-        string accountId = lastUser.HasValue() ? lastUser.GetValue() : CreateAccountId();
-        bool wasFullUser = lastUser.HasValue() && PlayerPrefs.GetInt(k_lastSessionFullUserKey, 0) == 1;
+        Login(() =>
+        {
+            Maybe<string> lastUser = LoadLastSessionUser();
+            bool wasFullUser = lastUser.HasValue() && lastUser.GetValue() == m_session.GetAccountId() && PlayerPrefs.GetInt(k_lastSessionFullUserKey, 0) == 1;
 
-        SetUser(accountId, wasFullUser ? LocalUserSystem.AccountStatus.FULL_USER : LocalUserSystem.AccountStatus.GUEST_USER);
-        in_successDelegate();
+            SetUser(m_session.GetAccountId(), wasFullUser ? LocalUserSystem.AccountStatus.FULL_USER : LocalUserSystem.AccountStatus.GUEST_USER);
+            in_successDelegate();
+        }, in_failDelegate);
     }
 
     /// <summary>
-    /// Makes the current account, or a new one, a full user, then refreshes the friends list.
+    /// Makes the signed-in local account a full user, then refreshes the friends list. No social
+    /// network is linked, so that list stays empty.
     /// </summary>
     public void LoginFull(Action in_successDelegate, Action<LocalUserSystem.ErrorCode> in_failDelegate)
     {
-        string accountId = m_accountId.HasValue() ? m_accountId.GetValue() : CreateAccountId();
-        SetUser(accountId, LocalUserSystem.AccountStatus.FULL_USER);
-        CacheFriends(in_successDelegate);
+        Login(() =>
+        {
+            SetUser(m_session.GetAccountId(), LocalUserSystem.AccountStatus.FULL_USER);
+            CacheFriends(in_successDelegate);
+        }, in_failDelegate);
     }
 
     /// <summary>
-    /// Logins finish at once, so there is never one to cancel.
+    /// The session answers a login at once, so there is never one in flight to cancel.
     /// </summary>
     public void CancelLogin()
     {
@@ -154,6 +161,27 @@ public class LocalUserSystemHatch : ILocalUserSystem
         }
     }
 
+    private void Login(Action in_successDelegate, Action<LocalUserSystem.ErrorCode> in_failDelegate)
+    {
+        m_session = m_serviceManager.GetServiceSession();
+        if (m_session.IsLoggedIn())
+        {
+            in_successDelegate();
+            return;
+        }
+
+        m_session.Login(() => in_successDelegate(), (Rcs.Session.ErrorCode in_errorCode) =>
+        {
+            LogUtils.WarningLog("LocalUserSystemHatch::Login failed: " + in_errorCode);
+            if (in_failDelegate != null)
+            {
+                in_failDelegate(in_errorCode == Rcs.Session.ErrorCode.ErrorNetworkFailure ? LocalUserSystem.ErrorCode.NETWORK_FAILURE_BLOCKING
+                    : in_errorCode == Rcs.Session.ErrorCode.ErrorInvalidParameters ? LocalUserSystem.ErrorCode.INVALID_PARAMS
+                    : LocalUserSystem.ErrorCode.OTHER);
+            }
+        });
+    }
+
     private void CacheFriends(Action in_completeDelegate)
     {
         if (m_serviceManager == null)
@@ -163,11 +191,6 @@ public class LocalUserSystemHatch : ILocalUserSystem
         }
 
         m_friendsManager.CacheFriends(m_serviceManager.GetServiceSession(), in_completeDelegate);
-    }
-
-    private static string CreateAccountId()
-    {
-        return Guid.NewGuid().ToString("N");
     }
 
     private static Maybe<string> LoadPrefsString(string in_key)

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using Rcs;
 
 /// <summary>
-/// Keeps the data of the IOnlineStorage systems under their storage keys: a private copy per
-/// account and a public copy that other accounts can read. Saves land in a local cache file at
-/// once; a push moves the cache into the stored copy, which is also a file under the persistent
-/// data path. A pull that finds an unpushed value beside a different stored one has the owning
-/// system resolve the two. The IOnlineStorage systems are the components on this GameObject.
+/// Keeps the data of the IOnlineStorage systems (the components on this GameObject) under their
+/// storage keys in the Rcs storage service: a private copy per account and a public copy that
+/// other accounts can read. Saves are held in a local cache file until a push sends them; a pull
+/// that finds an unpushed value beside a different stored one has the owning system resolve the
+/// two, and the merge waits in the cache for the next push.
 /// </summary>
-public class OnlineStorageSystem : AppSingleton<OnlineStorageSystem>
+public class OnlineStorageSystem : AppSingleton<OnlineStorageSystem>, IMilenorSystem
 {
     /// <summary>
     /// Which side won a merge for one key, so later merges of related data can take the same side.
@@ -22,7 +22,7 @@ public class OnlineStorageSystem : AppSingleton<OnlineStorageSystem>
     }
 
     /// <summary>
-    /// Values saved since the last push, per account.
+    /// Values saved since the last push.
     /// </summary>
     public class LocalCache
     {
@@ -30,71 +30,76 @@ public class OnlineStorageSystem : AppSingleton<OnlineStorageSystem>
         public Dictionary<string, string> Public = new Dictionary<string, string>();
     }
 
-    private const string k_localCacheFileName = "OnlineStorageLocal.json";
-    private const string k_privateFileName = "OnlineStoragePrivate.json";
-    /// <summary>
-    /// One file for every account on this device: account id, then key, then value.
-    /// </summary>
-    private const string k_publicFileName = "OnlineStoragePublic.json";
+    private const string k_localCacheFileName = "OnlineStorageCache.json";
     private const string k_unknownAccountId = "unknown";
 
+    private ServiceStorage m_storage = null;
     private string m_accountId = null;
     private LocalCache m_localCache = new LocalCache();
-    private Dictionary<string, string> m_storedPrivate = new Dictionary<string, string>();
-    private Dictionary<string, Dictionary<string, string>> m_storedPublic = null;
     private Dictionary<string, ResolutionBias> m_resolutionBiases = new Dictionary<string, ResolutionBias>();
+
+    public void Init(ServiceManager in_serviceManager, Action in_completeDelegate)
+    {
+        OnServiceManagerChanged(in_serviceManager);
+        in_completeDelegate();
+    }
+
+    public void InitPostSession(ServiceManager in_serviceManager, Action in_completeDelegate)
+    {
+        in_completeDelegate();
+    }
+
+    public void OnLocalUserChanged(string in_accountId, LocalUserSystem.AccountStatus in_status)
+    {
+        UpdateAccount();
+    }
+
+    public void OnServiceManagerChanged(ServiceManager in_serviceManager)
+    {
+        m_storage = (in_serviceManager != null) ? in_serviceManager.GetServiceStorage() : null;
+    }
 
     public void SavePrivate(string in_key, string in_data)
     {
         UpdateAccount();
         m_localCache.Private[in_key] = in_data;
-        WriteFile(k_localCacheFileName, m_localCache, true);
+        WriteLocalCache();
     }
 
     public void SavePublic(string in_key, string in_data)
     {
         UpdateAccount();
         m_localCache.Public[in_key] = in_data;
-        WriteFile(k_localCacheFileName, m_localCache, true);
+        WriteLocalCache();
     }
 
     /// <summary>
     /// Calls in_completeDelegate with the data, or in_doesNotExistDelegate when neither the cache
-    /// nor the stored copy holds the key. An unpushed value that differs from the stored one is
-    /// merged by the system that owns the key, and the merge stays in the cache.
+    /// nor the storage service holds the key.
     /// </summary>
     public void PullPrivate(string in_key, Action<string> in_completeDelegate, Action in_doesNotExistDelegate)
     {
         UpdateAccount();
 
-        string localValue;
-        string storedValue;
-        bool hasLocal = m_localCache.Private.TryGetValue(in_key, out localValue);
-        bool hasStored = m_storedPrivate.TryGetValue(in_key, out storedValue);
-
-        if (hasLocal && hasStored && localValue != storedValue)
+        if (m_storage == null)
         {
-            IOnlineStorage storage = FindStorage(in_key);
-            if (storage != null)
+            OnPrivateValuePulled(in_key, Maybe<string>.None(), in_completeDelegate, in_doesNotExistDelegate);
+            return;
+        }
+
+        m_storage.GetPrivateData(in_key,
+            (string in_pulledKey, string in_value) =>
             {
-                localValue = storage.SolveConflictPrivate(localValue, storedValue);
-                m_localCache.Private[in_key] = localValue;
-                WriteFile(k_localCacheFileName, m_localCache, true);
-            }
-        }
-
-        if (hasLocal)
-        {
-            in_completeDelegate(localValue);
-        }
-        else if (hasStored)
-        {
-            in_completeDelegate(storedValue);
-        }
-        else
-        {
-            in_doesNotExistDelegate();
-        }
+                OnPrivateValuePulled(in_key, Maybe<string>.Some(in_value), in_completeDelegate, in_doesNotExistDelegate);
+            },
+            (string in_pulledKey, Storage.ErrorCode in_errorCode) =>
+            {
+                if (in_errorCode != Storage.ErrorCode.ErrorNoSuchKey)
+                {
+                    LogUtils.WarningLog(string.Format("OnlineStorageSystem::PullPrivate - {0}: {1}", in_key, in_errorCode));
+                }
+                OnPrivateValuePulled(in_key, Maybe<string>.None(), in_completeDelegate, in_doesNotExistDelegate);
+            });
     }
 
     /// <summary>
@@ -124,77 +129,50 @@ public class OnlineStorageSystem : AppSingleton<OnlineStorageSystem>
         }
     }
 
+    /// <summary>
+    /// Sends the cached private values; those the service refuses stay cached for the next push.
+    /// in_completeDelegate always runs.
+    /// </summary>
     public void PushPrivate(Action in_completeDelegate)
     {
         UpdateAccount();
-
-        foreach (KeyValuePair<string, string> pair in m_localCache.Private)
+        Push(m_localCache.Private, false, () =>
         {
-            m_storedPrivate[pair.Key] = pair.Value;
-        }
-        m_localCache.Private.Clear();
-
-        WriteFile(k_privateFileName, m_storedPrivate, true);
-        WriteFile(k_localCacheFileName, m_localCache, true);
-
-        IOnlineStorage[] storages = GetComponents<IOnlineStorage>();
-        for (int i = 0; i < storages.Length; ++i)
-        {
-            storages[i].OnPushedPrivate();
-        }
-
-        in_completeDelegate();
+            IOnlineStorage[] storages = GetComponents<IOnlineStorage>();
+            for (int i = 0; i < storages.Length; ++i)
+            {
+                storages[i].OnPushedPrivate();
+            }
+            in_completeDelegate();
+        });
     }
 
     public void PushPublic(Action in_completeDelegate)
     {
         UpdateAccount();
-
-        Dictionary<string, string> accountData;
-        if (!m_storedPublic.TryGetValue(m_accountId, out accountData))
+        Push(m_localCache.Public, true, () =>
         {
-            accountData = new Dictionary<string, string>();
-            m_storedPublic.Add(m_accountId, accountData);
-        }
-
-        foreach (KeyValuePair<string, string> pair in m_localCache.Public)
-        {
-            accountData[pair.Key] = pair.Value;
-        }
-        m_localCache.Public.Clear();
-
-        WriteFile(k_publicFileName, m_storedPublic, false);
-        WriteFile(k_localCacheFileName, m_localCache, true);
-
-        IOnlineStorage[] storages = GetComponents<IOnlineStorage>();
-        for (int i = 0; i < storages.Length; ++i)
-        {
-            storages[i].OnPushedPublic();
-        }
-
-        in_completeDelegate();
+            IOnlineStorage[] storages = GetComponents<IOnlineStorage>();
+            for (int i = 0; i < storages.Length; ++i)
+            {
+                storages[i].OnPushedPublic();
+            }
+            in_completeDelegate();
+        });
     }
 
     /// <summary>
-    /// Reads the pushed public value of in_key for each account that has one; accounts without one
-    /// are left out of the answer.
+    /// Reads one pushed public value of several accounts; accounts without one are left out.
     /// </summary>
     public void PullOthersPublic(string[] in_accountIds, string in_key, ServiceStorage.DataByAccountIdGetCallback in_successDelegate, ServiceStorage.DataGetErrorCallback in_failDelegate)
     {
-        UpdateAccount();
-
-        StringDict values = new StringDict();
-        for (int i = 0; i < in_accountIds.Length; ++i)
+        if (m_storage == null)
         {
-            Dictionary<string, string> accountData;
-            string value;
-            if (m_storedPublic.TryGetValue(in_accountIds[i], out accountData) && accountData.TryGetValue(in_key, out value))
-            {
-                values.Add(in_accountIds[i], value);
-            }
+            in_failDelegate(in_key, Storage.ErrorCode.ErrorNetworkFailure);
+            return;
         }
 
-        in_successDelegate(in_key, values);
+        m_storage.GetPublicDataByAccountIds(in_accountIds, in_key, in_successDelegate, in_failDelegate);
     }
 
     public ResolutionBias GetResolutionBias(string in_key)
@@ -206,6 +184,85 @@ public class OnlineStorageSystem : AppSingleton<OnlineStorageSystem>
     public void SetResolutionBias(string in_key, ResolutionBias in_bias)
     {
         m_resolutionBiases[in_key] = in_bias;
+    }
+
+    private void OnPrivateValuePulled(string in_key, Maybe<string> in_storedValue, Action<string> in_completeDelegate, Action in_doesNotExistDelegate)
+    {
+        string localValue;
+        if (m_localCache.Private.TryGetValue(in_key, out localValue))
+        {
+            if (in_storedValue.HasValue() && in_storedValue.GetValue() != localValue)
+            {
+                IOnlineStorage storage = FindStorage(in_key);
+                if (storage != null)
+                {
+                    localValue = storage.SolveConflictPrivate(localValue, in_storedValue.GetValue());
+                    m_localCache.Private[in_key] = localValue;
+                    WriteLocalCache();
+                }
+            }
+            in_completeDelegate(localValue);
+        }
+        else if (in_storedValue.HasValue())
+        {
+            in_completeDelegate(in_storedValue.GetValue());
+        }
+        else
+        {
+            in_doesNotExistDelegate();
+        }
+    }
+
+    /// <summary>
+    /// A value saved again while its push is under way stays cached.
+    /// </summary>
+    private void Push(Dictionary<string, string> in_values, bool in_isPublic, Action in_completeDelegate)
+    {
+        if (m_storage == null || in_values.Count == 0)
+        {
+            in_completeDelegate();
+            return;
+        }
+
+        List<KeyValuePair<string, string>> toPush = new List<KeyValuePair<string, string>>(in_values);
+        int remaining = toPush.Count;
+        Action onOneDone = () =>
+        {
+            --remaining;
+            if (remaining == 0)
+            {
+                WriteLocalCache();
+                in_completeDelegate();
+            }
+        };
+
+        for (int i = 0; i < toPush.Count; ++i)
+        {
+            KeyValuePair<string, string> pair = toPush[i];
+            ServiceStorage.DataSetCallback onSet = (string in_key) =>
+            {
+                string cachedValue;
+                if (in_values.TryGetValue(pair.Key, out cachedValue) && cachedValue == pair.Value)
+                {
+                    in_values.Remove(pair.Key);
+                }
+                onOneDone();
+            };
+            ServiceStorage.DataSetErrorCallback onError = (string in_key, Storage.ErrorCode in_errorCode) =>
+            {
+                LogUtils.WarningLog(string.Format("OnlineStorageSystem::Push - {0}: {1}", pair.Key, in_errorCode));
+                onOneDone();
+            };
+
+            if (in_isPublic)
+            {
+                m_storage.SetPublicData(pair.Key, pair.Value, onSet, onError);
+            }
+            else
+            {
+                m_storage.SetPrivateData(pair.Key, pair.Value, onSet, onError);
+            }
+        }
     }
 
     private IOnlineStorage FindStorage(string in_key)
@@ -223,55 +280,39 @@ public class OnlineStorageSystem : AppSingleton<OnlineStorageSystem>
     }
 
     /// <summary>
-    /// Reloads the per-account files whenever the signed-in account differs from the one loaded.
+    /// Reloads the cache whenever the signed-in account differs from the one it was loaded for.
     /// </summary>
     private void UpdateAccount()
     {
-        if (m_storedPublic == null)
-        {
-            m_storedPublic = ReadFile<Dictionary<string, Dictionary<string, string>>>(k_publicFileName, false);
-        }
-
-        string accountId = GetAccountId();
+        LocalUserSystem localUserSystem = AppSingleton<LocalUserSystem>.GetInstance();
+        string accountId = (localUserSystem != null) ? localUserSystem.GetAccountId().GetValueOrDefault(k_unknownAccountId) : k_unknownAccountId;
         if (accountId == m_accountId)
         {
             return;
         }
 
         m_accountId = accountId;
-        m_localCache = ReadFile<LocalCache>(k_localCacheFileName, true);
-        m_storedPrivate = ReadFile<Dictionary<string, string>>(k_privateFileName, true);
         m_resolutionBiases.Clear();
-    }
+        m_localCache = new LocalCache();
 
-    private string GetAccountId()
-    {
-        LocalUserSystem localUserSystem = AppSingleton<LocalUserSystem>.GetInstance();
-        return (localUserSystem != null) ? localUserSystem.GetAccountId().GetValueOrDefault(k_unknownAccountId) : k_unknownAccountId;
-    }
-
-    private string GetFileName(string in_fileName, bool in_perAccount)
-    {
-        return in_perAccount ? string.Format("{0}_{1}", m_accountId, in_fileName) : in_fileName;
-    }
-
-    private T ReadFile<T>(string in_fileName, bool in_perAccount) where T : new()
-    {
-        string fileName = GetFileName(in_fileName, in_perAccount);
+        string fileName = GetLocalCacheFileName();
         if (TextFileUtils.DoesFileExist(fileName, TextFileUtils.Location.PERSISTENT))
         {
-            Maybe<T> data = JsonUtils.ParseJsonFileFromBuffer<T>(TextFileUtils.ReadFromFilePossiblyEncrypted(fileName, TextFileUtils.Location.PERSISTENT));
-            if (data.HasValue() && data.GetValue() != null)
+            Maybe<LocalCache> cache = JsonUtils.ParseJsonFileFromBuffer<LocalCache>(TextFileUtils.ReadFromFilePossiblyEncrypted(fileName, TextFileUtils.Location.PERSISTENT));
+            if (cache.HasValue() && cache.GetValue() != null && cache.GetValue().Private != null && cache.GetValue().Public != null)
             {
-                return data.GetValue();
+                m_localCache = cache.GetValue();
             }
         }
-
-        return new T();
     }
 
-    private void WriteFile<T>(string in_fileName, T in_data, bool in_perAccount)
+    private void WriteLocalCache()
     {
-        JsonUtils.SaveDataToJsonFileOnDevice(GetFileName(in_fileName, in_perAccount), in_data);
+        JsonUtils.SaveDataToJsonFileOnDevice(GetLocalCacheFileName(), m_localCache);
+    }
+
+    private string GetLocalCacheFileName()
+    {
+        return string.Format("{0}_{1}", m_accountId, k_localCacheFileName);
     }
 }

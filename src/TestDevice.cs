@@ -7,11 +7,11 @@ using UnityEngine;
 /// </summary>
 public class TestDevice
 {
-    private Rcs.ServiceSession m_session;
-
+    /// <summary>
+    /// The session would carry the registration; with no service behind it, it is not needed.
+    /// </summary>
     public TestDevice(Rcs.ServiceSession in_session)
     {
-        m_session = in_session;
     }
 
     public static string GetDeviceName()
