@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Rcs;
+using UnityEngine;
 
 /// <summary>
-/// Keeps the data of the IOnlineStorage systems (the components on this GameObject) under their
-/// storage keys in the Rcs storage service: a private copy per account and a public copy that
+/// Keeps the data of the IOnlineStorage systems (every live component that implements it) under
+/// their storage keys in the Rcs storage service: a private copy per account and a public copy that
 /// other accounts can read. Saves are held in a local cache file until a push sends them; a pull
 /// that finds an unpushed value beside a different stored one has the owning system resolve the
 /// two, and the merge waits in the cache for the next push.
@@ -107,7 +109,7 @@ public class OnlineStorageSystem : AppSingleton<OnlineStorageSystem>, IMilenorSy
     /// </summary>
     public void PullAllPrivate(Action in_completeDelegate)
     {
-        IOnlineStorage[] storages = GetComponents<IOnlineStorage>();
+        IOnlineStorage[] storages = GetStorages();
         int remaining = storages.Length;
 
         if (remaining == 0)
@@ -138,7 +140,7 @@ public class OnlineStorageSystem : AppSingleton<OnlineStorageSystem>, IMilenorSy
         UpdateAccount();
         Push(m_localCache.Private, false, () =>
         {
-            IOnlineStorage[] storages = GetComponents<IOnlineStorage>();
+            IOnlineStorage[] storages = GetStorages();
             for (int i = 0; i < storages.Length; ++i)
             {
                 storages[i].OnPushedPrivate();
@@ -152,7 +154,7 @@ public class OnlineStorageSystem : AppSingleton<OnlineStorageSystem>, IMilenorSy
         UpdateAccount();
         Push(m_localCache.Public, true, () =>
         {
-            IOnlineStorage[] storages = GetComponents<IOnlineStorage>();
+            IOnlineStorage[] storages = GetStorages();
             for (int i = 0; i < storages.Length; ++i)
             {
                 storages[i].OnPushedPublic();
@@ -265,9 +267,14 @@ public class OnlineStorageSystem : AppSingleton<OnlineStorageSystem>, IMilenorSy
         }
     }
 
+    private static IOnlineStorage[] GetStorages()
+    {
+        return FindObjectsOfType<MonoBehaviour>().OfType<IOnlineStorage>().ToArray();
+    }
+
     private IOnlineStorage FindStorage(string in_key)
     {
-        IOnlineStorage[] storages = GetComponents<IOnlineStorage>();
+        IOnlineStorage[] storages = GetStorages();
         for (int i = 0; i < storages.Length; ++i)
         {
             if (storages[i].GetStorageKey() == in_key)
