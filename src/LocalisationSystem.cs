@@ -7,6 +7,7 @@ using UnityEngine;
 public class LocalisationSystem : AppSingleton<LocalisationSystem>
 {
     private const string k_textFilePath = "Localisation/LocalisedText";
+    private const string k_defaultLanguageTag = ".English";
     private const string k_levelNumberKey = "LEVEL_TEXT";
     private const string k_levelNumberInjectionKey = "number";
     private const string k_timeInjectionKey = "time";
@@ -23,8 +24,16 @@ public class LocalisationSystem : AppSingleton<LocalisationSystem>
         m_language = Application.systemLanguage;
 
         TaggedResourceLoadSystem loader = AppSingleton<TaggedResourceLoadSystem>.GetInstance();
-        loader.DetermineTags(m_language.ToString());
-        m_resource = loader.LoadLocalisedText(k_textFilePath);
+        if (loader != null)
+        {
+            loader.DetermineTags(m_language.ToString());
+            m_resource = loader.LoadLocalisedText(k_textFilePath);
+        }
+        else
+        {
+            // Without the tagged loader only the English file is tried.
+            m_resource = LocalisedTextResource.Load(k_textFilePath + k_defaultLanguageTag).GetValueOrDefault(null);
+        }
 
         if (m_resource == null)
         {
