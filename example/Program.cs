@@ -10,19 +10,23 @@ using UnityEngine.SceneManagement;
 
 public static class Program
 {
-    /// <summary>The app-wide systems that the boot scene holds; InitialiseSystem comes first.</summary>
-    private static readonly string[] k_appSystems =
+    /// <summary>
+    /// The app-wide systems that the boot scene holds, one GameObject a line, InitialiseSystem first. The online
+    /// systems share one GameObject with MilenorInitSystem, which finds them there.
+    /// </summary>
+    private static readonly string[] k_appObjects =
     {
         "InitialiseSystem", "GameEventSystem", "TimedEventSystem", "SceneLoadSystem", "TransitionSystem", "FadeScreenController",
         "AudioSystem", "AssetBundleLoaderSystem", "TaggedResourceLoadSystem", "LocalisationSystem", "FontLocalisationSystem",
-        "ToggleLocalisationSystem", "AnalyticsEventSystem", "MilenorInitSystem", "LocalUserSystem", "ServerTime", "AssetsSystem",
-        "MultiPartDownloadSystem", "DownloadManager", "AssetDownloadGatingDialog", "OnlineStorageSystem", "AvatarSystem",
-        "FriendsManager", "FriendsStorageSystem", "FakeFriendDataSystem", "MessageCenter", "ToonsManager", "LeaderboardSystem",
-        "IAPSystem", "AdsSystem", "NotificationSystem", "PlayerInventory", "DiffInventory", "PlayerXP", "BirdXPSystem",
-        "LevelsListSystem", "LevelProgressSystem", "MapDataSystem", "MapPiecesSystem", "VillageStorageSystem",
-        "SalesProgressSystem", "SocialChallengeSystem", "GiftingSystem", "TutorialSystem", "GoldChestCeremonySystem",
-        "AdaptiveDifficultySystem", "AchievementSystem", "ContentTriggeringSystem", "GatingSystem", "WoFDataSystem",
-        "ThemeTimeOfDaySystem", "BlurSystem", "MessageBoxSystem", "PluginHandler", "DigimarcStateSystem", "DebugUIToggleSystem", "OnScreenLog", "GoogleCloudMessagingListener",
+        "ToggleLocalisationSystem", "AnalyticsEventSystem", "AnalyticsStorageSystem", "MiscellaneousStorage", "OfflineManager",
+        "MilenorInitSystem LocalUserSystem ServerTime AssetsSystem MessageCenter ToonsManager IAPSystem LeaderboardSystem OnlineStorageSystem",
+        "MultiPartDownloadSystem", "DownloadManager", "AssetDownloadGatingDialog", "AvatarSystem",
+        "FriendsManager", "FriendsStorageSystem", "FakeFriendDataSystem", "AdsSystem", "NotificationSystem", "PlayerInventory",
+        "DiffInventory", "PlayerXP", "BirdXPSystem", "LevelsListSystem", "LevelProgressSystem", "MapDataSystem", "MapPiecesSystem",
+        "VillageStorageSystem", "SalesProgressSystem", "SocialChallengeSystem", "GiftingSystem", "VirtualGiftingSystem",
+        "TutorialSystem", "GoldChestCeremonySystem", "AdaptiveDifficultySystem", "AchievementSystem", "ContentTriggeringSystem",
+        "GatingSystem", "WoFDataSystem", "ThemeTimeOfDaySystem", "BlurSystem", "MessageBoxSystem", "PluginHandler",
+        "DigimarcStateSystem", "DebugUIToggleSystem", "OnScreenLog", "GoogleCloudMessagingListener",
     };
 
     /// <summary>Each scene's own systems, by the scene's name in SceneLoadSystem.</summary>
@@ -66,22 +70,30 @@ public static class Program
     private static void BuildScene(string in_name)
     {
         List<string> names = new List<string>();
-        if (in_name == "HatchSync") names.AddRange(k_appSystems);
+        if (in_name == "HatchSync") names.AddRange(k_appObjects);
         if (k_sceneSystems.TryGetValue(in_name, out string[] own)) names.AddRange(own);
         else names.AddRange(k_sceneSystems["Level"]);
 
         List<string> missing = new List<string>();
-        foreach (string typeName in names)
+        int created = 0;
+        foreach (string line in names)
         {
-            Type type = s_game.GetType(typeName);
-            if (type == null || !typeof(Component).IsAssignableFrom(type))
+            string[] typeNames = line.Split(' ');
+            List<Type> types = new List<Type>();
+            foreach (string typeName in typeNames)
             {
-                missing.Add(typeName);
-                continue;
+                Type type = s_game.GetType(typeName);
+                if (type != null && typeof(Component).IsAssignableFrom(type)) types.Add(type);
+                else missing.Add(typeName);
             }
-            new GameObject(typeName).AddComponent(type);
+            // Components are added to an inactive object and woken together, as a scene's objects are.
+            GameObject go = new GameObject(typeNames[0]);
+            go.SetActive(false);
+            foreach (Type type in types) go.AddComponent(type);
+            go.SetActive(true);
+            created += types.Count;
         }
-        Debug.Log("[host] scene " + in_name + ": " + (names.Count - missing.Count) + " systems created" +
+        Debug.Log("[host] scene " + in_name + ": " + created + " systems created" +
                   (missing.Count > 0 ? "; not in the build yet: " + string.Join(", ", missing) : ""));
     }
 }

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEditor;
 #endif
 
-using EZDownloads;
 
 #pragma warning disable 162
 
