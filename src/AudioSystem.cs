@@ -765,7 +765,7 @@ public class AudioSystem : AppSingleton<AudioSystem>
     /// by its size, e.g. -0.1 starts it 0.1 s later. If there was no current track or nothing was
     /// stopped, the new one starts at once, without fade, from sample 0.
     /// </summary>
-    public void PlayMusicTrack(string in_musicToPlay, float in_fadeTime, float in_timeDiffBetweenFades = k_musicLeadInTime)
+    public void PlayMusicTrack(string in_musicToPlay, float in_fadeTime = k_sagaMapMusicFadeTime, float in_timeDiffBetweenFades = k_musicLeadInTime)
     {
         if (m_musicPlayingName.Equals(in_musicToPlay))
         {
@@ -794,7 +794,7 @@ public class AudioSystem : AppSingleton<AudioSystem>
     /// <summary>
     /// The current track name is only cleared when Stop actually found a playing source.
     /// </summary>
-    public void EndMusicTrack(float in_fadeTime)
+    public void EndMusicTrack(float in_fadeTime = k_sagaMapMusicFadeTime)
     {
         if (string.IsNullOrEmpty(m_musicPlayingName) == false && AppSingleton<AudioSystem>.GetInstance().Stop(m_musicPlayingName, in_fadeTime, 0.0f))
         {

@@ -30,7 +30,7 @@ using System.Collections;
 //    Zappar Logo button to read up on the DeLaSoul band, which was the first act
 //    of using a Digimarc-embedded image to unlock content!
 
-public class DigimarcStateSystem : AppSingleton<DigimarcStateSystem>, IPopupInternal
+public class DigimarcStateSystem : AppSingleton<DigimarcStateSystem>, IPopup
 {
 	const string k_persistentFileName = "DigimarcSettings_";
 	string m_persistentFileName = string.Empty;
@@ -779,7 +779,7 @@ public class DigimarcStateSystem : AppSingleton<DigimarcStateSystem>, IPopupInte
 	}
 
 	// Accessor, just to enforce getter use
-	public bool IsDigimarcContentUnlocked(DigimarcReward in_rewardType)
+	public bool IsDigimarcContentUnlocked(DigimarcReward in_rewardType = DigimarcReward.MOVIE_CLIP)
 	{
 		return AppSingleton<MiscellaneousStorage>.GetInstance().GetDigimarcPayloadSuccessfullyDetected(in_rewardType);
 	}

@@ -151,7 +151,7 @@ public class LevelMarkerAvatarSystem : SceneSingleton<LevelMarkerAvatarSystem>
 
     private void CreateSagaMapAvatar(SagaMapAvatarData in_player, LevelMarkerController in_markerController) {
         // GetValue is taken without checking; the pool uses the EXPAND policy.
-        Maybe<PooledGameObject> avatarGo = m_avatarMarkersPool.GetPooledObject<PooledGameObject>(k_avatarMarkerName, Vector3.zero, Vector3.zero, Vector3.one);
+        Maybe<PooledGameObject> avatarGo = m_avatarMarkersPool.GetPooledObject(k_avatarMarkerName, Vector3.zero, Vector3.zero, Vector3.one);
         GameObject goValue = avatarGo.GetValue().gameObject; 
         UILevelMarkerAvatar script = goValue.GetComponent<UILevelMarkerAvatar>();
         in_markerController.AttachToAvatarNode(script);

@@ -40,7 +40,7 @@ public class MessageBoxSystem : AppSingleton<MessageBoxSystem>
 		m_messageBoxController.OnDismiss -= OnDismissMessageBox;
 	}
 
-    public void RequestOneButtonMessageBox(string in_messageText, string in_confirmText, System.Action in_confirmCallback, bool in_blurIsVisible)
+    public void RequestOneButtonMessageBox(string in_messageText, string in_confirmText, System.Action in_confirmCallback = null, bool in_blurIsVisible = true)
     {
 		m_commands.Enqueue(new MessageCommand(in_messageText, in_confirmText, in_confirmCallback, in_blurIsVisible, false, null));
 

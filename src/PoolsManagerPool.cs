@@ -13,7 +13,7 @@ public class PoolsManagerPool : BasePool
 
 	private PoolPolicy m_poolPolicy = PoolPolicy.NONE;
 
-	public void RequestPoolCreation( PoolPolicy in_poolPolicy, int in_poolSize, GameObject[] in_prefabs )
+	public void RequestPoolCreation( PoolPolicy in_poolPolicy, int in_poolSize, params GameObject[] in_prefabs )
 	{
 		m_poolPolicy = in_poolPolicy;
 

@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine.UI;
 using DG.Tweening;
 
-public class SalesUIController : MonoBehaviour, IPopupInternal
+public class SalesUIController : MonoBehaviour, IPopup
 {
     /// <summary>
     /// Computed once from the screen size when the component is created, so a later resolution or

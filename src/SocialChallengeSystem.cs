@@ -416,7 +416,7 @@ public class SocialChallengeSystem : AppSingleton<SocialChallengeSystem>, IOnlin
 	{
 		AppSingleton<PlayerInventory>.GetInstance().GetStorage().RemoveItem(InventoryItemType.SOCIAL_CURRENCY, 1);
 		this.m_saveData.PublicData.m_state = SocialChallengeSystem.ChallengeState.INACTIVE;
-		AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("ChallengeEnded", null);
+		AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("ChallengeEnded");
 		SocialChallengeSystem.SocialMessage endedMessage = new SocialChallengeSystem.SocialMessage(SocialChallengeSystem.SocialMessage.MessageType.CHALLENGE_ENDED, MessageCenter.GetLocalUserNameOrFallback(), this.m_saveData.PublicData, 0L);
 		string endedJson = JsonUtils.SerialiseDataToJson<SocialChallengeSystem.SocialMessage>(endedMessage, false);
 		this.SendMsgToAllIDs(endedJson, SocialChallengeSystem.SocialMessage.MessageType.CHALLENGE_ENDED, MessageCenter.SendPriority.BLOCKING, null);
@@ -504,7 +504,7 @@ public class SocialChallengeSystem : AppSingleton<SocialChallengeSystem>, IOnlin
 			this.m_saveData.PrivateData.ResetLevelData();
 			this.Save();
 			this.SendUpdateMessage();
-			AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("SocialChallengeLevelComplete", null);
+			AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("SocialChallengeLevelComplete");
 		}
 	}
 	

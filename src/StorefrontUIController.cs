@@ -12,7 +12,7 @@ using DG.Tweening;
 /// ready. The store activates only when both the scroll list and the catalogue are ready, whichever
 /// finishes last.
 /// </summary>
-public class StorefrontUIController : MonoBehaviour, IPopupInternal {
+public class StorefrontUIController : MonoBehaviour, IPopup {
 
 	private enum StoreState {
 		INACTIVE,

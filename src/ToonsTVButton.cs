@@ -24,7 +24,7 @@ public class ToonsTVButton : MonoBehaviour
             return;
         }
 
-        SceneSingleton<PopupManager>.GetInstance().Push<string,string,string>(m_toonsManager, PopupManager.Priority.HIGH);
+        SceneSingleton<PopupManager>.GetInstance().Push<string,string,string>(m_toonsManager, PopupManager.Priority.HIGH, null, null, null);
     }
 
 }

@@ -6,7 +6,7 @@ using System;
 /// Rate-the-app popup: ACTIVE while queued or shown, RATING while the player is away in the store,
 /// then HIDE, which dismisses it and settles on HIDDEN.
 /// </summary>
-public class UIRateTheAppController : SceneSingleton<UIRateTheAppController>, IPopupInternal
+public class UIRateTheAppController : SceneSingleton<UIRateTheAppController>, IPopup
 {
 	private const float k_hideDuration = 0.6f;
     private const float k_showDuration = 0.6f;

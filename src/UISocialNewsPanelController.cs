@@ -3,7 +3,7 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class UISocialNewsPanelController : MonoBehaviour, IPopupInternal {
+public class UISocialNewsPanelController : MonoBehaviour, IPopup {
   private const string k_displayPanelName = "NewsDisplayPanel";
   private const string k_loadingIconName = "LoadingBacking";
   private const float k_scaleDuration = 0.15f;

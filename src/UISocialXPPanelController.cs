@@ -132,14 +132,12 @@ public class UISocialXPPanelController : SceneSingleton<UISocialXPPanelControlle
 					int newCurrentPoints = AppSingleton<PlayerXP>.GetInstance().DisplayDelta - AppSingleton<PlayerXP>.GetInstance().GetDeltaXPToNextSocialRank(AppSingleton<PlayerXP>.GetInstance().DisplayRank - 1);
 					if (newCurrentPoints >= 0)
 					{
-						// Rewards go into storage with persist off, so they are only written out
-						// by whatever saves the inventory later; the PlayerXP Save below does not
-						// persist them.
+						// Rewards go into the inventory storage, which saves itself on each add.
 						Dictionary <InventoryItemType, int> rankAwards = SocialXPEconomyMetadata.GetRankRewards(AppSingleton<PlayerXP>.GetInstance().DisplayRank - 1 );
 						// add the items to the inventory
 						foreach ( KeyValuePair <InventoryItemType, int> kvp in rankAwards )
 						{
-							AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(kvp.Key, kvp.Value, persist: false);
+							AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(kvp.Key, kvp.Value);
 						}
 						UpdateRewardsPanel( AppSingleton<PlayerXP>.GetInstance().DisplayRank - 1 );
 						// This enters DISPLAY_REWARD while m_currState is still AWARDING_XP, so

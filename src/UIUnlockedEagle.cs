@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// records the reward as viewed and shrinks to zero on dismissal.
 /// </summary>
 [RequireComponent(typeof(CanvasGroup))]
-public class UIUnlockedEagle : MonoBehaviour, IPopupInternal
+public class UIUnlockedEagle : MonoBehaviour, IPopup
 {
     private const float k_rootScaleDownTime = 0.1f;
     private const float k_itemTextDelay = 0.733f;

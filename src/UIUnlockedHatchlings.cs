@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// OnHatchlingsUnlockedPanelAvailable.
 /// </summary>
 [RequireComponent(typeof(CanvasGroup))]
-public class UIUnlockedHatchlings : MonoBehaviour, IPopupInternal
+public class UIUnlockedHatchlings : MonoBehaviour, IPopup
 {
     private const float k_rootScaleDownTime = 0.1f;
     private const float k_itemTextDelay = 0.733f;

@@ -40,7 +40,7 @@ public class XpGiver : MonoBehaviour
 			BirdTypes.Birds birdType = BirdTypes.GetBirdTypeFromString( currLaunchable.GetValue().name );
 			InventoryItemType xpCurrency = BirdTypes.GetBirdTypeAsXpCurrency( birdType);
 
-			SceneSingleton<StagingInventory>.GetInstance().GetStorage().AddItem( xpCurrency, songCoins, isSpending: false, displayItem: false, removeIfExists: false );
+			SceneSingleton<StagingInventory>.GetInstance().GetStorage().AddItem( xpCurrency, songCoins, in_withholdFromDisplay: true );
 		}
 		else
 		{

@@ -117,7 +117,7 @@ public class ZapparEvent : BaseMetricEvent
     /// Sends only the ID and install flag, so the detection event's balances all stay at their
     /// defaults.
     /// </summary>
-    public static void SendDetectionMetric(string in_messageId, bool in_isPostInstall)
+    public static void SendDetectionMetric(string in_messageId, bool in_isPostInstall = false)
     {
         List<string> metricParams = new List<string>(2);
 
