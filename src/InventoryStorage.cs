@@ -179,19 +179,23 @@ public partial class InventoryStorage
     //Return actual amount removed
     public int RemoveItem(InventoryItemType in_itemType, int in_amountToRemove)
     {
-        // Removal is capped at the current amount and taken from the plain delta only, which may
-        // go negative until absorbed. Amount 3, asking 5 removes and returns 3.
+        // Removal is capped at the current amount and taken from the plain delta, which may go
+        // negative until absorbed; a negative delta is offset against a positive protected delta,
+        // as SolveConflict does, so an amount held over the limit is removed too. Amount 3, asking
+        // 5 removes and returns 3.
         int oldAmount = GetAmount(in_itemType);
         int oldDelta = GetDeltaAmount(in_itemType);
 
         int amountToRemove = Mathf.Min(oldAmount, in_amountToRemove);
         int newAmount = oldAmount - amountToRemove;
         int newDelta = oldDelta - amountToRemove;
+        int offset = Mathf.Min(Mathf.Max(-newDelta, 0), Mathf.Max(GetProtectedDeltaAmount(in_itemType), 0));
 
         if(amountToRemove > 0)
         {
             m_saveData.m_lastChangedTimes.AddOrUpdate(in_itemType, DateTime.UtcNow);
-            m_saveData.m_deltaAmounts.AddOrUpdate(in_itemType, newDelta);
+            m_saveData.m_deltaAmounts.AddOrUpdate(in_itemType, newDelta + offset);
+            m_saveData.m_protectedDeltaAmounts.AddOrUpdate(in_itemType, GetProtectedDeltaAmount(in_itemType) - offset);
         
             Save();
         
