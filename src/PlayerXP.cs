@@ -56,7 +56,7 @@ public class PlayerXP : AppSingleton<PlayerXP>, IOnlineStorage
     }
 
     /// <summary>
-    /// Placeholder until Pull loads stored data; a rank of 0 is shown to players as 1.
+    /// Placeholder until Pull loads stored data or resets a new player; a rank of 0 is shown to players as 1.
     /// </summary>
     private void Start()
     {
@@ -80,6 +80,8 @@ public class PlayerXP : AppSingleton<PlayerXP>, IOnlineStorage
         }, 
         delegate
         {
+            // Nothing stored yet: a new player starts at rank 0 with its full threshold to go.
+            Reset();
             in_completeDelegate();
         });
 
