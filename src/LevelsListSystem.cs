@@ -581,8 +581,8 @@ public class LevelsListSystem : AppSingleton<LevelsListSystem>
 	public LevelInfo GetLevelInfoForProgressNumber(string in_islandName, int in_progressNumber)
 	{
 		// Returns null when no level has that progress number; missing levels share their number
-		// with the next playable level, so Find returns whichever entry comes first.
-		return GetLevelsList(in_islandName).Find((LevelInfo item) => item.ProgressNumber == in_progressNumber);
+		// with the next playable level, so they are passed over.
+		return GetLevelsList(in_islandName).Find((LevelInfo item) => item.ProgressNumber == in_progressNumber && item.LevelType != LevelType.MISSING);
 	}
 
 	public IList<LevelInfo> UpdateSocialChallengeIsland(string in_islandName, List<string> in_levelsList)
