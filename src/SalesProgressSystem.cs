@@ -158,7 +158,10 @@ public class SalesProgressSystem : AppSingleton<SalesProgressSystem>, IOnlineSto
                         }
                         DictionaryUtils.AddOrUpdate(result.m_eventSalesProgress, pair.Key, newProgress);
                     }
+                }
 
+                foreach(KeyValuePair<string, SaleProgress> pair in in_a.m_timedSalesProgress)
+                {
                     if (booster == 0 || !result.m_timedSalesProgress.ContainsKey(pair.Key))
                     {
                         SaleProgress aProgress = DictionaryUtils.GetValueOrDefault(in_b.m_timedSalesProgress, pair.Key, new SaleProgress());
