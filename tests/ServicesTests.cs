@@ -395,4 +395,25 @@ public class ServicesTests : EngineTest
         EngineLoop.RunFrames(3);
         Assert.Equal(0, calls);
     }
+    /// <summary>
+    /// The move between scenes itself needs the transition prefab (Resources gives no GameObjects headless), so only
+    /// the timeline rules that run before the transition are checked.
+    /// </summary>
+    [Fact]
+    public void SceneLoadStartsFromTheSceneItWakesInAndIgnoresALoadOfTheCurrentOne()
+    {
+        SceneLoadSystem levelScenes = new GameObject("SceneLoadSystem").AddComponent<SceneLoadSystem>();
+        Assert.Equal(SceneLoadSystem.Scenes.LEVEL, levelScenes.GetCurrentSceneType());
+
+        EngineLoop.Reset();
+        UnityEngine.SceneManagement.SceneManager.LoadSceneNow("Map");
+        SceneLoadSystem scenes = new GameObject("SceneLoadSystem").AddComponent<SceneLoadSystem>();
+        Assert.Equal(SceneLoadSystem.Scenes.MAP, scenes.GetCurrentSceneType());
+        Assert.Equal(SceneLoadSystem.Scenes.MAP, scenes.GetPreviousSceneType());
+
+        scenes.LoadScene(SceneLoadSystem.Scenes.MAP);
+        EngineLoop.RunFrames(2);
+        Assert.Equal("Map", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal(SceneLoadSystem.Scenes.MAP, scenes.GetPreviousSceneType());
+    }
 }
