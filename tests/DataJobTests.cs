@@ -219,7 +219,7 @@ public class DataJobTests : EngineTest
     }
 
     [Fact]
-    public void AMissingManifestFailsAsBlockingAndALocalCopyIsUsedWhenTheDownloadIsBroken()
+    public void AMissingOrUnreadableManifestWithNoGoodCopyFailsAsBlocking()
     {
         try
         {
@@ -230,7 +230,7 @@ public class DataJobTests : EngineTest
             assets.DownloadManifest(() => Assert.Fail("found"), (l, m, e, s) => error = e, null);
             Assert.Equal(AssetsSystem.ErrorCode.ASSET_NOT_FOUND_BLOCKING, error);
 
-            // A download that does not parse falls back to the bundled copy, here the same folder's.
+            // A download that does not parse falls back to the bundled copy, here the same broken file.
             File.WriteAllText(Path.Combine(server, "PackageManifest.json"), "{ broken");
             error = null;
             assets.DownloadManifest(() => Assert.Fail("parsed"), (l, m, e, s) => error = e, null);
