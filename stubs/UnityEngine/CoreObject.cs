@@ -540,6 +540,7 @@ namespace UnityEngine
         private readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         private object m_waitingOn;
         private float m_resumeTime;
+        private int m_yieldFrame;
         internal bool m_done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -555,13 +556,13 @@ namespace UnityEngine
         {
             switch (m_waitingOn)
             {
-                case null: return phase == EngineLoop.Phase.Update || phase == EngineLoop.Phase.Immediate;
+                case null: return phase == EngineLoop.Phase.Immediate || (phase == EngineLoop.Phase.Update && Time.frameCount > m_yieldFrame);
                 case WaitForSeconds _: return phase == EngineLoop.Phase.Update && Time.time >= m_resumeTime;
                 case WaitForEndOfFrame _: return phase == EngineLoop.Phase.EndOfFrame;
-                case WaitForFixedUpdate _: return phase == EngineLoop.Phase.Update;
+                case WaitForFixedUpdate _: return phase == EngineLoop.Phase.Update && Time.frameCount > m_yieldFrame;
                 case Coroutine c: return phase == EngineLoop.Phase.Update && c.m_done;
                 case AsyncOperation op: return phase == EngineLoop.Phase.Update && op.isDone;
-                default: return phase == EngineLoop.Phase.Update;
+                default: return phase == EngineLoop.Phase.Update && Time.frameCount > m_yieldFrame;
             }
         }
 
@@ -595,6 +596,7 @@ namespace UnityEngine
                     continue;
                 }
                 m_waitingOn = current;
+                m_yieldFrame = Time.frameCount;
                 if (current is WaitForSeconds wait) m_resumeTime = Time.time + wait.m_seconds;
                 return;
             }
