@@ -48,4 +48,65 @@ public class LevelDamageTests : LevelTest
         EngineLoop.RunFrames(2, 0.02f);
         Assert.True(block == null);
     }
+
+    [Fact]
+    public void HealthWaitsWhileAStickyBallHoldsTheBlockButNotForDeferredTime()
+    {
+        GameObject block = Block(3);
+        HealthController health = block.GetComponent<HealthController>();
+        health.Defer(DeferredResponse.AffectedBy.STICKY);
+        health.Defer(DeferredResponse.AffectedBy.STICKY);
+        health.Defer(DeferredResponse.AffectedBy.TIME);
+
+        Hit(block, Bird(1));
+        Assert.Equal(3, block.GetComponent<HealthStorage>().GetHealth());
+
+        // Each Defer needs its own UnDefer; the time hold does not apply to health.
+        health.UnDefer(DeferredResponse.AffectedBy.STICKY);
+        EngineLoop.RunFrames(2, 0.02f);
+        Assert.Equal(3, block.GetComponent<HealthStorage>().GetHealth());
+        health.UnDefer(DeferredResponse.AffectedBy.STICKY);
+        EngineLoop.RunFrames(2, 0.02f);
+        Assert.Equal(2, block.GetComponent<HealthStorage>().GetHealth());
+    }
+
+    [Fact]
+    public void StaticGeometryDamagesOnlyBlocksThatOptInAndUntaggedHitsScoreNothing()
+    {
+        GameObject block = Block(3);
+        Collider wall = Bird(1, (int)LayerConstant.WORLD_GEOMETRY);
+        wall.gameObject.tag = "Untagged";
+
+        Hit(block, wall);
+        Assert.Equal(3, block.GetComponent<HealthStorage>().GetHealth());
+        Assert.Equal(0, LevelScoreSystem.GetInstance().Score);
+
+        block.GetComponent<CollisionHealthAffector>().m_takeDamageOnCollisionWithStaticObjects = true;
+        Hit(block, wall);
+        Assert.Equal(2, block.GetComponent<HealthStorage>().GetHealth());
+        // Damage still scores; collision awards need a tag the score giver interacts with.
+        Assert.Equal(100, LevelScoreSystem.GetInstance().Score);
+    }
+
+    [Fact]
+    public void IceLeavesALivingBlockOneHitFromDestructionAndSparesADeadOne()
+    {
+        GameObject block = Block(5);
+        HealthStorage storage = block.GetComponent<HealthStorage>();
+        Assert.True(storage.OnIceExplosionResponse());
+        Hit(block, Bird(1));
+        Assert.Equal(0, storage.GetHealth());
+        Assert.False(storage.OnIceExplosionResponse());
+        EngineLoop.RunFrames(2, 0.02f);
+        Assert.True(block == null);
+    }
+
+    [Fact]
+    public void AMissingScoreFileAwardsNothing()
+    {
+        LevelScoreSystem score = LevelScoreSystem.GetInstance();
+        score.AddScore(score.GetCollidableScoreData("NoSuchScores").Destruction, Vector3.zero);
+        score.AddScore(score.GetGeneralScoreData("RageScores").General, Vector3.zero);
+        Assert.Equal(500, score.Score);
+    }
 }
