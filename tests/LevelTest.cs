@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -57,14 +56,5 @@ public abstract class LevelTest : EngineTest
         InteractionRestricter r = ScriptableObject.CreateInstance<InteractionRestricter>();
         r.m_interactingTags = in_tags;
         return r;
-    }
-
-    /// <summary>Sets a private inspector field, as the scene would have.</summary>
-    protected static void SetField(object in_target, string in_field, object in_value)
-    {
-        FieldInfo f = null;
-        for (Type t = in_target.GetType(); f == null && t != null; t = t.BaseType)
-            f = t.GetField(in_field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        f.SetValue(in_target, in_value);
     }
 }
