@@ -15,9 +15,10 @@ public abstract class LevelTest : EngineTest
 
     protected LevelTest()
     {
-        // The room's own objects, as its additive scene holds them. They are built before streaming starts: the
-        // engine stand-in steps a coroutine that yields null once more in the frame it starts, so the streamer
-        // looks for the room before the additive load at the end of that frame would have built it.
+        // The level's scene is loaded by its name, which the level's systems read back through SceneLoadSystem.
+        UnityEngine.SceneManagement.SceneManager.LoadSceneNow(k_level);
+        new GameObject("SceneLoadSystem").AddComponent<SceneLoadSystem>();
+        // The room's own objects, as its additive scene holds them, built before streaming starts.
         m_room = new GameObject(k_level + "_Room1_Container");
         m_room.AddComponent<RoomContainer>().m_index = 0;
         GameObject ground = new GameObject("ArenaGround");

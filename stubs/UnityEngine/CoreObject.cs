@@ -155,6 +155,7 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+        private readonly System.Collections.Generic.HashSet<Type> m_adding = new System.Collections.Generic.HashSet<Type>();
         public Component AddComponent(Type type)
         {
             if (type == typeof(RectTransform) && !(m_transform is RectTransform))
@@ -166,13 +167,16 @@ namespace UnityEngine
                 m_transform = rt;
                 return rt;
             }
+            // Types whose requirements are being added, so that two components requiring each other are both added once.
+            m_adding.Add(type);
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
                 foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                 {
-                    if (needed != null && GetComponent(needed) == null) AddComponent(needed);
+                    if (needed != null && !m_adding.Contains(needed) && GetComponent(needed) == null) AddComponent(needed);
                 }
             }
+            m_adding.Remove(type);
             Component c = (Component)Activator.CreateInstance(type, true);
             c.name = name;
             c.Attach(this);

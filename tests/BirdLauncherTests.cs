@@ -1,0 +1,69 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The launcher and the bird on it: the room's launcher set up from the level's data, a bird handed over as the
+/// magazine would create it, its aiming, its turns, coming to rest, exhaustion and revival.
+/// </summary>
+public class BirdLauncherTests : LevelTest
+{
+    private readonly LauncherSystem m_launcher;
+    private readonly GameObject m_launcherPoint;
+    private readonly LauncherMagazine m_magazine;
+    private readonly SceneStateSystem m_states;
+
+    public BirdLauncherTests()
+    {
+        m_launcherPoint = InRoom("Launcher", typeof(LauncherConfig));
+        m_launcherPoint.transform.position = new Vector3(2, 0, 3);
+        GameObject magazine = new GameObject("LauncherMagazine");
+        magazine.transform.SetParent(m_roomSystems.transform);
+        m_magazine = magazine.AddComponent<LauncherMagazine>();
+        GameObject aiming = new GameObject("AimingSystem");
+        aiming.SetActive(false);
+        new GameObject("Guide").transform.SetParent(aiming.transform);
+        aiming.AddComponent<AimLine>();
+        aiming.AddComponent<AimLineRenderer>();
+        aiming.AddComponent<AimingSystem>();
+        aiming.SetActive(true);
+        m_states = new GameObject("SceneStateSystem").AddComponent<SceneStateSystem>();
+        m_launcher = new GameObject("LauncherSystem").AddComponent<LauncherSystem>();
+        EngineLoop.Tick(0.02f);
+        m_launcher.SetupRoomLauncher();
+    }
+
+    /// <summary>A bird as its prefab holds it, named for its type as the magazine names it.</summary>
+    private static BirdController Bird(int in_turns)
+    {
+        GameObject bird = new GameObject("Red");
+        bird.SetActive(false);
+        bird.AddComponent<Rigidbody>();
+        bird.AddComponent<SphereCollider>().radius = 0.5f;
+        bird.AddComponent<ExhaustedEvent>();
+        BirdController controller = bird.AddComponent<BirdController>();
+        bird.GetComponent<SpeedData>().m_turnsInitial = in_turns;
+        bird.SetActive(true);
+        return controller;
+    }
+
+    [Fact]
+    public void TheLauncherPutsAHandedOverBirdOnItsPointAndTheBirdWaitsForAim()
+    {
+        Assert.Equal(2, m_magazine.GetTotalRemaining());
+        BirdController bird = Bird(3);
+        m_launcher.LoadLaunchable(bird.gameObject);
+        m_launcher.BeginAiming();
+
+        Assert.Equal(m_launcherPoint.transform.position, bird.transform.position);
+        Assert.Equal(BirdController.State.AIMING, bird.GetCurrentState());
+        Assert.Equal(3, bird.GetComponent<TurnsController>().GetTurnsLeft());
+        Assert.False(bird.HasBeenLaunched());
+
+        // Unloading takes it off the launcher: aiming stops and the bird goes.
+        m_launcher.UnloadCurrentLaunchable();
+        Assert.Equal(BirdController.State.IDLE, bird.GetCurrentState());
+        EngineLoop.Tick(0.02f);
+        Assert.True(bird == null);
+        Assert.False(m_launcher.GetLastUsedLaunchable().HasValue());
+    }
+}
