@@ -66,4 +66,73 @@ public class BirdLauncherTests : LevelTest
         Assert.True(bird == null);
         Assert.False(m_launcher.GetLastUsedLaunchable().HasValue());
     }
+
+    [Fact]
+    public void AStoppedBirdIsAimedAgainWhileTurnsLastThenExhaustedSpentAndRevived()
+    {
+        BirdController bird = Bird(1);
+        TurnsController turns = bird.GetComponent<TurnsController>();
+        LauncherAimingState aimingState = new GameObject("LauncherAimingState").AddComponent<LauncherAimingState>();
+        m_launcher.LoadLaunchable(bird.gameObject);
+        m_launcher.BeginAiming();
+        m_states.SetActiveState(aimingState);
+
+        bird.StartStuck();
+        Assert.True(bird.IsInStuckState());
+        Assert.Equal(BirdController.State.AIMING, bird.GetCurrentState());
+
+        // With its last turn spent, coming to rest exhausts the bird and the launcher moves on to the next bird.
+        turns.DecrementTurns();
+        bird.StartStuck();
+        Assert.Equal(BirdController.State.EXHAUSTED, bird.GetCurrentState());
+        Assert.Same(bird.gameObject, Assert.Single(m_launcher.GetSpentLaunchables()));
+        Assert.False(m_launcher.GetCurrentLaunchable().HasValue());
+        Assert.Null(m_states.GetCurrentActiveState());
+
+        bool revived = false;
+        bird.GetComponent<ExhaustedEvent>().OnRevived += in_bird => revived = true;
+        bird.Revive();
+        Assert.True(revived);
+        Assert.Equal(bird.GetComponent<SpeedData>().m_turnsRevived, turns.GetTurnsLeft());
+        Assert.Equal(BirdController.State.AIMING, bird.GetCurrentState());
+    }
+
+    [Fact]
+    public void DuringACeremonyASpentBirdLeavesTheGameStateAlone()
+    {
+        BirdController bird = Bird(1);
+        LauncherAimingState aimingState = new GameObject("LauncherAimingState").AddComponent<LauncherAimingState>();
+        m_launcher.LoadLaunchable(bird.gameObject);
+        m_launcher.BeginAiming();
+        m_states.SetActiveState(aimingState);
+        m_launcher.SetCeremonyInProgress();
+
+        bird.GetComponent<TurnsController>().DecrementTurns();
+        bird.StartStuck();
+        Assert.Single(m_launcher.GetSpentLaunchables());
+        Assert.Same(aimingState, m_states.GetCurrentActiveState());
+    }
+
+    [Fact]
+    public void TurnsRunOutWhenSpentButNotWhileBlocked()
+    {
+        BirdController bird = Bird(2);
+        TurnsController turns = bird.GetComponent<TurnsController>();
+        turns.PerformReset();
+        int outOfTurns = 0;
+        turns.OnOutOfTurns += () => outOfTurns++;
+
+        turns.SetCanDecrement(false);
+        turns.DecrementTurns();
+        Assert.True(turns.IsFirstTurn());
+        Assert.Equal(100f, turns.GetTurnsLeftAsPercentage());
+
+        turns.SetCanDecrement(true);
+        turns.DecrementTurns();
+        Assert.False(turns.IsFirstTurn());
+        Assert.Equal(50f, turns.GetTurnsLeftAsPercentage());
+        Assert.Equal(0, outOfTurns);
+        turns.DecrementTurns();
+        Assert.Equal(1, outOfTurns);
+    }
 }
