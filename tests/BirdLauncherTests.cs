@@ -49,7 +49,11 @@ public class BirdLauncherTests : LevelTest
     [Fact]
     public void TheLauncherPutsAHandedOverBirdOnItsPointAndTheBirdWaitsForAim()
     {
+        // The room's magazine holds the level's birds for room 1; a shot limit stops it before its list runs out.
         Assert.Equal(2, m_magazine.GetTotalRemaining());
+        Assert.Equal(1, m_magazine.GetRemainingBirds()[BirdTypes.Birds.CHUCK]);
+        m_magazine.SetNumberShots(0);
+        Assert.False(m_magazine.PopNextBird().HasValue());
         BirdController bird = Bird(3);
         m_launcher.LoadLaunchable(bird.gameObject);
         m_launcher.BeginAiming();
