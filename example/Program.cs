@@ -43,13 +43,50 @@ public static class Program
                            "WinSequenceController", "FailSequenceController" } },
     };
 
+    /// <summary>
+    /// Each scene's UI objects that the code finds by name: one object a line, "Name Component...", indented one
+    /// space a level under the line above. UI objects get a RectTransform.
+    /// </summary>
+    private static readonly Dictionary<string, string[]> k_sceneObjects = new Dictionary<string, string[]>
+    {
+        { "HatchSync", new[] { "LoadingCanvas Canvas", " ScreenFit", "  TagSplash Image", "  GameSplash Image", "  GameSplashBlurred Image",
+                               " Title", " StartButton CanvasGroup Button", "  PlayIcon Image", " ClearButton Button",
+                               " ZapparButton CanvasGroup Button", " LoadingText TextMeshProUGUI", " LoadingBar", "  Fill Image" } },
+    };
+
+    /// <summary>The buttons that the scene wires to a system's method: button name, system, method.</summary>
+    private static readonly string[][] k_buttonWiring =
+    {
+        new[] { "StartButton", "MilenorSyncSystem", "OnStartPressed" },
+        new[] { "ClearButton", "MilenorSyncSystem", "OnResetStartPressed" },
+        new[] { "ZapparButton", "MilenorSyncSystem", "OnZapparPressed" },
+    };
+
+    /// <summary>The prefabs that the boot loads by path, laid out as the scene objects above.</summary>
+    private static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
+    {
+        { "MessageBoxUI", new[] { "MessageBoxUI Canvas UIMessageBoxController BlurImageController", " Blur RawImage",
+                                  " NotifyUI HideableObject", "  MessageText TextMeshProUGUI", "  ConfirmButton Button", "   ConfirmText TextMeshProUGUI",
+                                  "  CancelButton Button", "   CancelText TextMeshProUGUI", "  LoadingBar", "   Fill Image" } },
+        { "Transition/Transition", new[] { "Transition Canvas TransitionController", " Container", "  CenterCloud Image",
+                                           "  LoadingObject Image LoadingAnimController", "   LoadingAnim", "    LoadingImage Image" } },
+        { "Audio/AudioSource", new[] { "AudioSource AudioSource AudioSourceData PooledGameObject" } },
+    };
+
+    /// <summary>The buttons that the host presses, as a player would, once they are shown and faded in.</summary>
+    private static readonly string[] k_playerPresses = { "StartButton" };
+
     private static Assembly s_game;
+    private static GameObject s_prefabHolder;
+    private static readonly Dictionary<string, GameObject> s_sceneNamed = new Dictionary<string, GameObject>();
+    private static readonly Dictionary<string, GameObject> s_prefabCache = new Dictionary<string, GameObject>();
 
     public static void Main(string[] args)
     {
         int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
         s_game = typeof(AppSingleton<>).Assembly;
         EngineLoop.SceneBuilder = BuildScene;
+        Resources.PrefabProvider = BuildPrefab;
         SceneManager.BuildScenes.AddRange(new[] { "HatchSync", "Level", "Map", "UISocialChallenge", "Transition", "IslandSelection" });
 
         Debug.Log("[host] loading scene HatchSync");
@@ -58,6 +95,7 @@ public static class Program
         for (int i = 0; i < frames && !EngineLoop.QuitRequested; i++)
         {
             EngineLoop.Tick(1f / 30f);
+            PressShownButtons();
             if (SceneManager.GetActiveScene().name != scene)
             {
                 scene = SceneManager.GetActiveScene().name;
@@ -73,6 +111,9 @@ public static class Program
         if (in_name == "HatchSync") names.AddRange(k_appObjects);
         if (k_sceneSystems.TryGetValue(in_name, out string[] own)) names.AddRange(own);
         else names.AddRange(k_sceneSystems["Level"]);
+
+        s_sceneNamed.Clear();
+        if (k_sceneObjects.TryGetValue(in_name, out string[] tree)) BuildTree(tree, null);
 
         List<string> missing = new List<string>();
         int created = 0;
@@ -95,5 +136,73 @@ public static class Program
         }
         Debug.Log("[host] scene " + in_name + ": " + created + " systems created" +
                   (missing.Count > 0 ? "; not in the build yet: " + string.Join(", ", missing) : ""));
+
+        foreach (string[] wiring in k_buttonWiring)
+        {
+            GameObject button = s_sceneNamed.TryGetValue(wiring[0], out GameObject b) ? b : null;
+            GameObject system = GameObject.Find(wiring[1]);
+            if (button == null || system == null) continue;
+            Component target = system.GetComponent(wiring[1]);
+            MethodInfo method = target.GetType().GetMethod(wiring[2]);
+            button.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => method.Invoke(target, null));
+        }
+    }
+
+    /// <summary>Creates the objects of a tree table (see k_sceneObjects) and returns its first object.</summary>
+    private static GameObject BuildTree(string[] in_lines, Transform in_parent)
+    {
+        List<Transform> levels = new List<Transform> { in_parent };
+        GameObject first = null;
+        foreach (string line in in_lines)
+        {
+            int depth = line.Length - line.TrimStart(' ').Length;
+            string[] parts = line.Trim().Split(' ');
+            GameObject go = new GameObject(parts[0], typeof(RectTransform));
+            go.SetActive(false);
+            go.transform.SetParent(levels[depth], false);
+            foreach (string typeName in parts.Skip(1)) go.AddComponent(FindType(typeName));
+            go.SetActive(true);
+            if (levels.Count <= depth + 1) levels.Add(null);
+            levels[depth + 1] = go.transform;
+            first = first ?? go;
+            if (in_parent == null) s_sceneNamed[go.name] = go;
+        }
+        return first;
+    }
+
+    private static Type FindType(string in_name)
+    {
+        return s_game.GetType(in_name) ?? typeof(GameObject).Assembly.GetTypes().First(t => t.Name == in_name && typeof(Component).IsAssignableFrom(t));
+    }
+
+
+    /// <summary>
+    /// Resources.Load's prefabs: each is built once, active, under an inactive holder kept across scenes, so that
+    /// the template never wakes and Instantiate's copies do.
+    /// </summary>
+    private static GameObject BuildPrefab(string in_path)
+    {
+        if (!k_prefabs.TryGetValue(in_path, out string[] tree)) return null;
+        if (s_prefabHolder == null)
+        {
+            s_prefabHolder = new GameObject("Prefabs");
+            s_prefabHolder.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(s_prefabHolder);
+        }
+        if (!s_prefabCache.TryGetValue(in_path, out GameObject prefab)) s_prefabCache[in_path] = prefab = BuildTree(tree, s_prefabHolder.transform);
+        return prefab;
+    }
+
+    /// <summary>Presses each button in k_playerPresses that is shown and fully faded in, once.</summary>
+    private static void PressShownButtons()
+    {
+        foreach (string name in k_playerPresses)
+        {
+            GameObject go = GameObject.Find(name);
+            CanvasGroup group = go != null ? go.GetComponent<CanvasGroup>() : null;
+            if (go == null || (group != null && group.alpha < 1f)) continue;
+            Debug.Log("[host] pressing " + name);
+            go.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        }
     }
 }

@@ -484,8 +484,12 @@ namespace UnityEngine
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+        /// <summary>Set by the host: builds the prefab at a GameObject path (an inactive template), or null.</summary>
+        public static Func<string, GameObject> PrefabProvider;
+
         public static Object Load(string path, Type systemTypeInstance)
         {
+            if (systemTypeInstance == typeof(GameObject)) return PrefabProvider?.Invoke(path);
             string file = FindFile(path);
             return file == null ? null : LoadFile(file, systemTypeInstance);
         }
