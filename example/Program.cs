@@ -45,11 +45,11 @@ public static class Program
 
     /// <summary>
     /// Each scene's UI objects that the code finds by name: one object a line, "Name Component...", indented one
-    /// space a level under the line above. UI objects get a RectTransform.
+    /// space a level under the line above; "Name#Tag" gives a tag. UI objects get a RectTransform.
     /// </summary>
     private static readonly Dictionary<string, string[]> k_sceneObjects = new Dictionary<string, string[]>
     {
-        { "HatchSync", new[] { "LoadingCanvas Canvas", " ScreenFit", "  TagSplash Image", "  GameSplash Image", "  GameSplashBlurred Image",
+        { "HatchSync", new[] { "MainCamera#MainCamera Camera", "LoadingCanvas Canvas", " ScreenFit", "  TagSplash Image", "  GameSplash Image", "  GameSplashBlurred Image",
                                " Title", " StartButton CanvasGroup Button", "  PlayIcon Image", " ClearButton Button",
                                " ZapparButton CanvasGroup Button", " LoadingText TextMeshProUGUI", " LoadingBar", "  Fill Image" } },
     };
@@ -157,7 +157,9 @@ public static class Program
         {
             int depth = line.Length - line.TrimStart(' ').Length;
             string[] parts = line.Trim().Split(' ');
-            GameObject go = new GameObject(parts[0], typeof(RectTransform));
+            string[] nameTag = parts[0].Split('#');
+            GameObject go = new GameObject(nameTag[0], typeof(RectTransform));
+            if (nameTag.Length > 1) go.tag = nameTag[1];
             go.SetActive(false);
             go.transform.SetParent(levels[depth], false);
             foreach (string typeName in parts.Skip(1)) go.AddComponent(FindType(typeName));
