@@ -143,8 +143,8 @@ public static class Program
             GameObject system = GameObject.Find(wiring[1]);
             if (button == null || system == null) continue;
             Component target = system.GetComponent(wiring[1]);
-            MethodInfo method = target.GetType().GetMethod(wiring[2]);
-            button.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => method.Invoke(target, null));
+            Action method = (Action)Delegate.CreateDelegate(typeof(Action), target, wiring[2]);
+            button.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => method());
         }
     }
 
@@ -204,7 +204,9 @@ public static class Program
             CanvasGroup group = go != null ? go.GetComponent<CanvasGroup>() : null;
             if (go == null || (group != null && group.alpha < 1f)) continue;
             Debug.Log("[host] pressing " + name);
-            go.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            // As the engine does for a click handler: an exception is logged and the frame loop goes on.
+            try { go.GetComponent<UnityEngine.UI.Button>().onClick.Invoke(); }
+            catch (Exception e) { Debug.LogException(e); }
         }
     }
 }
