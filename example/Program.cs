@@ -21,7 +21,7 @@ public static class Program
         "ToggleLocalisationSystem", "AnalyticsEventSystem", "AnalyticsStorageSystem", "MiscellaneousStorage", "OfflineManager",
         "MilenorInitSystem LocalUserSystem ServerTime AssetsSystem MessageCenter ToonsManager IAPSystem LeaderboardSystem OnlineStorageSystem",
         "MultiPartDownloadSystem", "DownloadManager", "AssetDownloadGatingDialog", "AvatarSystem",
-        "FriendsManager", "FriendsStorageSystem", "FakeFriendDataSystem", "AdsSystem", "NotificationSystem", "PlayerInventory",
+        "FriendsStorageSystem", "FakeFriendDataSystem", "AdsSystem", "NotificationSystem", "PlayerInventory",
         "DiffInventory", "PlayerXP", "BirdXPSystem", "LevelsListSystem", "LevelProgressSystem", "MapDataSystem", "MapPiecesSystem",
         "VillageStorageSystem", "SalesProgressSystem", "SocialChallengeSystem", "GiftingSystem", "VirtualGiftingSystem",
         "TutorialSystem", "GoldChestCeremonySystem", "AdaptiveDifficultySystem", "AchievementSystem", "ContentTriggeringSystem",
