@@ -1,6 +1,7 @@
 // The start: a short console host that does the engine's part. It creates each scene's objects as the scene
 // holds them (one GameObject a system, named after it) and runs the frame loop until the app quits or the
-// frame count given on the command line (default 600, about 20 s of game time) runs out.
+// frame count given on the command line (default 600, about 20 s of game time) runs out. The player is the host too:
+// it presses the start button once it is shown.
 using System;
 using System.Collections.Generic;
 using System.Linq;
