@@ -58,17 +58,17 @@ public class LevelProgressTests : MetaTest
         LevelProgressSystem progress = CreatePulledProgress();
         Assert.Equal(1, progress.GetUnlockedLevelsCount("BirdIsland"));
 
-        Play(progress, "BI_Level1", 250);
+        Play(progress, "Level_1", 5500);
         Assert.Equal(2, progress.GetUnlockedLevelsCount("BirdIsland"));
-        Assert.Equal(250, progress.GetHighestScoreForLevel(Level("BI_Level1")));
-        Assert.Equal(2, progress.GetHighestRankForLevel(Level("BI_Level1")));
-        Assert.Equal("BI_Level2", progress.GetHighestUnlockedLevelInfo("BirdIsland").GetValue().LevelName);
+        Assert.Equal(5500, progress.GetHighestScoreForLevel(Level("Level_1")));
+        Assert.Equal(2, progress.GetHighestRankForLevel(Level("Level_1")));
+        Assert.Equal("Level_2", progress.GetHighestUnlockedLevelInfo("BirdIsland").GetValue().LevelName);
         Assert.Contains("UniversalHighestLevelUnlocked_1", m_events);
 
         LevelsListSystem.LevelInfo reported = null;
         int prev = -1, curr = -1;
         progress.ConsumeLevelCompleteEvent((in_level, in_result, in_prev, in_curr) => { reported = in_level; prev = in_prev; curr = in_curr; }, () => { });
-        Assert.Equal("BI_Level1", reported.LevelName);
+        Assert.Equal("Level_1", reported.LevelName);
         Assert.Equal((1, 2), (prev, curr));
 
         Object.Destroy(progress.gameObject);
@@ -76,22 +76,22 @@ public class LevelProgressTests : MetaTest
         LevelProgressSystem next = CreatePulledProgress();
         Assert.NotSame(progress, next);
         Assert.Equal(2, next.GetUnlockedLevelsCount("BirdIsland"));
-        Assert.Equal(2, next.GetHighestRankForLevel(Level("BI_Level1")));
-        Assert.Equal("BI_Level1", next.GetLastPlayedLevel().GetValue());
+        Assert.Equal(2, next.GetHighestRankForLevel(Level("Level_1")));
+        Assert.Equal("Level_1", next.GetLastPlayedLevel().GetValue());
     }
 
     [Fact]
     public void ReplaysAndFailuresUnlockNothingAndALowerScoreKeepsTheBestRank()
     {
         LevelProgressSystem progress = CreatePulledProgress();
-        Play(progress, "BI_Level1", 350);
-        Play(progress, "BI_Level1", 150);
+        Play(progress, "Level_1", 9500);
+        Play(progress, "Level_1", 1500);
         Assert.Equal(2, progress.GetUnlockedLevelsCount("BirdIsland"));
-        Assert.Equal(350, progress.GetHighestScoreForLevel(Level("BI_Level1")));
-        Assert.Equal(3, progress.GetHighestRankForLevel(Level("BI_Level1")));
+        Assert.Equal(9500, progress.GetHighestScoreForLevel(Level("Level_1")));
+        Assert.Equal(3, progress.GetHighestRankForLevel(Level("Level_1")));
         Assert.False(progress.GetHasRankIncreased());
 
-        Play(progress, "BI_Level2", 500, false);
+        Play(progress, "Level_2", 9500, false);
         Assert.Equal(2, progress.GetUnlockedLevelsCount("BirdIsland"));
         LevelProgressSystem.LevelResult result = LevelProgressSystem.LevelResult.NONE;
         bool failedAgain = false;
@@ -105,11 +105,11 @@ public class LevelProgressTests : MetaTest
     public void ProgressSkipsMissingSlotsAndStopsAtTheIslandsLastLevel()
     {
         LevelProgressSystem progress = CreatePulledProgress();
-        Play(progress, "BI_Level1", 100);
-        Play(progress, "BI_Level2", 100);
-        // The empty slot after BI_Level2 is passed over: the third playable level is BI_Level3.
-        Assert.Equal("BI_Level3", progress.GetHighestUnlockedLevelInfo("BirdIsland").GetValue().LevelName);
-        Play(progress, "BI_Level3", 100);
+        Play(progress, "Level_1", 1000);
+        Play(progress, "Level_2", 1000);
+        // The empty slot after Level_2 is passed over: the third playable level is Level_3.
+        Assert.Equal("Level_3", progress.GetHighestUnlockedLevelInfo("BirdIsland").GetValue().LevelName);
+        Play(progress, "Level_3", 1000);
         Assert.Equal(3, progress.GetUnlockedLevelsCount("BirdIsland"));
         Assert.Equal(1 + 1 + 1, progress.CalculateTotalRank());
     }
@@ -123,7 +123,7 @@ public class LevelProgressTests : MetaTest
         Assert.Equal(LevelsListSystem.LevelType.MISSING, list.GetReadOnlyLevelsList("BirdIsland")[2].LevelType);
 
         LevelsListSystem.LevelInfo third = list.GetLevelInfoForProgressNumber("BirdIsland", 3);
-        Assert.Equal(("BI_Level3", 3, 3), (third.LevelName, third.LevelIndex, third.AbsoluteLevelIndex));
+        Assert.Equal(("Level_3", 3, 3), (third.LevelName, third.LevelIndex, third.AbsoluteLevelIndex));
         // The second island counts on from the first one's four slots.
         Assert.Equal(5, list.GetLevelInfoForLevelName("PI_Level2").AbsoluteLevelIndex);
         Assert.Equal(LevelsListSystem.LevelType.TEST_LEVEL, list.GetLevelInfoForLevelName("TestLevel").LevelType);

@@ -155,6 +155,7 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+        private readonly System.Collections.Generic.HashSet<Type> m_adding = new System.Collections.Generic.HashSet<Type>();
         public Component AddComponent(Type type)
         {
             if (type == typeof(RectTransform) && !(m_transform is RectTransform))
@@ -166,13 +167,16 @@ namespace UnityEngine
                 m_transform = rt;
                 return rt;
             }
+            // Types whose requirements are being added, so that two components requiring each other are both added once.
+            m_adding.Add(type);
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
                 foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                 {
-                    if (needed != null && GetComponent(needed) == null) AddComponent(needed);
+                    if (needed != null && !m_adding.Contains(needed) && GetComponent(needed) == null) AddComponent(needed);
                 }
             }
+            m_adding.Remove(type);
             Component c = (Component)Activator.CreateInstance(type, true);
             c.name = name;
             c.Attach(this);
@@ -540,6 +544,7 @@ namespace UnityEngine
         private readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         private object m_waitingOn;
         private float m_resumeTime;
+        private int m_yieldFrame;
         internal bool m_done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -555,13 +560,13 @@ namespace UnityEngine
         {
             switch (m_waitingOn)
             {
-                case null: return phase == EngineLoop.Phase.Update || phase == EngineLoop.Phase.Immediate;
+                case null: return phase == EngineLoop.Phase.Immediate || (phase == EngineLoop.Phase.Update && Time.frameCount > m_yieldFrame);
                 case WaitForSeconds _: return phase == EngineLoop.Phase.Update && Time.time >= m_resumeTime;
                 case WaitForEndOfFrame _: return phase == EngineLoop.Phase.EndOfFrame;
-                case WaitForFixedUpdate _: return phase == EngineLoop.Phase.Update;
+                case WaitForFixedUpdate _: return phase == EngineLoop.Phase.Update && Time.frameCount > m_yieldFrame;
                 case Coroutine c: return phase == EngineLoop.Phase.Update && c.m_done;
                 case AsyncOperation op: return phase == EngineLoop.Phase.Update && op.isDone;
-                default: return phase == EngineLoop.Phase.Update;
+                default: return phase == EngineLoop.Phase.Update && Time.frameCount > m_yieldFrame;
             }
         }
 
@@ -595,6 +600,7 @@ namespace UnityEngine
                     continue;
                 }
                 m_waitingOn = current;
+                m_yieldFrame = Time.frameCount;
                 if (current is WaitForSeconds wait) m_resumeTime = Time.time + wait.m_seconds;
                 return;
             }
