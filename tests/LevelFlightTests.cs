@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// A level room with the player's side of it as the level scene holds it (camera, input, aiming, launcher) and
+/// the prefabs that the code loads by path, built from small tables through Resources.PrefabProvider.
+/// </summary>
+public abstract class LevelSceneTest : LevelTest, IDisposable
+{
+    /// <summary>The prefabs by path: one object a line, "Name#Tag Component...", one space of indent a level.</summary>
+    protected static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
+    {
+        { "Birds/Red", new[] { "Red#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle BirdController", " Bird_mesh MeshRenderer" } },
+        { "Birds/Chuck", new[] { "Chuck#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle BirdController", " Bird_mesh MeshRenderer" } },
+        { "Audio/AudioSource", new[] { "AudioSource AudioSource AudioSourceData PooledGameObject" } },
+        { "PowerUps/BirdOverlays/IceBlastOverlay", new[] { "IceBlastOverlay" } },
+        { "PowerUps/BirdOverlays/BouncyOverlay", new[] { "BouncyOverlay" } },
+        { "Pools/EmptyPool", new[] { "EmptyPool PoolsManagerPool" } },
+        { "Pools/PoolItem", new[] { "PoolItem PooledGameObject", " Pip MeshRenderer" } },
+        { "ParticleEffects/AimlinePowerup/CFXM3_MagicAura_C", new[] { "CFXM3_MagicAura_C ParticleSystem" } },
+        { "Aimline/AimLineArrow", new[] { "AimLineArrow", " StickyLookAtPos" } },
+    };
+
+    private GameObject m_prefabHolder;
+    private readonly Dictionary<string, GameObject> m_prefabCache = new Dictionary<string, GameObject>();
+    protected readonly List<string> m_missingPrefabs = new List<string>();
+
+    protected LevelSceneTest()
+    {
+        Resources.PrefabProvider = Prefab;
+    }
+
+    public new void Dispose()
+    {
+        Resources.PrefabProvider = null;
+        Input.SetTouches();
+        DG.Tweening.DOTween.KillAll();
+        base.Dispose();
+    }
+
+    private GameObject Prefab(string in_path)
+    {
+        if (!k_prefabs.TryGetValue(in_path, out string[] tree))
+        {
+            m_missingPrefabs.Add(in_path);
+            return null;
+        }
+        if (m_prefabHolder == null)
+        {
+            m_prefabHolder = new GameObject("Prefabs");
+            m_prefabHolder.SetActive(false);
+        }
+        if (!m_prefabCache.TryGetValue(in_path, out GameObject prefab)) m_prefabCache[in_path] = prefab = Build(tree, m_prefabHolder.transform);
+        return prefab;
+    }
+
+    /// <summary>
+    /// Creates a table's objects (see k_prefabs) with their inspector settings (Inspect), then wakes them as a scene
+    /// load does, each tree parent first with its children in place; returns the first object.
+    /// </summary>
+    protected GameObject Build(string[] in_lines, Transform in_parent = null)
+    {
+        List<Transform> levels = new List<Transform> { in_parent };
+        List<GameObject> created = new List<GameObject>();
+        foreach (string line in in_lines)
+        {
+            int depth = line.Length - line.TrimStart(' ').Length;
+            string[] parts = line.Trim().Split(' ');
+            string[] nameTag = parts[0].Split('#');
+            GameObject go = new GameObject(nameTag[0]);
+            if (nameTag.Length > 1) go.tag = nameTag[1];
+            go.SetActive(false);
+            go.transform.SetParent(levels[depth], false);
+            foreach (string typeName in parts.Skip(1)) go.AddComponent(FindType(typeName));
+            foreach (Component component in go.GetComponents<Component>()) Inspect(component);
+            if (levels.Count <= depth + 1) levels.Add(null);
+            levels[depth + 1] = go.transform;
+            created.Add(go);
+        }
+        for (int i = created.Count - 1; i >= 0; i--) created[i].SetActive(true);
+        return created[0];
+    }
+
+    /// <summary>The settings that the scene or prefab gives these components in the inspector.</summary>
+    protected virtual void Inspect(Component in_component)
+    {
+        switch (in_component)
+        {
+            case Renderer renderer:
+                renderer.sharedMaterial = NewMaterial();
+                break;
+            case AimLineRenderer line:
+                line.m_opaqueMaterials = line.m_transparentMaterials = new[] { NewMaterial(), NewMaterial(), NewMaterial(), NewMaterial() };
+                break;
+            case LevelPoolsManager level:
+                level.m_poolsManagerComponent.m_poolInitialisers = Pools("AimingDragIndicatorDashesPool", "AimLineIndicatorPool", "AimLineGuideIndicatorPool", "AimLineImpactPool");
+                break;
+            case RoomPoolsManager room:
+                room.m_poolsManagerComponent.m_poolInitialisers = Pools("Feathers");
+                break;
+            case BirdViewController view:
+                view.m_feathersPoolName = "Feathers";
+                break;
+            case AimingDragIndicator drag:
+                drag.m_tapStartIconPrefab = drag.m_tapDashPrefab = Prefab("Pools/PoolItem");
+                break;
+        }
+    }
+
+    private static Material NewMaterial()
+    {
+        return (Material)Activator.CreateInstance(typeof(Material), true);
+    }
+
+    private PoolsManagerComponent.PoolInitialiser[] Pools(params string[] in_names)
+    {
+        return in_names.Select(n => new PoolsManagerComponent.PoolInitialiser { m_name = n, m_size = 4, m_population = new[] { Prefab("Pools/PoolItem") } }).ToArray();
+    }
+
+    private static Type FindType(string in_name)
+    {
+        return typeof(BirdController).Assembly.GetType(in_name)
+            ?? typeof(GameObject).Assembly.GetTypes().First(t => t.Name == in_name && typeof(Component).IsAssignableFrom(t));
+    }
+
+    protected static Touch Touch(TouchPhase in_phase, float in_x, float in_y)
+    {
+        return new Touch { fingerId = 0, phase = in_phase, position = new Vector2(in_x, in_y) };
+    }
+}
+
+/// <summary>The player's shot: drag and release on the screen, the bird's flight along the aim line, the hit block.</summary>
+public class LevelFlightTests : LevelSceneTest
+{
+    private static readonly string[] k_scene =
+    {
+        "MainCamera#MainCamera Camera", "TimeScaleSystem TimeScaleSystem",
+        "GameEventSystem GameEventSystem", "MilenorInitSystem MilenorInitSystem LocalUserSystem ServerTime", "ObjectiveSystem ObjectiveSystem", "AudioSystem AudioSystem", "LevelsListSystem LevelsListSystem",
+        "DialogueSystem DialogueSystem", "InputSystem InputSystem", "LevelPoolsManager LevelPoolsManager", "AimingDragIndicator AimingDragIndicator",
+        "AimingSystem AimLine AimLineRenderer AimingSystem", " Guide AimLine AimLineRenderer AimLineVisualStyle",
+        "SceneStateSystem SceneStateSystem", "LauncherAimingState LauncherAimingState", "LauncherSystem LauncherSystem",
+    };
+
+    private readonly LauncherMagazine m_magazine;
+
+    public LevelFlightTests()
+    {
+        Build(new[] { "Launcher LauncherConfig" }, m_room.transform);
+        GameObject systems = Build(new[] { "RoomPools RoomPoolsManager", "LauncherMagazine LauncherMagazine" }, m_roomSystems.transform);
+        m_magazine = m_roomSystems.GetComponentInChildren<LauncherMagazine>();
+        Build(k_scene);
+        AppSingleton<MilenorInitSystem>.GetInstance().Init(() => { });
+        Camera.main.transform.position = new Vector3(0, 20, 0);
+        Camera.main.transform.rotation = Quaternion.Euler(90, 0, 0);
+        EngineLoop.Tick(0.02f);
+        LauncherSystem.GetInstance().SetupRoomLauncher();
+    }
+
+    [Fact]
+    public void TheDraggedAndReleasedBirdFliesAlongTheAimLineHitsABlockScoresAndSpendsItsTurn()
+    {
+        GameObject block = InRoom("WoodBlock", typeof(BoxCollider), typeof(HealthStorage), typeof(HealthController), typeof(CollisionHealthAffector),
+                                  typeof(DestroyHealthResponder), typeof(ScoreGiver));
+        block.transform.position = new Vector3(0, 0, 6);
+        block.GetComponent<HealthStorage>().m_maxHealth = 3;
+        block.GetComponent<ScoreGiver>().m_ScoreDataJson = "WoodBlockScores";
+        block.GetComponent<ScoreGiver>().m_interactionRestricter = Tags("Bird");
+
+        GameObject bird = m_magazine.PopNextBird().GetValue().m_object;
+        LauncherSystem.GetInstance().LoadLaunchable(bird);
+        LauncherSystem.GetInstance().BeginAiming();
+        SceneStateSystem.GetInstance().SetActiveState(LauncherAimingState.GetInstance());
+        EngineLoop.Tick(0.02f);
+
+        Input.SetTouches(Touch(TouchPhase.Began, 960, 540));
+        EngineLoop.Tick(0.02f);
+        Input.SetTouches(Touch(TouchPhase.Moved, 960, 340));
+        EngineLoop.RunFrames(5, 0.02f);
+        Input.SetTouches(Touch(TouchPhase.Ended, 960, 340));
+        EngineLoop.Tick(0.02f);
+        Input.SetTouches();
+        BirdController controller = bird.GetComponent<BirdController>();
+        Assert.True(controller.HasBeenLaunched());
+        EngineLoop.RunUntil(() => controller.CheckHasStopped(), 600);
+
+        Assert.Empty(m_missingPrefabs);
+        Assert.Equal(1, block.GetComponent<HealthStorage>().GetHealth());
+        Assert.True(LevelScoreSystem.GetInstance().Score > 0);
+    }
+}
