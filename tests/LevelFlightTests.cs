@@ -101,6 +101,12 @@ public abstract class LevelSceneTest : LevelTest, IDisposable
             case RoomPoolsManager room:
                 room.m_poolsManagerComponent.m_poolInitialisers = Pools("Feathers");
                 break;
+            case BirdController bird:
+                bird.gameObject.layer = (int)LayerConstant.CHARACTER;
+                break;
+            case CollisionDamagePayload payload:
+                payload.DefaultDamage = 2;
+                break;
             case BirdViewController view:
                 view.m_feathersPoolName = "Feathers";
                 break;
@@ -164,7 +170,9 @@ public class LevelFlightTests : LevelSceneTest
     {
         GameObject block = InRoom("WoodBlock", typeof(BoxCollider), typeof(HealthStorage), typeof(HealthController), typeof(CollisionHealthAffector),
                                   typeof(DestroyHealthResponder), typeof(ScoreGiver));
-        block.transform.position = new Vector3(0, 0, 6);
+        block.transform.position = new Vector3(0, 0.5f, 6);
+        block.layer = (int)LayerConstant.WORLD_GEOMETRY_DESTRUCTIBLE;
+        block.GetComponent<BoxCollider>().size = new Vector3(2, 3, 2);
         block.GetComponent<HealthStorage>().m_maxHealth = 3;
         block.GetComponent<ScoreGiver>().m_ScoreDataJson = "WoodBlockScores";
         block.GetComponent<ScoreGiver>().m_interactionRestricter = Tags("Bird");
@@ -184,10 +192,14 @@ public class LevelFlightTests : LevelSceneTest
         Input.SetTouches();
         BirdController controller = bird.GetComponent<BirdController>();
         Assert.True(controller.HasBeenLaunched());
-        EngineLoop.RunUntil(() => controller.CheckHasStopped(), 600);
+        int turns = bird.GetComponent<TurnsController>().GetTurnsLeft();
+        EngineLoop.RunFrames(100, 0.02f);
 
+        // The launch spent a turn; the bird ran along the line into the block, which took the bird's damage and scored.
         Assert.Empty(m_missingPrefabs);
+        Assert.Equal(bird.GetComponent<SpeedData>().m_turnsInitial - 1, turns);
         Assert.Equal(1, block.GetComponent<HealthStorage>().GetHealth());
-        Assert.True(LevelScoreSystem.GetInstance().Score > 0);
+        Assert.Equal(100, LevelScoreSystem.GetInstance().Score);
+        Assert.True(bird.transform.position.z < 6f);
     }
 }
