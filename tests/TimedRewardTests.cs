@@ -1,0 +1,88 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+public class TimedRewardTests : MetaTest
+{
+    private static readonly string[] k_panel =
+    {
+        "TimedChestPanel UITimedRewardPanelController PunchAnimator", " Chest_Main Image UISpriteSetter", " Chest_Secondary Image UISpriteSetter",
+        " TimerText TextMeshProUGUI", " AvailableText TextMeshProUGUI", " GodRay PunchAnimator",
+    };
+
+    public TimedRewardTests()
+    {
+        InventoryEconomyMetadata.Load();
+        TimedRewardsEconomyMetadata.Load();
+        CreateOnlineSystems();
+        Create("TaggedResourceLoadSystem", typeof(TaggedResourceLoadSystem));
+        Create("LocalisationSystem", typeof(LocalisationSystem)).GetComponent<LocalisationSystem>().LoadLocalisedText();
+        Create("MiscellaneousStorage", typeof(MiscellaneousStorage));
+        foreach (UISpriteSetter chest in SceneTree.Build(k_panel, null).GetComponentsInChildren<UISpriteSetter>())
+        {
+            chest.m_atlasFilePath = "SharedUI/SharedUI";
+            chest.m_spriteKey = "BoxGoldenSmall";
+        }
+    }
+
+    private static MiscellaneousStorage Storage()
+    {
+        return AppSingleton<MiscellaneousStorage>.GetInstance();
+    }
+
+    private static GameObject Child(string in_name)
+    {
+        return GameObject.Find("TimedChestPanel").transform.Find(in_name).gameObject;
+    }
+
+    private static TimedRewardSystem StartSystem()
+    {
+        Create("TimedRewardSystem", typeof(TimedRewardSystem));
+        EngineLoop.Tick(0.02f);
+        return SceneSingleton<TimedRewardSystem>.GetInstance();
+    }
+
+    [Fact]
+    public void AChestIsReadyAfterItsRechargeTimePaysOutAndTheClockRunsOn()
+    {
+        TimedRewardSystem system = StartSystem();
+        Assert.False(system.TryGetReward().HasValue());
+        Assert.True(Child("TimerText").activeSelf);
+        Assert.False(Child("AvailableText").activeSelf);
+
+        // A recharge's time (four hours) has gone by since the clock started.
+        Storage().SetLastChestReadyTime(DateTime.UtcNow.AddSeconds(-14401));
+        EngineLoop.Tick(0.02f);
+        Assert.Equal(1, Storage().GetPendingTimedRewardChests());
+        Assert.True(Child("AvailableText").activeSelf);
+        Assert.False(Child("TimerText").activeSelf);
+        Payout payout = system.TryGetReward().GetValue();
+        Assert.True(payout.Type == InventoryItemType.PREMIUM_CURRENCY ? payout.Quantity >= 5 && payout.Quantity <= 10
+            : payout.Type == InventoryItemType.POWERUP_AIMLINE && payout.Quantity == 1);
+
+        system.OnCollect();
+        Assert.Equal(0, Storage().GetPendingTimedRewardChests());
+        Assert.False(system.TryGetReward().HasValue());
+        EngineLoop.Tick(0.02f);
+        Assert.True(Child("TimerText").activeSelf);
+    }
+
+    [Fact]
+    public void ChestsStopAtTheMaximumAndOnlyCollectingFromFullRestartsTheClock()
+    {
+        TimedRewardSystem system = StartSystem();
+        Storage().SetLastChestReadyTime(DateTime.UtcNow.AddSeconds(-3 * 14400 - 1));
+        EngineLoop.Tick(0.02f);
+        Assert.Equal(2, Storage().GetPendingTimedRewardChests());
+        Assert.True(Child("Chest_Secondary").activeSelf);
+
+        Storage().SetLastChestReadyTime(DateTime.UtcNow.AddSeconds(-100));
+        system.OnCollect();
+        Assert.True((DateTime.UtcNow - Storage().GetLastChestReadyTime().GetValue()).TotalSeconds < 50);
+
+        Storage().SetLastChestReadyTime(DateTime.UtcNow.AddSeconds(-100));
+        system.OnCollect();
+        Assert.Equal(0, Storage().GetPendingTimedRewardChests());
+        Assert.True((DateTime.UtcNow - Storage().GetLastChestReadyTime().GetValue()).TotalSeconds >= 100);
+    }
+}
