@@ -149,6 +149,8 @@ public static class WoFEconomyMetadata
 					levelOutcomes.m_weights = data.hardWheelProbabilities;
 					break;
 			}
+			// A copy, so the zeroed weights below do not stay in the loaded metadata.
+			levelOutcomes.m_weights = levelOutcomes.m_weights?.ToArray();
 		}
 		else
 		{
@@ -172,8 +174,6 @@ public static class WoFEconomyMetadata
 		{
 			if (!intersection.Contains(levelOutcomes.m_types[i]))
 			{
-				// This writes into the array held by the loaded metadata, so the zero persists for
-				// later calls on the same level.
 				levelOutcomes.m_weights[i] = 0;
 
 				// Change to a different type.
