@@ -51,8 +51,7 @@ public static class MysteryBoxEconomyMetadata
     }
 
     /// <summary>
-    /// This writes zero weights into the shared loaded set, so the change stays for every later
-    /// generator built from that set.
+    /// Zero weights go into the generator's own copy of the weights, not the loaded set.
     /// </summary>
     static void FilterLockedRewards(ref Generator inout_generator)
     {
@@ -90,6 +89,11 @@ public static class MysteryBoxEconomyMetadata
             public int[]                mysteryMaximums;
             public int[]                mysteryMinimums;
             public float[]              mysteryProbabilities;
+
+            public object MemberwiseCopy()
+            {
+                return MemberwiseClone();
+            }
         }
     }
 
@@ -101,6 +105,11 @@ public static class MysteryBoxEconomyMetadata
         public Generator(Metadata.Set in_set, string in_setID)
         {
             m_set = in_set;
+            if (in_set != null)
+            {
+                m_set = (Metadata.Set)in_set.MemberwiseCopy();
+                m_set.mysteryProbabilities = (float[])in_set.mysteryProbabilities.Clone();
+            }
             m_setId = in_setID;
         }
 
