@@ -9,7 +9,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-public static class Program
+public static partial class Program
 {
     /// <summary>
     /// The app-wide systems that the boot scene holds, one GameObject a line, InitialiseSystem first. The online
@@ -39,9 +39,7 @@ public static class Program
         { "Map", new[] { "TimeScaleSystem", "InputSystem", "PopupManager", "HighlightingSystem", "CreditsScreenManager",
                          "MapStreamingSystem", "LevelMarkersSystem", "UIMapHudController", "MysteryBoxSystem", "TimedRewardSystem", "VillageBuildingSystem",
                          "VillageConstructionSystem", "MapCeremonyController" } },
-        { "Level", new[] { "TimeScaleSystem", "InputSystem", "CutsceneManager", "SceneStateSystem", "PopupManager", "RoomSystemManager", "LauncherSystem",
-                           "AimingSystem", "PowerUpSystem", "ObjectiveHUDSystem", "UILevelHUDController", "PauseSystem",
-                           "WinSequenceController", "FailSequenceController" } },
+        { "Level", LevelScene.k_systems },
     };
 
     /// <summary>
@@ -50,6 +48,8 @@ public static class Program
     /// </summary>
     private static readonly Dictionary<string, string[]> k_sceneObjects = new Dictionary<string, string[]>
     {
+        { "Level", LevelScene.k_objects },
+        { "Room", LevelScene.k_room },
         { "HatchSync", new[] { "MainCamera#MainCamera Camera", "LoadingCanvas Canvas", " ScreenFit", "  TagSplash Image", "  GameSplash Image", "  GameSplashBlurred Image",
                                " Title", " StartButton CanvasGroup Button", "  PlayIcon Image", " ClearButton Button",
                                " ZapparButton CanvasGroup Button", " LoadingText TextMeshProUGUI", " LoadingBar", "  Fill Image" } },
@@ -108,13 +108,14 @@ public static class Program
 
     private static void BuildScene(string in_name)
     {
+        // A level's scene is named after the level, its rooms' additive scenes after the room.
+        string kind = k_sceneSystems.ContainsKey(in_name) ? in_name : in_name.Contains("_Room") ? "Room" : "Level";
         List<string> names = new List<string>();
         if (in_name == "HatchSync") names.AddRange(k_appObjects);
-        if (k_sceneSystems.TryGetValue(in_name, out string[] own)) names.AddRange(own);
-        else names.AddRange(k_sceneSystems["Level"]);
+        if (k_sceneSystems.TryGetValue(kind, out string[] own)) names.AddRange(own);
 
-        s_sceneNamed.Clear();
-        if (k_sceneObjects.TryGetValue(in_name, out string[] tree)) BuildTree(tree, null);
+        if (kind != "Room") s_sceneNamed.Clear();
+        if (k_sceneObjects.TryGetValue(kind, out string[] tree)) BuildTree(tree.Select(l => l.Replace("{scene}", in_name)).ToArray(), null);
 
         List<string> missing = new List<string>();
         int created = 0;
@@ -153,7 +154,7 @@ public static class Program
     private static GameObject BuildTree(string[] in_lines, Transform in_parent)
     {
         List<Transform> levels = new List<Transform> { in_parent };
-        GameObject first = null;
+        List<GameObject> created = new List<GameObject>();
         foreach (string line in in_lines)
         {
             int depth = line.Length - line.TrimStart(' ').Length;
@@ -164,13 +165,15 @@ public static class Program
             go.SetActive(false);
             go.transform.SetParent(levels[depth], false);
             foreach (string typeName in parts.Skip(1)) go.AddComponent(FindType(typeName));
-            go.SetActive(true);
+            foreach (Component component in go.GetComponents<Component>()) LevelScene.Inspect(component);
             if (levels.Count <= depth + 1) levels.Add(null);
             levels[depth + 1] = go.transform;
-            first = first ?? go;
+            created.Add(go);
             if (in_parent == null) s_sceneNamed[go.name] = go;
         }
-        return first;
+        // Woken as a scene load does: each tree with its children in place.
+        for (int i = created.Count - 1; i >= 0; i--) created[i].SetActive(true);
+        return created[0];
     }
 
     private static Type FindType(string in_name)
@@ -185,7 +188,11 @@ public static class Program
     /// </summary>
     private static GameObject BuildPrefab(string in_path)
     {
-        if (!k_prefabs.TryGetValue(in_path, out string[] tree)) return null;
+        if (!k_prefabs.TryGetValue(in_path, out string[] tree) && !LevelScene.k_prefabs.TryGetValue(in_path, out tree))
+        {
+            Debug.Log("[host] no prefab " + in_path);
+            return null;
+        }
         if (s_prefabHolder == null)
         {
             s_prefabHolder = new GameObject("Prefabs");

@@ -1,0 +1,119 @@
+// The level's part of the start: the Level scene's systems and objects, the one room that a level's additive
+// room scene holds, the prefabs that the level loads by path, the inspector settings they carry, and the
+// player's shot, all in the table form that Program.cs reads.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public static class LevelScene
+{
+    /// <summary>The level's systems, one GameObject a line (see Program.k_appObjects).</summary>
+    public static readonly string[] k_systems =
+    {
+        "TimeScaleSystem", "InputSystem", "FingerSystem", "CutsceneManager", "PopupManager", "ObjectiveSystem", "DialogueSystem",
+        "RoomStreamingSystem", "RoomSystemManager", "LevelScoreSystem", "LauncherSystem", "PowerUpSystem", "ObjectiveHUDSystem",
+        "PauseSystem", "WindSystem", "FootprintVisibilitySystem", "SceneStateSystem", "IntroState", "SelectBirdState",
+        "LauncherAimingState", "LaunchedState", "InLaunchableState", "DelayLevelEndState", "RoomTransitionState",
+        "ReviewWinState", "ReviewLoseState", "PauseState",
+    };
+
+    /// <summary>The level's objects that the code finds by name, as a tree table (see Program.k_sceneObjects).</summary>
+    public static readonly string[] k_objects =
+    {
+        "MainCamera#MainCamera Camera CameraController", "SegmentContainer", "LevelPoolsManager LevelPoolsManager", "AimingDragIndicator AimingDragIndicator",
+        "AimingSystem AimLine AimLineRenderer AimingSystem", " Guide AimLine AimLineRenderer AimLineVisualStyle",
+        "UILevelHUDController UILevelHUDController", " LevelHUDCanvas Canvas", "  PremiumHUDBar", "  ScoreHUD UIScoreHUD",
+        "  ObjHUDRoot ObjectiveHUDController", "   ObjImage Image UISpriteSetter GleamAnimator", "   Flash Image", "   ObjNumbers TextMeshProUGUI",
+    };
+
+    /// <summary>A room scene's objects: "{scene}" is the room scene's name.</summary>
+    public static readonly string[] k_room =
+    {
+        "{scene}_Container RoomContainer", " ArenaGround BoxCollider", " Launcher LauncherConfig",
+        " RoomSystems", "  RoomPools RoomPoolsManager", "  LauncherMagazine LauncherMagazine",
+        " WoodBlock BoxCollider HealthStorage HealthController CollisionHealthAffector DestroyHealthResponder ScoreGiver",
+    };
+
+    /// <summary>The prefabs that the level loads by path.</summary>
+    public static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
+    {
+        { "Birds/Red", new[] { "Red#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle BirdController", " Bird_mesh MeshRenderer" } },
+        { "PowerUps/BirdOverlays/IceBlastOverlay", new[] { "IceBlastOverlay" } },
+        { "PowerUps/BirdOverlays/BouncyOverlay", new[] { "BouncyOverlay" } },
+        { "Pools/EmptyPool", new[] { "EmptyPool PoolsManagerPool" } },
+        { "Pools/PoolItem", new[] { "PoolItem PooledGameObject", " Pip MeshRenderer" } },
+        { "ParticleEffects/AimlinePowerup/CFXM3_MagicAura_C", new[] { "CFXM3_MagicAura_C ParticleSystem" } },
+        { "Aimline/AimLineArrow", new[] { "AimLineArrow", " StickyLookAtPos" } },
+    };
+
+    /// <summary>Where the room's objects stand: name, position, size.</summary>
+    private static readonly Dictionary<string, Vector3[]> k_placing = new Dictionary<string, Vector3[]>
+    {
+        { "ArenaGround", new[] { new Vector3(0, -0.5f, 6), new Vector3(20, 1, 30) } },
+        { "WoodBlock", new[] { new Vector3(0, 0.5f, 6), new Vector3(2, 3, 2) } },
+    };
+
+    /// <summary>The settings that the scene or prefab gives these components in the inspector.</summary>
+    public static void Inspect(Component in_component)
+    {
+        if (k_placing.TryGetValue(in_component.name, out Vector3[] place) && in_component is Transform)
+        {
+            in_component.transform.position = place[0];
+        }
+        switch (in_component)
+        {
+            case BoxCollider box when place != null:
+                box.size = place[1];
+                break;
+            case Renderer renderer:
+                renderer.sharedMaterial = NewMaterial();
+                break;
+            case AimLineRenderer line:
+                line.m_opaqueMaterials = line.m_transparentMaterials = new[] { NewMaterial(), NewMaterial(), NewMaterial(), NewMaterial() };
+                break;
+            case LevelPoolsManager level:
+                level.m_poolsManagerComponent.m_poolInitialisers = Pools("AimingDragIndicatorDashesPool", "AimLineIndicatorPool", "AimLineGuideIndicatorPool", "AimLineImpactPool");
+                break;
+            case RoomPoolsManager room:
+                room.m_poolsManagerComponent.m_poolInitialisers = Pools("Feathers");
+                break;
+            case BirdController bird:
+                bird.gameObject.layer = (int)LayerConstant.CHARACTER;
+                break;
+            case CollisionDamagePayload payload:
+                payload.DefaultDamage = 2;
+                break;
+            case BirdViewController view:
+                view.m_feathersPoolName = "Feathers";
+                break;
+            case AimingDragIndicator drag:
+                drag.m_tapStartIconPrefab = drag.m_tapDashPrefab = Prefab("Pools/PoolItem");
+                break;
+            case HealthStorage health:
+                health.gameObject.layer = (int)LayerConstant.WORLD_GEOMETRY_DESTRUCTIBLE;
+                health.m_maxHealth = 3;
+                break;
+            case ScoreGiver score:
+                score.m_ScoreDataJson = "WoodBlockScores";
+                score.m_interactionRestricter = ScriptableObject.CreateInstance<InteractionRestricter>();
+                score.m_interactionRestricter.m_interactingTags = new[] { "Bird" };
+                break;
+        }
+    }
+
+    private static GameObject Prefab(string in_path)
+    {
+        return Resources.Load<GameObject>(in_path);
+    }
+
+    private static Material NewMaterial()
+    {
+        return (Material)Activator.CreateInstance(typeof(Material), true);
+    }
+
+    private static PoolsManagerComponent.PoolInitialiser[] Pools(params string[] in_names)
+    {
+        return in_names.Select(n => new PoolsManagerComponent.PoolInitialiser { m_name = n, m_size = 4, m_population = new[] { Prefab("Pools/PoolItem") } }).ToArray();
+    }
+}
