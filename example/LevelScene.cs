@@ -12,10 +12,10 @@ public static class LevelScene
     public static readonly string[] k_systems =
     {
         "TimeScaleSystem", "InputSystem", "FingerSystem", "CutsceneManager", "PopupManager", "ObjectiveSystem", "DialogueSystem",
-        "RoomStreamingSystem", "RoomSystemManager", "LevelScoreSystem", "LauncherSystem", "PowerUpSystem", "ObjectiveHUDSystem",
-        "PauseSystem", "WindSystem", "FootprintVisibilitySystem", "SceneStateSystem", "IntroState", "SelectBirdState",
+        "RoomStreamingSystem", "RoomSystemManager", "LevelScoreSystem", "LauncherSystem", "PowerUpSystem", "UIPowerupPurchasePanelController",
+        "PauseSystem", "FootprintVisibilitySystem", "SceneStateSystem", "IntroState", "SelectBirdState",
         "LauncherAimingState", "LaunchedState", "InLaunchableState", "DelayLevelEndState", "RoomTransitionState",
-        "ReviewWinState", "ReviewLoseState", "PauseState",
+        "ReviewWinState", "ReviewLoseState", "PauseState", "StagingInventory",
     };
 
     /// <summary>The level's objects that the code finds by name, as a tree table (see Program.k_sceneObjects).</summary>
@@ -23,8 +23,15 @@ public static class LevelScene
     {
         "MainCamera#MainCamera Camera CameraController", "SegmentContainer", "LevelPoolsManager LevelPoolsManager", "AimingDragIndicator AimingDragIndicator",
         "AimingSystem AimLine AimLineRenderer AimingSystem", " Guide AimLine AimLineRenderer AimLineVisualStyle",
-        "UILevelHUDController UILevelHUDController", " LevelHUDCanvas Canvas", "  PremiumHUDBar", "  ScoreHUD UIScoreHUD",
+        "UILevelHUDController UILevelHUDController", " LevelHUDCanvas Canvas", "  PremiumHUDBar", "  ScoreHUD UIScoreHUD", "   MultiplierRoot", "    MultiplierText TextMeshProUGUI", "   Flash Image", "   GodRay Image GodRay",
         "  ObjHUDRoot ObjectiveHUDController", "   ObjImage Image UISpriteSetter GleamAnimator", "   Flash Image", "   ObjNumbers TextMeshProUGUI",
+        "WindSystem WindSystem", " Trigger BoxCollider",
+        "FingerCanvas Canvas", " TutorialFinger", "  FingerEffects", "   Circle0 Image", "   Circle1 Image", "  ArrowContainer", "   Arrow Image", "  Finger Image",
+        "LevelHudUI Canvas", " UIBirdSelectionController UIBirdSelectionController", "  DisplayArea", "   DisplayLeft", "   DisplayRight", "   DisplayMid",
+        "  MagazineCount TextMeshProUGUI", "  MagazineTitle TextMeshProUGUI", "  BirdCeremonyFlash Image", "  ShowButton", "   Button Image Button",
+        "  RefreshBacking", "   RefreshIcon Image", "   RefreshExitIcon Image", "  Panel",
+        " UIPowerupSelectionController UIPowerupSelectionController", "  HorizontalScrollList UIScrollPopulator",
+        " RoomCardPanel CanvasGroup TransitionPanel", "  UIRoomCard UIRoomCard", "   Objective", "    Description TextMeshProUGUI InlineGraphicManager", "   BirdAvatar", "   RoomIconContainer",
     };
 
     /// <summary>A room scene's objects: "{scene}" is the room scene's name.</summary>
@@ -32,7 +39,7 @@ public static class LevelScene
     {
         "{scene}_Container RoomContainer", " ArenaGround BoxCollider", " Launcher LauncherConfig",
         " RoomSystems", "  RoomPools RoomPoolsManager", "  LauncherMagazine LauncherMagazine",
-        " WoodBlock BoxCollider HealthStorage HealthController CollisionHealthAffector DestroyHealthResponder ScoreGiver",
+        " WoodBlock BoxCollider HealthStorage HealthController CollisionHealthAffector DestroyHealthResponder ScoreGiver DestroyObjectiveProgressEvent",
     };
 
     /// <summary>The prefabs that the level loads by path.</summary>
@@ -41,6 +48,8 @@ public static class LevelScene
         { "Birds/Red", new[] { "Red#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle BirdController", " Bird_mesh MeshRenderer" } },
         { "PowerUps/BirdOverlays/IceBlastOverlay", new[] { "IceBlastOverlay" } },
         { "PowerUps/BirdOverlays/BouncyOverlay", new[] { "BouncyOverlay" } },
+        { "UI/RoomIcon", new[] { "RoomIcon Image UIRoomCardCircle", " Tick Image GleamAnimator", " Explosion Image", " CircleActive Image", " CircleInactive Image",
+                                 " BridgeActive Image", " BridgeInactive Image" } },
         { "Pools/EmptyPool", new[] { "EmptyPool PoolsManagerPool" } },
         { "Pools/PoolItem", new[] { "PoolItem PooledGameObject", " Pip MeshRenderer" } },
         { "ParticleEffects/AimlinePowerup/CFXM3_MagicAura_C", new[] { "CFXM3_MagicAura_C ParticleSystem" } },
@@ -76,7 +85,7 @@ public static class LevelScene
                 level.m_poolsManagerComponent.m_poolInitialisers = Pools("AimingDragIndicatorDashesPool", "AimLineIndicatorPool", "AimLineGuideIndicatorPool", "AimLineImpactPool");
                 break;
             case RoomPoolsManager room:
-                room.m_poolsManagerComponent.m_poolInitialisers = Pools("Feathers");
+                room.m_poolsManagerComponent.m_poolInitialisers = Pools("Feathers", "ObjectiveHUDIcons");
                 break;
             case BirdController bird:
                 bird.gameObject.layer = (int)LayerConstant.CHARACTER;
@@ -93,6 +102,22 @@ public static class LevelScene
             case HealthStorage health:
                 health.gameObject.layer = (int)LayerConstant.WORLD_GEOMETRY_DESTRUCTIBLE;
                 health.m_maxHealth = 3;
+                break;
+            case UISpriteSetter sprite:
+                sprite.m_atlasFilePath = "ObjectiveUI/ObjectiveUI";
+                sprite.m_spriteKey = "HUDObjectiveDestroy2Hit";
+                break;
+            case UIRoomCard card:
+                card.m_roomIconPrefab = Prefab("UI/RoomIcon");
+                break;
+            case TransitionPanel panel:
+                panel.m_transitionInTypes = panel.m_transitionOutTypes = new[] { TransitionPanel.ACTION_TYPES.FADE };
+                break;
+            case UIPowerupSelectionController powerups:
+                powerups.m_ceremonyPoolManager = new PoolsManagerComponent { m_poolInitialisers = Pools("CeremonyPool") };
+                break;
+            case ObjectiveProgressNotifier notifier:
+                notifier.m_objectiveNotificationType = ObjectiveProgressNotifier.ObjectiveAffectType.NORMAL;
                 break;
             case ScoreGiver score:
                 score.m_ScoreDataJson = "WoodBlockScores";
