@@ -12,7 +12,7 @@ public static class LevelScene
     public static readonly string[] k_systems =
     {
         "TimeScaleSystem", "InputSystem", "FingerSystem", "CutsceneManager", "PopupManager", "ObjectiveSystem", "DialogueSystem",
-        "RoomStreamingSystem", "RoomSystemManager", "LevelScoreSystem", "LauncherSystem", "PowerUpSystem", "UIPowerupPurchasePanelController",
+        "RoomStreamingSystem", "RoomSystemManager", "LevelScoreSystem", "LauncherSystem", "PowerUpSystem",
         "PauseSystem", "FootprintVisibilitySystem", "SceneStateSystem", "IntroState", "SelectBirdState",
         "LauncherAimingState", "LaunchedState", "InLaunchableState", "DelayLevelEndState", "RoomTransitionState",
         "ReviewWinState", "ReviewLoseState", "PauseState", "StagingInventory",
@@ -30,7 +30,10 @@ public static class LevelScene
         "LevelHudUI Canvas", " UIBirdSelectionController UIBirdSelectionController", "  DisplayArea", "   DisplayLeft", "   DisplayRight", "   DisplayMid",
         "  MagazineCount TextMeshProUGUI", "  MagazineTitle TextMeshProUGUI", "  BirdCeremonyFlash Image", "  ShowButton", "   Button Image Button",
         "  RefreshBacking", "   RefreshIcon Image", "   RefreshExitIcon Image", "  Panel",
-        " UIPowerupSelectionController UIPowerupSelectionController", "  HorizontalScrollList UIScrollPopulator",
+        " UIPowerupSelectionController UIPowerupSelectionController", "  HorizontalScrollList UIScrollPopulator", "   Content",
+        " UIPowerupPurchasePanelController UIPowerupPurchasePanelController", "  MainPanel", "   TitleBacking", "    TitleLabel TextMeshProUGUI UILocalisedTextSetter",
+        "   PackImage Image UISpriteSetter", "   GetButton Image Button UIAttentionSeeker", "   DescriptionLabel TextMeshProUGUI UILocalisedTextSetter", "   PackSizeLabel TextMeshProUGUI",
+        "   PriceBacking", "    PriceLabel TextMeshProUGUI InlineGraphicManager", "   CloseButton Image Button", "   PriceFlash Image",
         " RoomCardPanel CanvasGroup TransitionPanel", "  UIRoomCard UIRoomCard", "   Objective", "    Description TextMeshProUGUI InlineGraphicManager", "   BirdAvatar", "   RoomIconContainer",
     };
 
@@ -45,7 +48,8 @@ public static class LevelScene
     /// <summary>The prefabs that the level loads by path.</summary>
     public static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
     {
-        { "Birds/Red", new[] { "Red#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle BirdController", " Bird_mesh MeshRenderer" } },
+        { "Birds/Red", new[] { "Red#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle BirdController Launcherball", " Bird_mesh MeshRenderer" } },
+        { "UIGleam", new[] { "UIGleam Image" } },
         { "PowerUps/BirdOverlays/IceBlastOverlay", new[] { "IceBlastOverlay" } },
         { "PowerUps/BirdOverlays/BouncyOverlay", new[] { "BouncyOverlay" } },
         { "UI/RoomIcon", new[] { "RoomIcon Image UIRoomCardCircle", " Tick Image GleamAnimator", " Explosion Image", " CircleActive Image", " CircleInactive Image",
@@ -124,6 +128,44 @@ public static class LevelScene
                 score.m_interactionRestricter = ScriptableObject.CreateInstance<InteractionRestricter>();
                 score.m_interactionRestricter.m_interactingTags = new[] { "Bird" };
                 break;
+        }
+    }
+
+    /// <summary>The player's shot, a touch a frame: press on the screen's centre, drag down, release.</summary>
+    private static readonly Vector2[] k_shot = { new Vector2(960, 540), new Vector2(960, 440), new Vector2(960, 340), new Vector2(960, 340), new Vector2(960, 340) };
+
+    private static string s_state;
+    private static int s_shotFrame = -1;
+
+    /// <summary>
+    /// The player's part, once a frame: reports each change of the level's state and, while the launcher waits for
+    /// aiming, drags and releases the bird through the touch input as a player would.
+    /// </summary>
+    public static void Play()
+    {
+        ISceneState state = SceneStateSystem.GetInstance() != null ? SceneStateSystem.GetInstance().GetCurrentActiveState() : null;
+        string name = state != null ? state.GetType().Name : null;
+        if (name != s_state)
+        {
+            s_state = name;
+            if (name != null) Debug.Log("[host] level state " + name + ", score " + LevelScoreSystem.GetInstance().Score);
+        }
+        if (s_shotFrame < 0 && name == "LauncherAimingState") s_shotFrame = 0;
+        if (s_shotFrame < 0) return;
+        if (s_shotFrame == 0) Debug.Log("[host] dragging and releasing the bird");
+        if (s_shotFrame < k_shot.Length)
+        {
+            TouchPhase phase = s_shotFrame == 0 ? TouchPhase.Began : s_shotFrame == k_shot.Length - 1 ? TouchPhase.Ended : TouchPhase.Moved;
+            Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = k_shot[s_shotFrame] });
+            s_shotFrame++;
+        }
+        else
+        {
+            Input.SetTouches();
+            s_shotFrame = -1;
+            Maybe<GameObject> bird = LauncherSystem.GetInstance().GetCurrentLaunchable();
+            Debug.Log("[host] released: bird launched " + (bird.HasValue() && bird.GetValue().GetComponent<BirdController>().HasBeenLaunched())
+                      + ", aiming " + AimingSystem.GetInstance().IsAiming() + ", camera at " + Camera.main.transform.position + (bird.HasValue() ? ", bird at " + bird.GetValue().transform.position : ""));
         }
     }
 

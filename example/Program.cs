@@ -97,6 +97,7 @@ public static partial class Program
         {
             EngineLoop.Tick(1f / 30f);
             PressShownButtons();
+            LevelScene.Play();
             if (SceneManager.GetActiveScene().name != scene)
             {
                 scene = SceneManager.GetActiveScene().name;
