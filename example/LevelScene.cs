@@ -76,6 +76,10 @@ public static class LevelScene
         }
         switch (in_component)
         {
+            case Camera camera:
+                camera.transform.position = new Vector3(0, 20, 0);
+                camera.transform.rotation = Quaternion.Euler(90, 0, 0);
+                break;
             case BoxCollider box when place != null:
                 box.size = place[1];
                 break;

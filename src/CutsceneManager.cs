@@ -164,5 +164,11 @@ public class CutsceneManager : SceneSingleton<CutsceneManager>
 		{
 			birdSelection.OnBirdSpawnCutsceneFinished();
 		}
+		// The spawned bird takes its place on the launcher, ready to be aimed.
+		LauncherSystem launcher = SceneSingleton<LauncherSystem>.GetInstance();
+		if (launcher != null && !in_started && launcher.GetCurrentLaunchable().HasValue())
+		{
+			launcher.BeginAiming();
+		}
 	}
 }
