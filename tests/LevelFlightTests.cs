@@ -41,7 +41,7 @@ public abstract class LevelSceneTest : LevelTest, IDisposable
         base.Dispose();
     }
 
-    private GameObject Prefab(string in_path)
+    protected GameObject Prefab(string in_path)
     {
         if (!k_prefabs.TryGetValue(in_path, out string[] tree))
         {
@@ -121,7 +121,7 @@ public abstract class LevelSceneTest : LevelTest, IDisposable
         return (Material)Activator.CreateInstance(typeof(Material), true);
     }
 
-    private PoolsManagerComponent.PoolInitialiser[] Pools(params string[] in_names)
+    protected PoolsManagerComponent.PoolInitialiser[] Pools(params string[] in_names)
     {
         return in_names.Select(n => new PoolsManagerComponent.PoolInitialiser { m_name = n, m_size = 4, m_population = new[] { Prefab("Pools/PoolItem") } }).ToArray();
     }
