@@ -13,7 +13,7 @@ public abstract class LevelPlayTest : LevelSceneTest
         "GameEventSystem GameEventSystem", "MilenorInitSystem MilenorInitSystem LocalUserSystem ServerTime", "ObjectiveSystem ObjectiveSystem", "AudioSystem AudioSystem", "LevelsListSystem LevelsListSystem",
         "DialogueSystem DialogueSystem", "InputSystem InputSystem", "LevelPoolsManager LevelPoolsManager", "AimingDragIndicator AimingDragIndicator",
         "AimingSystem AimLine AimLineRenderer AimingSystem", " Guide AimLine AimLineRenderer AimLineVisualStyle",
-        "SceneStateSystem SceneStateSystem", "LauncherAimingState LauncherAimingState", "LauncherSystem LauncherSystem",
+        "SceneStateSystem SceneStateSystem", "LauncherAimingState LauncherAimingState", "LauncherSystem LauncherSystem", "PowerUpSystem PowerUpSystem",
     };
 
     protected static readonly string[] k_pools = { "Feathers", "TNTExplosionDecalPool", "TNTExplosionParticleEffects", "IceExplosion2DPool", "IceExplosionDecalPool" };
@@ -65,5 +65,22 @@ public abstract class LevelPlayTest : LevelSceneTest
         foreach (IExternalCollisionResponder r in in_target.GetComponents<IExternalCollisionResponder>().ToArray()) r.OnExternalTriggerResponse(collider);
         Object.Destroy(bird);
         EngineLoop.RunFrames(3, 0.02f);
+    }
+
+    /// <summary>Loads in_bird into the launcher and drags from the screen centre by in_drag pixels, then lets go.</summary>
+    protected void Shoot(GameObject in_bird, System.Action in_beforeDrag = null, float in_drag = 200)
+    {
+        LauncherSystem.GetInstance().LoadLaunchable(in_bird);
+        LauncherSystem.GetInstance().BeginAiming();
+        SceneStateSystem.GetInstance().SetActiveState(LauncherAimingState.GetInstance());
+        EngineLoop.Tick(0.02f);
+        in_beforeDrag?.Invoke();
+        Input.SetTouches(Touch(TouchPhase.Began, 960, 540));
+        EngineLoop.Tick(0.02f);
+        Input.SetTouches(Touch(TouchPhase.Moved, 960, 540 - in_drag));
+        EngineLoop.RunFrames(5, 0.02f);
+        Input.SetTouches(Touch(TouchPhase.Ended, 960, 540 - in_drag));
+        EngineLoop.Tick(0.02f);
+        Input.SetTouches();
     }
 }
