@@ -80,6 +80,10 @@ public static class LevelScene
                 camera.transform.position = new Vector3(0, 20, 0);
                 camera.transform.rotation = Quaternion.Euler(90, 0, 0);
                 break;
+            case CameraController cameraController:
+                // The tilt that frames this arena from above and behind the launcher.
+                cameraController.m_roomCameraAngle = 70f;
+                break;
             case BoxCollider box when place != null:
                 box.size = place[1];
                 break;
@@ -169,7 +173,7 @@ public static class LevelScene
             s_shotFrame = -1;
             Maybe<GameObject> bird = LauncherSystem.GetInstance().GetCurrentLaunchable();
             Debug.Log("[host] released: bird launched " + (bird.HasValue() && bird.GetValue().GetComponent<BirdController>().HasBeenLaunched())
-                      + ", aiming " + AimingSystem.GetInstance().IsAiming() + ", camera at " + Camera.main.transform.position + (bird.HasValue() ? ", bird at " + bird.GetValue().transform.position : ""));
+                      + ", state " + (bird.HasValue() ? bird.GetValue().GetComponent<BirdController>().GetCurrentState().ToString() : "-") + ", aiming " + AimingSystem.GetInstance().IsAiming() + ", camera at " + Camera.main.transform.position + (bird.HasValue() ? ", bird at " + bird.GetValue().transform.position : ""));
         }
     }
 
