@@ -1,4 +1,6 @@
-using System.Linq;
+using System;
+using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -16,8 +18,19 @@ public class SocialChallengeTests : MetaTest
         SocialXPEconomyMetadata.Load();
         SocialChallengeEconomyMetadata.Load();
         SocialFakeAccountEconData.Load();
-        CreateOnlineSystems();
+        // The online systems with the message center among them, signed in and initialised after sign-in as MilenorSyncSystem does.
+        Create("AudioSystem", typeof(AudioSystem));
+        Create("AnalyticsEventSystem", typeof(AnalyticsEventSystem));
+        Create("NotificationSystem", typeof(NotificationSystem));
+        Create("MilenorInitSystem", typeof(MilenorInitSystem), typeof(LocalUserSystem), typeof(ServerTime),
+            typeof(OnlineStorageSystem), typeof(MessageCenter));
+        AppSingleton<MilenorInitSystem>.GetInstance().Init(() => { });
+        bool loggedIn = false;
+        AppSingleton<LocalUserSystem>.GetInstance().LoginAuto(() => loggedIn = true, null, null);
+        EngineLoop.RunUntil(() => loggedIn, 100);
+        AppSingleton<MilenorInitSystem>.GetInstance().InitPostSession(() => { });
         Create("GameEventSystem", typeof(GameEventSystem));
+        Create("LocalisationSystem", typeof(LocalisationSystem));
         Create("LevelsListSystem", typeof(LevelsListSystem));
         Create("ContentTriggeringSystem", typeof(ContentTriggeringSystem));
         Create("Storage", typeof(PlayerInventory), typeof(LevelProgressSystem), typeof(TutorialSystem),
@@ -105,7 +118,7 @@ public class SocialChallengeTests : MetaTest
         Assert.Equal(2 + 2 + 5 + 3 + 10, AppSingleton<PlayerXP>.GetInstance().PointsToBeAwarded);
 
         // The challenge, as saved, is there next session.
-        Object.Destroy(challenge.gameObject);
+        UnityEngine.Object.Destroy(challenge.gameObject);
         EngineLoop.Tick(0.02f);
         Create("SocialChallengeSystem", typeof(SocialChallengeSystem));
         SocialChallengeSystem next = AppSingleton<SocialChallengeSystem>.GetInstance();
@@ -113,5 +126,75 @@ public class SocialChallengeTests : MetaTest
         Assert.NotSame(challenge, next);
         Assert.True(next.IsChallengeComplete());
         Assert.Equal(8000, next.GetParticipant(Me()).LevelScores[1]);
+    }
+
+    [Fact]
+    public void TheFirstChallengeIsTheTutorialWhoseMadeUpTeamMakesUpTheMissingScore()
+    {
+        SocialChallengeSystem challenge = StartSession(false);
+        challenge.CreateNewChallenge();
+        Assert.Equal("SC_Tutorial", challenge.GetChallengeId());
+        Assert.Equal("SC_Tutorial_Level1", challenge.GetCurrentLevelInfo().LevelName);
+        Assert.Equal("SC_Tutorial", challenge.GetCurrentLevelInfo().IslandName);
+        Assert.Equal(1000, challenge.GetCurrentTargetScore());
+        Assert.Equal(0, challenge.GetCurrentAccumulativeScore());
+        Assert.InRange(challenge.GetRemainingTimeSpan().TotalHours, 47.9, 48.0);
+
+        Play(challenge, 400);
+        Assert.Equal(SocialChallengeSystem.ChallengeState.WAITING_FOR_TEAM, challenge.GetChallengeState());
+        // The tutorial's command has the made-up players score exactly what the team still lacks.
+        challenge.ExecuteCommand(new SocialChallengeSystem.Command { CommandType = new[] { SocialChallengeSystem.Command.Type.CALCULATE_WIN_SCORES } });
+        Assert.Equal(1000, challenge.GetCurrentAccumulativeScore());
+        Assert.Equal(600, challenge.GetTeamScoreWithoutLocalPlayer(0));
+        Assert.True(challenge.AreRewardsWaiting());
+    }
+
+    [Fact]
+    public void ATeamThatReachesTheTargetExactlyHasItsRewardsWaiting()
+    {
+        SocialChallengeSystem challenge = StartSession();
+        challenge.CreateNewChallenge();
+        Play(challenge, 4000 - challenge.GetTeamScoreWithoutLocalPlayer(0));
+        Assert.Equal(4000, challenge.GetCurrentAccumulativeScore());
+        Assert.True(challenge.AreRewardsWaiting());
+    }
+
+    [Fact]
+    public void AnOverdueChallengeEndsAfterItsGracePeriodAndTellsTheTeam()
+    {
+        SocialChallengeSystem challenge = StartSession();
+        List<string> events = new List<string>();
+        AppSingleton<GameEventSystem>.GetInstance().OnEvent += events.Add;
+        AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(InventoryItemType.SOCIAL_CURRENCY, 1);
+
+        // Ten minutes over time, with a friend still in the level: the grace period holds.
+        challenge.OnPullSuccess(Saved(-10, SocialChallengeSystem.ChallengeState.WAITING_FOR_TEAM));
+        EngineLoop.RunFrames(3, 0.02f);
+        Assert.Equal(SocialChallengeSystem.ChallengeState.GRACE_PERIOD, challenge.GetChallengeState());
+
+        // Past the 30 minutes of grace the challenge ends, spends the social currency and tells the friend.
+        challenge.OnPullSuccess(Saved(-31, SocialChallengeSystem.ChallengeState.GRACE_PERIOD));
+        EngineLoop.RunFrames(2, 0.02f);
+        Assert.Equal(SocialChallengeSystem.ChallengeState.INACTIVE, challenge.GetChallengeState());
+        Assert.Contains("ChallengeEnded", events);
+        Assert.Equal(0, AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.SOCIAL_CURRENCY));
+        EngineLoop.RunFrames(100, 0.02f);
+        string mailbox = File.ReadAllText(Path.Combine(m_dataDir, "Rcs", "mailbox.json"));
+        Assert.Contains("friend", mailbox);
+        Assert.Contains("CHALLENGE_ENDED", mailbox);
+    }
+
+    /// <summary>A pulled challenge of one level that ended in_minutes ago (negative), the local owner and a friend in the level.</summary>
+    private static string Saved(int in_minutes, SocialChallengeSystem.ChallengeState in_state)
+    {
+        SocialChallengeSaveData saved = new SocialChallengeSaveData();
+        saved.PublicData.m_challengeId = "SC_Tutorial";
+        saved.PublicData.m_levelsList.Add("SC_Tutorial_Level1");
+        saved.PublicData.m_scoreTargets = new[] { 1000 };
+        saved.PublicData.m_state = in_state;
+        saved.PublicData.m_levelEndTime = DateTime.UtcNow.AddMinutes(in_minutes);
+        saved.PublicData.AddNewTeamMember(new SocialChallengeParticipant(Me(), "Me", 1, 1, true));
+        saved.PublicData.AddNewTeamMember(new SocialChallengeParticipant("friend", "Friend", 1) { IsInLevel = true });
+        return JsonUtils.SerialiseDataToJson(saved, false);
     }
 }
