@@ -41,6 +41,6 @@ public class CreditsScreenManager : SceneSingleton<CreditsScreenManager>, IPopup
 
 	public bool HandleBackButtonPress()
 	{
-		return true;
+		return false;
 	}
 }

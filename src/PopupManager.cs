@@ -249,7 +249,7 @@ public class PopupManager : SceneSingleton<PopupManager>
       // Remove popup from pending list if it exists
       if (PendingListContains(in_popup))
       {
-        m_pendingPopupList.Remove(in_popup);
+        m_pendingPopupList.RemoveAll(in_pending => in_pending.DeepCompare(in_popup));
       }
     }
   }
