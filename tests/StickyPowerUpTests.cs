@@ -58,4 +58,17 @@ public class StickyPowerUpTests : PowerUpHudTest
         Assert.False(PowerUpSystem.GetInstance().IsPowerUpActive());
         Assert.Equal(1, block.GetComponent<HealthStorage>().GetHealth());
     }
+
+    [Fact]
+    public void TheLaunchSpendsTheAppliedPowerUpAndTheHudListShowsTheNewCount()
+    {
+        StagingInventory.GetInstance().GetStorage().AddItem(InventoryItemType.POWERUP_STICKY, 2);
+        UIPowerupSelectionController.GetInstance().RefreshList();
+        Assert.Equal(2, HudCount(InventoryItemType.POWERUP_STICKY));
+
+        PowerUpSystem.GetInstance().Apply(InventoryItemType.POWERUP_STICKY);
+        Shoot(m_bird);
+        Assert.Equal(1, StagingInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.POWERUP_STICKY));
+        Assert.Equal(1, HudCount(InventoryItemType.POWERUP_STICKY));
+    }
 }
