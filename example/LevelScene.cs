@@ -23,7 +23,7 @@ public static class LevelScene
     {
         "MainCamera#MainCamera Camera CameraController", "SegmentContainer", "LevelPoolsManager LevelPoolsManager", "AimingDragIndicator AimingDragIndicator",
         "AimingSystem AimLine AimLineRenderer AimingSystem", " Guide AimLine AimLineRenderer AimLineVisualStyle",
-        "UILevelHUDController UILevelHUDController", " LevelHUDCanvas Canvas", "  PremiumHUDBar", "  ScoreHUD UIScoreHUD", "   MultiplierRoot", "    MultiplierText TextMeshProUGUI", "   Flash Image", "   GodRay Image GodRay",
+        "UILevelHUDController UILevelHUDController", " LevelHUDCanvas Canvas", "  PremiumHUDBar", "  ScoreHUD UIScoreHUD", "   MultiplierRoot", "    MultiplierText TextMeshProUGUI", "   Flash Image", "   GodRay GodRay", "    Clockwise Image", "    AntiClockwise Image",
         "  ObjHUDRoot ObjectiveHUDController", "   ObjImage Image UISpriteSetter GleamAnimator", "   Flash Image", "   ObjNumbers TextMeshProUGUI",
         "WindSystem WindSystem", " Trigger BoxCollider",
         "FingerCanvas Canvas", " TutorialFinger", "  FingerEffects", "   Circle0 Image", "   Circle1 Image", "  ArrowContainer", "   Arrow Image", "  Finger Image",
@@ -48,7 +48,7 @@ public static class LevelScene
     /// <summary>The prefabs that the level loads by path.</summary>
     public static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
     {
-        { "Birds/Red", new[] { "Red#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle BirdController Launcherball", " Bird_mesh MeshRenderer" } },
+        { "Birds/Red", new[] { "Red#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle VelocityChangedEvent Braking BirdController Launcherball", " Bird_mesh MeshRenderer" } },
         { "UIGleam", new[] { "UIGleam Image" } },
         { "PowerUps/BirdOverlays/IceBlastOverlay", new[] { "IceBlastOverlay" } },
         { "PowerUps/BirdOverlays/BouncyOverlay", new[] { "BouncyOverlay" } },
@@ -56,6 +56,8 @@ public static class LevelScene
                                  " BridgeActive Image", " BridgeInactive Image" } },
         { "Pools/EmptyPool", new[] { "EmptyPool PoolsManagerPool" } },
         { "Pools/PoolItem", new[] { "PoolItem PooledGameObject", " Pip MeshRenderer" } },
+        { "Pools/ImpactMarker", new[] { "ImpactMarker PooledGameObject", " RadiusMarker MeshRenderer", " AdditionalAttachments" } },
+        { "Pools/HUDIcon", new[] { "HUDIcon Image PooledGameObject" } },
         { "ParticleEffects/AimlinePowerup/CFXM3_MagicAura_C", new[] { "CFXM3_MagicAura_C ParticleSystem" } },
         { "Aimline/AimLineArrow", new[] { "AimLineArrow", " StickyLookAtPos" } },
     };
@@ -94,10 +96,14 @@ public static class LevelScene
                 line.m_opaqueMaterials = line.m_transparentMaterials = new[] { NewMaterial(), NewMaterial(), NewMaterial(), NewMaterial() };
                 break;
             case LevelPoolsManager level:
-                level.m_poolsManagerComponent.m_poolInitialisers = Pools("AimingDragIndicatorDashesPool", "AimLineIndicatorPool", "AimLineGuideIndicatorPool", "AimLineImpactPool");
+                level.m_poolsManagerComponent.m_poolInitialisers = Pools("AimingDragIndicatorDashesPool", "AimLineIndicatorPool", "AimLineGuideIndicatorPool", "AimLineImpactPool:Pools/ImpactMarker");
                 break;
             case RoomPoolsManager room:
-                room.m_poolsManagerComponent.m_poolInitialisers = Pools("Feathers", "ObjectiveHUDIcons");
+                room.m_poolsManagerComponent.m_poolInitialisers = Pools("Feathers", "ObjectiveHUDIcons:Pools/HUDIcon");
+                break;
+            case Braking braking:
+                // The bird prefab's braking curve: half the braking power at every speed.
+                braking.m_curve = new AnimationCurve(new Keyframe(0, 0.5f), new Keyframe(1, 0.5f));
                 break;
             case BirdController bird:
                 bird.gameObject.layer = (int)LayerConstant.CHARACTER;
@@ -158,7 +164,8 @@ public static class LevelScene
             s_state = name;
             if (name != null) Debug.Log("[host] level state " + name + ", score " + LevelScoreSystem.GetInstance().Score);
         }
-        if (s_shotFrame < 0 && name == "LauncherAimingState") s_shotFrame = 0;
+        Maybe<GameObject> loaded = name == "LauncherAimingState" ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
+        if (s_shotFrame < 0 && loaded.HasValue() && loaded.GetValue().GetComponent<BirdController>().GetCurrentState() == BirdController.State.AIMING) s_shotFrame = 0;
         if (s_shotFrame < 0) return;
         if (s_shotFrame == 0) Debug.Log("[host] dragging and releasing the bird");
         if (s_shotFrame < k_shot.Length)
@@ -187,8 +194,10 @@ public static class LevelScene
         return (Material)Activator.CreateInstance(typeof(Material), true);
     }
 
+    /// <summary>Pools by name, each of Pools/PoolItem or of the prefab given as "name:prefab".</summary>
     private static PoolsManagerComponent.PoolInitialiser[] Pools(params string[] in_names)
     {
-        return in_names.Select(n => new PoolsManagerComponent.PoolInitialiser { m_name = n, m_size = 4, m_population = new[] { Prefab("Pools/PoolItem") } }).ToArray();
+        return in_names.Select(n => n.Split(':')).Select(n => new PoolsManagerComponent.PoolInitialiser
+            { m_name = n[0], m_size = 4, m_population = new[] { Prefab(n.Length > 1 ? n[1] : "Pools/PoolItem") } }).ToArray();
     }
 }
