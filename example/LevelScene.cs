@@ -15,7 +15,7 @@ public static class LevelScene
         "RoomStreamingSystem", "RoomSystemManager", "LevelScoreSystem", "LauncherSystem", "PowerUpSystem",
         "PauseSystem", "FootprintVisibilitySystem", "SceneStateSystem", "IntroState", "SelectBirdState",
         "LauncherAimingState", "LaunchedState", "InLaunchableState", "DelayLevelEndState", "RoomTransitionState",
-        "ReviewWinState", "ReviewLoseState", "PauseState", "StagingInventory",
+        "ReviewWinState", "ReviewLoseState", "PauseState", "StagingInventory", "UnusedBirdsScoreCeremony",
     };
 
     /// <summary>The level's objects that the code finds by name, as a tree table (see Program.k_sceneObjects).</summary>
@@ -25,6 +25,7 @@ public static class LevelScene
         "AimingSystem AimLine AimLineRenderer AimingSystem", " Guide AimLine AimLineRenderer AimLineVisualStyle",
         "UILevelHUDController UILevelHUDController", " LevelHUDCanvas Canvas", "  PremiumHUDBar", "  ScoreHUD UIScoreHUD", "   MultiplierRoot", "    MultiplierText TextMeshProUGUI", "   Flash Image", "   GodRay GodRay", "    Clockwise Image", "    AntiClockwise Image",
         "  ObjHUDRoot ObjectiveHUDController", "   ObjImage Image UISpriteSetter GleamAnimator", "   Flash Image", "   ObjNumbers TextMeshProUGUI",
+        "TurnsIndicatorRoot", " TurnsIndicator TurnsIndicatorController", "  Canvas Canvas CanvasGroup", "   RageBG", "    RageFill Image UISpriteSetter", "     Label TextMeshProUGUI",
         "WindSystem WindSystem", " Trigger BoxCollider",
         "FingerCanvas Canvas", " TutorialFinger", "  FingerEffects", "   Circle0 Image", "   Circle1 Image", "  ArrowContainer", "   Arrow Image", "  Finger Image",
         "LevelHudUI Canvas", " UIBirdSelectionController UIBirdSelectionController", "  DisplayArea", "   DisplayLeft", "   DisplayRight", "   DisplayMid",
@@ -34,6 +35,9 @@ public static class LevelScene
         " UIPowerupPurchasePanelController UIPowerupPurchasePanelController", "  MainPanel", "   TitleBacking", "    TitleLabel TextMeshProUGUI UILocalisedTextSetter",
         "   PackImage Image UISpriteSetter", "   GetButton Image Button UIAttentionSeeker", "   DescriptionLabel TextMeshProUGUI UILocalisedTextSetter", "   PackSizeLabel TextMeshProUGUI",
         "   PriceBacking", "    PriceLabel TextMeshProUGUI InlineGraphicManager", "   CloseButton Image Button", "   PriceFlash Image",
+        " PauseButtonBackground", "  PauseButton Image Button",
+        " PauseUI PauseUIController BlurImageController", "  Blur RawImage", "  Panel HideableObject", "   LevelText TextMeshProUGUI", "   AudioButton Image Button",
+        "    AudioImage Image UISpriteSetter", "   GiveUpButton Image Button", "   CloseButton Image Button", "   NewsPanel", "    LoadingBackingImage Image",
         " RoomCardPanel CanvasGroup TransitionPanel", "  UIRoomCard UIRoomCard", "   Objective", "    Description TextMeshProUGUI InlineGraphicManager", "   BirdAvatar", "   RoomIconContainer",
     };
 
