@@ -61,6 +61,7 @@ public static partial class Program
         new[] { "StartButton", "MilenorSyncSystem", "OnStartPressed" },
         new[] { "ClearButton", "MilenorSyncSystem", "OnResetStartPressed" },
         new[] { "ZapparButton", "MilenorSyncSystem", "OnZapparPressed" },
+        new[] { "NextButton", "WinSequenceController", "OnNextPressed" },
     };
 
     /// <summary>The prefabs that the boot loads by path, laid out as the scene objects above.</summary>
@@ -74,8 +75,12 @@ public static partial class Program
         { "Audio/AudioSource", new[] { "AudioSource AudioSource AudioSourceData PooledGameObject" } },
     };
 
-    /// <summary>The buttons that the host presses, as a player would, once they are shown and faded in.</summary>
-    private static readonly string[] k_playerPresses = { "StartButton" };
+    /// <summary>The buttons that the host presses, as a player would, once they are shown, grown and faded in.</summary>
+    private static readonly string[] k_playerPresses = { "StartButton", "NextButton" };
+
+    /// <summary>The frames that a player takes between two presses.</summary>
+    private const int k_pressInterval = 60;
+    private static int s_lastPress = -k_pressInterval;
 
     private static Assembly s_game;
     private static GameObject s_prefabHolder;
@@ -211,7 +216,8 @@ public static partial class Program
         {
             GameObject go = GameObject.Find(name);
             CanvasGroup group = go != null ? go.GetComponent<CanvasGroup>() : null;
-            if (go == null || (group != null && group.alpha < 1f)) continue;
+            if (go == null || (group != null && group.alpha < 1f) || go.transform.localScale.x < 1f || Time.frameCount - s_lastPress < k_pressInterval) continue;
+            s_lastPress = Time.frameCount;
             Debug.Log("[host] pressing " + name);
             // As the engine does for a click handler: an exception is logged and the frame loop goes on.
             try { go.GetComponent<UnityEngine.UI.Button>().onClick.Invoke(); }

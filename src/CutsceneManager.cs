@@ -143,6 +143,11 @@ public class CutsceneManager : SceneSingleton<CutsceneManager>
 			aimingSystem.SetAimingDisabledByCutscene(IsSequencePlaying());
 		}
 
+		// The win sequence view is the win screen's ceremony.
+		if (in_name == Name.WIN_SEQUENCE && in_started && SceneSingleton<WinSequenceController>.GetInstance() != null)
+		{
+			SceneSingleton<WinSequenceController>.GetInstance().Activate();
+		}
 		if (in_name != Name.SPAWN_BIRD)
 		{
 			return;
