@@ -33,6 +33,7 @@ public static class LevelScene
         " OverlayCanvas Canvas", "  LowerCeremony", "   LeaderboardCanvas", "    NextButton Image Button UIAttentionSeeker", "    FriendsList", "     TitlePanel",
         "    HighScores UIHighScoreTable", "     FacebookLogin", "     ErrorMessage TextMeshProUGUI", "     Loading LoadingAnimController", "      LoadingAnim",
         "     Scroll UIRectScrollController UIScrollPopulator", "      Content", "  UIWinKeysRoot", "   KeysText TextMeshProUGUI",
+        "BirdXpCanvas Canvas", " UIBirdXpPanelController UIBirdXpPanelController", "  NextButton Image Button",
         "WindSystem WindSystem", " Trigger BoxCollider",
         "FingerCanvas Canvas", " TutorialFinger", "  FingerEffects", "   Circle0 Image", "   Circle1 Image", "  ArrowContainer", "   Arrow Image", "  Finger Image",
         "LevelHudUI Canvas", " UIBirdSelectionController UIBirdSelectionController", "  DisplayArea", "   DisplayLeft", "   DisplayRight", "   DisplayMid",

@@ -55,13 +55,14 @@ public static partial class Program
                                " ZapparButton CanvasGroup Button", " LoadingText TextMeshProUGUI", " LoadingBar", "  Fill Image" } },
     };
 
-    /// <summary>The buttons that the scene wires to a system's method: button name, system, method.</summary>
+    /// <summary>The buttons that the scene wires to a system's method: button name ("Parent/Name" where two share a name), system, method.</summary>
     private static readonly string[][] k_buttonWiring =
     {
         new[] { "StartButton", "MilenorSyncSystem", "OnStartPressed" },
         new[] { "ClearButton", "MilenorSyncSystem", "OnResetStartPressed" },
         new[] { "ZapparButton", "MilenorSyncSystem", "OnZapparPressed" },
-        new[] { "NextButton", "WinSequenceController", "OnNextPressed" },
+        new[] { "LeaderboardCanvas/NextButton", "WinSequenceController", "OnNextPressed" },
+        new[] { "UIBirdXpPanelController/NextButton", "UIBirdXpPanelController", "OnClickNext" },
     };
 
     /// <summary>The prefabs that the boot loads by path, laid out as the scene objects above.</summary>
@@ -76,11 +77,12 @@ public static partial class Program
     };
 
     /// <summary>The buttons that the host presses, as a player would, once they are shown, grown and faded in.</summary>
-    private static readonly string[] k_playerPresses = { "StartButton", "NextButton" };
+    private static readonly string[] k_playerPresses = { "StartButton", "LeaderboardCanvas/NextButton", "UIBirdXpPanelController/NextButton" };
 
     /// <summary>The frames that a player takes between two presses.</summary>
-    private const int k_pressInterval = 60;
+    private const int k_pressInterval = 30;
     private static int s_lastPress = -k_pressInterval;
+    private static readonly HashSet<string> s_pressed = new HashSet<string>();
 
     private static Assembly s_game;
     private static GameObject s_prefabHolder;
@@ -175,7 +177,7 @@ public static partial class Program
             if (levels.Count <= depth + 1) levels.Add(null);
             levels[depth + 1] = go.transform;
             created.Add(go);
-            if (in_parent == null) s_sceneNamed[go.name] = go;
+            if (in_parent == null) s_sceneNamed[go.name] = s_sceneNamed[go.transform.parent?.name + "/" + go.name] = go;
         }
         // Woken as a scene load does: each tree with its children in place.
         for (int i = created.Count - 1; i >= 0; i--) created[i].SetActive(true);
@@ -209,14 +211,18 @@ public static partial class Program
         return prefab;
     }
 
-    /// <summary>Presses each button in k_playerPresses that is shown and fully faded in, once.</summary>
+    /// <summary>Presses each button in k_playerPresses that is shown, grown and fully faded in, once a showing.</summary>
     private static void PressShownButtons()
     {
         foreach (string name in k_playerPresses)
         {
-            GameObject go = GameObject.Find(name);
+            GameObject go = s_sceneNamed.TryGetValue(name, out GameObject b) && b != null && b.activeInHierarchy ? b : null;
             CanvasGroup group = go != null ? go.GetComponent<CanvasGroup>() : null;
-            if (go == null || (group != null && group.alpha < 1f) || go.transform.localScale.x < 1f || Time.frameCount - s_lastPress < k_pressInterval) continue;
+            bool shown = go != null && (group == null || group.alpha >= 1f) && go.transform.localScale.x >= 1f;
+            // A button is pressed once each time it is shown.
+            if (!shown) s_pressed.Remove(name);
+            if (!shown || s_pressed.Contains(name) || Time.frameCount - s_lastPress < k_pressInterval) continue;
+            s_pressed.Add(name);
             s_lastPress = Time.frameCount;
             Debug.Log("[host] pressing " + name);
             // As the engine does for a click handler: an exception is logged and the frame loop goes on.
