@@ -15,7 +15,7 @@ public static class LevelScene
         "RoomStreamingSystem", "RoomSystemManager", "LevelScoreSystem", "LauncherSystem", "PowerUpSystem",
         "PauseSystem", "FootprintVisibilitySystem", "SceneStateSystem", "IntroState", "SelectBirdState",
         "LauncherAimingState", "LaunchedState", "InLaunchableState", "DelayLevelEndState", "RoomTransitionState",
-        "ReviewWinState", "ReviewLoseState", "PauseState", "StagingInventory",
+        "ReviewWinState", "ReviewLoseState", "PauseState", "StagingInventory", "UnusedBirdsScoreCeremony",
     };
 
     /// <summary>The level's objects that the code finds by name, as a tree table (see Program.k_sceneObjects).</summary>
@@ -23,8 +23,17 @@ public static class LevelScene
     {
         "MainCamera#MainCamera Camera CameraController", "SegmentContainer", "LevelPoolsManager LevelPoolsManager", "AimingDragIndicator AimingDragIndicator",
         "AimingSystem AimLine AimLineRenderer AimingSystem", " Guide AimLine AimLineRenderer AimLineVisualStyle",
-        "UILevelHUDController UILevelHUDController", " LevelHUDCanvas Canvas", "  PremiumHUDBar", "  ScoreHUD UIScoreHUD", "   MultiplierRoot", "    MultiplierText TextMeshProUGUI", "   Flash Image", "   GodRay Image GodRay",
+        "UILevelHUDController UILevelHUDController", " LevelHUDCanvas Canvas", "  PremiumHUDBar", "  ScoreHUD UIScoreHUD", "   MultiplierRoot", "    MultiplierText TextMeshProUGUI", "   Flash Image", "   GodRay GodRay", "    Clockwise Image", "    AntiClockwise Image",
         "  ObjHUDRoot ObjectiveHUDController", "   ObjImage Image UISpriteSetter GleamAnimator", "   Flash Image", "   ObjNumbers TextMeshProUGUI",
+        "TurnsIndicatorRoot", " TurnsIndicator TurnsIndicatorController", "  Canvas Canvas CanvasGroup", "   RageBG", "    RageFill Image UISpriteSetter", "     Label TextMeshProUGUI",
+        "WinSequenceController WinSequenceController", " WinCamera Camera", " WorldCanvas", "  Canvas Canvas BoxCollider", "   UpperMeshGroup", "    UpperCeremony",
+        "     LevelTitlePanel", "      LevelTextUI TextMeshProUGUI", "     ScorePanel", "      HighScoreText TextMeshProUGUI", "     StarKeysPanel",
+        "      Star01", "       Key01", "       Shine MeshRenderer ScrollUVs", "      Star02", "       Key02", "       Shine MeshRenderer ScrollUVs", "      Star03", "       Key03", "       Shine MeshRenderer ScrollUVs",
+        "      StarEmpty01", "      StarEmpty02", "      StarEmpty03",
+        " OverlayCanvas Canvas", "  LowerCeremony", "   LeaderboardCanvas", "    NextButton Image Button UIAttentionSeeker", "    FriendsList", "     TitlePanel",
+        "    HighScores UIHighScoreTable", "     FacebookLogin", "     ErrorMessage TextMeshProUGUI", "     Loading LoadingAnimController", "      LoadingAnim",
+        "     Scroll UIRectScrollController UIScrollPopulator", "      Content", "  UIWinKeysRoot", "   KeysText TextMeshProUGUI",
+        "BirdXpCanvas Canvas", " UIBirdXpPanelController UIBirdXpPanelController", "  NextButton Image Button",
         "WindSystem WindSystem", " Trigger BoxCollider",
         "FingerCanvas Canvas", " TutorialFinger", "  FingerEffects", "   Circle0 Image", "   Circle1 Image", "  ArrowContainer", "   Arrow Image", "  Finger Image",
         "LevelHudUI Canvas", " UIBirdSelectionController UIBirdSelectionController", "  DisplayArea", "   DisplayLeft", "   DisplayRight", "   DisplayMid",
@@ -34,6 +43,9 @@ public static class LevelScene
         " UIPowerupPurchasePanelController UIPowerupPurchasePanelController", "  MainPanel", "   TitleBacking", "    TitleLabel TextMeshProUGUI UILocalisedTextSetter",
         "   PackImage Image UISpriteSetter", "   GetButton Image Button UIAttentionSeeker", "   DescriptionLabel TextMeshProUGUI UILocalisedTextSetter", "   PackSizeLabel TextMeshProUGUI",
         "   PriceBacking", "    PriceLabel TextMeshProUGUI InlineGraphicManager", "   CloseButton Image Button", "   PriceFlash Image",
+        " PauseButtonBackground", "  PauseButton Image Button",
+        " PauseUI PauseUIController BlurImageController", "  Blur RawImage", "  Panel HideableObject", "   LevelText TextMeshProUGUI", "   AudioButton Image Button",
+        "    AudioImage Image UISpriteSetter", "   GiveUpButton Image Button", "   CloseButton Image Button", "   NewsPanel", "    LoadingBackingImage Image",
         " RoomCardPanel CanvasGroup TransitionPanel", "  UIRoomCard UIRoomCard", "   Objective", "    Description TextMeshProUGUI InlineGraphicManager", "   BirdAvatar", "   RoomIconContainer",
     };
 
@@ -48,14 +60,20 @@ public static class LevelScene
     /// <summary>The prefabs that the level loads by path.</summary>
     public static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
     {
-        { "Birds/Red", new[] { "Red#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle BirdController Launcherball", " Bird_mesh MeshRenderer" } },
+        { "Birds/Red", new[] { "Red#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle VelocityChangedEvent Braking BirdController Launcherball", " Bird_mesh MeshRenderer" } },
         { "UIGleam", new[] { "UIGleam Image" } },
+        { "MysteryBox/Key", new[] { "Key Image" } },
+        { "LeaderboardUI/WinLeaderboardItem", new[] { "WinLeaderboardItem WinReviewLeaderboardElementController", " NameLabel", "  NameLabel Text", "  ScoreLabel TextMeshProUGUI",
+                                                     " Rank", "  NumberText TextMeshProUGUI", " ImageContainer", "  ImageMask", "   PlayerImage Image", " GiftButton Image Button",
+                                                     " LoadingBackingImage", "  LoadingStatusImage Image UISpriteSetter GenericRotator", " DividerImage Image" } },
         { "PowerUps/BirdOverlays/IceBlastOverlay", new[] { "IceBlastOverlay" } },
         { "PowerUps/BirdOverlays/BouncyOverlay", new[] { "BouncyOverlay" } },
         { "UI/RoomIcon", new[] { "RoomIcon Image UIRoomCardCircle", " Tick Image GleamAnimator", " Explosion Image", " CircleActive Image", " CircleInactive Image",
                                  " BridgeActive Image", " BridgeInactive Image" } },
         { "Pools/EmptyPool", new[] { "EmptyPool PoolsManagerPool" } },
         { "Pools/PoolItem", new[] { "PoolItem PooledGameObject", " Pip MeshRenderer" } },
+        { "Pools/ImpactMarker", new[] { "ImpactMarker PooledGameObject", " RadiusMarker MeshRenderer", " AdditionalAttachments" } },
+        { "Pools/HUDIcon", new[] { "HUDIcon Image PooledGameObject" } },
         { "ParticleEffects/AimlinePowerup/CFXM3_MagicAura_C", new[] { "CFXM3_MagicAura_C ParticleSystem" } },
         { "Aimline/AimLineArrow", new[] { "AimLineArrow", " StickyLookAtPos" } },
     };
@@ -94,10 +112,14 @@ public static class LevelScene
                 line.m_opaqueMaterials = line.m_transparentMaterials = new[] { NewMaterial(), NewMaterial(), NewMaterial(), NewMaterial() };
                 break;
             case LevelPoolsManager level:
-                level.m_poolsManagerComponent.m_poolInitialisers = Pools("AimingDragIndicatorDashesPool", "AimLineIndicatorPool", "AimLineGuideIndicatorPool", "AimLineImpactPool");
+                level.m_poolsManagerComponent.m_poolInitialisers = Pools("AimingDragIndicatorDashesPool", "AimLineIndicatorPool", "AimLineGuideIndicatorPool", "AimLineImpactPool:Pools/ImpactMarker");
                 break;
             case RoomPoolsManager room:
-                room.m_poolsManagerComponent.m_poolInitialisers = Pools("Feathers", "ObjectiveHUDIcons");
+                room.m_poolsManagerComponent.m_poolInitialisers = Pools("Feathers", "ObjectiveHUDIcons:Pools/HUDIcon");
+                break;
+            case Braking braking:
+                // The bird prefab's braking curve: half the braking power at every speed.
+                braking.m_curve = new AnimationCurve(new Keyframe(0, 0.5f), new Keyframe(1, 0.5f));
                 break;
             case BirdController bird:
                 bird.gameObject.layer = (int)LayerConstant.CHARACTER;
@@ -158,7 +180,8 @@ public static class LevelScene
             s_state = name;
             if (name != null) Debug.Log("[host] level state " + name + ", score " + LevelScoreSystem.GetInstance().Score);
         }
-        if (s_shotFrame < 0 && name == "LauncherAimingState") s_shotFrame = 0;
+        Maybe<GameObject> loaded = name == "LauncherAimingState" ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
+        if (s_shotFrame < 0 && loaded.HasValue() && loaded.GetValue().GetComponent<BirdController>().GetCurrentState() == BirdController.State.AIMING) s_shotFrame = 0;
         if (s_shotFrame < 0) return;
         if (s_shotFrame == 0) Debug.Log("[host] dragging and releasing the bird");
         if (s_shotFrame < k_shot.Length)
@@ -187,8 +210,10 @@ public static class LevelScene
         return (Material)Activator.CreateInstance(typeof(Material), true);
     }
 
+    /// <summary>Pools by name, each of Pools/PoolItem or of the prefab given as "name:prefab".</summary>
     private static PoolsManagerComponent.PoolInitialiser[] Pools(params string[] in_names)
     {
-        return in_names.Select(n => new PoolsManagerComponent.PoolInitialiser { m_name = n, m_size = 4, m_population = new[] { Prefab("Pools/PoolItem") } }).ToArray();
+        return in_names.Select(n => n.Split(':')).Select(n => new PoolsManagerComponent.PoolInitialiser
+            { m_name = n[0], m_size = 4, m_population = new[] { Prefab(n.Length > 1 ? n[1] : "Pools/PoolItem") } }).ToArray();
     }
 }
