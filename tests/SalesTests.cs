@@ -33,7 +33,8 @@ public class SalesTests : MetaTest
         Assert.True(sales.ShouldSaleBeActive("level_sale"));
         Assert.Equal("level_sale", IAPEconomyMetadata.GetAvailableSaleID().GetValue());
         double expiry = sales.GetExpiryTimeForEventSale("level_sale").GetValue();
-        Assert.Equal(24 * 3600, expiry - AppSingleton<ServerTime>.GetInstance().GetServerTimeUnixStamp(), 0);
+        // The clock may tick over a second between the start and the reading.
+        Assert.InRange(expiry - AppSingleton<ServerTime>.GetInstance().GetServerTimeUnixStamp(), 24 * 3600 - 2, 24 * 3600);
 
         sales.InformSalePurchase("premium_pack");
         Assert.True(sales.ShouldSaleBeActive("level_sale"));
