@@ -1,0 +1,87 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The rages of Red, Chuck and Terence, started as the Bomb's (RageTests): full meter, rage aim released through
+/// the input, the bird's effect; each bird built as its prefab holds it, with its trail and effect children.
+/// </summary>
+public class BirdRageTests : PowerUpHudTest
+{
+    private const string k_rage = "RageStorage";
+    private const string k_stone = "Stone BoxCollider HealthStorage HealthController RageOnlyHealthAffector";
+    private const string k_wood = "Wood BoxCollider HealthStorage HealthController CollisionHealthAffector";
+
+    protected override void Inspect(Component in_component)
+    {
+        base.Inspect(in_component);
+        if (in_component is SpriteTrailEffect trail)
+        {
+            trail.m_effectPoolName = "Feathers";
+            trail.m_effectName = trail.name + "Sprite";
+        }
+    }
+
+    private GameObject Bird(string in_name, string in_controller, params string[] in_children)
+    {
+        string[] lines = new string[in_children.Length + 1];
+        lines[0] = in_name + "#Bird " + k_birdComponents + " " + k_rage + " " + in_controller + " BirdController";
+        in_children.CopyTo(lines, 1);
+        GameObject bird = Build(lines, m_room.transform);
+        EngineLoop.Tick(0.02f);
+        return bird;
+    }
+
+    private GameObject Red()
+    {
+        return Bird("Red", "RedRageController", " DustTrail SpriteTrailEffect", " Bird_mesh MeshRenderer");
+    }
+
+    private GameObject Chuck()
+    {
+        Build(new[] { "ChuckRageParticleEffects ParticleSystem" });
+        return Bird("Chuck", "ChuckRageController", " ElectricityTrail SpriteTrailEffect", " Bird_mesh MeshRenderer");
+    }
+
+    private GameObject Terence()
+    {
+        return Bird("Terence", "SecondaryLayerObserver WarpDrive TerenceRageController", " CrackedTrail SpriteTrailEffect", " Rubble SpriteRenderer SpriteAnimator",
+                    " WarpMockBird SphereCollider WarpMockBirdTrigger", " Bird_mesh MeshRenderer");
+    }
+
+    private void Rage(GameObject in_bird)
+    {
+        Shoot(in_bird, () => in_bird.GetComponent<BirdController>().StartRage());
+    }
+
+    private static int Drops(string in_trail)
+    {
+        int count = 0;
+        foreach (PooledGameObject item in Object.FindObjectsOfType<PooledGameObject>())
+        {
+            if (item.name == in_trail + "Sprite" && item.gameObject.activeInHierarchy) count++;
+        }
+        return count;
+    }
+
+    private static int Health(GameObject in_block)
+    {
+        return in_block.GetComponent<HealthStorage>().GetHealth();
+    }
+
+    [Fact]
+    public void RedsRageBreaksARageOnlyBlockInItsPathAndLeavesADustTrail()
+    {
+        GameObject red = Red();
+        GameObject stone = Block(k_stone, new Vector3(0, 0.5f, 6));
+        stone.GetComponent<BoxCollider>().size = new Vector3(2, 3, 2);
+
+        Rage(red);
+        Assert.True(red.GetComponent<BirdController>().IsRaging());
+        Assert.Equal(0f, red.GetComponent<RageStorage>().GetRageAsPercentage());
+        EngineLoop.RunFrames(100, 0.02f);
+
+        Assert.Equal(2, Health(stone));
+        Assert.True(Drops("DustTrail") > 0);
+        Assert.False(red.GetComponent<BirdController>().IsRaging());
+    }
+}
