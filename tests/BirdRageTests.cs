@@ -36,9 +36,9 @@ public class BirdRageTests : PowerUpHudTest
         return Bird("Red", "RedRageController", " DustTrail SpriteTrailEffect", " Bird_mesh MeshRenderer");
     }
 
-    private GameObject Chuck()
+    private GameObject Chuck(out GameObject out_particles)
     {
-        Build(new[] { "ChuckRageParticleEffects ParticleSystem" });
+        out_particles = Build(new[] { "ChuckRageParticleEffects ParticleSystem" });
         return Bird("Chuck", "ChuckRageController", " ElectricityTrail SpriteTrailEffect", " Bird_mesh MeshRenderer");
     }
 
@@ -83,5 +83,28 @@ public class BirdRageTests : PowerUpHudTest
         Assert.Equal(2, Health(stone));
         Assert.True(Drops("DustTrail") > 0);
         Assert.False(red.GetComponent<BirdController>().IsRaging());
+    }
+
+    [Fact]
+    public void ChucksRageHoldsTheGameWhileHeDashesOnUnscaledTimeThenLetsItGo()
+    {
+        GameObject chuck = Chuck(out GameObject particles);
+        Assert.False(particles.activeSelf);
+        TimeScaleSystem time = SceneSingleton<TimeScaleSystem>.GetInstance();
+
+        Rage(chuck);
+        Assert.True(particles.activeSelf);
+        Vector3 start = chuck.transform.position;
+        EngineLoop.RunFrames(3, 0.02f);
+        Assert.True(time.IsDeferredTimeEnabled());
+        Assert.Equal(0f, Time.getDeltaTime(Time.Channel.GAME));
+        Assert.True((chuck.transform.position - start).magnitude > 0.1f);
+
+        EngineLoop.RunFrames(200, 0.02f);
+        Assert.False(chuck.GetComponent<BirdController>().IsRaging());
+        Assert.False(particles.activeSelf);
+        Assert.True(Drops("ElectricityTrail") > 0);
+        Assert.False(time.IsDeferredTimeEnabled());
+        Assert.True(Time.getDeltaTime(Time.Channel.GAME) > 0f);
     }
 }
