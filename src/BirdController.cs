@@ -657,6 +657,10 @@ public class BirdController : RoomBehaviour, IAimLineTravellerInwardCollision
 		if (m_state != State.RUNNING && m_state != State.FLYING)
 		{
 			StartMoving(GroundState.RUNNING);
+			if (m_launcherball != null)
+			{
+				m_launcherball.NotifyLaunched();
+			}
 		}
 		m_view.ShowRaging();
 		m_rageController.StartRage(in_aimLine);

@@ -19,6 +19,13 @@ public class BirdRageTests : PowerUpHudTest
             trail.m_effectPoolName = "Feathers";
             trail.m_effectName = trail.name + "Sprite";
         }
+        if (in_component is SpriteAnimator rubble)
+        {
+            rubble.m_playAutomatically = false;
+            rubble.m_playMode = SpriteAnimator.PlayMode.LOOPING;
+            Sprite frame = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero);
+            rubble.m_frames = new[] { frame, frame };
+        }
     }
 
     private GameObject Bird(string in_name, string in_controller, params string[] in_children)
@@ -106,5 +113,32 @@ public class BirdRageTests : PowerUpHudTest
         Assert.True(Drops("ElectricityTrail") > 0);
         Assert.False(time.IsDeferredTimeEnabled());
         Assert.True(Time.getDeltaTime(Time.Channel.GAME) > 0f);
+    }
+
+    [Fact]
+    public void TerencesRageWarpsHimAndSmashesTheBlockInHisPathWithItsRageDamage()
+    {
+        GameObject terence = Terence();
+        GameObject wood = Block(k_wood, new Vector3(0, 0.5f, 6), 5);
+        wood.GetComponent<BoxCollider>().size = new Vector3(2, 3, 2);
+        SpriteAnimator rubble = terence.transform.Find("Rubble").GetComponent<SpriteAnimator>();
+        Assert.False(rubble.IsPlaying);
+
+        Shoot(terence, () =>
+        {
+            terence.GetComponent<BirdController>().StartRage();
+            Assert.Equal((int)LayerConstant.TERENCE_RAGE, terence.layer);
+            Assert.True(terence.GetComponentInChildren<WarpMockBirdTrigger>().GetComponent<SphereCollider>().enabled);
+        });
+        EngineLoop.RunFrames(3, 0.02f);
+        Assert.True(rubble.IsPlaying);
+        EngineLoop.RunFrames(100, 0.02f);
+
+        Assert.Equal(0, Health(wood));
+        Assert.True(Drops("CrackedTrail") > 0);
+        Assert.False(terence.GetComponent<BirdController>().IsRaging());
+        Assert.False(rubble.IsPlaying);
+        EngineLoop.RunFrames(200, 0.02f);
+        Assert.Equal((int)LayerConstant.CHARACTER, terence.layer);
     }
 }
