@@ -80,6 +80,7 @@ public class ChuckRageController : RageController, IAimLineTravellerInwardCollis
         // restore the previous aimline settings
         SceneSingleton<AimingSystem>.GetInstance().SetActualAimlineExtentParameters(m_storedExtents);
         m_storedExtents = null;
+        m_chuckRageParticles.SetActive(false);
     }
 
     public override void StartRage(AimLine in_aimLine)

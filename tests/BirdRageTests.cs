@@ -141,4 +141,30 @@ public class BirdRageTests : PowerUpHudTest
         EngineLoop.RunFrames(200, 0.02f);
         Assert.Equal((int)LayerConstant.CHARACTER, terence.layer);
     }
+
+    [Fact]
+    public void ACancelledChuckRageAimPutsBackTheAimLineTimeAndChargeAndKeepsTheRage()
+    {
+        GameObject chuck = Chuck(out GameObject particles);
+        AimingSystem aiming = SceneSingleton<AimingSystem>.GetInstance();
+        AimLineGenerator.ExtentParameters extents = aiming.GetAimlineActualExtentParameters();
+
+        // Released inside the dead zone, the rage aim is cancelled.
+        Shoot(chuck, () =>
+        {
+            chuck.GetComponent<BirdController>().StartRage();
+            Assert.Equal(100, aiming.GetAimlineActualExtentParameters().m_maxBounces);
+        }, 2);
+        EngineLoop.RunFrames(3, 0.02f);
+        Assert.False(chuck.GetComponent<BirdController>().IsRaging());
+        Assert.Same(extents, aiming.GetAimlineActualExtentParameters());
+        Assert.False(SceneSingleton<TimeScaleSystem>.GetInstance().IsDeferredTimeEnabled());
+        Assert.False(particles.activeSelf);
+        Assert.Equal(100f, chuck.GetComponent<RageStorage>().GetRageAsPercentage());
+
+        // The next release is a plain shot.
+        Shoot(chuck);
+        Assert.True(chuck.GetComponent<BirdController>().HasBeenLaunched());
+        Assert.False(chuck.GetComponent<BirdController>().IsRaging());
+    }
 }
