@@ -167,4 +167,24 @@ public class BirdRageTests : PowerUpHudTest
         Assert.True(chuck.GetComponent<BirdController>().HasBeenLaunched());
         Assert.False(chuck.GetComponent<BirdController>().IsRaging());
     }
+
+    [Fact]
+    public void ACancelledTerenceRageAimPutsBackHisDamageAndEndsTheWarp()
+    {
+        GameObject terence = Terence();
+        CollisionDamagePayload payload = terence.GetComponent<CollisionDamagePayload>();
+        SphereCollider mock = terence.GetComponentInChildren<WarpMockBirdTrigger>().GetComponent<SphereCollider>();
+        Shoot(terence, () =>
+        {
+            terence.GetComponent<BirdController>().StartRage();
+            Assert.Equal(5, payload.GetDamagePayload());
+        }, 2);
+        EngineLoop.RunFrames(3, 0.02f);
+
+        Assert.False(terence.GetComponent<BirdController>().IsRaging());
+        Assert.Equal(2, payload.GetDamagePayload());
+        Assert.Equal((int)LayerConstant.CHARACTER, terence.layer);
+        Assert.False(mock.enabled);
+        Assert.False(terence.GetComponent<SecondaryLayerObserver>().m_enabled);
+    }
 }
