@@ -55,4 +55,43 @@ public class IceWandTests : PowerUpHudTest
         EngineLoop.Tick(0.02f);
         Assert.Null(Wand());
     }
+
+    /// <summary>A hit reported by the bird's flight along the aim line against an object on in_layer.</summary>
+    private void HitOn(LayerConstant in_layer)
+    {
+        GameObject other = new GameObject("Other");
+        other.layer = (int)in_layer;
+        Wand().OnAimLineTravellerInwardCollision(other, new SimpleCollisionData(null, Vector3.zero, Vector3.zero, Vector3.zero, other));
+    }
+
+    [Fact]
+    public void ABuffedWandGoesOffOncePerUpdateAfterTheLaunchOnlyForSolidHitsAndIsReleasedWithItsLastBounce()
+    {
+        StagingInventory.GetInstance().GetStorage().AddItem(InventoryItemType.POWERUPBUFF_ICEWAND);
+        PowerUpSystem.GetInstance().Apply(InventoryItemType.POWERUP_ICEWAND);
+        Assert.Equal(2, Wand().GetRemainingBounces());
+        Assert.Equal("UpgradedIceExplosion", Wand().GetComponent<IceExplodable>().m_explosionSfxId);
+        Assert.Equal(1000f, AimingSystem.GetInstance().GetAimlineMarkerExtentParameters().m_maxDistance);
+
+        // Before the launch a hit is nothing; after it, the ground is nothing either.
+        HitOn(LayerConstant.WORLD_GEOMETRY);
+        EngineLoop.RunFrames(2, 0.02f);
+        m_bird.GetComponent<Launcherball>().NotifyLaunched();
+        HitOn(LayerConstant.GROUND);
+        EngineLoop.RunFrames(2, 0.02f);
+        Assert.Equal(2, Wand().GetRemainingBounces());
+
+        // Two hits before one update are one bounce; the wand stays on the bird.
+        HitOn(LayerConstant.WORLD_GEOMETRY);
+        HitOn(LayerConstant.WORLD_GEOMETRY_DESTRUCTIBLE);
+        EngineLoop.RunFrames(3, 0.02f);
+        Assert.Equal(1, Wand().GetRemainingBounces());
+        Assert.True(PowerUpSystem.GetInstance().IsPowerUpActive(InventoryItemType.POWERUP_ICEWAND));
+
+        HitOn(LayerConstant.WORLD_GEOMETRY);
+        EngineLoop.RunFrames(3, 0.02f);
+        Assert.False(PowerUpSystem.GetInstance().IsPowerUpActive());
+        Assert.Null(Wand());
+        Assert.Equal(6f, AimingSystem.GetInstance().GetAimlineMarkerExtentParameters().m_maxDistance);
+    }
 }
