@@ -72,7 +72,7 @@ public class AimlinePowerUp : PowerUp
         SceneSingleton<AimingSystem>.GetInstance().SetVisualAimlineExtentParameters(m_aimlineDesc);
         SceneSingleton<AimingSystem>.GetInstance().SetMarkerAimlineExtentParameters(m_aimlineDesc);
         SceneSingleton<AimingSystem>.GetInstance().SetActualAimlineExtentParameters(m_aimlineDesc);
-        // Never unsubscribed here, so a consumption of any powerup type deactivates this one.
+        // Unsubscribed in OnRelease, so a released one no longer resets another power-up's extents.
         SceneSingleton<PowerUpSystem>.GetInstance().OnPowerupConsumed += OnPowerupConsumed;
 
 		// Powerup Activation Sound
@@ -111,6 +111,7 @@ public class AimlinePowerUp : PowerUp
 		{
 			m_birdViewController.RemoveAllPowerupEffects();
 		}
+        SceneSingleton<PowerUpSystem>.GetInstance().OnPowerupConsumed -= OnPowerupConsumed;
         SceneSingleton<AimingSystem>.GetInstance().SetDefaultAimlineExtents(false);
 		SceneSingleton<AimingSystem>.GetInstance().AimlineExtendAudioID = "AimlineExtend";
     }
