@@ -1,0 +1,63 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The Warp power-up: WarpDrive puts the bird on the warping layer, which the project's collision matrix lets pass
+/// through blocks and characters, and its mock bird trigger hurts the characters it passes, until the time runs out.
+/// </summary>
+public class WarpPowerUpTests : PowerUpHudTest, IDisposable
+{
+    private static readonly LayerConstant[] k_passedThrough = { LayerConstant.WORLD_GEOMETRY_DESTRUCTIBLE, LayerConstant.CHARACTER };
+
+    static WarpPowerUpTests()
+    {
+        k_prefabs.TryAdd("PowerUps/WarpPowerup", new[] { "WarpPowerup WarpPowerup" });
+    }
+
+    private readonly GameObject m_bird;
+
+    public WarpPowerUpTests()
+    {
+        foreach (LayerConstant layer in k_passedThrough) Physics.IgnoreLayerCollision((int)LayerConstant.CHARACTER_WARPING, (int)layer);
+        LayerUtils.Initialise();
+        m_bird = LoadBird("Red", "SecondaryLayerObserver WarpDrive", " Bird_mesh MeshRenderer", " WarpMockBird SphereCollider WarpMockBirdTrigger");
+    }
+
+    public new void Dispose()
+    {
+        foreach (LayerConstant layer in k_passedThrough) Physics.IgnoreLayerCollision((int)LayerConstant.CHARACTER_WARPING, (int)layer, false);
+        LayerUtils.Initialise();
+        base.Dispose();
+    }
+
+    protected override void Inspect(Component in_component)
+    {
+        base.Inspect(in_component);
+        if (in_component is SphereCollider sphere && in_component.name == "WarpMockBird")
+        {
+            sphere.isTrigger = true;
+        }
+    }
+
+    [Fact]
+    public void AWarpingBirdFliesOnThroughTheBlockInItsWayAndLandsBackOnItsLayerWhenTheTimeRunsOut()
+    {
+        GameObject block = Block("Wood BoxCollider HealthStorage HealthController CollisionHealthAffector", new Vector3(0, 0.5f, 6));
+        block.GetComponent<BoxCollider>().size = new Vector3(2, 3, 2);
+        EngineLoop.Tick(0.02f);
+        PowerUpSystem.GetInstance().Apply(InventoryItemType.POWERUP_WARP);
+        Assert.Equal((int)LayerConstant.CHARACTER_WARPING, m_bird.layer);
+
+        Shoot(m_bird);
+        EngineLoop.RunUntil(() => m_bird.transform.position.z > 8f, 100);
+        Assert.True(m_bird.transform.position.z > 8f);
+        // The block it passes through still takes the bird's hit, reported on the bird's own layer.
+        Assert.Equal(1, block.GetComponent<HealthStorage>().GetHealth());
+        Assert.True(PowerUpSystem.GetInstance().IsPowerUpActive(InventoryItemType.POWERUP_WARP));
+
+        EngineLoop.RunFrames(50, 0.02f);
+        Assert.False(PowerUpSystem.GetInstance().IsPowerUpActive());
+        Assert.Equal((int)LayerConstant.CHARACTER, m_bird.layer);
+    }
+}
