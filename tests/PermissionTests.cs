@@ -14,7 +14,7 @@ public class PermissionTests : MetaTest
     }
 
     [Fact]
-    public void DigimarcRefusedMicrophoneIsRecordedAndUnlocksAnotherTry()
+    public void DigimarcRefusedMicrophoneIsRecordedAsAskedAndNotGranted()
     {
         DigimarcStateSystem digimarc = Create("DigimarcStateSystem", typeof(DigimarcStateSystem)).GetComponent<DigimarcStateSystem>();
         digimarc.InitPostAssetDownload();
