@@ -225,6 +225,8 @@ namespace UnityEngine
         /// <summary>Destroys every object and forgets all state: a fresh engine for the next run or test.</summary>
         public static void Reset()
         {
+            // The scene's objects go first, while the app-wide ones they unhook from still stand, as at a scene unload.
+            DestroySceneObjects();
             foreach (GameObject go in s_gameObjects.Where(g => g.transform.parent == null).ToArray()) go.DestroyNow();
             s_gameObjects.Clear();
             s_destroyQueue.Clear();
