@@ -81,4 +81,61 @@ public class DialogueTests : MetaTest, System.IDisposable
         Assert.False(m_dialogues.IsDialogueShowing());
         Assert.Null(GameObject.Find("UIDialog"));
     }
+
+    /// <summary>Advances through the test dialogue's two lines to its end.</summary>
+    private void PlayToTheEnd()
+    {
+        EngineLoop.RunFrames(10, 0.1f);
+        m_dialogues.AdvanceDialogue();
+        EngineLoop.RunFrames(5, 0.1f);
+        m_dialogues.AdvanceDialogue();
+        EngineLoop.RunFrames(10, 0.1f);
+    }
+
+    [Fact]
+    public void ATriggerEventShowsADialogueOncePerUserWhileACommandForcesItAndQueuesItBehindTheActiveOne()
+    {
+        AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("TestDialogueEvent");
+        EngineLoop.RunFrames(10, 0.1f);
+        Assert.Equal(1, m_started);
+
+        // A command while one is active waits for it; an event's dialogue is not queued.
+        m_dialogues.ExecuteCommand(new DialogueSystem.Command { DialogueToShow = "TestDialogue" });
+        AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("TestDialogueEvent");
+        PlayToTheEnd();
+        Assert.Equal((2, 1), (m_started, m_finished));
+        Assert.Equal("TEST_DIALOGUE_LINE_1", ShownText());
+        PlayToTheEnd();
+        Assert.Equal((2, 2), (m_started, m_finished));
+
+        // Seen: neither the event nor a plain request shows it again.
+        AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("TestDialogueEvent");
+        Assert.False(m_dialogues.TryShowDialogue("TestDialogue"));
+        EngineLoop.RunFrames(10, 0.1f);
+        Assert.Equal(2, m_started);
+        Assert.Equal(DialogueSystem.SystemState.READY, m_dialogues.GetState());
+    }
+
+    [Fact]
+    public void ASkipWhileTheDialogSceneLoadsEndsTheDialogueWithoutStartingIt()
+    {
+        Assert.True(m_dialogues.TryShowDialogue("TestDialogue"));
+        m_dialogues.SkipDialogue();
+        EngineLoop.RunFrames(10, 0.1f);
+        Assert.Equal((0, 1), (m_started, m_finished));
+        Assert.Equal(DialogueSystem.SystemState.READY, m_dialogues.GetState());
+        Assert.Null(GameObject.Find("UIDialog"));
+    }
+
+    [Fact]
+    public void AMissingDialogueFileShowsNothingAndLeavesTheSystemReady()
+    {
+        m_dialogues.TryShowDialogue("NoSuchDialogue");
+        EngineLoop.RunFrames(10, 0.1f);
+        Assert.Equal(0, m_started);
+        Assert.Equal(DialogueSystem.SystemState.READY, m_dialogues.GetState());
+        Assert.True(m_dialogues.TryShowDialogue("TestDialogue"));
+        PlayToTheEnd();
+        Assert.Equal((1, 1), (m_started, m_finished));
+    }
 }
