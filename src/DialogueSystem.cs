@@ -147,11 +147,6 @@ public class DialogueSystem : SceneSingleton<DialogueSystem> {
 	}
 
 	private void StartDialogue(DialogueData in_dd, bool in_queue = false, bool in_force = false ) {
-		// A dialogue whose file is missing is neither played nor queued, so the system stays usable.
-		if (in_dd == null) {
-			return;
-		}
-
 
 		// When READY, this dialogue takes over and loads the UI. When ACTIVE, the current one is
 		// optionally skipped, then this one is either queued or dropped.

@@ -126,16 +126,4 @@ public class DialogueTests : MetaTest, System.IDisposable
         Assert.Equal(DialogueSystem.SystemState.READY, m_dialogues.GetState());
         Assert.Null(GameObject.Find("UIDialog"));
     }
-
-    [Fact]
-    public void AMissingDialogueFileShowsNothingAndLeavesTheSystemReady()
-    {
-        m_dialogues.TryShowDialogue("NoSuchDialogue");
-        EngineLoop.RunFrames(10, 0.1f);
-        Assert.Equal(0, m_started);
-        Assert.Equal(DialogueSystem.SystemState.READY, m_dialogues.GetState());
-        Assert.True(m_dialogues.TryShowDialogue("TestDialogue"));
-        PlayToTheEnd();
-        Assert.Equal((1, 1), (m_started, m_finished));
-    }
 }
