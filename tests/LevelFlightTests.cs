@@ -63,25 +63,7 @@ public abstract class LevelSceneTest : LevelTest, IDisposable
     /// </summary>
     protected GameObject Build(string[] in_lines, Transform in_parent = null)
     {
-        List<Transform> levels = new List<Transform> { in_parent };
-        List<GameObject> created = new List<GameObject>();
-        foreach (string line in in_lines)
-        {
-            int depth = line.Length - line.TrimStart(' ').Length;
-            string[] parts = line.Trim().Split(' ');
-            string[] nameTag = parts[0].Split('#');
-            GameObject go = new GameObject(nameTag[0]);
-            if (nameTag.Length > 1) go.tag = nameTag[1];
-            go.SetActive(false);
-            go.transform.SetParent(levels[depth], false);
-            foreach (string typeName in parts.Skip(1)) go.AddComponent(FindType(typeName));
-            foreach (Component component in go.GetComponents<Component>()) Inspect(component);
-            if (levels.Count <= depth + 1) levels.Add(null);
-            levels[depth + 1] = go.transform;
-            created.Add(go);
-        }
-        for (int i = created.Count - 1; i >= 0; i--) created[i].SetActive(true);
-        return created[0];
+        return SceneTree.Build(in_lines, in_parent, Inspect);
     }
 
     /// <summary>The settings that the scene or prefab gives these components in the inspector.</summary>
@@ -124,12 +106,6 @@ public abstract class LevelSceneTest : LevelTest, IDisposable
     protected PoolsManagerComponent.PoolInitialiser[] Pools(params string[] in_names)
     {
         return in_names.Select(n => new PoolsManagerComponent.PoolInitialiser { m_name = n, m_size = 4, m_population = new[] { Prefab("Pools/PoolItem") } }).ToArray();
-    }
-
-    private static Type FindType(string in_name)
-    {
-        return typeof(BirdController).Assembly.GetType(in_name)
-            ?? typeof(GameObject).Assembly.GetTypes().First(t => t.Name == in_name && typeof(Component).IsAssignableFrom(t));
     }
 
     protected static Touch Touch(TouchPhase in_phase, float in_x, float in_y)

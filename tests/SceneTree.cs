@@ -5,11 +5,12 @@ using UnityEngine;
 
 /// <summary>
 /// Builds scene objects and prefabs from a table as example/Program.cs does: "Name Component...", children
-/// indented one space a level. Prefabs are built once, active, under an inactive holder.
+/// indented one space a level, "Name#Tag" for a tag; each component gets the inspector settings that in_inspect
+/// gives it. Prefabs are built once, active, under an inactive holder.
 /// </summary>
 public static class SceneTree
 {
-    public static GameObject Build(string[] in_lines, Transform in_parent)
+    public static GameObject Build(string[] in_lines, Transform in_parent, Action<Component> in_inspect = null)
     {
         List<Transform> levels = new List<Transform> { in_parent };
         List<GameObject> roots = new List<GameObject>();
@@ -18,12 +19,21 @@ public static class SceneTree
         {
             int depth = line.Length - line.TrimStart(' ').Length;
             string[] parts = line.Trim().Split(' ');
-            GameObject go = new GameObject(parts[0], typeof(RectTransform));
+            string[] nameTag = parts[0].Split('#');
+            GameObject go = new GameObject(nameTag[0], typeof(RectTransform));
+            if (nameTag.Length > 1)
+            {
+                go.tag = nameTag[1];
+            }
             go.SetActive(false);
             go.transform.SetParent(levels[depth], false);
             foreach (string typeName in parts.Skip(1))
             {
                 go.AddComponent(FindType(typeName));
+            }
+            foreach (Component component in go.GetComponents<Component>())
+            {
+                in_inspect?.Invoke(component);
             }
             go.SetActive(depth > 0);
             if (levels.Count <= depth + 1)
