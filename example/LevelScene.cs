@@ -49,6 +49,16 @@ public static class LevelScene
         " RoomCardPanel CanvasGroup TransitionPanel", "  UIRoomCard UIRoomCard", "   Objective", "    Description TextMeshProUGUI InlineGraphicManager", "   BirdAvatar", "   RoomIconContainer",
     };
 
+    /// <summary>The level's buttons: button ("Parent/Name" where two share a name), system, method.</summary>
+    public static readonly string[][] k_buttons =
+    {
+        new[] { "LeaderboardCanvas/NextButton", "WinSequenceController", "OnNextPressed" },
+        new[] { "UIBirdXpPanelController/NextButton", "UIBirdXpPanelController", "OnClickNext" },
+    };
+
+    /// <summary>The level's buttons that the player presses once shown.</summary>
+    public static readonly string[] k_presses = { "LeaderboardCanvas/NextButton", "UIBirdXpPanelController/NextButton" };
+
     /// <summary>A room scene's objects: "{scene}" is the room scene's name.</summary>
     public static readonly string[] k_room =
     {

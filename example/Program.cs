@@ -1,7 +1,7 @@
 // The start: a short console host that does the engine's part. It creates each scene's objects as the scene
-// holds them (one GameObject a system, named after it) and runs the frame loop until the app quits or the
-// frame count given on the command line (default 600, about 20 s of game time) runs out. The player is the host too:
-// it presses the start button once it is shown.
+// holds them (one GameObject a system, named after it; each scene's tables in its own file) and runs the frame
+// loop until the app quits or the frame count given on the command line (default 600, about 20 s of game time)
+// runs out. The player is the host too: it presses each scene's buttons once they are shown.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,73 +11,36 @@ using UnityEngine.SceneManagement;
 
 public static partial class Program
 {
-    /// <summary>
-    /// The app-wide systems that the boot scene holds, one GameObject a line, InitialiseSystem first. The online
-    /// systems share one GameObject with MilenorInitSystem, which finds them there.
-    /// </summary>
-    private static readonly string[] k_appObjects =
-    {
-        "InitialiseSystem", "GameEventSystem", "TimedEventSystem", "SceneLoadSystem", "TransitionSystem", "FadeScreenController",
-        "AudioSystem", "AssetBundleLoaderSystem", "TaggedResourceLoadSystem", "LocalisationSystem", "FontLocalisationSystem",
-        "ToggleLocalisationSystem", "AnalyticsEventSystem", "AnalyticsStorageSystem", "MiscellaneousStorage", "OfflineManager",
-        "MilenorInitSystem LocalUserSystem ServerTime AssetsSystem MessageCenter ToonsManager IAPSystem LeaderboardSystem OnlineStorageSystem",
-        "MultiPartDownloadSystem", "DownloadManager", "AssetDownloadGatingDialog", "AvatarSystem",
-        "FriendsStorageSystem", "FakeFriendDataSystem", "AdsSystem", "NotificationSystem", "PlayerInventory",
-        "DiffInventory", "PlayerXP", "BirdXPSystem", "LevelsListSystem", "LevelProgressSystem", "MapDataSystem", "MapPiecesSystem",
-        "VillageStorageSystem", "SalesProgressSystem", "SocialChallengeSystem", "GiftingSystem", "VirtualGiftingSystem",
-        "TutorialSystem", "GoldChestCeremonySystem", "AdaptiveDifficultySystem", "AchievementSystem", "ContentTriggeringSystem",
-        "GatingSystem", "WoFDataSystem", "ThemeTimeOfDaySystem", "BlurSystem", "MessageBoxSystem", "PluginHandler",
-        "DigimarcStateSystem", "DebugUIToggleSystem", "OnScreenLog", "GoogleCloudMessagingListener",
-    };
-
-    /// <summary>Each scene's own systems, by the scene's name in SceneLoadSystem.</summary>
+    /// <summary>Each scene's own systems, by the scene's name in SceneLoadSystem; the boot scene's come after the app-wide ones.</summary>
     private static readonly Dictionary<string, string[]> k_sceneSystems = new Dictionary<string, string[]>
     {
-        { "HatchSync", new[] { "TimeScaleSystem", "InputSystem", "SplashScreenSystem", "MilenorSyncSystem" } },
+        { "HatchSync", BootScene.k_systems },
         { "Transition", new[] { "TimeScaleSystem", "InputSystem" } },
         { "IslandSelection", new[] { "TimeScaleSystem", "InputSystem", "IslandSelectionSystem" } },
-        { "Map", new[] { "TimeScaleSystem", "InputSystem", "PopupManager", "HighlightingSystem", "CreditsScreenManager",
-                         "MapStreamingSystem", "LevelMarkersSystem", "UIMapHudController", "MysteryBoxSystem", "TimedRewardSystem", "VillageBuildingSystem",
-                         "VillageConstructionSystem", "MapCeremonyController" } },
+        { "Map", MapScene.k_systems },
         { "Level", LevelScene.k_systems },
     };
 
     /// <summary>
-    /// Each scene's UI objects that the code finds by name: one object a line, "Name Component...", indented one
-    /// space a level under the line above; "Name#Tag" gives a tag. UI objects get a RectTransform.
+    /// Each scene's objects that the code finds by name: one object a line, "Name Component...", indented one
+    /// space a level under the line above; "Name#Tag" gives a tag. Objects get a RectTransform.
     /// </summary>
     private static readonly Dictionary<string, string[]> k_sceneObjects = new Dictionary<string, string[]>
     {
+        { "HatchSync", BootScene.k_objects },
+        { "Map", MapScene.k_objects },
         { "Level", LevelScene.k_objects },
         { "Room", LevelScene.k_room },
-        { "HatchSync", new[] { "MainCamera#MainCamera Camera", "LoadingCanvas Canvas", " ScreenFit", "  TagSplash Image", "  GameSplash Image", "  GameSplashBlurred Image",
-                               " Title", " StartButton CanvasGroup Button", "  PlayIcon Image", " ClearButton Button",
-                               " ZapparButton CanvasGroup Button", " LoadingText TextMeshProUGUI", " LoadingBar", "  Fill Image" } },
     };
 
-    /// <summary>The buttons that the scene wires to a system's method: button name ("Parent/Name" where two share a name), system, method.</summary>
-    private static readonly string[][] k_buttonWiring =
-    {
-        new[] { "StartButton", "MilenorSyncSystem", "OnStartPressed" },
-        new[] { "ClearButton", "MilenorSyncSystem", "OnResetStartPressed" },
-        new[] { "ZapparButton", "MilenorSyncSystem", "OnZapparPressed" },
-        new[] { "LeaderboardCanvas/NextButton", "WinSequenceController", "OnNextPressed" },
-        new[] { "UIBirdXpPanelController/NextButton", "UIBirdXpPanelController", "OnClickNext" },
-    };
+    /// <summary>The buttons that the scenes wire to a system's method: button name ("Parent/Name" where two share a name), system, method.</summary>
+    private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).ToArray();
 
-    /// <summary>The prefabs that the boot loads by path, laid out as the scene objects above.</summary>
-    private static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
-    {
-        { "MessageBoxUI", new[] { "MessageBoxUI Canvas UIMessageBoxController BlurImageController", " Blur RawImage",
-                                  " NotifyUI HideableObject", "  MessageText TextMeshProUGUI", "  ConfirmButton Button", "   ConfirmText TextMeshProUGUI",
-                                  "  CancelButton Button", "   CancelText TextMeshProUGUI", "  LoadingBar", "   Fill Image" } },
-        { "Transition/Transition", new[] { "Transition Canvas TransitionController", " Container", "  CenterCloud Image",
-                                           "  LoadingObject Image LoadingAnimController", "   LoadingAnim", "    LoadingImage Image" } },
-        { "Audio/AudioSource", new[] { "AudioSource AudioSource AudioSourceData PooledGameObject" } },
-    };
+    /// <summary>The prefabs that the game loads by path, laid out as the scene objects above.</summary>
+    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs };
 
     /// <summary>The buttons that the host presses, as a player would, once they are shown, grown and faded in.</summary>
-    private static readonly string[] k_playerPresses = { "StartButton", "LeaderboardCanvas/NextButton", "UIBirdXpPanelController/NextButton" };
+    private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).ToArray();
 
     /// <summary>The frames that a player takes between two presses.</summary>
     private const int k_pressInterval = 30;
@@ -105,6 +68,7 @@ public static partial class Program
             EngineLoop.Tick(1f / 30f);
             PressShownButtons();
             LevelScene.Play();
+            MapScene.Play();
             if (SceneManager.GetActiveScene().name != scene)
             {
                 scene = SceneManager.GetActiveScene().name;
@@ -119,7 +83,7 @@ public static partial class Program
         // A level's scene is named after the level, its rooms' additive scenes after the room.
         string kind = k_sceneSystems.ContainsKey(in_name) ? in_name : in_name.Contains("_Room") ? "Room" : "Level";
         List<string> names = new List<string>();
-        if (in_name == "HatchSync") names.AddRange(k_appObjects);
+        if (in_name == "HatchSync") names.AddRange(BootScene.k_appObjects);
         if (k_sceneSystems.TryGetValue(kind, out string[] own)) names.AddRange(own);
 
         if (kind != "Room") s_sceneNamed.Clear();
@@ -173,7 +137,11 @@ public static partial class Program
             go.SetActive(false);
             go.transform.SetParent(levels[depth], false);
             foreach (string typeName in parts.Skip(1)) go.AddComponent(FindType(typeName));
-            foreach (Component component in go.GetComponents<Component>()) LevelScene.Inspect(component);
+            foreach (Component component in go.GetComponents<Component>())
+            {
+                LevelScene.Inspect(component);
+                MapScene.Inspect(component);
+            }
             if (levels.Count <= depth + 1) levels.Add(null);
             levels[depth + 1] = go.transform;
             created.Add(go);
@@ -196,7 +164,8 @@ public static partial class Program
     /// </summary>
     private static GameObject BuildPrefab(string in_path)
     {
-        if (!k_prefabs.TryGetValue(in_path, out string[] tree) && !LevelScene.k_prefabs.TryGetValue(in_path, out tree))
+        string[] tree = k_prefabs.Select(d => d.TryGetValue(in_path, out string[] t) ? t : null).FirstOrDefault(t => t != null);
+        if (tree == null)
         {
             Debug.Log("[host] no prefab " + in_path);
             return null;
