@@ -100,10 +100,15 @@ public static class LevelScene
     {
         if (k_placing.TryGetValue(in_component.name, out Vector3[] place) && in_component is Transform)
         {
-            in_component.transform.position = place[0];
+            in_component.transform.localPosition = place[0];
         }
         switch (in_component)
         {
+            case RoomContainer room:
+                // Each room scene's container holds its index; the rooms stand apart along the level.
+                room.m_index = int.Parse(room.name.Split("_Room")[1].Split('_')[0]) - 1;
+                room.transform.position = new Vector3(0, 0, 60 * room.m_index);
+                break;
             case Camera camera:
                 camera.transform.position = new Vector3(0, 20, 0);
                 camera.transform.rotation = Quaternion.Euler(90, 0, 0);

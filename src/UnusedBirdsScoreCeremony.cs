@@ -23,6 +23,8 @@ public class UnusedBirdsScoreCeremony : SceneSingleton<UnusedBirdsScoreCeremony>
 		LevelScoreSystem scoreSystem = SceneSingleton<LevelScoreSystem>.GetInstance();
 		LevelScoreSystem.GeneralScoreData score = scoreSystem.GetGeneralScoreData(k_scoreFile);
 		Vector3 position = SceneSingleton<LauncherSystem>.GetInstance().GetLauncherPosition();
+		// A ceremony ends after its caller has set up, even with no birds to pay for.
+		yield return null;
 
 		for (int i = 0; i < unusedBirds; i++)
 		{
