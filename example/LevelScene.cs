@@ -15,7 +15,7 @@ public static class LevelScene
         "RoomStreamingSystem", "RoomSystemManager", "LevelScoreSystem", "LauncherSystem", "PowerUpSystem",
         "PauseSystem", "FootprintVisibilitySystem", "SceneStateSystem", "IntroState", "SelectBirdState",
         "LauncherAimingState", "LaunchedState", "InLaunchableState", "DelayLevelEndState", "RoomTransitionState",
-        "ReviewWinState", "ReviewLoseState", "PauseState", "StagingInventory", "UnusedBirdsScoreCeremony",
+        "ReviewWinState", "ReviewLoseState", "PauseState", "StagingInventory", "UnusedBirdsScoreCeremony", "HighlightingSystem",
     };
 
     /// <summary>The level's objects that the code finds by name, as a tree table (see Program.k_sceneObjects).</summary>
@@ -47,6 +47,20 @@ public static class LevelScene
         " PauseUI PauseUIController BlurImageController", "  Blur RawImage", "  Panel HideableObject", "   LevelText TextMeshProUGUI", "   AudioButton Image Button",
         "    AudioImage Image UISpriteSetter", "   GiveUpButton Image Button", "   CloseButton Image Button", "   NewsPanel", "    LoadingBackingImage Image",
         " RoomCardPanel CanvasGroup TransitionPanel", "  UIRoomCard UIRoomCard", "   Objective", "    Description TextMeshProUGUI InlineGraphicManager", "   BirdAvatar", "   RoomIconContainer",
+        "PowerupOverlay PowerupOverlayController", " PowerupScreenOverlay Image",
+        "FailSequenceController FailSequenceController", " UIRoot", "  Canvas Canvas", "   PremiumHUDBar CanvasGroup",
+        "   EnergyHUDBar InventoryItemHUDController EnergyUsedUICeremonyController", "    MainBarBacking", "     Icon Image GleamAnimator", "     IconUsage Image", "     Flash Image", "     MainBarText TextMeshProUGUI",
+        "    ProgressBarBacking", "     ProgressBarText TextMeshProUGUI",
+        "   EnergyRestockPanel EnergyRestockPanelController", "    FreeText", "    MainPanel", "     EnergyIcon", "     CloseButton Image Button", "     Heading", "      HeadingText TextMeshProUGUI UILocalisedTextSetter",
+        "     UpperBG", "      TextLineTime TextMeshProUGUI", "      TextLine1 TextMeshProUGUI", "      ShadowImage Image",
+        "     AskPanel", "      AskButton Image Button", "       Text TextMeshProUGUI", "      EnergyIcon", "      EnergyIconStarburst", "      AskEnergyAmount TextMeshProUGUI", "      FBAskButton Image Button",
+        "     WatchPanel", "      WatchButton Image Button", "       Text TextMeshProUGUI", "      TVIcon", "      WatchEnergyAmount TextMeshProUGUI", "      EnergyIcon", "      EnergyIconStarburst",
+        "     LowerBG", "      SpeechImage", "       Text TextMeshProUGUI", "      Red", "      RefillButton Image Button UIAttentionSeeker", "       Text TextMeshProUGUI", "      EnergyIcon", "      EnergyIconStarburst",
+        "      PremiumCost TextMeshProUGUI", "       Image", "      FullText", "     RequestEnergyPanel RequestEnergyPanelController", "      TitleText TextMeshProUGUI", "      ScrollList UIRectScrollController", "       Content",
+        "   RevivePanel RevivePanelController", "    TitleBacking", "    TitleFlash", "    MainPanel", "     BodyLabel", "     CloseButton Image Button", "     ReviveButton", "      RetryButton Image Button UIAttentionSeeker",
+        "      Price", "       PriceBacking", "        PriceLabel TextMeshProUGUI InlineGraphicManager", "        PriceFlash", "     AdButton", "      WatchButtonContainer", "       WatchButton Image Button", "        ContentIcon Image",
+        "   FailTitlePanel", "    LevelLabel TextMeshProUGUI", "   FailLowerPanel", "    PriceLabel TextMeshProUGUI InlineGraphicManager", "    RetryButton Image Button", "     Free TextMeshProUGUI", "     Price", "    MapButton Image Button",
+        "ReviveAnimation", " VignetteCanvas Canvas", "  Vignette", "   Edge Image", " lightningEffect", " FullscreenDarkenCanvas Image",
     };
 
     /// <summary>The level's buttons: button ("Parent/Name" where two share a name), system, method.</summary>
@@ -54,16 +68,21 @@ public static class LevelScene
     {
         new[] { "LeaderboardCanvas/NextButton", "WinSequenceController", "OnNextPressed" },
         new[] { "UIBirdXpPanelController/NextButton", "UIBirdXpPanelController", "OnClickNext" },
+        new[] { "FailLowerPanel/RetryButton", "FailSequenceController", "OnReplayClicked" }, new[] { "MapButton", "FailSequenceController", "OnReturnToMap" },
+        new[] { "MainPanel/CloseButton", "RevivePanel", "OnClosePressed", "RevivePanelController" }, new[] { "ReviveButton/RetryButton", "RevivePanel", "OnRevivePressed", "RevivePanelController" },
+        new[] { "PauseButton", "PauseUI", "Show", "PauseUIController" }, new[] { "Panel/CloseButton", "PauseUI", "OnClickCloseButton", "PauseUIController" },
+        new[] { "GiveUpButton", "PauseUI", "OnClickGiveUpButton", "PauseUIController" }, new[] { "AudioButton", "PauseUI", "OnClickAudioButton", "PauseUIController" },
     };
 
     /// <summary>The level's buttons that the player presses once shown.</summary>
-    public static readonly string[] k_presses = { "LeaderboardCanvas/NextButton", "UIBirdXpPanelController/NextButton" };
+    public static readonly string[] k_presses = { "LeaderboardCanvas/NextButton", "UIBirdXpPanelController/NextButton", "MainPanel/CloseButton", "Panel/CloseButton" };
 
     /// <summary>A room scene's objects: "{scene}" is the room scene's name.</summary>
     public static readonly string[] k_room =
     {
         "{scene}_Container RoomContainer", " ArenaGround BoxCollider", " Launcher LauncherConfig",
-        " RoomSystems", "  RoomPools RoomPoolsManager", "  LauncherMagazine LauncherMagazine",
+        " RoomSystems", "  RoomPools RoomPoolsManager", "  LauncherMagazine LauncherMagazine", "  BirdEscapeWatchdog BirdEscapeWatchdogSystem",
+        " CeilingCollider BoxCollider", " LeftWallCollider BoxCollider", " RightWallCollider BoxCollider", " TopWallCollider BoxCollider", " BottomWallCollider BoxCollider",
         " WoodBlock BoxCollider HealthStorage HealthController CollisionHealthAffector DestroyHealthResponder ScoreGiver DestroyObjectiveProgressEvent",
     };
 
@@ -86,6 +105,11 @@ public static class LevelScene
         { "Pools/HUDIcon", new[] { "HUDIcon Image PooledGameObject" } },
         { "ParticleEffects/AimlinePowerup/CFXM3_MagicAura_C", new[] { "CFXM3_MagicAura_C ParticleSystem" } },
         { "Aimline/AimLineArrow", new[] { "AimLineArrow", " StickyLookAtPos" } },
+        { "LevelHudUI/StackableListElement", new[] { "StackableListElement Image Button UIStackableListElementController HighlightController", " Icon Image UISpriteSetter",
+            " Backing Image UISpriteSetter HighlightController", " CountBackground Image UISpriteSetter HighlightController", "  CountText TextMeshProUGUI", "  SparkleImage Image",
+            " BuyBackground Image UISpriteSetter", "  Plus Image UISpriteSetter", " Glow Image UISpriteSetter", " Highlight GodRay", "  Clockwise Image", "  AntiClockwise Image" } },
+        { "PowerUps/GodRay", new[] { "GodRay GodRay", " Clockwise Image", " AntiClockwise Image" } },
+        { "ParticleEffects/Rain/CFXM2_RainHeavy", new[] { "CFXM2_RainHeavy ParticleSystem" } },
     };
 
     /// <summary>Where the room's objects stand: name, position, size.</summary>
@@ -93,6 +117,11 @@ public static class LevelScene
     {
         { "ArenaGround", new[] { new Vector3(0, -0.5f, 6), new Vector3(20, 1, 30) } },
         { "WoodBlock", new[] { new Vector3(0, 0.5f, 6), new Vector3(2, 3, 2) } },
+        { "CeilingCollider", new[] { new Vector3(0, 11.5f, 6), new Vector3(20, 1, 30) } },
+        { "LeftWallCollider", new[] { new Vector3(-10.5f, 5, 6), new Vector3(1, 12, 30) } },
+        { "RightWallCollider", new[] { new Vector3(10.5f, 5, 6), new Vector3(1, 12, 30) } },
+        { "TopWallCollider", new[] { new Vector3(0, 5, 21.5f), new Vector3(20, 12, 1) } },
+        { "BottomWallCollider", new[] { new Vector3(0, 5, -9.5f), new Vector3(20, 12, 1) } },
     };
 
     /// <summary>The settings that the scene or prefab gives these components in the inspector.</summary>
@@ -152,6 +181,17 @@ public static class LevelScene
                 health.gameObject.layer = (int)LayerConstant.WORLD_GEOMETRY_DESTRUCTIBLE;
                 health.m_maxHealth = 3;
                 break;
+            case InventoryItemHUDController bar:
+                bar.m_itemType = InventoryItemType.ENERGY;
+                break;
+            case UISpriteSetter sprite when sprite.transform.parent?.name == "StackableListElement" || sprite.name == "Plus":
+                sprite.m_atlasFilePath = "InventoryUI/InventoryUI";
+                sprite.m_spriteKey = "HUDIconStandard";
+                break;
+            case UISpriteSetter sprite when sprite.name == "AudioImage" || sprite.name == "RageFill":
+                sprite.m_atlasFilePath = "SharedUI/SharedUI";
+                sprite.m_spriteKey = sprite.name == "AudioImage" ? "IconVillageSound" : "RageIconFrontRed";
+                break;
             case UISpriteSetter sprite:
                 sprite.m_atlasFilePath = "ObjectiveUI/ObjectiveUI";
                 sprite.m_spriteKey = "HUDObjectiveDestroy2Hit";
@@ -179,8 +219,12 @@ public static class LevelScene
     /// <summary>The player's shot, a touch a frame: press on the screen's centre, drag down, release.</summary>
     private static readonly Vector2[] k_shot = { new Vector2(960, 540), new Vector2(960, 440), new Vector2(960, 340), new Vector2(960, 340), new Vector2(960, 340) };
 
+    /// <summary>The shot that misses: dragged down and to the left, so the bird flies off to the right of the block.</summary>
+    private static readonly Vector2[] k_miss = { new Vector2(960, 540), new Vector2(860, 440), new Vector2(760, 340), new Vector2(760, 340), new Vector2(760, 340) };
+
     private static string s_state;
     private static int s_shotFrame = -1;
+    private static bool s_failed, s_retried, s_paused, s_reported;
 
     /// <summary>
     /// The player's part, once a frame: reports each change of the level's state and, while the launcher waits for
@@ -188,21 +232,51 @@ public static class LevelScene
     /// </summary>
     public static void Play()
     {
+        // Once the boot has left its scene, the progress that it downloaded: what the level list and the saved results hold.
+        if (!s_reported && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "HatchSync")
+        {
+            s_reported = true;
+            LevelsListSystem.LevelInfo level1 = LevelsListSystem.GetInstance().GetLevelInfoForLevelName("Level_1");
+            Debug.Log("[host] progress at boot: Level_1 rank " + LevelProgressSystem.GetInstance().GetHighestRankForLevel(level1) + ", high score "
+                      + LevelProgressSystem.GetInstance().GetHighestScoreForLevel(level1) + ", BirdIsland levels unlocked " + LevelProgressSystem.GetInstance().GetUnlockedLevelsCount("BirdIsland")
+                      + ", highest unlocked " + LevelProgressSystem.GetInstance().GetHighestUnlockedLevelInfo("BirdIsland").GetValue().LevelName);
+        }
         ISceneState state = SceneStateSystem.GetInstance() != null ? SceneStateSystem.GetInstance().GetCurrentActiveState() : null;
         string name = state != null ? state.GetType().Name : null;
         if (name != s_state)
         {
             s_state = name;
-            if (name != null) Debug.Log("[host] level state " + name + ", score " + LevelScoreSystem.GetInstance().Score);
+            if (name != null) Debug.Log("[host] level state " + name + ", room " + RoomStreamingSystem.GetInstance().GetCurrentSegmentNumber() + ", score " + LevelScoreSystem.GetInstance().Score);
+            s_failed |= name == "ReviewLoseState";
         }
+        // The fail screen: once its lower panel has grown in, the player presses Retry.
+        GameObject failPanel = GameObject.Find("FailSequenceController/UIRoot/Canvas/FailLowerPanel");
+        if (name == "ReviewLoseState" && failPanel != null && failPanel.transform.localScale.x >= 1f && !s_retried)
+        {
+            s_retried = true;
+            Debug.Log("[host] fail screen shows " + failPanel.transform.parent.Find("FailTitlePanel/LevelLabel").GetComponent<TMPro.TMP_Text>().text + ", retry costs "
+                      + failPanel.transform.Find("PriceLabel").GetComponent<TMPro.TMP_Text>().text + "; pressing Retry, energy " + PlayerInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY));
+            failPanel.transform.Find("RetryButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        }
+        // The pause: once, where the pause button shows while the bird waits to be aimed.
+        Transform pauseButton = PauseUIController.GetInstance() != null ? PauseUIController.GetInstance().transform.parent.Find("PauseButtonBackground") : null;
+        if (!s_paused && name == "LauncherAimingState" && pauseButton != null && pauseButton.gameObject.activeInHierarchy && pauseButton.localScale.x >= 1f && PauseUIController.GetInstance().IsButtonVisible())
+        {
+            s_paused = true;
+            pauseButton.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Debug.Log("[host] pressed PauseButton: paused " + PauseSystem.GetInstance().IsPaused() + ", state " + SceneStateSystem.GetInstance().GetCurrentActiveState().GetType().Name);
+        }
+        if (PauseSystem.GetInstance() != null && PauseSystem.GetInstance().IsPaused()) return;
         Maybe<GameObject> loaded = name == "LauncherAimingState" ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
         if (s_shotFrame < 0 && loaded.HasValue() && loaded.GetValue().GetComponent<BirdController>().GetCurrentState() == BirdController.State.AIMING) s_shotFrame = 0;
         if (s_shotFrame < 0) return;
-        if (s_shotFrame == 0) Debug.Log("[host] dragging and releasing the bird");
-        if (s_shotFrame < k_shot.Length)
+        // The first attempt misses every shot in the last room.
+        Vector2[] shot = !s_failed && RoomStreamingSystem.GetInstance().GetCurrentSegmentNumber() == 3 ? k_miss : k_shot;
+        if (s_shotFrame == 0) Debug.Log("[host] dragging and releasing the bird" + (shot == k_miss ? " to the side" : ""));
+        if (s_shotFrame < shot.Length)
         {
-            TouchPhase phase = s_shotFrame == 0 ? TouchPhase.Began : s_shotFrame == k_shot.Length - 1 ? TouchPhase.Ended : TouchPhase.Moved;
-            Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = k_shot[s_shotFrame] });
+            TouchPhase phase = s_shotFrame == 0 ? TouchPhase.Began : s_shotFrame == shot.Length - 1 ? TouchPhase.Ended : TouchPhase.Moved;
+            Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = shot[s_shotFrame] });
             s_shotFrame++;
         }
         else

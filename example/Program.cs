@@ -33,7 +33,7 @@ public static partial class Program
         { "Room", LevelScene.k_room },
     };
 
-    /// <summary>The buttons that the scenes wire to a system's method: button name ("Parent/Name" where two share a name), system, method.</summary>
+    /// <summary>The buttons that the scenes wire to a system's method: button name ("Parent/Name" where two share a name), system, method, and the component where it is not named as its object.</summary>
     private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).ToArray();
 
     /// <summary>The prefabs that the game loads by path, laid out as the scene objects above.</summary>
@@ -116,7 +116,7 @@ public static partial class Program
             GameObject button = s_sceneNamed.TryGetValue(wiring[0], out GameObject b) ? b : null;
             GameObject system = GameObject.Find(wiring[1]);
             if (button == null || system == null) continue;
-            Component target = system.GetComponent(wiring[1]);
+            Component target = system.GetComponent(wiring.Length > 3 ? wiring[3] : wiring[1]);
             Action method = (Action)Delegate.CreateDelegate(typeof(Action), target, wiring[2]);
             button.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => method());
         }
@@ -149,7 +149,7 @@ public static partial class Program
         }
         // Woken as a scene load does: each tree with its children in place.
         for (int i = created.Count - 1; i >= 0; i--) created[i].SetActive(true);
-        return created[0];
+        return created.FirstOrDefault();
     }
 
     private static Type FindType(string in_name)

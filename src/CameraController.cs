@@ -5,7 +5,7 @@ using UnityEngine;
 /// Sits on the main camera: frames the current room from its ground, and shakes for explosions and
 /// for a final objective coming into play.
 /// </summary>
-[RequireComponent(typeof(Camera))]
+[RequireComponent(typeof(Camera), typeof(FollowCameraAffector), typeof(PanCameraAffector))]
 public class CameraController : MonoBehaviour
 {
 	private const float k_explosionShakeDuration = 0.4f;
@@ -14,6 +14,10 @@ public class CameraController : MonoBehaviour
 	private const float k_shakeRandomness = 90f;
 	private const float k_finalObjectiveShakeDuration = 0.25f;
 	private const float k_finalObjectiveShakeStrength = 0.1f;
+	private const float k_roomMoveDuration = 1f;
+	private const float k_panMinSpeed = 1f;
+	private const float k_panMaxSpeed = 8f;
+	private const float k_followMaxSpeed = 20f;
 
 	[Tooltip("Offset of the camera from the room's framing position")]
 	public Vector3 m_roomCameraOffset = Vector3.zero;
@@ -29,11 +33,36 @@ public class CameraController : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Each new room is framed; the affectors that sit beside this on the camera pan it while aiming and follow
+	/// the bird in flight.
+	/// </summary>
+	void Start()
+	{
+		SceneSingleton<RoomStreamingSystem>.GetInstance().OnCurrentSegmentChange += in_segment => ShowRoom(k_roomMoveDuration);
+		SceneSingleton<AimingSystem>.GetInstance().OnAimingStarted += () =>
+		{
+			GetComponent<FollowCameraAffector>().StopFollowing();
+			GetComponent<PanCameraAffector>().StartPanning(k_panMinSpeed, k_panMaxSpeed);
+		};
+		SceneSingleton<AimingSystem>.GetInstance().OnAimingFinished += in_result =>
+		{
+			GetComponent<PanCameraAffector>().StopPanning();
+			Maybe<GameObject> bird = SceneSingleton<LauncherSystem>.GetInstance().GetCurrentLaunchable();
+			if (bird.HasValue())
+			{
+				Vector3 offset = transform.position - bird.GetValue().transform.position;
+				GetComponent<FollowCameraAffector>().StartFollowing(bird.GetValue().transform, offset.y, offset.z, k_followMaxSpeed);
+			}
+		};
+	}
+
+	/// <summary>
 	/// Moves the camera to where the whole ground of the current room is in view, at once when
 	/// in_duration is zero.
 	/// </summary>
 	public void ShowRoom(float in_duration)
 	{
+		GetComponent<FollowCameraAffector>().StopFollowing();
 		BoxCollider ground = SceneSingleton<RoomStreamingSystem>.GetInstance().GetCurrentSegmentGround();
 		if (ground == null)
 		{

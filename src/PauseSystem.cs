@@ -21,6 +21,7 @@ public class PauseSystem : SceneSingleton<PauseSystem>
 			// be non-null.
 			m_timeProfileRequest = SceneSingleton<TimeScaleSystem>.GetInstance().CreateGamePausedTimeProfileRequest(gameObject);
 			OnPaused();
+			SceneSingleton<SceneStateSystem>.GetInstance().SetActiveState(SceneSingleton<PauseState>.GetInstance());
 
 			AimingSystem aimingSystem = SceneSingleton<AimingSystem>.GetInstance();
 			if(aimingSystem != null && aimingSystem.IsAiming())
@@ -38,6 +39,7 @@ public class PauseSystem : SceneSingleton<PauseSystem>
 			m_timeProfileRequest.Unrequest();
 			m_timeProfileRequest = null;
 			OnUnpaused();
+			SceneSingleton<SceneStateSystem>.GetInstance().RestorePreviousState();
 
 			AimingSystem aimingSystem = SceneSingleton<AimingSystem>.GetInstance();
 			if(aimingSystem != null && aimingSystem.IsAiming())

@@ -24,7 +24,7 @@ public class PauseTests : MetaTest, System.IDisposable
         Create("TaggedResourceLoadSystem", typeof(TaggedResourceLoadSystem));
         CreateOnlineSystems();
         foreach (System.Type type in new[] { typeof(GameEventSystem), typeof(BlurSystem), typeof(MiscellaneousStorage), typeof(LocalisationSystem), typeof(AdsSystem), typeof(WoFDataSystem),
-                                             typeof(InputSystem), typeof(PopupManager), typeof(TimeScaleSystem), typeof(PauseSystem) })
+                                             typeof(InputSystem), typeof(PopupManager), typeof(TimeScaleSystem), typeof(PauseSystem), typeof(SceneStateSystem), typeof(PauseState) })
         {
             Create(type.Name, type);
         }
@@ -51,11 +51,13 @@ public class PauseTests : MetaTest, System.IDisposable
         Assert.True(m_pause.IsPaused());
         Assert.True(m_pauseUI.transform.Find("Panel").gameObject.activeSelf);
         Assert.Equal(0f, UnityEngine.Time.timeScale);
+        Assert.Same(SceneSingleton<PauseState>.GetInstance(), SceneSingleton<SceneStateSystem>.GetInstance().GetCurrentActiveState());
 
         m_pauseUI.OnClickCloseButton();
         EngineLoop.RunFrames(10, 0.1f);
         Assert.False(m_pause.IsPaused());
         Assert.False(m_pauseUI.transform.Find("Panel").gameObject.activeSelf);
         Assert.Equal(1f, UnityEngine.Time.timeScale);
+        Assert.Null(SceneSingleton<SceneStateSystem>.GetInstance().GetCurrentActiveState());
     }
 }
