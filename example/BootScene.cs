@@ -1,6 +1,9 @@
 // The boot scene's part of the start (HatchSync): the app-wide systems, the scene's own systems and objects, its
 // buttons, and the app-wide prefabs, in the table form that Program.cs reads.
 using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static class BootScene
 {
@@ -32,6 +35,8 @@ public static class BootScene
         "MainCamera#MainCamera Camera", "LoadingCanvas Canvas", " ScreenFit", "  TagSplash Image", "  GameSplash Image", "  GameSplashBlurred Image",
         " Title", " StartButton CanvasGroup Button", "  PlayIcon Image", " ClearButton Button",
         " ZapparButton CanvasGroup Button", " LoadingText TextMeshProUGUI", " LoadingBar", "  Fill Image",
+        "ZapparController ZapparController", "AndroidPermissionsZappar AndroidPermissionsControllerZappar",
+        "AndroidPermissionsDigimarc AndroidPermissionsControllerDigimarc",
     };
 
     /// <summary>The boot scene's buttons: button, system, method.</summary>
@@ -53,6 +58,46 @@ public static class BootScene
         { "Audio/AudioSource", new[] { "AudioSource AudioSource AudioSourceData PooledGameObject" } },
     };
 
-    /// <summary>The boot's buttons that the player presses once shown.</summary>
-    public static readonly string[] k_presses = { "StartButton" };
+    /// <summary>The boot's buttons that the player presses once shown: none, Play presses them in their order.</summary>
+    public static readonly string[] k_presses = { };
+
+    /// <summary>The start button that the player pressed last, and the frame of the last press.</summary>
+    private static GameObject s_startPressed;
+    private static int s_lastPress = -1;
+
+    /// <summary>
+    /// The device's and the player's part at the boot, once a frame: the device answers that it can run Zappar; the
+    /// player, once the menu's buttons have faded in, presses the Zappar button (the camera is refused, there is no
+    /// Android) and then the start button.
+    /// </summary>
+    public static void Play()
+    {
+        PluginHandler plugins = AppSingleton<PluginHandler>.GetInstance();
+        if (s_lastPress == -1 && plugins != null)
+        {
+            s_lastPress = -k_pressInterval;
+            plugins.ZapparCompatibilityResponse("yes");
+        }
+        GameObject start = GameObject.Find("StartButton");
+        GameObject zappar = GameObject.Find("ZapparButton");
+        if (SceneManager.GetActiveScene().name != "HatchSync" || start == null || start == s_startPressed || !FadedIn(start) || (zappar != null && !FadedIn(zappar))
+            || Time.frameCount - s_lastPress < k_pressInterval)
+        {
+            return;
+        }
+        GameObject button = zappar != null && s_lastPress < 0 ? zappar : start;
+        s_lastPress = button == zappar ? Time.frameCount : -k_pressInterval;
+        s_startPressed = button == start ? start : null;
+        Debug.Log("[host] pressing " + button.name);
+        // As the engine does for a click handler: an exception is logged and the frame loop goes on.
+        try { button.GetComponent<Button>().onClick.Invoke(); }
+        catch (System.Exception e) { Debug.LogException(e); }
+    }
+
+    private const int k_pressInterval = 30;
+
+    private static bool FadedIn(GameObject in_button)
+    {
+        return in_button.GetComponent<CanvasGroup>().alpha >= 1f;
+    }
 }

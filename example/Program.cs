@@ -28,16 +28,16 @@ public static partial class Program
     private static readonly Dictionary<string, string[]> k_sceneObjects = new Dictionary<string, string[]>
     {
         { "HatchSync", BootScene.k_objects },
-        { "Map", MapScene.k_objects },
+        { "Map", MapScene.k_objects.Concat(AudioAndDebug.k_mapObjects).ToArray() },
         { "Level", LevelScene.k_objects },
         { "Room", LevelScene.k_room },
     };
 
     /// <summary>The buttons that the scenes wire to a system's method: button name ("Parent/Name" where two share a name), system, method.</summary>
-    private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).ToArray();
+    private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).Concat(AudioAndDebug.k_buttons).ToArray();
 
     /// <summary>The prefabs that the game loads by path, laid out as the scene objects above.</summary>
-    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs };
+    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs, AudioAndDebug.k_prefabs };
 
     /// <summary>The buttons that the host presses, as a player would, once they are shown, grown and faded in.</summary>
     private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).ToArray();
@@ -69,6 +69,8 @@ public static partial class Program
             PressShownButtons();
             LevelScene.Play();
             MapScene.Play();
+            BootScene.Play();
+            AudioAndDebug.Play();
             if (SceneManager.GetActiveScene().name != scene)
             {
                 scene = SceneManager.GetActiveScene().name;
@@ -141,6 +143,7 @@ public static partial class Program
             {
                 LevelScene.Inspect(component);
                 MapScene.Inspect(component);
+                AudioAndDebug.Inspect(component);
             }
             if (levels.Count <= depth + 1) levels.Add(null);
             levels[depth + 1] = go.transform;

@@ -18,6 +18,7 @@ public class DebugUIToggleSystem : AppSingleton<DebugUIToggleSystem>
     //----------------------------------------------------
     public override void OnAwake()
     {    
+        Init();
     }
     
     //----------------------------------------------------
@@ -39,6 +40,7 @@ public class DebugUIToggleSystem : AppSingleton<DebugUIToggleSystem>
     //----------------------------------------------------
     private void Update()
     {
+        CheckTouchInput();
     }
     
     //----------------------------------------------------

@@ -42,6 +42,6 @@ public sealed class Maybe<T>
 
 	public override string ToString()
 	{
-		return "Some(" + m_value + ")";
+		return m_value == null ? string.Empty : m_value.ToString();
 	}
 }

@@ -629,6 +629,7 @@ public class MilenorSyncSystem : SceneSingleton<MilenorSyncSystem>
 		if ( s_isFirstRunPost )
 		{
 			s_isFirstRunPost = false;
+			AppSingleton<NotificationSystem>.GetInstance().ReadSavedNotifications();
 			AppSingleton<MilenorInitSystem>.GetInstance().InitPostSession( delegate()
 				{
 					// Whilst downloading core assets, start

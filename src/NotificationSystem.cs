@@ -23,6 +23,14 @@ public class NotificationSystem : AppSingleton<NotificationSystem>
     public override void OnAwake()
     {
         m_localNotificationSystem.Init();
+    }
+
+    /// <summary>
+    /// Reads the notifications that the last session saved. They are kept for the signed-in account, so this runs
+    /// once the user has signed in.
+    /// </summary>
+    public void ReadSavedNotifications()
+    {
         m_localNotificationSystem.ReadNotificationData();
     }
 

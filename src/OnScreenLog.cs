@@ -46,6 +46,7 @@ public class OnScreenLog : AppSingleton<OnScreenLog>
     [System.Diagnostics.Conditional("DEBUG")]
     private void Update ()
     {
+        CheckTouchInput();
     }
 
     //----------------------------------------------------

@@ -297,17 +297,19 @@ public class ServicesTests : EngineTest
         Assert.Contains("curUi=MAP fromUi=GIFT", log);
     }
 
-    /// <summary>Notifications are saved for the signed-in account, so the online systems come first.</summary>
+    /// <summary>The NotificationSystem wakes before sign-in, as the boot scene holds it, and reads the saved notifications after it, as the sync does.</summary>
     private NotificationSystem CreateNotificationSystem()
     {
+        NotificationSystem notifications = new GameObject("NotificationSystem").AddComponent<NotificationSystem>();
         CreateOnlineSystems();
         SignIn();
+        notifications.ReadSavedNotifications();
         GeneralEconomyMetadata.Load();
         if (LocalisationSystem.GetInstance() == null)
         {
             new GameObject("LocalisationSystem").AddComponent<LocalisationSystem>();
         }
-        return new GameObject("NotificationSystem").AddComponent<NotificationSystem>();
+        return notifications;
     }
 
     [Fact]
@@ -358,9 +360,10 @@ public class ServicesTests : EngineTest
 
         EngineLoop.Reset();
         UnityEngine.SceneManagement.SceneManager.LoadSceneNow("Test");
-        notifications = CreateNotificationSystem();
+        string log = CaptureLog(() => notifications = CreateNotificationSystem());
+        Assert.DoesNotContain("Exception", log);
         notifications.TryStartNotifications(100);
-        string log = CaptureLog(() => UnityEngine.Application.SimulatePause(true));
+        log = CaptureLog(() => UnityEngine.Application.SimulatePause(true));
         Assert.Contains("ENERGY_FULL at " + tomorrow.AddHours(14).ToUniversalTime().ToString("u"), log);
         Assert.DoesNotContain("ENERGY_FULL at " + tomorrow.AddHours(10).ToUniversalTime().ToString("u"), log);
 
