@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -26,6 +27,9 @@ public class PermissionTests : MetaTest
         Assert.True(digimarc.HasMicPermissionBeenAsked());
         Assert.False(digimarc.HasMicPermissionBeenGranted());
         Assert.False(digimarc.IsDigimarcActive());
+        // The settings file is named after the account id itself.
+        string account = AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue();
+        Assert.Single(Directory.GetFiles(m_dataDir, "DigimarcSettings_" + account + ".json", SearchOption.AllDirectories));
     }
 
     [Fact]
