@@ -158,7 +158,7 @@ public static class LevelScene
                 panel.m_transitionInTypes = panel.m_transitionOutTypes = new[] { TransitionPanel.ACTION_TYPES.FADE };
                 break;
             case UIPowerupSelectionController powerups:
-                powerups.m_ceremonyPoolManager = new PoolsManagerComponent { m_poolInitialisers = Pools("CeremonyPool") };
+                powerups.m_ceremonyPoolManager = new PoolsManagerComponent { m_poolInitialisers = Pools("CeremonyPool:LevelHudUI/CeremonyIcon") };
                 break;
             case ObjectiveProgressNotifier notifier:
                 notifier.m_objectiveNotificationType = ObjectiveProgressNotifier.ObjectiveAffectType.NORMAL;

@@ -9,7 +9,7 @@ public static class MapScene
     public static readonly string[] k_systems =
     {
         "TimeScaleSystem", "InputSystem", "PopupManager", "HighlightingSystem", "CreditsScreenManager",
-        "MapStreamingSystem", "LevelMarkersSystem", "UIMapHudController", "MysteryBoxSystem", "TimedRewardSystem", "VillageBuildingSystem",
+        "MapStreamingSystem", "LevelMarkersSystem", "UIMapHudController", "TimedRewardSystem", "VillageBuildingSystem",
         "VillageConstructionSystem", "MapCeremonyController",
     };
 
@@ -20,7 +20,14 @@ public static class MapScene
     public static readonly string[][] k_buttons = { };
 
     /// <summary>The prefabs that the Map loads by path.</summary>
-    public static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>();
+    public static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
+    {
+        { "LevelHudUI/StackableListElement", new[] { "StackableListElement Image Button UIStackableListElementController HighlightController", " Icon Image UISpriteSetter",
+            " Backing Image UISpriteSetter HighlightController", " CountBackground Image UISpriteSetter HighlightController", "  CountText TextMeshProUGUI", "  SparkleImage Image",
+            " BuyBackground Image UISpriteSetter", "  Plus Image UISpriteSetter", " Glow Image UISpriteSetter", " Highlight GodRay", "  Clockwise Image", "  AntiClockwise Image" } },
+        { "LevelHudUI/CeremonyIcon", new[] { "CeremonyIcon Image UISpriteSetter PooledGameObject" } },
+        { "PowerUps/GodRay", new[] { "GodRay GodRay", " Clockwise Image", " AntiClockwise Image" } },
+    };
 
     /// <summary>The Map's buttons that the player presses once shown.</summary>
     public static readonly string[] k_presses = { };

@@ -18,7 +18,7 @@ public static partial class Program
         { "Transition", new[] { "TimeScaleSystem", "InputSystem" } },
         { "IslandSelection", new[] { "TimeScaleSystem", "InputSystem", "IslandSelectionSystem" } },
         { "Map", MapScene.k_systems },
-        { "Level", LevelScene.k_systems },
+        { "Level", LevelScene.k_systems.Concat(MysteryBoxBoard.k_systems).ToArray() },
     };
 
     /// <summary>
@@ -29,18 +29,18 @@ public static partial class Program
     {
         { "HatchSync", BootScene.k_objects },
         { "Map", MapScene.k_objects },
-        { "Level", LevelScene.k_objects },
+        { "Level", LevelScene.k_objects.Concat(MysteryBoxBoard.k_objects).ToArray() },
         { "Room", LevelScene.k_room },
     };
 
     /// <summary>The buttons that the scenes wire to a system's method: button name ("Parent/Name" where two share a name), system, method.</summary>
-    private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).ToArray();
+    private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).Concat(MysteryBoxBoard.k_buttons).ToArray();
 
     /// <summary>The prefabs that the game loads by path, laid out as the scene objects above.</summary>
-    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs };
+    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs, MysteryBoxBoard.k_prefabs };
 
     /// <summary>The buttons that the host presses, as a player would, once they are shown, grown and faded in.</summary>
-    private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).ToArray();
+    private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).Concat(MysteryBoxBoard.k_presses).ToArray();
 
     /// <summary>The frames that a player takes between two presses.</summary>
     private const int k_pressInterval = 30;
@@ -69,6 +69,7 @@ public static partial class Program
             PressShownButtons();
             LevelScene.Play();
             MapScene.Play();
+            MysteryBoxBoard.Play();
             if (SceneManager.GetActiveScene().name != scene)
             {
                 scene = SceneManager.GetActiveScene().name;
@@ -141,6 +142,7 @@ public static partial class Program
             {
                 LevelScene.Inspect(component);
                 MapScene.Inspect(component);
+                MysteryBoxBoard.Inspect(component);
             }
             if (levels.Count <= depth + 1) levels.Add(null);
             levels[depth + 1] = go.transform;
@@ -187,7 +189,7 @@ public static partial class Program
         {
             GameObject go = s_sceneNamed.TryGetValue(name, out GameObject b) && b != null && b.activeInHierarchy ? b : null;
             CanvasGroup group = go != null ? go.GetComponent<CanvasGroup>() : null;
-            bool shown = go != null && (group == null || group.alpha >= 1f) && go.transform.localScale.x >= 1f;
+            bool shown = go != null && (group == null || group.alpha >= 1f) && go.transform.localScale.x >= 1f && go.GetComponent<UnityEngine.UI.Button>().interactable;
             // A button is pressed once each time it is shown.
             if (!shown) s_pressed.Remove(name);
             if (!shown || s_pressed.Contains(name) || Time.frameCount - s_lastPress < k_pressInterval) continue;

@@ -148,6 +148,13 @@ public class CutsceneManager : SceneSingleton<CutsceneManager>
 		{
 			SceneSingleton<WinSequenceController>.GetInstance().Activate();
 		}
+		// The mystery box sequence view is the board of boxes that follows it; the level's power-up
+		// bar makes way for it, and comes back only to take a power-up prize.
+		if (in_name == Name.MYSTERY_BOX_SEQUENCE && in_started && SceneSingleton<MysteryBoxSystem>.GetInstance() != null)
+		{
+			SceneSingleton<UIPowerupSelectionController>.GetInstance().SetPanelDisplay(UIPowerupSelectionController.DisplayState.HIDDEN, null, true);
+			SceneSingleton<MysteryBoxSystem>.GetInstance().Activate();
+		}
 		if (in_name != Name.SPAWN_BIRD)
 		{
 			return;

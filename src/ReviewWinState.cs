@@ -34,7 +34,7 @@ public class ReviewWinState : SceneState<ReviewWinState>
 
 	private void RunEndPieceTransitionCeremony()
 	{
-		CutsceneManager.GetInstance().Request(CutsceneManager.Name.WIN_SEQUENCE);
+		CutsceneManager.GetInstance().Request(CutsceneManager.Name.WIN_SEQUENCE, OnComplete);
 	}
 
 	/// <summary>
