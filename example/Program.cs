@@ -31,6 +31,7 @@ public static partial class Program
         { "Map", MapScene.k_objects },
         { "Level", LevelScene.k_objects.Concat(MysteryBoxBoard.k_objects).ToArray() },
         { "Room", LevelScene.k_room },
+        { "Segment", MapScene.k_segment },
     };
 
     /// <summary>The buttons that the scenes wire to a system's method: button name ("Parent/Name" where two share a name), system, method.</summary>
@@ -82,12 +83,12 @@ public static partial class Program
     private static void BuildScene(string in_name)
     {
         // A level's scene is named after the level, its rooms' additive scenes after the room.
-        string kind = k_sceneSystems.ContainsKey(in_name) ? in_name : in_name.Contains("_Room") ? "Room" : "Level";
+        string kind = k_sceneSystems.ContainsKey(in_name) ? in_name : in_name.Contains("_Room") ? "Room" : in_name.Contains("_Segment") ? "Segment" : "Level";
         List<string> names = new List<string>();
         if (in_name == "HatchSync") names.AddRange(BootScene.k_appObjects);
         if (k_sceneSystems.TryGetValue(kind, out string[] own)) names.AddRange(own);
 
-        if (kind != "Room") s_sceneNamed.Clear();
+        if (kind != "Room" && kind != "Segment") s_sceneNamed.Clear();
         if (k_sceneObjects.TryGetValue(kind, out string[] tree)) BuildTree(tree.Select(l => l.Replace("{scene}", in_name)).ToArray(), null);
 
         List<string> missing = new List<string>();
