@@ -152,7 +152,10 @@ public class CutsceneManager : SceneSingleton<CutsceneManager>
 		// bar makes way for it, and comes back only to take a power-up prize.
 		if (in_name == Name.MYSTERY_BOX_SEQUENCE && in_started && SceneSingleton<MysteryBoxSystem>.GetInstance() != null)
 		{
-			SceneSingleton<UIPowerupSelectionController>.GetInstance().SetPanelDisplay(UIPowerupSelectionController.DisplayState.HIDDEN, null, true);
+			if (SceneSingleton<UIPowerupSelectionController>.GetInstance() != null)
+			{
+				SceneSingleton<UIPowerupSelectionController>.GetInstance().SetPanelDisplay(UIPowerupSelectionController.DisplayState.HIDDEN, null, true);
+			}
 			SceneSingleton<MysteryBoxSystem>.GetInstance().Activate();
 		}
 		if (in_name != Name.SPAWN_BIRD)
