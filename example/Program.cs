@@ -18,7 +18,7 @@ public static partial class Program
         { "Transition", new[] { "TimeScaleSystem", "InputSystem" } },
         { "IslandSelection", new[] { "TimeScaleSystem", "InputSystem", "IslandSelectionSystem" } },
         { "Map", MapScene.k_systems },
-        { "Level", LevelScene.k_systems },
+        { "Level", LevelScene.k_systems.Concat(MysteryBoxBoard.k_systems).ToArray() },
     };
 
     /// <summary>
@@ -29,18 +29,19 @@ public static partial class Program
     {
         { "HatchSync", BootScene.k_objects },
         { "Map", MapScene.k_objects.Concat(AudioAndDebug.k_mapObjects).ToArray() },
-        { "Level", LevelScene.k_objects },
+        { "Level", LevelScene.k_objects.Concat(MysteryBoxBoard.k_objects).ToArray() },
         { "Room", LevelScene.k_room },
+        { "Segment", MapScene.k_segment },
     };
 
     /// <summary>The buttons that the scenes wire to a system's method: button name ("Parent/Name" where two share a name), system, method, and the component where it is not named as its object.</summary>
-    private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).Concat(AudioAndDebug.k_buttons).ToArray();
+    private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).Concat(AudioAndDebug.k_buttons).Concat(MysteryBoxBoard.k_buttons).ToArray();
 
     /// <summary>The prefabs that the game loads by path, laid out as the scene objects above.</summary>
-    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs, AudioAndDebug.k_prefabs };
+    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs, AudioAndDebug.k_prefabs, MysteryBoxBoard.k_prefabs };
 
     /// <summary>The buttons that the host presses, as a player would, once they are shown, grown and faded in.</summary>
-    private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).ToArray();
+    private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).Concat(MysteryBoxBoard.k_presses).ToArray();
 
     /// <summary>The frames that a player takes between two presses.</summary>
     private const int k_pressInterval = 30;
@@ -71,6 +72,7 @@ public static partial class Program
             MapScene.Play();
             BootScene.Play();
             AudioAndDebug.Play();
+            MysteryBoxBoard.Play();
             if (SceneManager.GetActiveScene().name != scene)
             {
                 scene = SceneManager.GetActiveScene().name;
@@ -83,12 +85,12 @@ public static partial class Program
     private static void BuildScene(string in_name)
     {
         // A level's scene is named after the level, its rooms' additive scenes after the room.
-        string kind = k_sceneSystems.ContainsKey(in_name) ? in_name : in_name.Contains("_Room") ? "Room" : "Level";
+        string kind = k_sceneSystems.ContainsKey(in_name) ? in_name : in_name.Contains("_Room") ? "Room" : in_name.Contains("_Segment") ? "Segment" : "Level";
         List<string> names = new List<string>();
         if (in_name == "HatchSync") names.AddRange(BootScene.k_appObjects);
         if (k_sceneSystems.TryGetValue(kind, out string[] own)) names.AddRange(own);
 
-        if (kind != "Room") s_sceneNamed.Clear();
+        if (kind != "Room" && kind != "Segment") s_sceneNamed.Clear();
         if (k_sceneObjects.TryGetValue(kind, out string[] tree)) BuildTree(tree.Select(l => l.Replace("{scene}", in_name)).ToArray(), null);
 
         List<string> missing = new List<string>();
@@ -144,6 +146,7 @@ public static partial class Program
                 LevelScene.Inspect(component);
                 MapScene.Inspect(component);
                 AudioAndDebug.Inspect(component);
+                MysteryBoxBoard.Inspect(component);
             }
             if (levels.Count <= depth + 1) levels.Add(null);
             levels[depth + 1] = go.transform;
@@ -190,7 +193,7 @@ public static partial class Program
         {
             GameObject go = s_sceneNamed.TryGetValue(name, out GameObject b) && b != null && b.activeInHierarchy ? b : null;
             CanvasGroup group = go != null ? go.GetComponent<CanvasGroup>() : null;
-            bool shown = go != null && (group == null || group.alpha >= 1f) && go.transform.localScale.x >= 1f;
+            bool shown = go != null && (group == null || group.alpha >= 1f) && go.transform.localScale.x >= 1f && go.GetComponent<UnityEngine.UI.Button>().interactable;
             // A button is pressed once each time it is shown.
             if (!shown) s_pressed.Remove(name);
             if (!shown || s_pressed.Contains(name) || Time.frameCount - s_lastPress < k_pressInterval) continue;
