@@ -101,7 +101,7 @@ public class RageTests : LevelPlayTest
         Assert.Equal(3, beside.GetComponent<HealthStorage>().GetHealth());
 
         // Released, it goes off where the bomb now is.
-        beside.transform.position = bomb.transform.position + new Vector3(1f, 0, 0);
+        beside.transform.position = bomb.transform.position + new Vector3(1.2f, 0, 0);
         controller.UnDefer(DeferredResponse.AffectedBy.STICKY);
         EngineLoop.RunFrames(5, 0.02f);
         Assert.False(FuseLit(bomb));

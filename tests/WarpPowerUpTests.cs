@@ -61,11 +61,6 @@ public class WarpPowerUpTests : PowerUpHudTest, IDisposable
         Assert.Equal((int)LayerConstant.CHARACTER, m_bird.layer);
     }
 
-    private GameObject MockBird()
-    {
-        return m_bird.GetComponentInChildren<WarpMockBirdTrigger>().gameObject;
-    }
-
     [Fact]
     public void StackedWarpsTakeTheFirstPrioritysLayerAndTheMockBirdDealsTheirSummedDamageToAPigItPasses()
     {
@@ -74,9 +69,8 @@ public class WarpPowerUpTests : PowerUpHudTest, IDisposable
         WarpDrive.InstanceParameters rage = drive.RequestActivation(0, WarpDrive.WarpType.RAGEPOWER, LayerConstant.TERENCE_RAGE, 5f, 3);
         Assert.Equal((int)LayerConstant.TERENCE_RAGE, m_bird.layer);
 
-        GameObject pig = Block("Pig SphereCollider HealthStorage HealthController", new Vector3(0, 0.5f, 3), 5);
+        GameObject pig = Block("Pig SphereCollider HealthStorage HealthController", m_bird.transform.position, 5);
         pig.layer = (int)LayerConstant.CHARACTER;
-        MockBird().SendMessage("OnTriggerEnter", pig.GetComponent<Collider>());
         EngineLoop.RunFrames(3, 0.02f);
         Assert.Equal(1, pig.GetComponent<HealthStorage>().GetHealth());
         Assert.Equal(200, LevelScoreSystem.GetInstance().Score);
@@ -90,19 +84,15 @@ public class WarpPowerUpTests : PowerUpHudTest, IDisposable
     [Fact]
     public void AWarpThatRunsOutInsideAWallLastsUntilTheBirdIsOutOfIt()
     {
-        GameObject wall = Block("Wall BoxCollider", new Vector3(0, 0.5f, 20));
+        GameObject wall = Block("Wall BoxCollider", m_bird.transform.position);
         wall.layer = (int)LayerConstant.WORLD_GEOMETRY;
         PowerUpSystem.GetInstance().Apply(InventoryItemType.POWERUP_WARP);
         m_bird.GetComponent<Launcherball>().NotifyLaunched();
-        MockBird().SendMessage("OnTriggerEnter", wall.GetComponent<Collider>());
-        for (int i = 0; i < 60; i++)
-        {
-            MockBird().SendMessage("OnTriggerStay", wall.GetComponent<Collider>());
-            EngineLoop.Tick(0.02f);
-        }
+        EngineLoop.RunFrames(60, 0.02f);
         Assert.True(PowerUpSystem.GetInstance().IsPowerUpActive(InventoryItemType.POWERUP_WARP));
         Assert.Equal((int)LayerConstant.CHARACTER_WARPING, m_bird.layer);
 
+        wall.transform.position += new Vector3(0, 0, 20);
         EngineLoop.RunFrames(3, 0.02f);
         Assert.False(PowerUpSystem.GetInstance().IsPowerUpActive());
         Assert.Equal((int)LayerConstant.CHARACTER, m_bird.layer);

@@ -167,6 +167,7 @@ namespace UnityEngine
                 s_fixedAccumulator -= Time.fixedDeltaTime;
                 Time.s_inFixedUpdate = true;
                 ForEachStarted("FixedUpdate");
+                Physics.SendContactMessages();
                 Time.s_inFixedUpdate = false;
             }
             if (s_fixedAccumulator > Time.fixedDeltaTime) s_fixedAccumulator = 0f;

@@ -1,10 +1,12 @@
 // Stand-in for UnityEngine's physics: Physics queries, Collider and its sphere/box/capsule/mesh kinds,
 // Rigidbody, Collision, ContactPoint, RaycastHit, Ray, Plane and LayerMask. Nothing is simulated: a
 // Rigidbody keeps the velocity it is given. The queries (Raycast, RaycastAll, SphereCastAll, OverlapSphere)
-// answer from the enabled sphere and box colliders on active GameObjects, filtered by layer mask. The
-// ignored collider pairs and the layer collision matrix keep what is set, for the host to read.
+// answer from the enabled sphere and box colliders on active GameObjects, filtered by layer mask. After each
+// fixed step the same colliders send the trigger and collision messages where they come to overlap as objects
+// move, with the engine's rules (the ignored pairs and the layer collision matrix included).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -91,6 +93,70 @@ namespace UnityEngine
 				}
 			}
 			return result.ToArray();
+		}
+
+		private static Dictionary<(Collider, Collider), bool> s_touching = new Dictionary<(Collider, Collider), bool>();
+
+		/// <summary>
+		/// Run after each fixed step, as the engine's physics step: each pair of touching sphere or box colliders with a
+		/// Rigidbody on one side gets OnTriggerEnter/Stay/Exit where one is a trigger, else OnCollisionEnter/Stay/Exit where
+		/// one Rigidbody is not kinematic. A pair ends with Exit once apart or ignored; a collider disabled, deactivated
+		/// or destroyed in contact sends no Exit, as in the engine.
+		/// </summary>
+		internal static void SendContactMessages()
+		{
+			List<Collider> live = Collider.Live(AllLayers).FindAll(c => c is SphereCollider || c is BoxCollider);
+			Rigidbody[] bodies = live.Select(c => c.attachedRigidbody).ToArray();
+			Dictionary<(Collider, Collider), bool> touching = new Dictionary<(Collider, Collider), bool>();
+			for (int i = 0; i < live.Count; ++i)
+			{
+				for (int j = i + 1; j < live.Count; ++j)
+				{
+					Collider a = live[i];
+					Collider b = live[j];
+					bool trigger = a.isTrigger || b.isTrigger;
+					bool moving = (bodies[i] != null && !bodies[i].isKinematic) || (bodies[j] != null && !bodies[j].isKinematic);
+					if ((bodies[i] == null && bodies[j] == null) || bodies[i] == bodies[j] || !(trigger || moving)
+						|| GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || GetIgnoreCollision(a, b) || !Collider.Touching(a, b))
+					{
+						continue;
+					}
+					touching[(a, b)] = trigger;
+					Contact(a, b, trigger, s_touching.ContainsKey((a, b)) ? "Stay" : "Enter");
+				}
+			}
+			foreach (KeyValuePair<(Collider, Collider), bool> pair in s_touching)
+			{
+				if (!touching.ContainsKey(pair.Key) && live.Contains(pair.Key.Item1) && live.Contains(pair.Key.Item2))
+				{
+					Contact(pair.Key.Item1, pair.Key.Item2, pair.Value, "Exit");
+				}
+			}
+			s_touching = touching;
+		}
+
+		/// <summary>Sends a contact's message to both sides: each collider's object, and its Rigidbody's object where that differs.</summary>
+		private static void Contact(Collider in_a, Collider in_b, bool in_trigger, string in_phase)
+		{
+			Vector3 point = in_b is SphereCollider && !(in_a is SphereCollider) ? in_a.Nearest(in_b.Centre()) : in_b.Nearest(in_a.Centre());
+			Vector3 normal = in_a is SphereCollider || in_b is BoxCollider ? in_a.Centre() - point : point - in_b.Centre();
+			normal = (normal.sqrMagnitude > 1e-10f ? normal : in_a.Centre() - in_b.Centre()).normalized;
+			Send(in_a, in_b, in_trigger, "On" + (in_trigger ? "Trigger" : "Collision") + in_phase, point, normal);
+			Send(in_b, in_a, in_trigger, "On" + (in_trigger ? "Trigger" : "Collision") + in_phase, point, -normal);
+		}
+
+		/// <summary>Messages reach disabled behaviours too, as in the engine. A collision's normal points from the other collider to this one.</summary>
+		private static void Send(Collider in_this, Collider in_other, bool in_trigger, string in_message, Vector3 in_point, Vector3 in_normal)
+		{
+			object argument = in_trigger ? in_other : new Collision(in_other, new[] { new ContactPoint(in_point, in_normal, in_this, in_other) });
+			Rigidbody body = in_this.attachedRigidbody;
+			foreach (GameObject target in body != null && body.gameObject != in_this.gameObject ? new[] { in_this.gameObject, body.gameObject } : new[] { in_this.gameObject })
+			{
+				foreach (MonoBehaviour behaviour in target.GetComponents<MonoBehaviour>())
+				{
+					EngineLoop.CallMessage(behaviour, in_message, argument);
+				}
+			}
 		}
 
 		/// <summary>All hits of a sphere (radius 0: a ray) swept from in_origin, nearest first.</summary>
@@ -272,6 +338,27 @@ namespace UnityEngine
 			return new Bounds(transform.position, Vector3.zero);
 		}
 
+		internal Vector3 Centre()
+		{
+			return WorldBounds().center;
+		}
+
+		/// <summary>The point of this collider nearest in_point (in_point itself inside it).</summary>
+		internal virtual Vector3 Nearest(Vector3 in_point)
+		{
+			return Centre();
+		}
+
+		/// <summary>Whether two sphere or box colliders overlap or touch.</summary>
+		internal static bool Touching(Collider in_a, Collider in_b)
+		{
+			if (in_a is SphereCollider sphere || (sphere = in_b as SphereCollider) != null)
+			{
+				return (sphere == in_a ? in_b : in_a).DistanceTo(sphere.Centre()) <= sphere.radius * sphere.MaxScale();
+			}
+			return BoxCollider.Overlap((BoxCollider)in_a, (BoxCollider)in_b);
+		}
+
 		/// <summary>Sweeps a sphere of in_radius along the unit in_direction. Only sphere and box colliders answer.</summary>
 		internal virtual bool Cast(Vector3 in_origin, Vector3 in_direction, float in_radius, float in_maxDistance, out RaycastHit out_hit)
 		{
@@ -310,6 +397,12 @@ namespace UnityEngine
 		internal override float DistanceTo(Vector3 in_point)
 		{
 			return Mathf.Max(0.0f, (in_point - transform.TransformPoint(center)).magnitude - radius * MaxScale());
+		}
+
+		internal override Vector3 Nearest(Vector3 in_point)
+		{
+			Vector3 centre = Centre();
+			return DistanceTo(in_point) > 0.0f ? centre + (in_point - centre).normalized * (radius * MaxScale()) : in_point;
 		}
 
 		internal override bool Cast(Vector3 in_origin, Vector3 in_direction, float in_radius, float in_maxDistance, out RaycastHit out_hit)
@@ -367,6 +460,39 @@ namespace UnityEngine
 		{
 			Vector3 local = ToLocal(in_point);
 			return (local - Clamp(local, HalfSize())).magnitude;
+		}
+
+		internal override Vector3 Nearest(Vector3 in_point)
+		{
+			return Centre() + transform.rotation * Clamp(ToLocal(in_point), HalfSize());
+		}
+
+		/// <summary>Separating-axis test of two oriented boxes: their faces' axes and the crossings of their edges.</summary>
+		internal static bool Overlap(BoxCollider in_a, BoxCollider in_b)
+		{
+			Vector3[] axesA = in_a.Axes();
+			Vector3[] axesB = in_b.Axes();
+			List<Vector3> axes = axesA.Concat(axesB).ToList();
+			foreach (Vector3 x in axesA)
+			{
+				axes.AddRange(axesB.Select(y => Vector3.Cross(x, y)));
+			}
+			Vector3 offset = in_b.Centre() - in_a.Centre();
+			return axes.All(n => n.sqrMagnitude < 1e-8f || Mathf.Abs(Vector3.Dot(offset, n.normalized)) <= in_a.Reach(n.normalized) + in_b.Reach(n.normalized));
+		}
+
+		private Vector3[] Axes()
+		{
+			Quaternion rotation = transform.rotation;
+			return new[] { rotation * Vector3.right, rotation * Vector3.up, rotation * Vector3.forward };
+		}
+
+		/// <summary>How far the box reaches from its centre along the unit in_axis.</summary>
+		private float Reach(Vector3 in_axis)
+		{
+			Vector3 half = HalfSize();
+			Vector3[] axes = Axes();
+			return Mathf.Abs(Vector3.Dot(axes[0], in_axis)) * half.x + Mathf.Abs(Vector3.Dot(axes[1], in_axis)) * half.y + Mathf.Abs(Vector3.Dot(axes[2], in_axis)) * half.z;
 		}
 
 		internal override bool Cast(Vector3 in_origin, Vector3 in_direction, float in_radius, float in_maxDistance, out RaycastHit out_hit)
@@ -607,7 +733,7 @@ namespace UnityEngine
 		public Collider otherCollider { get; }
 	}
 
-	/// <summary>Made by the host or a test that sends OnCollision messages.</summary>
+	/// <summary>Made by the physics step for each side of a contact.</summary>
 	public class Collision
 	{
 		public Collision(Collider in_other, ContactPoint[] in_contacts)
