@@ -70,7 +70,7 @@ public static class LevelScene
     /// <summary>The prefabs that the level loads by path.</summary>
     public static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
     {
-        { "Birds/Red", new[] { "Red#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle VelocityChangedEvent Braking BirdController Launcherball", " Bird_mesh MeshRenderer" } },
+        { "Birds/Red", new[] { "Red#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle VelocityChangedEvent Braking SecondaryLayerObserver WarpDrive RageStorage CollisionRageAffector RedRageController BirdController Launcherball", " Bird_mesh MeshRenderer", " DustTrail SpriteTrailEffect", " WarpMockBird SphereCollider WarpMockBirdTrigger" } },
         { "UIGleam", new[] { "UIGleam Image" } },
         { "MysteryBox/Key", new[] { "Key Image" } },
         { "LeaderboardUI/WinLeaderboardItem", new[] { "WinLeaderboardItem WinReviewLeaderboardElementController", " NameLabel", "  NameLabel Text", "  ScoreLabel TextMeshProUGUI",

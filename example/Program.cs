@@ -18,7 +18,7 @@ public static partial class Program
         { "Transition", new[] { "TimeScaleSystem", "InputSystem" } },
         { "IslandSelection", new[] { "TimeScaleSystem", "InputSystem", "IslandSelectionSystem" } },
         { "Map", MapScene.k_systems },
-        { "Level", LevelScene.k_systems },
+        { "Level", LevelScene.k_systems.Concat(LevelPowers.k_systems).ToArray() },
     };
 
     /// <summary>
@@ -29,18 +29,18 @@ public static partial class Program
     {
         { "HatchSync", BootScene.k_objects },
         { "Map", MapScene.k_objects },
-        { "Level", LevelScene.k_objects },
+        { "Level", LevelScene.k_objects.Concat(LevelPowers.k_objects).ToArray() },
         { "Room", LevelScene.k_room },
     };
 
     /// <summary>The buttons that the scenes wire to a system's method: button name ("Parent/Name" where two share a name), system, method.</summary>
-    private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).ToArray();
+    private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).Concat(LevelPowers.k_buttons).ToArray();
 
     /// <summary>The prefabs that the game loads by path, laid out as the scene objects above.</summary>
-    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs };
+    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs, LevelPowers.k_prefabs };
 
     /// <summary>The buttons that the host presses, as a player would, once they are shown, grown and faded in.</summary>
-    private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).ToArray();
+    private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).Concat(LevelPowers.k_presses).ToArray();
 
     /// <summary>The frames that a player takes between two presses.</summary>
     private const int k_pressInterval = 30;
@@ -67,6 +67,7 @@ public static partial class Program
         {
             EngineLoop.Tick(1f / 30f);
             PressShownButtons();
+            LevelPowers.Play();
             LevelScene.Play();
             MapScene.Play();
             if (SceneManager.GetActiveScene().name != scene)
@@ -111,7 +112,7 @@ public static partial class Program
         Debug.Log("[host] scene " + in_name + ": " + created + " systems created" +
                   (missing.Count > 0 ? "; not in the build yet: " + string.Join(", ", missing) : ""));
 
-        foreach (string[] wiring in k_buttonWiring)
+        foreach (string[] wiring in kind == "Room" ? new string[0][] : k_buttonWiring)
         {
             GameObject button = s_sceneNamed.TryGetValue(wiring[0], out GameObject b) ? b : null;
             GameObject system = GameObject.Find(wiring[1]);
@@ -141,6 +142,7 @@ public static partial class Program
             {
                 LevelScene.Inspect(component);
                 MapScene.Inspect(component);
+                LevelPowers.Inspect(component);
             }
             if (levels.Count <= depth + 1) levels.Add(null);
             levels[depth + 1] = go.transform;

@@ -138,6 +138,10 @@ public class BirdController : RoomBehaviour, IAimLineTravellerInwardCollision
 		m_travelAimLine = travelAimLineObject.AddComponent<AimLine>();
 
 		m_traveller.TravelEndedEvent += OnTravelEnded;
+		if (m_rageStorage != null)
+		{
+			m_rageStorage.OnRageAvailable += in_source => OfferRage();
+		}
 
 		Swingball swingball = GetComponent<Swingball>();
 		if (swingball != null)
@@ -243,6 +247,7 @@ public class BirdController : RoomBehaviour, IAimLineTravellerInwardCollision
 		SetState(State.AIMING);
 		m_view.ShowAimingIdle();
 		StartLaunchAimingSession();
+		OfferRage();
 		SetAimReminderActive(true);
 		if (m_launcherball != null)
 		{
@@ -267,6 +272,12 @@ public class BirdController : RoomBehaviour, IAimLineTravellerInwardCollision
 
 		if (in_result == AimingSystem.AimingResult.CANCELLED)
 		{
+			// A tap (a release without a drag) while the rage is available activates it.
+			if (InSceneState(SceneSingleton<RageAvailableState>.GetInstance()))
+			{
+				SceneSingleton<SceneStateSystem>.GetInstance().SetActiveState(SceneSingleton<RageActivatingState>.GetInstance());
+				return;
+			}
 			// The aiming system ends its session on every release, so a new one is started.
 			StartLaunchAimingSession();
 			return;
@@ -582,6 +593,24 @@ public class BirdController : RoomBehaviour, IAimLineTravellerInwardCollision
 		m_rageAvailable = in_available;
 	}
 
+	/// <summary>
+	/// While the launcher is aimed, a full rage that is neither locked nor spent becomes available to the player.
+	/// </summary>
+	private void OfferRage()
+	{
+		if (m_rageController != null && !m_rageLocked && m_rageAvailable && m_rageStorage.GetRageAsPercentage() >= 100f
+			&& InSceneState(SceneSingleton<LauncherAimingState>.GetInstance()))
+		{
+			SceneSingleton<SceneStateSystem>.GetInstance().SetActiveState(SceneSingleton<RageAvailableState>.GetInstance());
+		}
+	}
+
+	private static bool InSceneState(ISceneState in_state)
+	{
+		SceneStateSystem states = SceneSingleton<SceneStateSystem>.GetInstance();
+		return in_state != null && states != null && states.GetCurrentActiveState() == in_state;
+	}
+
 	public void SetRageLocked(bool in_locked)
 	{
 		m_rageLocked = in_locked;
@@ -674,6 +703,11 @@ public class BirdController : RoomBehaviour, IAimLineTravellerInwardCollision
 		}
 		m_isRaging = false;
 		m_rageController.OnRageEnded();
+		// The rage spent, aiming goes on as before it.
+		if (InSceneState(SceneSingleton<RageActiveState>.GetInstance()))
+		{
+			SceneSingleton<SceneStateSystem>.GetInstance().SetActiveState(SceneSingleton<LauncherAimingState>.GetInstance());
+		}
 		m_view.ResetAnimationSpeed();
 		if ((m_state == State.RUNNING || m_state == State.FLYING) && !m_traveller.IsTravelling())
 		{

@@ -55,6 +55,69 @@ public class BirdRageTests : PowerUpHudTest
                     " WarpMockBird SphereCollider WarpMockBirdTrigger", " Bird_mesh MeshRenderer");
     }
 
+    /// <summary>Loads the bird as the bird selection does, with the level's rage states, and lets it wait to be aimed.</summary>
+    private static void Aim(GameObject in_bird)
+    {
+        SceneTree.Build(new[] { "CutsceneManager CutsceneManager", "RageAvailableState RageAvailableState", "RageActivatingState RageActivatingState", "RageActiveState RageActiveState" }, null);
+        LauncherSystem.GetInstance().LoadLaunchable(in_bird);
+        SceneStateSystem.GetInstance().SetActiveState(LauncherAimingState.GetInstance());
+        LauncherSystem.GetInstance().BeginAiming();
+        EngineLoop.Tick(0.02f);
+    }
+
+    /// <summary>The player's touch: pressed at the screen centre, moved down by in_drag pixels over frames (0: a tap), released.</summary>
+    private static void Touches(float in_drag)
+    {
+        Input.SetTouches(Touch(TouchPhase.Began, 960, 540));
+        EngineLoop.Tick(0.02f);
+        Input.SetTouches(Touch(TouchPhase.Moved, 955, 540 - in_drag));
+        EngineLoop.RunFrames(in_drag > 0 ? 5 : 0, 0.02f);
+        Input.SetTouches(Touch(TouchPhase.Ended, 955, 540 - in_drag));
+        EngineLoop.Tick(0.02f);
+        Input.SetTouches();
+        EngineLoop.RunFrames(3, 0.02f);
+    }
+
+    private static ISceneState State()
+    {
+        return SceneStateSystem.GetInstance().GetCurrentActiveState();
+    }
+
+    [Fact]
+    public void AFullRageIsOfferedWhileAimingATapActivatesItAndItsShotSpendsItThenAimingGoesOn()
+    {
+        GameObject red = Red();
+        GameObject stone = Block(k_stone, new Vector3(0, 0.5f, 6));
+        stone.GetComponent<BoxCollider>().size = new Vector3(2, 3, 2);
+        Aim(red);
+        Assert.Same(RageAvailableState.GetInstance(), State());
+
+        Touches(0);
+        Assert.Same(RageActiveState.GetInstance(), State());
+        Touches(200);
+        Assert.True(red.GetComponent<BirdController>().IsRaging());
+        Assert.Equal(0f, red.GetComponent<RageStorage>().GetRageAsPercentage());
+        EngineLoop.RunFrames(100, 0.02f);
+        Assert.Equal(2, Health(stone));
+        Assert.Same(LauncherAimingState.GetInstance(), State());
+    }
+
+    [Fact]
+    public void ASpentRageIsNotOfferedSoATapOnlyAimsAgainUntilARefillOffersIt()
+    {
+        GameObject red = Red();
+        RageStorage rage = red.GetComponent<RageStorage>();
+        rage.ConsumeRage(rage.m_intialRageTrigger, rage.m_rageTriggerIncrease);
+        Aim(red);
+        Assert.Same(LauncherAimingState.GetInstance(), State());
+
+        Touches(0);
+        Assert.Same(LauncherAimingState.GetInstance(), State());
+        Assert.Equal(BirdController.State.AIMING, red.GetComponent<BirdController>().GetCurrentState());
+        rage.IncreaseRage(rage.GetCurrentRageTrigger(), RageStorage.RageActionSource.GAMEPLAY);
+        Assert.Same(RageAvailableState.GetInstance(), State());
+    }
+
     private void Rage(GameObject in_bird)
     {
         Shoot(in_bird, () => in_bird.GetComponent<BirdController>().StartRage());

@@ -60,6 +60,26 @@ public class StickyPowerUpTests : PowerUpHudTest
     }
 
     [Fact]
+    public void APackFromThePurchasePanelCostsItsPriceAndGrantsItsSize()
+    {
+        InventoryEconomyMetadata.Load();
+        Build(new[] { "OnlineStorageSystem OnlineStorageSystem", "LocalisationSystem LocalisationSystem" });
+        AppSingleton<LocalisationSystem>.GetInstance().LoadLocalisedText();
+        AppSingleton<LocalUserSystem>.GetInstance().LoginAuto(() => { }, null, null);
+        EngineLoop.RunFrames(10, 0.02f);
+        InventoryStorage storage = AppSingleton<PlayerInventory>.GetInstance().GetStorage();
+        storage.AddItem(InventoryItemType.PREMIUM_CURRENCY, 10);
+        // As the bar's selection controller opens the panel for a power-up the player has none of.
+        InventoryItemType sticky = InventoryItemType.POWERUP_STICKY;
+        UIPowerupPurchasePanelController.GetInstance().Init(sticky, InventoryEconomyMetadata.GetPackSize(sticky), InventoryEconomyMetadata.GetPackCost(sticky), r => false, r => { });
+        Assert.Equal("x 3", UIPowerupPurchasePanelController.GetInstance().transform.Find("MainPanel/PackSizeLabel").GetComponent<TMPro.TMP_Text>().text);
+
+        UIPowerupPurchasePanelController.GetInstance().OnGetPressed();
+        Assert.Equal(3, storage.GetAmount(sticky));
+        Assert.Equal(6, storage.GetAmount(InventoryItemType.PREMIUM_CURRENCY));
+    }
+
+    [Fact]
     public void TheLaunchSpendsTheAppliedPowerUpAndTheHudListShowsTheNewCount()
     {
         StagingInventory.GetInstance().GetStorage().AddItem(InventoryItemType.POWERUP_STICKY, 2);

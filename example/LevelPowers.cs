@@ -1,0 +1,155 @@
+// The level's power-ups and rages in the start: the rage states and power-up overlay that the Level scene holds,
+// the prefabs that rages and power-ups load by path with their inspector settings, and the player's part: it buys
+// a power-up from the bar, applies it and shoots (the launch spends it), then taps the bird whose rage is full and
+// shoots the rage.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public static class LevelPowers
+{
+    /// <summary>The Level scene's rage states and the systems that power-ups report to.</summary>
+    public static readonly string[] k_systems = { "RageAvailableState", "RageActivatingState", "RageActiveState", "HighlightingSystem" };
+
+    public static readonly string[] k_objects = { "PowerupOverlay PowerupOverlayController", " PowerupScreenOverlay Image" };
+
+    public static readonly string[][] k_buttons = { new[] { "MainPanel/GetButton", "UIPowerupPurchasePanelController", "OnGetPressed" } };
+
+    /// <summary>The purchase panel's Get, pressed once the panel is shown.</summary>
+    public static readonly string[] k_presses = { "MainPanel/GetButton" };
+
+    public static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
+    {
+        { "Birds/Bomb", new[] { "Bomb#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle VelocityChangedEvent Braking RageStorage CollisionRageAffector TNTExplodable BombRageController BirdController Launcherball",
+                                " FuseDummy", " Bird_mesh MeshRenderer" } },
+        { "Art/Rage/FuseSprite", new[] { "FuseSprite SpriteRenderer" } },
+        { "AimLine/ImpactMarkerBombRadius", new[] { "ImpactMarkerBombRadius MeshRenderer" } },
+        { "AimLine/ImpactMarkerSticky", new[] { "ImpactMarkerSticky MeshRenderer" } },
+        { "AimLine/ImpactMarkerSuperBounce", new[] { "ImpactMarkerSuperBounce MeshRenderer" } },
+        { "AimLine/ImpactMarkerIceRadius", new[] { "ImpactMarkerIceRadius MeshRenderer" } },
+        { "AimLine/ImpactMarkerWarpThrough", new[] { "ImpactMarkerWarpThrough MeshRenderer" } },
+        { "PowerUps/AimLine", new[] { "AimLine AimlinePowerUp" } },
+        { "PowerUps/StickyPowerUp", new[] { "StickyPowerUp SphereCollider StickyPowerUp" } },
+        { "PowerUps/WarpPowerup", new[] { "WarpPowerup WarpPowerup" } },
+        { "PowerUps/IceWand", new[] { "IceWand SphereCollider IceExplodable IceWand" } },
+        { "PowerUps/BouncyPowerUp", new[] { "BouncyPowerUp BouncyPowerUp" } },
+        { "PowerUps/GodRay", new[] { "GodRay GodRay", " Clockwise Image", " AntiClockwise Image" } },
+        { "LevelHudUI/StackableListElement", new[] { "StackableListElement Image Button UIStackableListElementController HighlightController", " Icon Image UISpriteSetter",
+            " Backing Image UISpriteSetter HighlightController", " CountBackground Image UISpriteSetter HighlightController", "  CountText TextMeshProUGUI", "  SparkleImage Image",
+            " BuyBackground Image UISpriteSetter", "  Plus Image UISpriteSetter", " Glow Image UISpriteSetter", " Highlight GodRay", "  Clockwise Image", "  AntiClockwise Image" } },
+    };
+
+    /// <summary>The explosion and ice pools that rages and power-ups take their effects from, added to the room's.</summary>
+    private static readonly string[] k_roomPools = { "TNTExplosionDecalPool", "TNTExplosionParticleEffects", "IceExplosion2DPool", "IceExplosionDecalPool" };
+
+    public static void Inspect(Component in_component)
+    {
+        switch (in_component)
+        {
+            case SpriteTrailEffect trail:
+                trail.m_effectPoolName = "Feathers";
+                trail.m_effectName = "PoolItem";
+                break;
+            case SphereCollider sphere when sphere.name == "WarpMockBird" || sphere.name == "StickyPowerUp" || sphere.name == "IceWand":
+                sphere.isTrigger = true;
+                break;
+            case TNTExplodable bomb:
+                bomb.m_interaction = ScriptableObject.CreateInstance<InteractionRestricter>();
+                bomb.m_interaction.m_interactingTags = new[] { "Untagged" };
+                break;
+            case RoomPoolsManager room:
+                PoolsManagerComponent.PoolInitialiser[] pools = room.m_poolsManagerComponent.m_poolInitialisers;
+                room.m_poolsManagerComponent.m_poolInitialisers = pools.Concat(k_roomPools.Select(n => new PoolsManagerComponent.PoolInitialiser
+                    { m_name = n, m_size = 4, m_population = pools[0].m_population })).ToArray();
+                break;
+        }
+    }
+
+    /// <summary>A touch a frame: the bird's rage is tapped with the first two, a shot is dragged with all.</summary>
+    private static readonly Vector2[] k_drag = { new Vector2(960, 540), new Vector2(960, 540), new Vector2(955, 440), new Vector2(950, 340), new Vector2(950, 340) };
+    private const InventoryItemType k_powerUp = InventoryItemType.POWERUP_AIMLINE;
+
+    private static int s_step;
+    private static int s_touch = -1;
+    private static int s_touches;
+    private static int s_wait;
+
+    /// <summary>
+    /// The player's part while the bird's rage is available (the level's own player shoots otherwise), a step each time
+    /// the bird waits to be aimed: it presses the power-up's button on the bar and Get buys the pack; it presses the
+    /// button again to apply it and shoots, which spends it; it shoots once more, then taps the bird to activate the
+    /// rage and shoots the rage; later it shoots as usual.
+    /// </summary>
+    public static void Play()
+    {
+        ISceneState state = SceneStateSystem.GetInstance() != null ? SceneStateSystem.GetInstance().GetCurrentActiveState() : null;
+        Maybe<GameObject> loaded = LauncherSystem.GetInstance() != null ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
+        BirdController bird = loaded.HasValue() ? loaded.GetValue().GetComponent<BirdController>() : null;
+        if (s_touch >= 0)
+        {
+            Touch(bird);
+            return;
+        }
+        if (bird == null || bird.GetCurrentState() != BirdController.State.AIMING || ++s_wait < 30 || !(state is RageAvailableState || state is RageActiveState))
+        {
+            return;
+        }
+        UIStackableListElementController button = GameObject.Find(k_powerUp.ToString())?.GetComponent<UIStackableListElementController>();
+        int held = InventoryStorageUtils.GetPlayerAndStagedStorageCount(k_powerUp);
+        int premium = AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.PREMIUM_CURRENCY);
+        if (s_step == 0 && button != null)
+        {
+            Debug.Log("[host] pressing the power-up bar's " + k_powerUp + ": held " + held + ", premium " + premium);
+            button.OnButtonClick();
+            s_step++;
+        }
+        else if (s_step == 1 && held > 0 && UIPowerupPurchasePanelController.GetInstance().GetShowState() == UIPowerupPurchasePanelController.ShowState.READY)
+        {
+            Debug.Log("[host] bought: held " + held + ", premium " + premium + "; pressing " + k_powerUp + " again");
+            button.OnButtonClick();
+            Debug.Log("[host] applied: active power-up " + PowerUpSystem.GetInstance().GetActivePowerUpType().GetValueOrDefault(InventoryItemType.TOTAL) + "; dragging and releasing the bird");
+            Start(k_drag.Length);
+        }
+        else if (s_step == 3 && state is RageAvailableState)
+        {
+            Debug.Log("[host] tapping the bird at " + bird.transform.position + ": rage " + bird.GetComponent<RageStorage>().GetRageAsPercentage() + "%");
+            Start(2);
+        }
+        else if (s_step != 1 && s_step != 3)
+        {
+            Debug.Log("[host] dragging and releasing the " + (state is RageActiveState ? "rage" : "bird") + " at " + bird.transform.position);
+            Start(k_drag.Length);
+        }
+    }
+
+    private static void Start(int in_touches)
+    {
+        s_touches = in_touches;
+        s_touch = 0;
+        s_step++;
+    }
+
+    /// <summary>One touch a frame; after a shot, reports what it launched and spent.</summary>
+    private static void Touch(BirdController in_bird)
+    {
+        if (s_touch < s_touches)
+        {
+            TouchPhase phase = s_touch == 0 ? TouchPhase.Began : s_touch == s_touches - 1 ? TouchPhase.Ended : TouchPhase.Moved;
+            Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = k_drag[s_touch] });
+            s_touch++;
+            return;
+        }
+        Input.SetTouches();
+        s_touch = -1;
+        s_wait = 0;
+        if (s_step == 2)
+        {
+            Debug.Log("[host] launched " + in_bird.HasBeenLaunched() + "; " + k_powerUp + " spent: held " + InventoryStorageUtils.GetPlayerAndStagedStorageCount(k_powerUp));
+        }
+        else if (in_bird.IsRaging())
+        {
+            RageStorage rage = in_bird.GetComponent<RageStorage>();
+            Debug.Log("[host] rage launched: raging " + in_bird.IsRaging() + ", rage " + rage.GetRageAsPercentage() + "%, next full at " + rage.GetCurrentRageTrigger() + " hits, bird " + in_bird.GetCurrentState());
+        }
+    }
+}
