@@ -56,6 +56,7 @@ public static class LevelPowers
             case TNTExplodable bomb:
                 bomb.m_interaction = ScriptableObject.CreateInstance<InteractionRestricter>();
                 bomb.m_interaction.m_interactingTags = new[] { "Untagged" };
+                bomb.m_destroyOnExplode = false;
                 break;
             case RoomPoolsManager room:
                 PoolsManagerComponent.PoolInitialiser[] pools = room.m_poolsManagerComponent.m_poolInitialisers;
@@ -112,7 +113,7 @@ public static class LevelPowers
         }
         else if (s_step == 3 && state is RageAvailableState)
         {
-            Debug.Log("[host] tapping the bird at " + bird.transform.position + ": rage " + bird.GetComponent<RageStorage>().GetRageAsPercentage() + "%");
+            Debug.Log("[host] tapping " + bird.name + " at " + bird.transform.position + ": rage " + bird.GetComponent<RageStorage>().GetRageAsPercentage() + "%");
             Start(2);
         }
         else if (s_step != 1 && s_step != 3)
