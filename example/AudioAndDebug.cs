@@ -32,7 +32,6 @@ public static class AudioAndDebug
         { "Debug/Inventory/Button", new[] { "Button Image Button UIDebugInventoryButton", " Label Text" } },
         { "Debug/SceneSelection/VerticalSceneButtonGroup", new[] { "VerticalSceneButtonGroup Image" } },
         { "Debug/SceneSelection/SceneButton", new[] { "SceneButton Image Button UIDebugStartLevelButton", " Label Text" } },
-        { "PowerUps/GodRay", new[] { "GodRay GodRay", " Clockwise Image", " AntiClockwise Image" } },
     };
 
     /// <summary>The settings that the scene or prefab gives these components in the inspector.</summary>
