@@ -34,7 +34,7 @@ public static class LevelScene
         "    HighScores UIHighScoreTable", "     FacebookLogin", "     ErrorMessage TextMeshProUGUI", "     Loading LoadingAnimController", "      LoadingAnim",
         "     Scroll UIRectScrollController UIScrollPopulator", "      Content", "  UIWinKeysRoot", "   KeysText TextMeshProUGUI",
         "BirdXpCanvas Canvas", " UIBirdXpPanelController UIBirdXpPanelController", "  NextButton Image Button",
-        "WindSystem WindSystem", " Trigger BoxCollider",
+        "WindSystem WindSystem AimLineTransfromInvalidator", " Trigger BoxCollider WindTrigger",
         "FingerCanvas Canvas", " TutorialFinger", "  FingerEffects", "   Circle0 Image", "   Circle1 Image", "  ArrowContainer", "   Arrow Image", "  Finger Image",
         "LevelHudUI Canvas", " UIBirdSelectionController UIBirdSelectionController", "  DisplayArea", "   DisplayLeft", "   DisplayRight", "   DisplayMid",
         "  MagazineCount TextMeshProUGUI", "  MagazineTitle TextMeshProUGUI", "  BirdCeremonyFlash Image", "  ShowButton", "   Button Image Button",
@@ -70,7 +70,7 @@ public static class LevelScene
     /// <summary>The prefabs that the level loads by path.</summary>
     public static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
     {
-        { "Birds/Red", new[] { "Red#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle VelocityChangedEvent Braking BirdController Launcherball", " Bird_mesh MeshRenderer" } },
+        { "Birds/Red", new[] { "Red#Bird Rigidbody SphereCollider ExhaustedEvent CollisionDamagePayload Animator AnimationSpeedController AimLineVisualStyle VelocityChangedEvent Braking BirdController Launcherball Cannonball Swingball", " Bird_mesh MeshRenderer", " Body SkinnedMeshRenderer" } },
         { "UIGleam", new[] { "UIGleam Image" } },
         { "MysteryBox/Key", new[] { "Key Image" } },
         { "LeaderboardUI/WinLeaderboardItem", new[] { "WinLeaderboardItem WinReviewLeaderboardElementController", " NameLabel", "  NameLabel Text", "  ScoreLabel TextMeshProUGUI",

@@ -18,7 +18,8 @@ public static partial class Program
         { "Transition", new[] { "TimeScaleSystem", "InputSystem" } },
         { "IslandSelection", new[] { "TimeScaleSystem", "InputSystem", "IslandSelectionSystem" } },
         { "Map", MapScene.k_systems },
-        { "Level", LevelScene.k_systems },
+        { "Level", LevelScene.k_systems.Concat(RoomMechanics.k_systems).ToArray() },
+        { "UIDialog", new string[0] },
     };
 
     /// <summary>
@@ -31,6 +32,7 @@ public static partial class Program
         { "Map", MapScene.k_objects },
         { "Level", LevelScene.k_objects },
         { "Room", LevelScene.k_room },
+        { "UIDialog", DialogScene.k_objects },
     };
 
     /// <summary>The buttons that the scenes wire to a system's method: button name ("Parent/Name" where two share a name), system, method.</summary>
@@ -40,7 +42,7 @@ public static partial class Program
     private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs };
 
     /// <summary>The buttons that the host presses, as a player would, once they are shown, grown and faded in.</summary>
-    private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).ToArray();
+    private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).Concat(DialogScene.k_presses).ToArray();
 
     /// <summary>The frames that a player takes between two presses.</summary>
     private const int k_pressInterval = 30;
@@ -69,6 +71,7 @@ public static partial class Program
             PressShownButtons();
             LevelScene.Play();
             MapScene.Play();
+            RoomMechanics.Play();
             if (SceneManager.GetActiveScene().name != scene)
             {
                 scene = SceneManager.GetActiveScene().name;
@@ -86,8 +89,9 @@ public static partial class Program
         if (in_name == "HatchSync") names.AddRange(BootScene.k_appObjects);
         if (k_sceneSystems.TryGetValue(kind, out string[] own)) names.AddRange(own);
 
-        if (kind != "Room") s_sceneNamed.Clear();
+        if (kind != "Room" && kind != "UIDialog") s_sceneNamed.Clear();
         if (k_sceneObjects.TryGetValue(kind, out string[] tree)) BuildTree(tree.Select(l => l.Replace("{scene}", in_name)).ToArray(), null);
+        if (RoomMechanics.k_rooms.TryGetValue(in_name, out string[] mechanics)) BuildTree(mechanics, GameObject.Find(in_name + "_Container").transform);
 
         List<string> missing = new List<string>();
         int created = 0;
@@ -141,6 +145,8 @@ public static partial class Program
             {
                 LevelScene.Inspect(component);
                 MapScene.Inspect(component);
+                RoomMechanics.Inspect(component);
+                DialogScene.Inspect(component);
             }
             if (levels.Count <= depth + 1) levels.Add(null);
             levels[depth + 1] = go.transform;

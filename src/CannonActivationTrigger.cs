@@ -2,7 +2,7 @@ using UnityEngine;
 
 // Trigger for 'auto' cannons. Represents a region of space that, on a cannonball first touching,
 // sets the cannon off.
-public class CannonActivationTrigger : RoomBehaviour, IAimLineTravellerTrigger
+public class CannonActivationTrigger : RoomBehaviour, IAimLineTravellerTrigger, IAimLineTrigger
 {
     public Cannon m_cannon;
 
