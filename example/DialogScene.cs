@@ -28,7 +28,6 @@ public static class DialogScene
                 canvas.worldCamera = canvas.transform.parent.GetComponent<Camera>();
                 break;
             case UnityEngine.UI.Button button:
-                button.onClick.AddListener(() => Debug.Log("[host] dialogue line read: " + ui.m_text.text));
                 button.onClick.AddListener(ui.OnAdvanceInput);
                 break;
             case UnityEngine.UI.Image bubble when bubble.name == "SpeechBubble":
