@@ -18,7 +18,8 @@ public static partial class Program
         { "Transition", new[] { "TimeScaleSystem", "InputSystem" } },
         { "IslandSelection", new[] { "TimeScaleSystem", "InputSystem", "IslandSelectionSystem" } },
         { "Map", MapScene.k_systems },
-        { "Level", LevelScene.k_systems.Concat(MysteryBoxBoard.k_systems).Concat(LevelPowers.k_systems).ToArray() },
+        { "Level", LevelScene.k_systems.Concat(MysteryBoxBoard.k_systems).Concat(LevelPowers.k_systems).Concat(RoomMechanics.k_systems).ToArray() },
+        { "UIDialog", new string[0] },
     };
 
     /// <summary>
@@ -32,6 +33,7 @@ public static partial class Program
         { "Level", LevelScene.k_objects.Concat(MysteryBoxBoard.k_objects).Concat(LevelPowers.k_objects).ToArray() },
         { "Room", LevelScene.k_room },
         { "Segment", MapScene.k_segment },
+        { "UIDialog", DialogScene.k_objects },
     };
 
     /// <summary>The buttons that the scenes wire to a system's method: button name ("Parent/Name" where two share a name), system, method, and the component where it is not named as its object.</summary>
@@ -41,7 +43,7 @@ public static partial class Program
     private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs, AudioAndDebug.k_prefabs, MysteryBoxBoard.k_prefabs, LevelPowers.k_prefabs };
 
     /// <summary>The buttons that the host presses, as a player would, once they are shown, grown and faded in.</summary>
-    private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).Concat(MysteryBoxBoard.k_presses).Concat(LevelPowers.k_presses).ToArray();
+    private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).Concat(MysteryBoxBoard.k_presses).Concat(LevelPowers.k_presses).Concat(DialogScene.k_presses).ToArray();
 
     /// <summary>The frames that a player takes between two presses.</summary>
     private const int k_pressInterval = 30;
@@ -74,6 +76,7 @@ public static partial class Program
             BootScene.Play();
             AudioAndDebug.Play();
             MysteryBoxBoard.Play();
+            RoomMechanics.Play();
             if (SceneManager.GetActiveScene().name != scene)
             {
                 scene = SceneManager.GetActiveScene().name;
@@ -91,8 +94,9 @@ public static partial class Program
         if (in_name == "HatchSync") names.AddRange(BootScene.k_appObjects);
         if (k_sceneSystems.TryGetValue(kind, out string[] own)) names.AddRange(own);
 
-        if (kind != "Room" && kind != "Segment") s_sceneNamed.Clear();
+        if (kind != "Room" && kind != "Segment" && kind != "UIDialog") s_sceneNamed.Clear();
         if (k_sceneObjects.TryGetValue(kind, out string[] tree)) BuildTree(tree.Select(l => l.Replace("{scene}", in_name)).ToArray(), null);
+        if (RoomMechanics.k_rooms.TryGetValue(in_name, out string[] mechanics)) BuildTree(mechanics, GameObject.Find(in_name + "_Container").transform);
 
         List<string> missing = new List<string>();
         int created = 0;
@@ -149,6 +153,8 @@ public static partial class Program
                 AudioAndDebug.Inspect(component);
                 MysteryBoxBoard.Inspect(component);
                 LevelPowers.Inspect(component);
+                RoomMechanics.Inspect(component);
+                DialogScene.Inspect(component);
             }
             if (levels.Count <= depth + 1) levels.Add(null);
             levels[depth + 1] = go.transform;
