@@ -552,6 +552,7 @@ public class MilenorSyncSystem : SceneSingleton<MilenorSyncSystem>
 		BossLevelsMetadata.Load();
 		BirdXPEconomyMetadata.Load();
 		TimedRewardsEconomyMetadata.Load();
+		BuildingsEconomyMetadata.Load();
 	}
 
 	private void LoginToHatch()

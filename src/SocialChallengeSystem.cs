@@ -84,11 +84,6 @@ public class SocialChallengeSystem : AppSingleton<SocialChallengeSystem>, IOnlin
 	
 	private void Start()
 	{
-		MessageCenter messageCenter = AppSingleton<MessageCenter>.GetInstance();
-		if (messageCenter != null)
-		{
-			messageCenter.OnMessagesChanged += this.OnMessagesChanged;
-		}
 		GameEventSystem gameEventSystem = AppSingleton<GameEventSystem>.GetInstance();
 		if (gameEventSystem != null)
 		{
@@ -606,7 +601,7 @@ public class SocialChallengeSystem : AppSingleton<SocialChallengeSystem>, IOnlin
 	
 	public bool IsChallengeActive()
 	{
-		return false;
+		return this.m_saveData.PublicData.m_state != SocialChallengeSystem.ChallengeState.INACTIVE;
 	}
 	
 	public bool IsChallengeComplete()
@@ -992,13 +987,25 @@ public class SocialChallengeSystem : AppSingleton<SocialChallengeSystem>, IOnlin
 	
 	public void Pull(System.Action in_completeDelegate)
 	{
+		// Digesting messages saves the challenge, so they are listened to once the challenge's own data is in.
+		System.Action listen = delegate
+		{
+			MessageCenter messageCenter = AppSingleton<MessageCenter>.GetInstance();
+			if (messageCenter != null)
+			{
+				messageCenter.OnMessagesChanged -= this.OnMessagesChanged;
+				messageCenter.OnMessagesChanged += this.OnMessagesChanged;
+			}
+		};
 		AppSingleton<OnlineStorageSystem>.GetInstance().PullPrivate(k_milenorStorageKey, delegate(string in_data)
 		{
 			this.OnPullSuccess(in_data);
+			listen();
 			in_completeDelegate();
 		}, delegate
 		{
 			this.Reset();
+			listen();
 			in_completeDelegate();
 		});
 	}

@@ -150,6 +150,26 @@ public class SocialChallengeTests : MetaTest
     }
 
     [Fact]
+    public void AChallengeAndItsScoreComeBackAfterARestartThoughAMessageArrivesBeforeItsPull()
+    {
+        SocialChallengeSystem challenge = StartSession(false);
+        challenge.CreateNewChallenge();
+        Play(challenge, 400);
+        AppSingleton<OnlineStorageSystem>.GetInstance().PushPrivate(() => { });
+
+        UnityEngine.Object.Destroy(challenge.gameObject);
+        EngineLoop.Tick(0.02f);
+        Create("SocialChallengeSystem", typeof(SocialChallengeSystem));
+        EngineLoop.Tick(0.02f);
+        AppSingleton<MessageCenter>.GetInstance().SendNetworkMessage(Me(), "Me", JSONMessage.MessageType.GIFTING, "{}");
+        AppSingleton<OnlineStorageSystem>.GetInstance().PullAllPrivate(() => { });
+        SocialChallengeSystem next = AppSingleton<SocialChallengeSystem>.GetInstance();
+        Assert.True(next.IsChallengeActive());
+        Assert.Equal(SocialChallengeSystem.ChallengeState.WAITING_FOR_TEAM, next.GetChallengeState());
+        Assert.Equal(400, next.GetParticipant(Me()).LevelScores[0]);
+    }
+
+    [Fact]
     public void ATeamThatReachesTheTargetExactlyHasItsRewardsWaiting()
     {
         SocialChallengeSystem challenge = StartSession();
@@ -171,11 +191,13 @@ public class SocialChallengeTests : MetaTest
         challenge.OnPullSuccess(Saved(-10, SocialChallengeSystem.ChallengeState.WAITING_FOR_TEAM));
         EngineLoop.RunFrames(3, 0.02f);
         Assert.Equal(SocialChallengeSystem.ChallengeState.GRACE_PERIOD, challenge.GetChallengeState());
+        Assert.True(challenge.IsChallengeActive());
 
         // Past the 30 minutes of grace the challenge ends, spends the social currency and tells the friend.
         challenge.OnPullSuccess(Saved(-31, SocialChallengeSystem.ChallengeState.GRACE_PERIOD));
         EngineLoop.RunFrames(2, 0.02f);
         Assert.Equal(SocialChallengeSystem.ChallengeState.INACTIVE, challenge.GetChallengeState());
+        Assert.False(challenge.IsChallengeActive());
         Assert.Contains("ChallengeEnded", events);
         Assert.Equal(0, AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.SOCIAL_CURRENCY));
         EngineLoop.RunFrames(100, 0.02f);
