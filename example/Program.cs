@@ -18,6 +18,8 @@ public static partial class Program
         { "Transition", new[] { "TimeScaleSystem", "InputSystem" } },
         { "IslandSelection", new[] { "TimeScaleSystem", "InputSystem", "IslandSelectionSystem" } },
         { "Map", MapScene.k_systems },
+        { MapScreens.k_villageSegment, new string[0] },
+        { "UIStorefront", new string[0] },
         { "Level", LevelScene.k_systems },
     };
 
@@ -28,16 +30,18 @@ public static partial class Program
     private static readonly Dictionary<string, string[]> k_sceneObjects = new Dictionary<string, string[]>
     {
         { "HatchSync", BootScene.k_objects },
-        { "Map", MapScene.k_objects },
+        { "Map", MapScene.k_objects.Concat(MapScreens.k_objects).ToArray() },
+        { MapScreens.k_villageSegment, MapScreens.k_village },
+        { "UIStorefront", MapScreens.k_storefront },
         { "Level", LevelScene.k_objects },
         { "Room", LevelScene.k_room },
     };
 
     /// <summary>The buttons that the scenes wire to a system's method: button name ("Parent/Name" where two share a name), system, method.</summary>
-    private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).ToArray();
+    private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).Concat(MapScreens.k_buttons).ToArray();
 
     /// <summary>The prefabs that the game loads by path, laid out as the scene objects above.</summary>
-    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs };
+    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs, MapScreens.k_prefabs };
 
     /// <summary>The buttons that the host presses, as a player would, once they are shown, grown and faded in.</summary>
     private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).ToArray();
@@ -58,6 +62,7 @@ public static partial class Program
         s_game = typeof(AppSingleton<>).Assembly;
         EngineLoop.SceneBuilder = BuildScene;
         Resources.PrefabProvider = BuildPrefab;
+        MapScreens.ListStoreProducts();
         SceneManager.BuildScenes.AddRange(new[] { "HatchSync", "Level", "Map", "UISocialChallenge", "Transition", "IslandSelection" });
 
         Debug.Log("[host] loading scene HatchSync");
@@ -69,6 +74,7 @@ public static partial class Program
             PressShownButtons();
             LevelScene.Play();
             MapScene.Play();
+            MapScreens.Play();
             if (SceneManager.GetActiveScene().name != scene)
             {
                 scene = SceneManager.GetActiveScene().name;
@@ -86,7 +92,8 @@ public static partial class Program
         if (in_name == "HatchSync") names.AddRange(BootScene.k_appObjects);
         if (k_sceneSystems.TryGetValue(kind, out string[] own)) names.AddRange(own);
 
-        if (kind != "Room") s_sceneNamed.Clear();
+        // An additive scene (a room, a map segment, a screen over the Map) adds its named objects to the active scene's.
+        if (SceneManager.GetActiveScene().name == in_name) s_sceneNamed.Clear();
         if (k_sceneObjects.TryGetValue(kind, out string[] tree)) BuildTree(tree.Select(l => l.Replace("{scene}", in_name)).ToArray(), null);
 
         List<string> missing = new List<string>();
@@ -141,6 +148,7 @@ public static partial class Program
             {
                 LevelScene.Inspect(component);
                 MapScene.Inspect(component);
+                MapScreens.Inspect(component);
             }
             if (levels.Count <= depth + 1) levels.Add(null);
             levels[depth + 1] = go.transform;

@@ -5,21 +5,6 @@ using Xunit;
 /// <summary>The map's store screen: StorefrontUISystem loads the UIStorefront scene, the screen sells through IAPSystem and shows what went wrong in the message box.</summary>
 public class StorefrontTests : MetaTest, System.IDisposable
 {
-    private static readonly string[] k_element = { "StorefrontElement StorefrontElementController", " ButtonText TextMeshProUGUI",
-        " QuantityText TextMeshProUGUI", " Icon Image UISpriteSetter", " Divider", " RibbonBG", "  CustomText TextMeshProUGUI" };
-
-    private static readonly string[] k_storefront =
-    {
-        "StorefrontCanvas Canvas StorefrontUIController BlurImageController GleamAnimator", " Blur RawImage", " Gleam",
-        " StorefrontUI HideableObject", "  Background", "   StoreIcon Image", "   RibbonBGLeft", "    CustomText TextMeshProUGUI",
-        "   RibbonBGRight", "    CustomText TextMeshProUGUI", "  ScrollList UIRectScrollController UIScrollPopulator", "   Content",
-        "  Priority", "   StorefrontPriorityElementLeft StorefrontElementController", "    ButtonText TextMeshProUGUI", "    QuantityText TextMeshProUGUI",
-        "    Icon Image UISpriteSetter", "    RibbonBG", "     CustomText TextMeshProUGUI",
-        "   StorefrontPriorityElementRight StorefrontElementController", "    ButtonText TextMeshProUGUI", "    QuantityText TextMeshProUGUI",
-        "    Icon Image UISpriteSetter", "    RibbonBG", "     CustomText TextMeshProUGUI",
-        " Loading", "  LoadingText TextMeshProUGUI", "  LoadingAnim LoadingAnimController", "   LoadingAnim",
-    };
-
     private static readonly string[] k_messageBox = { "MessageBoxUI Canvas UIMessageBoxController BlurImageController", " Blur RawImage",
         " NotifyUI HideableObject", "  MessageText TextMeshProUGUI", "  ConfirmButton Button", "   ConfirmText TextMeshProUGUI",
         "  CancelButton Button", "   CancelText TextMeshProUGUI", "  LoadingBar", "   Fill Image" };
@@ -30,15 +15,13 @@ public class StorefrontTests : MetaTest, System.IDisposable
     {
         InventoryEconomyMetadata.Load();
         IAPEconomyMetadata.Load();
-        SceneTree.ProvidePrefabs(new Dictionary<string, string[]> { { "MessageBoxUI", k_messageBox }, { "Storefront/StorefrontElement", k_element },
-            { "Audio/AudioSource", new[] { "AudioSource AudioSource AudioSourceData PooledGameObject" } } });
+        SceneTree.ProvidePrefabs(new Dictionary<string, string[]>(MapScreens.k_prefabs) { { "MessageBoxUI", k_messageBox },
+            { "Audio/AudioSource", new[] { "AudioSource AudioSource AudioSourceData PooledGameObject" } } }, MapScreens.Inspect);
         EngineLoop.SceneBuilder = in_name =>
         {
             if (in_name == "UIStorefront")
             {
-                GameObject canvas = SceneTree.Build(k_storefront, null);
-                canvas.transform.Find("StorefrontUI/ScrollList").GetComponent<RectTransform>().sizeDelta = new Vector2(600, 800);
-                SetAtlas(canvas);
+                SceneTree.Build(MapScreens.k_storefront, null, MapScreens.Inspect);
             }
         };
         Create("MainCamera", typeof(Camera)).tag = "MainCamera";
@@ -53,8 +36,7 @@ public class StorefrontTests : MetaTest, System.IDisposable
             Create(type.Name, type);
         }
         m_store = SceneSingleton<StorefrontUISystem>.GetInstance();
-        SetAtlas(Resources.Load<GameObject>("Storefront/StorefrontElement"));
-        Rcs.ServicePayment.Catalog.Add(new Rcs.Payment.Product("premium_pack", "Pack", "0.99"));
+        MapScreens.ListStoreProducts();
         EngineLoop.RunFrames(2, 0.1f);
     }
 
@@ -64,22 +46,13 @@ public class StorefrontTests : MetaTest, System.IDisposable
         Dispose();
     }
 
-    /// <summary>The icons' atlas, as the scene and the prefab set it.</summary>
-    private static void SetAtlas(GameObject in_root)
-    {
-        foreach (UISpriteSetter sprite in in_root.GetComponentsInChildren<UISpriteSetter>(true))
-        {
-            sprite.m_atlasFilePath = "SharedUI/SharedUI";
-        }
-    }
-
     private static GameObject MessageBox()
     {
         return GameObject.Find("NotifyUI");
     }
 
     [Fact]
-    public void StoreLoadsListsTheCatalogueAndAnUnpaidPurchaseShowsTheFailureBox()
+    public void StoreLoadsListsTheIAPDataProductsAndAnUnpaidPurchaseShowsTheFailureBox()
     {
         m_store.ShowStore();
         EngineLoop.RunFrames(10, 0.1f);
@@ -88,7 +61,7 @@ public class StorefrontTests : MetaTest, System.IDisposable
         Assert.NotNull(canvas);
         Transform content = canvas.transform.Find("StorefrontUI/ScrollList/Content");
         StorefrontElementController element = Assert.Single(content.GetComponentsInChildren<StorefrontElementController>(),
-            e => e.transform.Find("ButtonText").GetComponent<TMPro.TMP_Text>().text == "0.99");
+            e => e.transform.Find("ButtonText").GetComponent<TMPro.TMP_Text>().text == "$0.99");
         Assert.Equal("50", element.transform.Find("QuantityText").GetComponent<TMPro.TMP_Text>().text);
         Assert.False(canvas.transform.Find("Loading").gameObject.activeSelf);
 

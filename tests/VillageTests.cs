@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -10,6 +11,7 @@ public class VillageTests : MetaTest
         CreateOnlineSystems();
         Create("GameEventSystem", typeof(GameEventSystem));
         Create("TransitionSystem", typeof(TransitionSystem));
+        Create("TaggedResourceLoadSystem", typeof(TaggedResourceLoadSystem));
         Create("LocalisationSystem", typeof(LocalisationSystem));
         Create("LevelsListSystem", typeof(LevelsListSystem));
         Create("Storage", typeof(PlayerInventory), typeof(LevelProgressSystem), typeof(TutorialSystem), typeof(VillageStorageSystem));
@@ -54,6 +56,23 @@ public class VillageTests : MetaTest
         Create("VillageStorageSystem", typeof(VillageStorageSystem));
         AppSingleton<VillageStorageSystem>.GetInstance().Pull(() => { });
         Assert.Equal(VillageBuilding.State.BUILT, AppSingleton<VillageStorageSystem>.GetInstance().GetStoredBuildings()[VillageBuilding.Type.AIMLINE].BuildingState);
+    }
+
+    [Fact]
+    public void TheMapsVillageRaisesTheBuiltBuildingWhoseCollectButtonGivesItsPowerUp()
+    {
+        SceneTree.ProvidePrefabs(MapScreens.k_prefabs, MapScreens.Inspect);
+        AppSingleton<LocalisationSystem>.GetInstance().LoadLocalisedText();
+        // The Map's village building system starts before the segment that holds the village streams in.
+        CreateVillage();
+        SceneTree.Build(MapScreens.k_objects.Concat(MapScreens.k_village).ToArray(), null, MapScreens.Inspect);
+        EngineLoop.RunFrames(50, 0.05f);
+        VillageBuildingController building = Assert.Single(Object.FindObjectsOfType<VillageBuildingController>());
+        Assert.Equal(VillageBuilding.Type.STICKY, building.BuildingType);
+        Assert.Equal("0", GameObject.Find("sticky_info").GetComponentInChildren<TMPro.TMP_Text>().text);
+
+        building.GetComponentInChildren<UICallToActionController>().OnClickActionButton();
+        Assert.Equal(1, Inventory().GetAmount(InventoryItemType.POWERUP_STICKY));
     }
 
     [Fact]

@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The Map's sale and message center as the start builds them (example/MapScreens.cs), under a HUD cut to the objects
+/// that UIMapHudController finds, with the app-wide systems they talk to as the boot scene holds them.
+/// </summary>
+public class MapScreensTests : MetaTest, System.IDisposable
+{
+    private static readonly string[] k_hud =
+    {
+        "UIMapHudController Canvas UIMapHudController", " SocialButtonPanel Button", "  SocialTimerPanel", "   SocialTimerText TextMeshProUGUI", " Settings", "  AudioButton Button",
+        "   AudioImage Image UISpriteSetter", " MailButton Button", "  NotificationImage Image", " ZapparButton Button", " IslandSelectGroup", "  IslandSelectButton Button",
+        " LastLevelButton Button UIButtonInteractionController", " LastLevelButtonLower", " SaleButton Button", "  TimerBacking", "   TimerText TextMeshProUGUI", " DigimarcButton", "  DigimarcOnIndicator", " ToonsTVButton", " EnergyHUDBar", " PremiumHUDBar",
+    };
+
+    public MapScreensTests()
+    {
+        InventoryEconomyMetadata.Load();
+        IAPEconomyMetadata.Load();
+        GeneralEconomyMetadata.Load();
+        GiftingEconomyMetadata.Load();
+        SceneTree.ProvidePrefabs(MapScreens.k_prefabs.Concat(BootScene.k_prefabs).ToDictionary(p => p.Key, p => p.Value), MapScreens.Inspect);
+        Create("MainCamera", typeof(Camera)).tag = "MainCamera";
+        foreach (System.Type type in new[] { typeof(SceneLoadSystem), typeof(TaggedResourceLoadSystem), typeof(GameEventSystem), typeof(AudioSystem), typeof(AnalyticsEventSystem), typeof(NotificationSystem) })
+        {
+            Create(type.Name, type);
+        }
+        Create("MilenorInitSystem", typeof(MilenorInitSystem), typeof(LocalUserSystem), typeof(ServerTime), typeof(IAPSystem), typeof(OnlineStorageSystem), typeof(MessageCenter));
+        AppSingleton<MilenorInitSystem>.GetInstance().Init(() => { });
+        AppSingleton<LocalUserSystem>.GetInstance().LoginAuto(() => { }, null, null);
+        EngineLoop.RunUntil(() => AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().HasValue(), 100);
+        AppSingleton<MilenorInitSystem>.GetInstance().InitPostSession(() => { });
+        Create("LevelsListSystem", typeof(LevelsListSystem));
+        Create("Storage", typeof(PlayerInventory), typeof(LevelProgressSystem), typeof(TutorialSystem), typeof(SalesProgressSystem), typeof(SocialChallengeSystem), typeof(GiftingSystem));
+        foreach (System.Type type in new[] { typeof(LocalisationSystem), typeof(BlurSystem), typeof(MiscellaneousStorage), typeof(MessageBoxSystem), typeof(AdsSystem),
+                                             typeof(PluginHandler), typeof(AchievementSystem), typeof(InputSystem), typeof(PopupManager), typeof(HighlightingSystem), typeof(StorefrontUISystem) })
+        {
+            Create(type.Name, type);
+        }
+        AppSingleton<LocalisationSystem>.GetInstance().LoadLocalisedText();
+        AppSingleton<OnlineStorageSystem>.GetInstance().PullAllPrivate(() => { });
+        BuildMap();
+    }
+
+    /// <summary>The Map's HUD and screens, as the Map scene holds them.</summary>
+    private static void BuildMap()
+    {
+        SceneTree.Build(k_hud.Concat(MapScreens.k_objects).ToArray(), null, MapScreens.Inspect);
+        EngineLoop.RunFrames(2, 0.1f);
+    }
+
+    void System.IDisposable.Dispose()
+    {
+        DG.Tweening.DOTween.KillAll();
+        Dispose();
+    }
+
+    private static string Text(string in_path)
+    {
+        return GameObject.Find(in_path).GetComponent<TMPro.TMP_Text>().text;
+    }
+
+    [Fact]
+    public void TheSaleListedByTheLevelUnlockShowsItsTimerAndEndsUnpaid()
+    {
+        MapScreens.ListStoreProducts();
+        AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("UniversalHighestLevelUnlocked_1");
+        SceneSingleton<UIMapHudController>.GetInstance().UpdateSalesButton();
+        GameObject.Find("SaleButton").GetComponent<Button>().onClick.AddListener(SceneSingleton<UIMapHudController>.GetInstance().OnClickSaleButton);
+        GameObject.Find("SaleButton").GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(40, 0.1f);
+        Assert.Contains(Text("SalesCanvas/SalesRoot/TimerText"), new[] { "1d 00:00:00", "23:59:59" });
+        Assert.Equal(Text("SalesCanvas/SalesRoot/TimerText"), Text("UIMapHudController/SaleButton/TimerBacking/TimerText"));
+        Assert.Equal("$2.99", Text("BuyText"));
+        Assert.Equal("20", Text("MainSaleAmount"));
+
+        GameObject.Find("BuyButton").GetComponent<Button>().onClick.Invoke();
+        GameObject box = GameObject.Find("NotifyUI");
+        Assert.Equal("The purchase did not go through.", box.transform.Find("MessageText").GetComponent<TMPro.TMP_Text>().text);
+        box.transform.Find("ConfirmButton").GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(IAPSystem.PendingPurchaseState.NONE, AppSingleton<IAPSystem>.GetInstance().GetPendingPurchaseState());
+        Assert.Equal(10, AppSingleton<PlayerInventory>.GetInstance().GetPremiumWallet());
+    }
+
+    [Fact]
+    public void AGiftInTheMailboxIsListedOnceConnectedAndCollected()
+    {
+        string me = AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue();
+        AppSingleton<PlayerInventory>.GetInstance().GetStorage().RemoveItem(InventoryItemType.ENERGY, 1);
+        AppSingleton<GiftingSystem>.GetInstance().SendGift(me, "Ada", GiftingSystem.GiftingMessage.Specification.GENERIC);
+        // A guest sees no mail: the player connects in the inbox and comes back as a full user, as a full user of the last session signs in.
+        SceneSingleton<UIMediaCenterController>.GetInstance().ShowMediaCenter();
+        EngineLoop.RunFrames(5, 0.1f);
+        Assert.True(GameObject.Find("FacebookButton").activeSelf);
+        PlayerPrefs.SetInt("LastSessionFullUser", 1);
+        AppSingleton<LocalUserSystem>.GetInstance().LoginAuto(() => { }, null, null);
+        SceneSingleton<UIMediaCenterController>.GetInstance().OnClickClose();
+        SceneSingleton<UIMediaCenterController>.GetInstance().ShowMediaCenter();
+        EngineLoop.RunFrames(5, 0.1f);
+        Button collect = Assert.Single(GameObject.Find("InboxUI").GetComponentsInChildren<Button>(), b => b.name == "Button");
+        Assert.Equal("Sent you 1 x Energy", collect.transform.parent.Find("MainText").GetComponent<TMPro.TMP_Text>().text);
+        collect.onClick.Invoke();
+        Assert.Equal(5, AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY));
+        Assert.Empty(AppSingleton<GiftingSystem>.GetInstance().GetDisplayableMessages());
+    }
+}
