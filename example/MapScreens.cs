@@ -48,14 +48,15 @@ public static class MapScreens
     public static readonly string[] k_village = new[] { "VillageConstructionSystem VillageConstructionSystem", " VillageMarkers" }
         .Concat(k_buildings.SelectMany(b => new[] { "  Marker_" + b + " VillageMarkerController", "   Construct Animator ParticleSystem", "    Node" }))
         .Concat(new[] { " Debris VillageDebrisController" }).Concat(k_buildings.Select(b => "  " + b + "_PartyBits_Node"))
-        .Concat(new[] { "aim_info", "sticky_info", "ghost_info", "freeze_info", "bounce_info" }).ToArray();
+        .Concat(new[] { "aim_info", "sticky_info", "ghost_info", "freeze_info", "bounce_info", "IslandSelect UIIslandSelectButton", " IslandSelectButton Image Button",
+                        " PreReleaseTimerBar", "  Timer TextMeshProUGUI", " PostReleaseBar", " IslandSelectIcon Image UISpriteSetter", " MovieLogo" }).ToArray();
 
     /// <summary>The screens' buttons: button, system, method.</summary>
     public static readonly string[][] k_buttons =
     {
         new[] { "VillageButton", "UIMapHudController", "OnClickJumpToVillage" }, new[] { "LastLevelButton", "UIMapHudController", "OnClickJumpToMap" },
         new[] { "SaleButton", "UIMapHudController", "OnClickSaleButton" }, new[] { "MailButton", "UIMapHudController", "OnClickMailButton" },
-        new[] { "SocialButtonPanel", "UIMapHudController", "OnSocialClick" }, new[] { "IslandSelectButton", "UIMapHudController", "OnClickIslandSwitch" },
+        new[] { "SocialButtonPanel", "UIMapHudController", "OnSocialClick" },
     };
 
     /// <summary>The prefabs that the screens load by path.</summary>
@@ -90,8 +91,14 @@ public static class MapScreens
             case Button exit when exit.name == "ExitButton":
                 exit.onClick.AddListener(() => exit.GetComponentInParent<SalesUIController>().Hide());
                 break;
+            case Button islands when islands.name == "IslandSelectButton" && islands.transform.parent.GetComponent<UIIslandSelectButton>() != null:
+                islands.onClick.AddListener(() => islands.GetComponentInParent<UIIslandSelectButton>().OnClickIslandSelect());
+                break;
             case Button facebook when facebook.name == "FacebookButton":
                 facebook.onClick.AddListener(() => facebook.GetComponentInParent<UIMessageCenterController>().OnFacebookConnect());
+                break;
+            case Image fill when fill.name == "Fill" && fill.transform.parent.GetComponent<UIProgressBar>() != null:
+                fill.transform.parent.GetComponent<UIProgressBar>().m_fillRect = (RectTransform)fill.transform;
                 break;
             case AspectRatioFitter fitter:
                 fitter.aspectRatio = 1;
@@ -152,24 +159,34 @@ public static class MapScreens
         },
         () => Buy(GameObject.Find("BuyButton"), () => Press("BuyButton"), "sale: " + Text("SaleTitle") + ", " + Text("MainSaleAmount") + " for " + Text("BuyText") + ", ends in " + Text("SalesCanvas/SalesRoot/TimerText")),
         () => Okay(() => Press("ExitButton")),
+        () => Done("pressing the social button: " + Press("SocialButtonPanel")),
         () =>
         {
             Debug.Log("[host] mails waiting: " + AppSingleton<GiftingSystem>.GetInstance().GetDisplayableMessages().Count);
             return Done("pressing the mail button: " + Press("MailButton"));
         },
-        () => Done("pressing the inbox's connect button: " + Press("FacebookButton")),
+        () => Done("pressing the inbox's connect button, which signs in and restarts the sync scene: " + Press("FacebookButton")),
+        () =>
+        {
+            SocialChallengeSystem challenge = AppSingleton<SocialChallengeSystem>.GetInstance();
+            Debug.Log("[host] after the restart: account " + AppSingleton<LocalUserSystem>.GetInstance().GetAccountStatus() + ", challenge " + challenge.GetChallengeId() + " " + challenge.GetChallengeState()
+                      + ", my first level's score " + challenge.GetParticipant(AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue()).LevelScores[0]);
+            return Done("pressing the mail button: " + Press("MailButton"));
+        },
         () =>
         {
             Button collect = GameObject.Find("InboxUI").GetComponentsInChildren<Button>().FirstOrDefault(b => b.name == "Button");
             Debug.Log("[host] inbox rows: " + string.Join(" | ", GameObject.Find("InboxUI").GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text)));
-            if (collect == null) return Done("nothing to collect");
-            int energy = Amount(InventoryItemType.ENERGY), premium = Amount(InventoryItemType.PREMIUM_CURRENCY);
-            collect.onClick.Invoke();
-            Debug.Log("[host] pressing Collect: energy " + energy + " -> " + Amount(InventoryItemType.ENERGY) + ", premium " + premium + " -> " + Amount(InventoryItemType.PREMIUM_CURRENCY));
+            if (collect != null)
+            {
+                int energy = Amount(InventoryItemType.ENERGY);
+                collect.onClick.Invoke();
+                Debug.Log("[host] pressing Collect: energy " + energy + " -> " + Amount(InventoryItemType.ENERGY));
+            }
             SceneSingleton<UIMediaCenterController>.GetInstance().OnClickClose();
             return true;
         },
-        () => Done("pressing the social button: " + Press("SocialButtonPanel")),
+        () => Done("pressing the village's island button: " + Press("IslandSelect/IslandSelectButton")),
     };
 
     /// <summary>The player's visit to the Map's screens, once a frame while the Map is up.</summary>

@@ -20,6 +20,7 @@ public static partial class Program
         { "Map", MapScene.k_systems },
         { MapScreens.k_villageSegment, new string[0] },
         { "UIStorefront", new string[0] },
+        { "UISocialChallenge", SocialChallengeScene.k_systems },
         { "Level", LevelScene.k_systems },
     };
 
@@ -33,6 +34,8 @@ public static partial class Program
         { "Map", MapScene.k_objects.Concat(MapScreens.k_objects).ToArray() },
         { MapScreens.k_villageSegment, MapScreens.k_village },
         { "UIStorefront", MapScreens.k_storefront },
+        { "UISocialChallenge", SocialChallengeScene.k_objects },
+        { "IslandSelection", IslandSelectionScene.k_objects },
         { "Level", LevelScene.k_objects },
         { "Room", LevelScene.k_room },
     };
@@ -41,7 +44,7 @@ public static partial class Program
     private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).Concat(MapScreens.k_buttons).ToArray();
 
     /// <summary>The prefabs that the game loads by path, laid out as the scene objects above.</summary>
-    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs, MapScreens.k_prefabs };
+    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs, MapScreens.k_prefabs, SocialChallengeScene.k_prefabs };
 
     /// <summary>The buttons that the host presses, as a player would, once they are shown, grown and faded in.</summary>
     private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).ToArray();
@@ -75,6 +78,8 @@ public static partial class Program
             LevelScene.Play();
             MapScene.Play();
             MapScreens.Play();
+            SocialChallengeScene.Play();
+            IslandSelectionScene.Play();
             if (SceneManager.GetActiveScene().name != scene)
             {
                 scene = SceneManager.GetActiveScene().name;
@@ -94,6 +99,7 @@ public static partial class Program
 
         // An additive scene (a room, a map segment, a screen over the Map) adds its named objects to the active scene's.
         if (SceneManager.GetActiveScene().name == in_name) s_sceneNamed.Clear();
+        HashSet<GameObject> earlier = new HashSet<GameObject>(s_sceneNamed.Values);
         if (k_sceneObjects.TryGetValue(kind, out string[] tree)) BuildTree(tree.Select(l => l.Replace("{scene}", in_name)).ToArray(), null);
 
         List<string> missing = new List<string>();
@@ -122,7 +128,7 @@ public static partial class Program
         {
             GameObject button = s_sceneNamed.TryGetValue(wiring[0], out GameObject b) ? b : null;
             GameObject system = GameObject.Find(wiring[1]);
-            if (button == null || system == null) continue;
+            if (button == null || system == null || earlier.Contains(button)) continue;
             Component target = system.GetComponent(wiring[1]);
             Action method = (Action)Delegate.CreateDelegate(typeof(Action), target, wiring[2]);
             button.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => method());
@@ -149,6 +155,8 @@ public static partial class Program
                 LevelScene.Inspect(component);
                 MapScene.Inspect(component);
                 MapScreens.Inspect(component);
+                SocialChallengeScene.Inspect(component);
+                IslandSelectionScene.Inspect(component);
             }
             if (levels.Count <= depth + 1) levels.Add(null);
             levels[depth + 1] = go.transform;

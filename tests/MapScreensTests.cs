@@ -107,4 +107,35 @@ public class MapScreensTests : MetaTest, System.IDisposable
         Assert.Equal(5, AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY));
         Assert.Empty(AppSingleton<GiftingSystem>.GetInstance().GetDisplayableMessages());
     }
+
+    [Fact]
+    public void TheIslandSelectionScreenScrollsToTheShipAndATapOnTheUnlockedIslandGoesBackToItsMap()
+    {
+        foreach (System.Type type in new[] { typeof(DigimarcStateSystem), typeof(MapDataSystem), typeof(TransitionSystem), typeof(AnalyticsStorageSystem) })
+        {
+            Create(type.Name, type);
+        }
+        EngineLoop.SceneBuilder = in_name =>
+        {
+            if (in_name == "IslandSelection")
+            {
+                SceneTree.Build(IslandSelectionScene.k_objects, null, IslandSelectionScene.Inspect);
+                Create("InputSystem", typeof(InputSystem));
+                Create("IslandSelectionSystem", typeof(IslandSelectionSystem));
+            }
+        };
+        UnityEngine.SceneManagement.SceneManager.LoadSceneNow("IslandSelection");
+        EngineLoop.RunFrames(60, 0.1f);
+        Assert.Equal(10, GameObject.Find("CameraRail").transform.position.x, 3);
+
+        Vector3 at = Camera.main.WorldToScreenPoint(GameObject.Find("BirdIsland").transform.position);
+        Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = at });
+        EngineLoop.Tick(0.1f);
+        Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = at });
+        EngineLoop.Tick(0.1f);
+        Input.SetTouches();
+        EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Map", 100, 0.1f);
+        Assert.Equal("Map", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal("BirdIsland", AppSingleton<MapDataSystem>.GetInstance().GetCurrentIsland());
+    }
 }

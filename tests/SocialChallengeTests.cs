@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -167,6 +168,43 @@ public class SocialChallengeTests : MetaTest
         Assert.True(next.IsChallengeActive());
         Assert.Equal(SocialChallengeSystem.ChallengeState.WAITING_FOR_TEAM, next.GetChallengeState());
         Assert.Equal(400, next.GetParticipant(Me()).LevelScores[0]);
+    }
+
+    [Fact]
+    public void TheChallengeScreenShowsTheTutorialChallengeWhosePlayButtonStartsItsFirstLevel()
+    {
+        SocialChallengeSystem challenge = StartSession(false);
+        challenge.CreateNewChallenge();
+        AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(InventoryItemType.SOCIAL_CURRENCY, 1);
+        AppSingleton<OnlineStorageSystem>.GetInstance().SavePrivate("Tutorial", "[\"SocialChallengeTutorialOnShown1\",\"SocialChallengeTutorialOnShown2\",\"SocialChallengeTutorialOnShown3\"]");
+        AppSingleton<TutorialSystem>.GetInstance().Pull(() => { });
+        foreach (Type type in new[] { typeof(SceneLoadSystem), typeof(TransitionSystem), typeof(TaggedResourceLoadSystem), typeof(BlurSystem), typeof(AdsSystem), typeof(DebugUIToggleSystem), typeof(MessageBoxSystem), typeof(MapDataSystem) })
+        {
+            Create(type.Name, type);
+        }
+        AppSingleton<LocalisationSystem>.GetInstance().LoadLocalisedText();
+        SceneTree.ProvidePrefabs(BootScene.k_prefabs.Concat(SocialChallengeScene.k_prefabs).ToDictionary(p => p.Key, p => p.Value));
+        EngineLoop.SceneBuilder = in_name =>
+        {
+            if (in_name == "UISocialChallenge")
+            {
+                foreach (string system in SocialChallengeScene.k_systems)
+                {
+                    Create(system, typeof(SocialChallengeSystem).Assembly.GetType(system));
+                }
+                SceneTree.Build(SocialChallengeScene.k_objects, null, in_c => { MapScreens.Inspect(in_c); SocialChallengeScene.Inspect(in_c); });
+            }
+        };
+        SceneManager.LoadSceneNow("UISocialChallenge");
+        EngineLoop.RunFrames(100, 0.1f);
+        Assert.Equal("1", GameObject.Find("SocialChallengeCountText").GetComponent<TMPro.TMP_Text>().text);
+        Assert.Matches(@"^(2d 00:00:00|1d 23:5\d:\d\d)$", GameObject.Find("TimeRemainingText").GetComponent<TMPro.TMP_Text>().text);
+
+        GameObject.Find("PlayButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "SC_Tutorial_Level1", 200, 0.1f);
+        Assert.Equal("SC_Tutorial_Level1", SceneManager.GetActiveScene().name);
+        Assert.True(challenge.IsPlayingChallenge());
+        Assert.Equal(1, LevelConfigUtil.Load("SC_Tutorial_Level1").GetNumberRooms());
     }
 
     [Fact]

@@ -1,0 +1,60 @@
+// The island selection screen in the start (the IslandSelection scene that the village's island button loads): the
+// objects that IslandSelectionSystem finds by name, where they stand, and the player's tap on an island.
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class IslandSelectionScene
+{
+    /// <summary>The scene's objects that the code finds by name (see Program.k_sceneObjects): its UI, camera rail, locator configs and islands.</summary>
+    public static readonly string[] k_objects =
+    {
+        "IslandSelectionUI", " Canvas Canvas IslandSelectionUI", "  LocationName TextMeshProUGUI", "  ContinueButton Image Button", "  TutorialButton",
+        "CameraRail", " MainCamera#MainCamera Camera",
+        "LocatorConfigContainer", " LocatorConfig_DigimarcLocked", "  Island_1", "   CameraNode", "  POI_PiggyShip", "   CameraNode", "  Island_2", "   CameraNode",
+        " LocatorConfig_DigimarcUnlocked", "  Island_1", "   CameraNode", "  Island_2", "   CameraNode",
+        "ObjectContainer", " BirdIsland#LevelMarker BoxCollider", " PigIsland#LevelMarker BoxCollider", " PiggyShip",
+    };
+
+    /// <summary>The locators' places along the rail: the islands and the ship between them.</summary>
+    public static void Inspect(Component in_component)
+    {
+        switch (in_component)
+        {
+            case Transform locator when locator.parent != null && locator.parent.name.StartsWith("LocatorConfig_"):
+                locator.position = new Vector3(locator.name == "Island_1" ? 0 : locator.name == "Island_2" ? 20 : 10, 0, 0);
+                break;
+            case Camera camera when camera.transform.parent != null && camera.transform.parent.name == "CameraRail":
+                camera.transform.localPosition = new Vector3(0, 0, -10);
+                break;
+            case BoxCollider island:
+                island.gameObject.layer = (int)LayerConstant.SELECTABLE;
+                island.size = new Vector3(4, 4, 4);
+                break;
+            case UnityEngine.UI.Button toMap when toMap.name == "ContinueButton":
+                toMap.onClick.AddListener(() => SceneSingleton<IslandSelectionSystem>.GetInstance().OnToMapPressed());
+                break;
+        }
+    }
+
+    private static int s_frame;
+
+    /// <summary>The player's part: once the camera has come to rest, taps the island to play on, as a touch down and up on it.</summary>
+    public static void Play()
+    {
+        if (SceneManager.GetActiveScene().name != "IslandSelection" || SceneSingleton<IslandSelectionSystem>.GetInstance() == null) return;
+        GameObject island = GameObject.Find(AppSingleton<LevelProgressSystem>.GetInstance().IsIslandUnlocked("PigIsland") && AppSingleton<MapDataSystem>.GetInstance().GetCurrentIsland() == "BirdIsland" ? "PigIsland" : "BirdIsland");
+        if (++s_frame < 90 || island == null) return;
+        Vector3 at = Camera.main.WorldToScreenPoint(island.transform.position);
+        if (s_frame == 90)
+        {
+            Debug.Log("[host] island selection shows " + GameObject.Find("LocationName").GetComponent<TMPro.TMP_Text>().text + "; tapping " + island.name + " at " + at);
+            Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = at });
+        }
+        else if (s_frame == 91) Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = at });
+        else
+        {
+            Input.SetTouches();
+            s_frame = 0;
+        }
+    }
+}

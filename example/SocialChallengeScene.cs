@@ -1,0 +1,87 @@
+// The social challenge's screen in the start (the UISocialChallenge scene that the Map's social button loads): its
+// systems, the objects that the code finds by name, their inspector settings, and the player's part in it.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class SocialChallengeScene
+{
+    /// <summary>The scene's systems, one GameObject a line.</summary>
+    public static readonly string[] k_systems = { "TimeScaleSystem", "InputSystem", "PopupManager", "HighlightingSystem" };
+
+    private static readonly string[] k_marker = { " NameText Text", " ScoreText TextMeshProUGUI", " AvatarBacking Image Button", "  AvatarImage Image", " InviteButton Image Button",
+                                                  " GiftButton Image Button", " RankText TextMeshProUGUI", " TextPanel", " ScoreParticles ParticleSystem" };
+
+    /// <summary>
+    /// The scene's objects that the code finds by name (see Program.k_sceneObjects), under one root so that all are in
+    /// place when the first of them wakes; the mystery box system shares its object with the board's UI, which it sets up.
+    /// </summary>
+    public static readonly string[] k_objects = new[]
+    {
+        "SocialChallenge", " MainCamera#MainCamera Camera", " InfoPanelExplosion", " MysteryBox_Position_Markers Animator MysteryBoxGridController",
+        " SocialCanvas Canvas BlurImageController", "  Blur RawImage",
+        "  UISocialChallenge UISocialChallengeController", "   InfoPanel", "    RibbonImage Image UISpriteSetter", "    SocialChallengeTitleText TextMeshProUGUI", "    SocialChallengeCountText TextMeshProUGUI",
+        "    TimerPanel", "     TimeRemainingText TextMeshProUGUI", "   PlayButton Image Button", "    PlayText TextMeshProUGUI", "    PremiumImage Image", "    CostText TextMeshProUGUI",
+        "   VideoButton Image Button", "   MapButton Image Button", "   DebugOptions", "   PremiumHUDBar CanvasGroup",
+        "   InviteList UIInviteListController", "    Scroll UIRectScrollController UIScrollPopulator", "     Content", "    FacebookLogin", "    NoFriendsText TextMeshProUGUI",
+        "  ProgressPanel", "   TargetScoreProgressBar UISocialChallengeProgressBar", "    Fill Image", "    FloatingScoreText TextMeshProUGUI", "    TargetScoreText TextMeshProUGUI", "    CurrentScoreText TextMeshProUGUI",
+        "    ProgressGodRay GodRay", "     Clockwise Image", "     AntiClockwise Image", "    ProgressBarParticles ParticleSystem", "    CurrentScoreMarker", "   ProgressExplosion",
+        "  ChallengeOutcomePanel UIChallengeOutcomePanelController", "   TitleText TextMeshPro", "   OutcomeMessageText TextMeshPro", "   OutcomeImage Image UISpriteSetter",
+        "  SocialXPPanel UISocialXPPanelController", "   ScoreText TextMeshPro", "   NameText Text", "   LastPlayedText TextMeshPro", "   ChallengeTitleText TextMeshPro", "   AvatarImage Image",
+        "   RewardsPanel UIRewardPanelController", "    RewardContentPanel UIScrollPopulator", "     Content", "   CloseButton Image Button",
+        " MysteryBox", "  ParticleEffects", "   ShowKeysEffect",
+        "  MysteryBoxUI Canvas MysteryBoxUIController SocialChallengeMysteryBoxSystem", "   KeyPool PoolsManagerPool", "   PremiumHUDBar", "   EnergyHUDBar", "   KeysRoot", "    CurrentKeysRoot", "     CurrentKeysPanel", "      CurrentKeysIcon",
+        "      CurrentKeyAmount TextMeshProUGUI", "    GodRay", "    BuyKeysRoot", "     BuyKeysMainPanel Image Button", "      BuyCost TextMeshProUGUI", "     BuyKeysSidePanelRoot", "      KeyAwardAmount TextMeshProUGUI",
+        "   CollectRewardsRoot", "    CollectRewardsText TextMeshProUGUI",
+        " SocialPlayerCanvases",
+    }.Concat(Enumerable.Range(1, 5).SelectMany(i => new[] { "  SocialPlayer" + i + " UISocialPlayerMarkerController" }.Concat(k_marker.Select(l => "  " + l)))).ToArray();
+
+    /// <summary>The prefabs that the scene loads by path.</summary>
+    public static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
+    {
+        { "SocialChallenge/InviteFriendButton", new[] { "InviteFriendButton UISocialInviteController", " RankText TextMeshProUGUI", " NameText Text", " LastPlayedText TextMeshProUGUI",
+                                                        " InviteButton Image Button", " AvatarImage Image" } },
+    };
+
+    /// <summary>The settings that the scene gives these components in the inspector: the buttons' handlers.</summary>
+    public static void Inspect(Component in_component)
+    {
+        // The key explosion's name holds spaces, which the table cannot write.
+        if (in_component is SocialChallengeMysteryBoxSystem) new GameObject("CFXM4 Sparks Pow");
+        if (in_component is Button button && button.transform.parent.GetComponent<UISocialChallengeController>() != null)
+        {
+            switch (button.name)
+            {
+                case "PlayButton":
+                    button.onClick.AddListener(() => button.GetComponentInParent<UISocialChallengeController>().OnClickPlaySocialChallenge());
+                    break;
+                case "MapButton":
+                    button.onClick.AddListener(() => button.GetComponentInParent<UISocialChallengeController>().OnClickMapButton());
+                    break;
+            }
+        }
+    }
+
+    private static int s_wait;
+    private static bool s_played;
+
+    /// <summary>The player's part in the challenge's screen: plays the challenge's level once, then goes back to the Map.</summary>
+    public static void Play()
+    {
+        if (SceneManager.GetActiveScene().name != "UISocialChallenge" || --s_wait > 0) return;
+        s_wait = 30;
+        SocialChallengeSystem challenge = AppSingleton<SocialChallengeSystem>.GetInstance();
+        GameObject play = GameObject.Find("PlayButton"), map = GameObject.Find("MapButton");
+        Debug.Log("[host] social challenge " + challenge.GetChallengeId() + ": " + challenge.GetChallengeState() + ", level " + (challenge.GetCurrentLevelIndex() + 1)
+                  + " of " + challenge.GetCurrentChallengeLevelCount() + ", team score " + challenge.GetCurrentAccumulativeScore() + " of " + challenge.GetCurrentTargetScore()
+                  + ", my best " + challenge.GetParticipant(AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue()).LevelScores[challenge.GetCurrentLevelIndex()]
+                  + ", time left " + GameObject.Find("TimeRemainingText")?.GetComponent<TMPro.TMP_Text>().text);
+        GameObject press = !s_played && play != null ? play : map;
+        if (press == null) return;
+        s_played |= press == play;
+        Debug.Log("[host] pressing " + press.name);
+        press.GetComponent<Button>().onClick.Invoke();
+    }
+}
