@@ -130,6 +130,7 @@ public static class MapScreens
         () =>
         {
             VillageBuildingSystem village = SceneSingleton<VillageBuildingSystem>.GetInstance();
+            if (village == null) return Done("no village on this map");
             UICallToActionController action = UnityEngine.Object.FindObjectsOfType<UICallToActionController>().FirstOrDefault(c => c.transform.Find("CallToActionButton").gameObject.activeSelf);
             Debug.Log("[host] village: aim line building " + village.GetBuildingState(VillageBuilding.Type.AIMLINE) + ", sticky building " + village.GetBuildingState(VillageBuilding.Type.STICKY)
                       + ", buildings standing " + UnityEngine.Object.FindObjectsOfType<VillageBuildingController>().Length);
@@ -153,11 +154,11 @@ public static class MapScreens
         () =>
         {
             GameObject sale = GameObject.Find("SaleButton");
-            Debug.Log("[host] sale listed " + AppSingleton<SalesProgressSystem>.GetInstance().IsSaleListed("level_sale") + ", sale button shown " + (sale != null && sale.activeInHierarchy)
-                      + ", its timer " + (sale != null ? sale.GetComponentInChildren<TMPro.TMP_Text>(true)?.text : "-"));
+            Debug.Log("[host] sale listed " + AppSingleton<SalesProgressSystem>.GetInstance().IsSaleListed("level_sale") + ", sale button shown " + (sale != null && sale.activeInHierarchy));
             return Done("pressing the sale button: " + Press("SaleButton"));
         },
-        () => Buy(GameObject.Find("BuyButton"), () => Press("BuyButton"), "sale: " + Text("SaleTitle") + ", " + Text("MainSaleAmount") + " for " + Text("BuyText") + ", ends in " + Text("SalesCanvas/SalesRoot/TimerText")),
+        () => Buy(GameObject.Find("BuyButton"), () => Press("BuyButton"), "sale: " + Text("SaleTitle") + ", " + Text("MainSaleAmount") + " for " + Text("BuyText") + ", ends in " + Text("SalesCanvas/SalesRoot/TimerText")
+                                                                            + ", the sale button's timer " + GameObject.Find("SaleButton")?.GetComponentInChildren<TMPro.TMP_Text>(true)?.text),
         () => Okay(() => Press("ExitButton")),
         () => Done("pressing the social button: " + Press("SocialButtonPanel")),
         () =>
@@ -170,7 +171,7 @@ public static class MapScreens
         {
             SocialChallengeSystem challenge = AppSingleton<SocialChallengeSystem>.GetInstance();
             Debug.Log("[host] after the restart: account " + AppSingleton<LocalUserSystem>.GetInstance().GetAccountStatus() + ", challenge " + challenge.GetChallengeId() + " " + challenge.GetChallengeState()
-                      + ", my first level's score " + challenge.GetParticipant(AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue()).LevelScores[0]);
+                      + ", my first level's score " + (challenge.IsChallengeActive() ? challenge.GetParticipant(AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue()).LevelScores[0].ToString() : "-"));
             return Done("pressing the mail button: " + Press("MailButton"));
         },
         () =>
