@@ -105,4 +105,16 @@ public class GiftingTests : MetaTest, IDisposable
         AppSingleton<MessageCenter>.GetInstance().DeleteMessage(request.MsgID);
         Assert.Empty(AppSingleton<GiftingSystem>.GetInstance().GetDisplayableMessages());
     }
+
+    [Fact]
+    public void AnEnergyRequestToAFriendWaitsOutTheDaysCooldown()
+    {
+        GeneralEconomyMetadata.Load();
+        StartSession(m_dataDir);
+        Create("FriendsStorageSystem", typeof(FriendsStorageSystem));
+        FriendsStorageSystem friends = AppSingleton<FriendsStorageSystem>.GetInstance();
+        friends.AddNewEnergyRequestTimer("friend");
+        long wait = friends.GetTimerEndTime("friend") - AppSingleton<ServerTime>.GetInstance().GetServerTimeUnixStamp();
+        Assert.InRange(wait, 24 * 3600 - 2, 24 * 3600);
+    }
 }
