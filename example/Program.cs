@@ -18,6 +18,9 @@ public static partial class Program
         { "Transition", new[] { "TimeScaleSystem", "InputSystem" } },
         { "IslandSelection", new[] { "TimeScaleSystem", "InputSystem", "IslandSelectionSystem" } },
         { "Map", MapScene.k_systems },
+        { MapScreens.k_villageSegment, new string[0] },
+        { "UIStorefront", new string[0] },
+        { "UISocialChallenge", SocialChallengeScene.k_systems },
         { "Level", LevelScene.k_systems.Concat(MysteryBoxBoard.k_systems).Concat(LevelPowers.k_systems).Concat(RoomMechanics.k_systems).ToArray() },
         { "UIDialog", new string[0] },
     };
@@ -29,7 +32,11 @@ public static partial class Program
     private static readonly Dictionary<string, string[]> k_sceneObjects = new Dictionary<string, string[]>
     {
         { "HatchSync", BootScene.k_objects },
-        { "Map", MapScene.k_objects.Concat(AudioAndDebug.k_mapObjects).ToArray() },
+        { "Map", MapScene.k_objects.Concat(AudioAndDebug.k_mapObjects).Concat(MapScreens.k_objects).ToArray() },
+        { MapScreens.k_villageSegment, MapScreens.k_village },
+        { "UIStorefront", MapScreens.k_storefront },
+        { "UISocialChallenge", SocialChallengeScene.k_objects },
+        { "IslandSelection", IslandSelectionScene.k_objects },
         { "Level", LevelScene.k_objects.Concat(MysteryBoxBoard.k_objects).Concat(LevelPowers.k_objects).ToArray() },
         { "Room", LevelScene.k_room },
         { "Segment", MapScene.k_segment },
@@ -37,10 +44,10 @@ public static partial class Program
     };
 
     /// <summary>The buttons that the scenes wire to a system's method: button name ("Parent/Name" where two share a name), system, method, and the component where it is not named as its object.</summary>
-    private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).Concat(AudioAndDebug.k_buttons).Concat(MysteryBoxBoard.k_buttons).Concat(LevelPowers.k_buttons).ToArray();
+    private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).Concat(AudioAndDebug.k_buttons).Concat(MysteryBoxBoard.k_buttons).Concat(LevelPowers.k_buttons).Concat(MapScreens.k_buttons).ToArray();
 
     /// <summary>The prefabs that the game loads by path, laid out as the scene objects above.</summary>
-    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs, AudioAndDebug.k_prefabs, MysteryBoxBoard.k_prefabs, LevelPowers.k_prefabs };
+    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs, AudioAndDebug.k_prefabs, MysteryBoxBoard.k_prefabs, LevelPowers.k_prefabs, MapScreens.k_prefabs, SocialChallengeScene.k_prefabs };
 
     /// <summary>The buttons that the host presses, as a player would, once they are shown, grown and faded in.</summary>
     private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).Concat(MysteryBoxBoard.k_presses).Concat(LevelPowers.k_presses).Concat(DialogScene.k_presses).ToArray();
@@ -61,6 +68,7 @@ public static partial class Program
         s_game = typeof(AppSingleton<>).Assembly;
         EngineLoop.SceneBuilder = BuildScene;
         Resources.PrefabProvider = BuildPrefab;
+        MapScreens.ListStoreProducts();
         SceneManager.BuildScenes.AddRange(new[] { "HatchSync", "Level", "Map", "UISocialChallenge", "Transition", "IslandSelection" });
 
         Debug.Log("[host] loading scene HatchSync");
@@ -77,6 +85,9 @@ public static partial class Program
             AudioAndDebug.Play();
             MysteryBoxBoard.Play();
             RoomMechanics.Play();
+            MapScreens.Play();
+            SocialChallengeScene.Play();
+            IslandSelectionScene.Play();
             if (SceneManager.GetActiveScene().name != scene)
             {
                 scene = SceneManager.GetActiveScene().name;
@@ -94,7 +105,9 @@ public static partial class Program
         if (in_name == "HatchSync") names.AddRange(BootScene.k_appObjects);
         if (k_sceneSystems.TryGetValue(kind, out string[] own)) names.AddRange(own);
 
-        if (kind != "Room" && kind != "Segment" && kind != "UIDialog") s_sceneNamed.Clear();
+        // An additive scene (a room, a map segment, a screen over the Map) adds its named objects to the active scene's.
+        if (SceneManager.GetActiveScene().name == in_name) s_sceneNamed.Clear();
+        HashSet<GameObject> earlier = new HashSet<GameObject>(s_sceneNamed.Values);
         if (k_sceneObjects.TryGetValue(kind, out string[] tree)) BuildTree(tree.Select(l => l.Replace("{scene}", in_name)).ToArray(), null);
         if (RoomMechanics.k_rooms.TryGetValue(in_name, out string[] mechanics)) BuildTree(mechanics, GameObject.Find(in_name + "_Container").transform);
 
@@ -124,7 +137,7 @@ public static partial class Program
         {
             GameObject button = s_sceneNamed.TryGetValue(wiring[0], out GameObject b) ? b : null;
             GameObject system = GameObject.Find(wiring[1]);
-            if (button == null || system == null) continue;
+            if (button == null || system == null || earlier.Contains(button)) continue;
             Component target = system.GetComponent(wiring.Length > 3 ? wiring[3] : wiring[1]);
             Action method = (Action)Delegate.CreateDelegate(typeof(Action), target, wiring[2]);
             button.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => method());
@@ -155,6 +168,9 @@ public static partial class Program
                 LevelPowers.Inspect(component);
                 RoomMechanics.Inspect(component);
                 DialogScene.Inspect(component);
+                MapScreens.Inspect(component);
+                SocialChallengeScene.Inspect(component);
+                IslandSelectionScene.Inspect(component);
             }
             if (levels.Count <= depth + 1) levels.Add(null);
             levels[depth + 1] = go.transform;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -150,6 +151,63 @@ public class SocialChallengeTests : MetaTest
     }
 
     [Fact]
+    public void AChallengeAndItsScoreComeBackAfterARestartThoughAMessageArrivesBeforeItsPull()
+    {
+        SocialChallengeSystem challenge = StartSession(false);
+        challenge.CreateNewChallenge();
+        Play(challenge, 400);
+        AppSingleton<OnlineStorageSystem>.GetInstance().PushPrivate(() => { });
+
+        UnityEngine.Object.Destroy(challenge.gameObject);
+        EngineLoop.Tick(0.02f);
+        Create("SocialChallengeSystem", typeof(SocialChallengeSystem));
+        EngineLoop.Tick(0.02f);
+        AppSingleton<MessageCenter>.GetInstance().SendNetworkMessage(Me(), "Me", JSONMessage.MessageType.GIFTING, "{}");
+        AppSingleton<OnlineStorageSystem>.GetInstance().PullAllPrivate(() => { });
+        SocialChallengeSystem next = AppSingleton<SocialChallengeSystem>.GetInstance();
+        Assert.True(next.IsChallengeActive());
+        Assert.Equal(SocialChallengeSystem.ChallengeState.WAITING_FOR_TEAM, next.GetChallengeState());
+        Assert.Equal(400, next.GetParticipant(Me()).LevelScores[0]);
+    }
+
+    [Fact]
+    public void TheChallengeScreenShowsTheTutorialChallengeWhosePlayButtonStartsItsFirstLevel()
+    {
+        SocialChallengeSystem challenge = StartSession(false);
+        challenge.CreateNewChallenge();
+        AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(InventoryItemType.SOCIAL_CURRENCY, 1);
+        AppSingleton<OnlineStorageSystem>.GetInstance().SavePrivate("Tutorial", "[\"SocialChallengeTutorialOnShown1\",\"SocialChallengeTutorialOnShown2\",\"SocialChallengeTutorialOnShown3\"]");
+        AppSingleton<TutorialSystem>.GetInstance().Pull(() => { });
+        foreach (Type type in new[] { typeof(SceneLoadSystem), typeof(TransitionSystem), typeof(TaggedResourceLoadSystem), typeof(BlurSystem), typeof(AdsSystem), typeof(DebugUIToggleSystem), typeof(MessageBoxSystem), typeof(MapDataSystem) })
+        {
+            Create(type.Name, type);
+        }
+        AppSingleton<LocalisationSystem>.GetInstance().LoadLocalisedText();
+        SceneTree.ProvidePrefabs(BootScene.k_prefabs.Concat(SocialChallengeScene.k_prefabs).ToDictionary(p => p.Key, p => p.Value));
+        EngineLoop.SceneBuilder = in_name =>
+        {
+            if (in_name == "UISocialChallenge")
+            {
+                foreach (string system in SocialChallengeScene.k_systems)
+                {
+                    Create(system, typeof(SocialChallengeSystem).Assembly.GetType(system));
+                }
+                SceneTree.Build(SocialChallengeScene.k_objects, null, in_c => { MapScreens.Inspect(in_c); SocialChallengeScene.Inspect(in_c); });
+            }
+        };
+        SceneManager.LoadSceneNow("UISocialChallenge");
+        EngineLoop.RunFrames(100, 0.1f);
+        Assert.Equal("1", GameObject.Find("SocialChallengeCountText").GetComponent<TMPro.TMP_Text>().text);
+        Assert.Matches(@"^(2d 00:00:00|1d 23:5\d:\d\d)$", GameObject.Find("TimeRemainingText").GetComponent<TMPro.TMP_Text>().text);
+
+        GameObject.Find("PlayButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "SC_Tutorial_Level1", 200, 0.1f);
+        Assert.Equal("SC_Tutorial_Level1", SceneManager.GetActiveScene().name);
+        Assert.True(challenge.IsPlayingChallenge());
+        Assert.Equal(1, LevelConfigUtil.Load("SC_Tutorial_Level1").GetNumberRooms());
+    }
+
+    [Fact]
     public void ATeamThatReachesTheTargetExactlyHasItsRewardsWaiting()
     {
         SocialChallengeSystem challenge = StartSession();
@@ -171,11 +229,13 @@ public class SocialChallengeTests : MetaTest
         challenge.OnPullSuccess(Saved(-10, SocialChallengeSystem.ChallengeState.WAITING_FOR_TEAM));
         EngineLoop.RunFrames(3, 0.02f);
         Assert.Equal(SocialChallengeSystem.ChallengeState.GRACE_PERIOD, challenge.GetChallengeState());
+        Assert.True(challenge.IsChallengeActive());
 
         // Past the 30 minutes of grace the challenge ends, spends the social currency and tells the friend.
         challenge.OnPullSuccess(Saved(-31, SocialChallengeSystem.ChallengeState.GRACE_PERIOD));
         EngineLoop.RunFrames(2, 0.02f);
         Assert.Equal(SocialChallengeSystem.ChallengeState.INACTIVE, challenge.GetChallengeState());
+        Assert.False(challenge.IsChallengeActive());
         Assert.Contains("ChallengeEnded", events);
         Assert.Equal(0, AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.SOCIAL_CURRENCY));
         EngineLoop.RunFrames(100, 0.02f);
