@@ -1,5 +1,5 @@
 // The mystery-box board that the Level scene holds for after a win: MysteryBoxSystem with its grid and canvas, the
-// marker it stands on, the coin ceremony, the box prefab, their buttons, and the player's tap on a box, in the
+// coin ceremony, the box prefab, their buttons, and the player's tap on a box, in the
 // table form that Program.cs reads (concatenated onto the Level scene's tables).
 using System.Collections.Generic;
 using System.Linq;
@@ -7,9 +7,6 @@ using UnityEngine;
 
 public static class MysteryBoxBoard
 {
-    /// <summary>The systems that the board's power-up prizes need: the power-up bar registers its buttons with HighlightingSystem.</summary>
-    public static readonly string[] k_systems = { "HighlightingSystem" };
-
     /// <summary>The board's objects that the code finds by name (see Program.k_sceneObjects).</summary>
     public static readonly string[] k_objects =
     {
@@ -19,7 +16,6 @@ public static class MysteryBoxBoard
         "  KeysRoot", "   CurrentKeysRoot", "    CurrentKeysPanel", "     CurrentKeysIcon Image", "     CurrentKeyAmount TextMeshProUGUI", "    GodRay Image",
         "   BuyKeysRoot", "    BuyKeysMainPanel Image Button", "     BuyCost TextMeshProUGUI", "    BuyKeysSidePanelRoot", "     KeyAwardAmount TextMeshProUGUI",
         "  CollectRewardsRoot", "   CollectRewardsText TextMeshProUGUI", " ParticleEffects", "  ShowKeysEffect ParticleSystem",
-        "BoxPositionMarker",
         "CurrencyCeremonyUIController Canvas CurrencyCeremonyUIController", " CurrencyCeremonyPanel Image", " GrindHUDBar UIProgressBar", "  Fill Image", "  Icon Image GleamAnimator", "  Flash Image",
         " PremiumHUDBar CanvasGroup", "  Icon Image", " ChestCeremonyCard", "  Chest Image", " RewardCeremonyCard", "  CurrencyImage Image UISpriteSetter", " ExplosionAnim Image UISpriteSetter SpriteAnimator",
     };
@@ -69,7 +65,8 @@ public static class MysteryBoxBoard
                 animation.m_playMode = SpriteAnimator.PlayMode.ONCE;
                 break;
             case Transform place when place.name == "BoxPositionMarker":
-                place.position = new Vector3(0, 0, 6);
+                // On the main camera, ahead along its view: the board comes in where the level ends.
+                place.localPosition = new Vector3(0, 0, 10);
                 break;
             case Transform place when place.name.StartsWith("MysteryBox_PositionMarker_"):
                 place.localPosition = new Vector3(3 * (place.name[place.name.Length - 1] - '2'), 0, 0);

@@ -18,7 +18,7 @@ public static partial class Program
         { "Transition", new[] { "TimeScaleSystem", "InputSystem" } },
         { "IslandSelection", new[] { "TimeScaleSystem", "InputSystem", "IslandSelectionSystem" } },
         { "Map", MapScene.k_systems },
-        { "Level", LevelScene.k_systems.Concat(MysteryBoxBoard.k_systems).ToArray() },
+        { "Level", LevelScene.k_systems },
     };
 
     /// <summary>
@@ -46,7 +46,10 @@ public static partial class Program
     /// <summary>The frames that a player takes between two presses.</summary>
     private const int k_pressInterval = 30;
     private static int s_lastPress = -k_pressInterval;
+    /// <summary>The frames that a player takes to react to a button that has come up.</summary>
+    private const int k_reactionFrames = 10;
     private static readonly HashSet<string> s_pressed = new HashSet<string>();
+    private static readonly Dictionary<string, int> s_shownSince = new Dictionary<string, int>();
 
     private static Assembly s_game;
     private static GameObject s_prefabHolder;
@@ -186,7 +189,7 @@ public static partial class Program
         return prefab;
     }
 
-    /// <summary>Presses each button in k_playerPresses that is shown, grown and fully faded in, once a showing.</summary>
+    /// <summary>Presses each button in k_playerPresses that has been shown, grown and fully faded in for a player's reaction time, once a showing.</summary>
     private static void PressShownButtons()
     {
         foreach (string name in k_playerPresses)
@@ -196,7 +199,9 @@ public static partial class Program
             bool shown = go != null && (group == null || group.alpha >= 1f) && go.transform.localScale.x >= 1f && go.GetComponent<UnityEngine.UI.Button>().interactable;
             // A button is pressed once each time it is shown.
             if (!shown) s_pressed.Remove(name);
-            if (!shown || s_pressed.Contains(name) || Time.frameCount - s_lastPress < k_pressInterval) continue;
+            if (!shown) s_shownSince.Remove(name);
+            else if (!s_shownSince.ContainsKey(name)) s_shownSince[name] = Time.frameCount;
+            if (!shown || s_pressed.Contains(name) || Time.frameCount - s_shownSince[name] < k_reactionFrames || Time.frameCount - s_lastPress < k_pressInterval) continue;
             s_pressed.Add(name);
             s_lastPress = Time.frameCount;
             Debug.Log("[host] pressing " + name);
