@@ -316,11 +316,56 @@ namespace UnityEngine
                 copy.ResetIdentity();
                 copy.Attach(go);
                 copy.ResetRuntimeState();
+                CopyScriptFields(copy);
                 go.m_components.Add(copy);
                 map[c] = copy;
             }
             foreach (Transform child in source.transform.m_children) CloneTree(child.gameObject, go.transform, map);
             return go;
+        }
+
+        /// <summary>
+        /// As the engine's serializer copies a script: its serialized fields are copied deep (the references to
+        /// objects are mapped after), the others start as a new instance has them.
+        /// </summary>
+        private static void CopyScriptFields(Component copy)
+        {
+            object fresh = null;
+            for (Type t = copy.GetType(); t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    bool serialized = (f.IsPublic && !f.IsNotSerialized || f.IsDefined(typeof(SerializeField))) && IsSerializable(f.FieldType);
+                    f.SetValue(copy, serialized ? DeepCopy(f.GetValue(copy)) : f.GetValue(fresh ??= Activator.CreateInstance(copy.GetType(), true)));
+                }
+            }
+        }
+
+        private static bool IsSerializable(Type in_type)
+        {
+            Type element = in_type.IsArray ? in_type.GetElementType() : in_type.IsGenericType && in_type.GetGenericTypeDefinition() == typeof(List<>) ? in_type.GetGenericArguments()[0] : in_type;
+            return element.IsPrimitive || element.IsEnum || element == typeof(string) || element.Assembly == typeof(Object).Assembly || typeof(Object).IsAssignableFrom(element) || element.IsSerializable && !typeof(Delegate).IsAssignableFrom(element) && element.Assembly != typeof(string).Assembly;
+        }
+
+        private static object DeepCopy(object in_value)
+        {
+            if (in_value is Array array)
+            {
+                Array copy = (Array)array.Clone();
+                for (int i = 0; i < copy.Length; i++) copy.SetValue(DeepCopy(copy.GetValue(i)), i);
+                return copy;
+            }
+            if (in_value is IList list && in_value.GetType().IsGenericType)
+            {
+                IList copy = (IList)Activator.CreateInstance(in_value.GetType());
+                foreach (object item in list) copy.Add(DeepCopy(item));
+                return copy;
+            }
+            Type type = in_value?.GetType();
+            if (type == null || in_value is Object || type.IsValueType || !type.IsSerializable || type.Assembly == typeof(Object).Assembly || type.Assembly == typeof(string).Assembly) return in_value;
+            object clone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(in_value, null);
+            foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) f.SetValue(clone, DeepCopy(f.GetValue(clone)));
+            return clone;
         }
 
         private static void RemapFields(Component c, Dictionary<object, object> map)
