@@ -1,6 +1,7 @@
 // The Map scene's part of the start: its systems, objects, buttons and prefabs, the inspector settings they
 // carry, and the player's part on the Map, in the table form that Program.cs reads.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public static class MapScene
@@ -14,7 +15,7 @@ public static class MapScene
     };
 
     /// <summary>The Map's objects that the code finds by name (see Program.k_sceneObjects).</summary>
-    public static readonly string[] k_objects =
+    public static readonly string[] k_objects = new[]
     {
         "MainCamera#MainCamera Camera", "SegmentContainer",
         "UIMapHudController Canvas UIMapHudController MapCeremonyController", " SocialButtonPanel Image Button", "  SocialTimerText TextMeshProUGUI", " SocialTimerPanel",
@@ -22,7 +23,7 @@ public static class MapScene
         " IslandSelectGroup", "  IslandSelectButton Image Button", " LastLevelButton Image Button UIButtonInteractionController", " LastLevelButtonLower Image Button",
         " SaleButton Image Button", "  TimerText TextMeshProUGUI", "  TimerBacking", " DigimarcButton Image Button", "  DigimarcOnIndicator", " ToonsTVButton Image Button",
         " GooglePlayButton Image Button", "  GooglePlayImage Image UISpriteSetter", " PremiumHUDBar CanvasGroup", " EnergyHUDBar",
-        " TimedChestPanel UITimedRewardPanelController", "  Chest_Main Image UISpriteSetter", "  Chest_Secondary Image UISpriteSetter", "  TimerText TextMeshProUGUI", "  AvailableText TextMeshProUGUI",
+        " TimedChestPanel Image Button UITimedRewardPanelController", "  Chest_Main Image UISpriteSetter", "  Chest_Secondary Image UISpriteSetter", "  TimerText TextMeshProUGUI", "  AvailableText TextMeshProUGUI",
         "PowerupCanvas Canvas", " UIPowerupSelectionController UIPowerupSelectionController", "  HorizontalScrollList UIScrollPopulator", "   Content",
         " UIPowerupPurchasePanelController UIPowerupPurchasePanelController", "  MainPanel", "   TitleBacking", "    TitleLabel TextMeshProUGUI UILocalisedTextSetter",
         "   PackImage Image UISpriteSetter", "   GetButton Image Button UIAttentionSeeker", "   DescriptionLabel TextMeshProUGUI UILocalisedTextSetter", "   PackSizeLabel TextMeshProUGUI",
@@ -30,10 +31,12 @@ public static class MapScene
         "LevelCard", " LevelCardRig", "  LevelCardCamera Camera",
         " LevelCardController LevelCardController BlurImageController WoFController", "  Blur RawImage", "  LevelCard3DPanel Animator", "   WoodPanel_mesh MeshRenderer",
         "  Panel", "   Canvas", "    LevelCardCanvas Canvas LevelCardUIController", "     LevelTitle TextMeshProUGUI", "     ScoreText TextMeshProUGUI", "     ObjectiveImage Image UISpriteSetter",
-        "     GoButton Image Button UIAttentionSeeker", "     CloseButton Image Button",
-        "  EnergyHUDBar InventoryItemHUDController EnergyUsedUICeremonyController", "   MainBarBacking", "    Icon Image UISpriteSetter GleamAnimator", "    IconUsage Image", "    Flash Image",
-        "    MainBarText TextMeshProUGUI", "   ProgressBarText TextMeshProUGUI", "   ProgressBarBacking", "    Fill Image",
-        "  RestockRoot", "   PremiumHUDBar CanvasGroup", "   EnergyRestockPanel EnergyRestockPanelController", "    FreeText", "    MainPanel", "     EnergyIcon Image", "     CloseButton Image Button",
+        "     GoButton Image Button UIAttentionSeeker", "     CloseButton Image Button", "     HighScores UIHighScoreTable", "      FacebookLogin", "      ErrorMessage TextMeshProUGUI",
+        "      Loading LoadingAnimController", "       LoadingAnim", "      Scroll UIRectScrollController UIScrollPopulator", "       Content",
+        "  RestockRoot", "   PremiumHUDBar CanvasGroup",
+        "   EnergyHUDBar InventoryItemHUDController EnergyUsedUICeremonyController", "    MainBarBacking", "     Icon Image UISpriteSetter GleamAnimator", "     IconUsage Image", "     Flash Image",
+        "     MainBarText TextMeshProUGUI", "    ProgressBarText TextMeshProUGUI", "    ProgressBarBacking", "     Fill Image",
+        "   EnergyRestockPanel EnergyRestockPanelController", "    FreeText", "    MainPanel", "     EnergyIcon Image", "     CloseButton Image Button",
         "     Heading", "      HeadingText TextMeshProUGUI UILocalisedTextSetter", "     UpperBG", "      TextLineTime TextMeshProUGUI", "      TextLine1 TextMeshProUGUI", "      ShadowImage Image",
         "     AskPanel", "      AskButton Image Button", "       Text TextMeshProUGUI", "      EnergyIcon Image", "      EnergyIconStarburst Image", "      AskEnergyAmount TextMeshProUGUI", "      FBAskButton Image Button",
         "     WatchPanel", "      WatchButton Image Button", "       Text TextMeshProUGUI", "      TVIcon Image", "      WatchEnergyAmount TextMeshProUGUI", "      EnergyIcon Image", "      EnergyIconStarburst Image",
@@ -42,7 +45,7 @@ public static class MapScene
         "    RequestEnergyPanel RequestEnergyPanelController", "     TitleText TextMeshProUGUI", "     ScrollList UIRectScrollController UIScrollPopulator", "      Content",
         "  WheelOfFortune Animator", "   Wheel_Position", "  OutcomeNodeMain", "   Slot1", "    Icon Image UISpriteSetter", "  Bird Animator",
         "  WoFCanvas Canvas", "   WoFContText TextMeshProUGUI", "   WoFRespinButton Image Button", "   WoFGoButton Image Button", "   WoFRespinCostText TextMeshProUGUI",
-    };
+    }.Concat(MysteryBoxBoard.k_currencyCeremony).ToArray();
 
     /// <summary>A map segment's additive scene: "{scene}" is the segment's name; one marker place a level, and the camera's rail.</summary>
     public static readonly string[] k_segment =
@@ -51,8 +54,16 @@ public static class MapScene
         " CameraRail Animator CameraRail", "  CameraNode", "   CameraNodeAxisAdjusted",
     };
 
-    /// <summary>The Map's buttons: button, system, method.</summary>
-    public static readonly string[][] k_buttons = { };
+    /// <summary>The Map's buttons: button ("Parent/Name" where two share a name), system, method, and the component where it is not named as its object.</summary>
+    public static readonly string[][] k_buttons =
+    {
+        new[] { "ZapparButton", "UIMapHudController", "OnClickZapparButton" }, new[] { "DigimarcButton", "UIMapHudController", "OnClickDigimarc" },
+        new[] { "GooglePlayButton", "UIMapHudController", "OnClickedGooglePlay" }, new[] { "TimedChestPanel", "TimedChestPanel", "OnPress", "UITimedRewardPanelController" },
+        new[] { "GoButton", "LevelCardCanvas", "OnClickGo", "LevelCardUIController" }, new[] { "LevelCardCanvas/CloseButton", "LevelCardCanvas", "OnClickClose", "LevelCardUIController" },
+        new[] { "AskButton", "EnergyRestockPanel", "OnAskPressed", "EnergyRestockPanelController" }, new[] { "WatchButton", "EnergyRestockPanel", "OnWatchPressed", "EnergyRestockPanelController" },
+        new[] { "RefillButton", "EnergyRestockPanel", "OnRefillPressed", "EnergyRestockPanelController" },
+        new[] { "WoFRespinButton", "LevelCardController", "OnRespinPressed", "WoFController" }, new[] { "WoFGoButton", "LevelCardController", "OnProceedPressed", "WoFController" },
+    };
 
     /// <summary>A level marker as the LevelMarker prefab holds it: tapped through its collider, on the SELECTABLE layer.</summary>
     private static readonly string[] k_marker =
@@ -82,6 +93,10 @@ public static class MapScene
         { "Map/LevelMarker/ChuckIndicator", new[] { "ChuckIndicator" } },
         { "Map/LevelMarker/BombIndicator", new[] { "BombIndicator" } },
         { "Map/LevelMarker/TerenceIndicator", new[] { "TerenceIndicator" } },
+        { "LeaderboardUI/LevelCardLeaderboardItem", new[] { "LevelCardLeaderboardItem LeaderboardElementController", " NameLabel", "  NameLabel Text", "  ScoreLabel TextMeshProUGUI",
+                                                           " Rank", "  NumberText TextMeshProUGUI", " ImageContainer", "  ImageMask", "   PlayerImage Image" } },
+        { "OutOfEnergy/EnergyRequestElement", new[] { "EnergyRequestElement EnergyRequestElementController", " AvatarImage Image", " NameText Text", " LastPlayedText TextMeshProUGUI",
+                                                     " AskButton Image Button", " TimerImage", "  TimerText TextMeshProUGUI", " LoadingImage", " DividerImage" } },
         { "Map/DustPuff", new[] { "DustPuff ParticleSystem" } },
         { "ParticleEffects/ZapparAwardImpact", new[] { "ZapparAwardImpact ParticleSystem" } },
         { "LevelHudUI/CeremonyIcon", new[] { "CeremonyIcon Image UISpriteSetter PooledGameObject" } },
@@ -106,7 +121,9 @@ public static class MapScene
         switch (in_component)
         {
             case Transform place when place.name.StartsWith("Marker") && place.parent != null && place.parent.name == "LevelMarkers":
-                place.localPosition = new Vector3(0, 0, 4 * (place.name[place.name.Length - 1] - '1'));
+                // The rail's camera stays where its node is (the rail's animation is art that the stand-in does not play),
+                // so the markers stand within 3 units of its focus, 10 ahead: the scroll to the highest unlocked one ends there.
+                place.localPosition = new Vector3(0, 0, 2 + 1.5f * (place.name[place.name.Length - 1] - '1'));
                 break;
             case Transform node when node.name == "CameraNodeAxisAdjusted":
                 // The rail's camera looks down on the segment's markers.
@@ -132,22 +149,110 @@ public static class MapScene
     }
 
     private static LevelMarkersSystem s_shownMarkers;
+    private static int s_step, s_stepFrame, s_energy;
 
-    /// <summary>The player's part on the Map, once a frame: once the markers are built, reports each level's marker state and energy.</summary>
+    /// <summary>
+    /// The player's part on the Map, once a frame: once the markers are built, reports each level's marker state, the
+    /// energy and the timed chest. On the first visit after a win, closes the level card that the ceremony brings
+    /// up, taps Level_2's marker at its screen point, reports the card and presses Go, then reports the energy spent;
+    /// on a later visit, reports the markers once the map's ceremony is over.
+    /// </summary>
     public static void Play()
     {
         LevelMarkersSystem markers = LevelMarkersSystem.GetInstance();
-        if (markers == null || markers == s_shownMarkers || !markers.GetLevelMarker(0).HasValue() || AppSingleton<TransitionSystem>.GetInstance().IsLoading())
+        if (markers == null || !markers.GetLevelMarker(0).HasValue() || AppSingleton<TransitionSystem>.GetInstance().IsLoading())
         {
             return;
         }
-        s_shownMarkers = markers;
+        InventoryStorage storage = AppSingleton<PlayerInventory>.GetInstance().GetStorage();
+        if (markers != s_shownMarkers)
+        {
+            s_shownMarkers = markers;
+            s_step = s_step > 0 ? 6 : 0;
+            s_stepFrame = Time.frameCount;
+            ReportMarkers("built");
+            Transform chest = Object.FindObjectOfType<UITimedRewardPanelController>().transform;
+            Debug.Log("[host] timed chest: available " + chest.Find("AvailableText").gameObject.activeInHierarchy + " \"" + chest.Find("AvailableText").GetComponent<TMPro.TMP_Text>().text
+                      + "\", timer " + chest.Find("TimerText").gameObject.activeInHierarchy + " \"" + chest.Find("TimerText").GetComponent<TMPro.TMP_Text>().text + "\"");
+        }
+        LevelCardController card = Object.FindObjectOfType<LevelCardController>();
+        UnityEngine.UI.Button go = card.gameObject.FindChildByName("GoButton").GetValue().GetComponent<UnityEngine.UI.Button>();
+        UnityEngine.UI.Button close = card.gameObject.FindChildByName("CloseButton").GetValue().GetComponent<UnityEngine.UI.Button>();
+        bool cardReady = card.IsVisible() && go.interactable && go.transform.localScale.x >= 1f && Time.frameCount - s_stepFrame > 30;
+        bool mapReady = !card.IsVisible() && !MapCeremonyController.GetInstance().IsCeremonyActive() && !SceneSingleton<PopupManager>.GetInstance().IsPopupDisplaying() && Time.frameCount - s_stepFrame > 30;
+        if (s_step == 0 && cardReady)
+        {
+            ReportCard(card, "the map's ceremony shows");
+            Debug.Log("[host] pressing the card's CloseButton");
+            close.onClick.Invoke();
+            Next();
+        }
+        else if ((s_step == 1 || s_step == 6) && mapReady)
+        {
+            ReportMarkers("after the ceremony");
+            if (s_step == 6)
+            {
+                Next();
+                return;
+            }
+            Debug.Log("[host] tapping Level_2's marker");
+            Tap(TouchPhase.Began);
+        }
+        else if (s_step == 2)
+        {
+            // Down one frame, up the next, where the marker shows on the screen.
+            Tap(TouchPhase.Ended);
+        }
+        else if (s_step == 3)
+        {
+            Input.SetTouches();
+            Next();
+        }
+        else if (s_step == 4 && cardReady)
+        {
+            ReportCard(card, "the tap shows");
+            s_energy = storage.GetAmount(InventoryItemType.ENERGY);
+            Debug.Log("[host] pressing GoButton: the wheel spins " + AppSingleton<WoFDataSystem>.GetInstance().ShouldSpinOnLevel(LevelsListSystem.GetInstance().GetLevelInfoForLevelName("Level_2")));
+            go.onClick.Invoke();
+            Next();
+        }
+        else if (s_step == 5 && storage.GetAmount(InventoryItemType.ENERGY) != s_energy)
+        {
+            Debug.Log("[host] Go spent energy: " + s_energy + " -> " + storage.GetAmount(InventoryItemType.ENERGY));
+            Next();
+        }
+    }
+
+    private static void Tap(TouchPhase in_phase)
+    {
+        Vector3 marker = LevelMarkersSystem.GetInstance().GetLevelMarker("Level_2").GetValue().transform.position;
+        Input.SetTouches(new Touch { fingerId = 0, phase = in_phase, position = Camera.main.WorldToScreenPoint(marker) });
+        Next();
+    }
+
+    private static void Next()
+    {
+        s_step++;
+        s_stepFrame = Time.frameCount;
+    }
+
+    private static void ReportMarkers(string in_when)
+    {
+        LevelMarkersSystem markers = LevelMarkersSystem.GetInstance();
         string states = "";
         for (int i = 0; markers.GetLevelMarker(i).HasValue(); i++)
         {
             LevelMarkerData marker = markers.GetLevelMarker(i).GetValue();
-            states += " " + (marker.LevelName == "" ? "(missing)" : marker.LevelName) + ":" + marker.CurrentState;
+            LevelsListSystem.LevelInfo level = LevelsListSystem.GetInstance().GetLevelInfoForLevelName(marker.LevelName);
+            states += " " + (marker.LevelName == "" ? "(missing)" : marker.LevelName) + ":" + marker.CurrentState + (level != null && LevelProgressSystem.GetInstance().GetHighestRankForLevel(level) > 0 ? " rank " + LevelProgressSystem.GetInstance().GetHighestRankForLevel(level) : "");
         }
-        Debug.Log("[host] map markers" + states + "; energy " + AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY));
+        Debug.Log("[host] map markers " + in_when + ":" + states + "; energy " + AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY));
+    }
+
+    private static void ReportCard(LevelCardController in_card, string in_how)
+    {
+        Transform canvas = in_card.GetComponentInChildren<LevelCardUIController>().transform;
+        Debug.Log("[host] " + in_how + " the level card: \"" + canvas.Find("LevelTitle").GetComponent<TMPro.TMP_Text>().text + "\", best score " + canvas.Find("ScoreText").GetComponent<TMPro.TMP_Text>().text
+                  + ", energy bar \"" + in_card.gameObject.FindChildByName("MainBarText").GetValue().GetComponent<TMPro.TMP_Text>().text + "\", energy " + AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY));
     }
 }

@@ -7,8 +7,15 @@ using UnityEngine;
 
 public static class MysteryBoxBoard
 {
+    /// <summary>The coin ceremony, which the Map's HUD bars listen to as well.</summary>
+    public static readonly string[] k_currencyCeremony =
+    {
+        "CurrencyCeremonyUIController Canvas CurrencyCeremonyUIController", " CurrencyCeremonyPanel Image", " GrindHUDBar UIProgressBar", "  Fill Image", "  Icon Image GleamAnimator", "  Flash Image",
+        " PremiumHUDBar CanvasGroup", "  Icon Image", " ChestCeremonyCard", "  Chest Image", " RewardCeremonyCard", "  CurrencyImage Image UISpriteSetter", " ExplosionAnim Image UISpriteSetter SpriteAnimator",
+    };
+
     /// <summary>The board's objects that the code finds by name (see Program.k_sceneObjects).</summary>
-    public static readonly string[] k_objects =
+    public static readonly string[] k_objects = new[]
     {
         "MysteryBoxSystem MysteryBoxSystem", " MysteryBoxGridController MysteryBoxGridController Animator",
         "  MysteryBox_PositionMarker_1", "  MysteryBox_PositionMarker_2", "  MysteryBox_PositionMarker_3",
@@ -16,9 +23,7 @@ public static class MysteryBoxBoard
         "  KeysRoot", "   CurrentKeysRoot", "    CurrentKeysPanel", "     CurrentKeysIcon Image", "     CurrentKeyAmount TextMeshProUGUI", "    GodRay Image",
         "   BuyKeysRoot", "    BuyKeysMainPanel Image Button", "     BuyCost TextMeshProUGUI", "    BuyKeysSidePanelRoot", "     KeyAwardAmount TextMeshProUGUI",
         "  CollectRewardsRoot", "   CollectRewardsText TextMeshProUGUI", " ParticleEffects", "  ShowKeysEffect ParticleSystem",
-        "CurrencyCeremonyUIController Canvas CurrencyCeremonyUIController", " CurrencyCeremonyPanel Image", " GrindHUDBar UIProgressBar", "  Fill Image", "  Icon Image GleamAnimator", "  Flash Image",
-        " PremiumHUDBar CanvasGroup", "  Icon Image", " ChestCeremonyCard", "  Chest Image", " RewardCeremonyCard", "  CurrencyImage Image UISpriteSetter", " ExplosionAnim Image UISpriteSetter SpriteAnimator",
-    };
+    }.Concat(k_currencyCeremony).ToArray();
 
     /// <summary>The board's buttons: button, system, method.</summary>
     public static readonly string[][] k_buttons =
