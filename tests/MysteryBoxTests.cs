@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 public class MysteryBoxTests : MetaTest
@@ -31,5 +32,47 @@ public class MysteryBoxTests : MetaTest
 
         AppSingleton<PlayerInventory>.GetInstance().AddItem(InventoryItemType.POWERUP_AIMLINE);
         Assert.Contains(InventoryItemType.POWERUP_AIMLINE, Draw(30).Select(in_prize => in_prize.Type));
+    }
+
+    /// <summary>The board as the Level scene holds it (example/MysteryBoxBoard.cs), its marker on the main camera.</summary>
+    [Fact]
+    public void TheBoardThatTheWinRequestsOpensTheTappedBoxAndAwardsItsCoins()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadSceneNow("Level_1");
+        UnlockEconomyMetadata.Load();
+        GoldChestEconomyMetadata.Load();
+        System.Action<Component> inspect = c => { LevelScene.Inspect(c); MysteryBoxBoard.Inspect(c); };
+        SceneTree.ProvidePrefabs(LevelScene.k_prefabs.Concat(MysteryBoxBoard.k_prefabs).ToDictionary(p => p.Key, p => p.Value), inspect);
+        Create("Resources", typeof(SceneLoadSystem), typeof(TaggedResourceLoadSystem), typeof(LocalisationSystem), typeof(GoldChestCeremonySystem), typeof(DiffInventory));
+        AppSingleton<OnlineStorageSystem>.GetInstance().PullAllPrivate(() => { });
+        AppSingleton<TaggedResourceLoadSystem>.GetInstance().DetermineTags("English");
+        AppSingleton<LocalisationSystem>.GetInstance().LoadLocalisedText();
+        Create("Level", typeof(InputSystem), typeof(PopupManager), typeof(CutsceneManager), typeof(WinSequenceController));
+        Camera camera = Create("MainCamera", typeof(Camera)).GetComponent<Camera>();
+        camera.tag = "MainCamera";
+        SceneTree.Build(new[] { "BoxPositionMarker" }, camera.transform).transform.localPosition = new Vector3(0, 0, 10);
+        SceneTree.Build(MysteryBoxBoard.k_objects, null, inspect);
+        EngineLoop.RunFrames(2, 0.1f);
+        InventoryStorage storage = AppSingleton<PlayerInventory>.GetInstance().GetStorage();
+        storage.AddItem(InventoryItemType.KEYS, 1);
+
+        CutsceneManager.GetInstance().Request(CutsceneManager.Name.MYSTERY_BOX_SEQUENCE);
+        EngineLoop.RunFrames(60, 0.1f);
+        MysteryBoxController[] boxes = MysteryBoxSystem.GetInstance().GetComponentsInChildren<MysteryBoxController>();
+        Assert.Equal(3, boxes.Select(b => b.GetPrize()).Distinct().Count());
+        MysteryBoxController box = boxes[1];
+        Assert.Equal(InventoryItemType.GRIND_CURRENCY, box.GetItemType());
+        Vector2 point = camera.WorldToScreenPoint(box.transform.position);
+        foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+        {
+            Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = point });
+            EngineLoop.Tick(0.1f);
+        }
+        Input.SetTouches();
+
+        Assert.True(box.IsOpen());
+        Assert.False(boxes[0].IsOpen());
+        Assert.Equal(0, storage.GetAmount(InventoryItemType.KEYS));
+        Assert.True(EngineLoop.RunUntil(() => storage.GetAmount(InventoryItemType.GRIND_CURRENCY) == box.GetPrize().m_amount, 200));
     }
 }

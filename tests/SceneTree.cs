@@ -56,7 +56,7 @@ public static class SceneTree
     }
 
     /// <summary>Serves Resources.Load's GameObject paths from the given tables until the test ends.</summary>
-    public static void ProvidePrefabs(Dictionary<string, string[]> in_prefabs)
+    public static void ProvidePrefabs(Dictionary<string, string[]> in_prefabs, Action<Component> in_inspect = null)
     {
         GameObject holder = new GameObject("Prefabs");
         holder.SetActive(false);
@@ -65,7 +65,7 @@ public static class SceneTree
         {
             if (!built.TryGetValue(in_path, out GameObject prefab) && in_prefabs.TryGetValue(in_path, out string[] tree))
             {
-                built[in_path] = prefab = Build(tree, holder.transform);
+                built[in_path] = prefab = Build(tree, holder.transform, in_inspect);
             }
             return prefab;
         };
