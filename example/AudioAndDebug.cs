@@ -75,7 +75,7 @@ public static class AudioAndDebug
     public static void Play()
     {
         UIMapScreenDebugMenuController menu = SceneSingleton<UIMapScreenDebugMenuController>.GetInstance();
-        if (SceneManager.GetActiveScene().name != "Map" || menu == null || s_step > 2)
+        if (SceneManager.GetActiveScene().name != "Map" || !MapScreens.Visited || menu == null || s_step > 2 || AppSingleton<TransitionSystem>.GetInstance().IsLoading())
         {
             return;
         }

@@ -36,7 +36,7 @@ public static class IslandSelectionScene
         }
     }
 
-    private static int s_frame;
+    private static int s_frame, s_taps;
 
     /// <summary>The player's part: once the camera has come to rest, taps the island to play on, as a touch down and up on it.</summary>
     public static void Play()
@@ -45,9 +45,16 @@ public static class IslandSelectionScene
         GameObject island = GameObject.Find(AppSingleton<LevelProgressSystem>.GetInstance().IsIslandUnlocked("PigIsland") && AppSingleton<MapDataSystem>.GetInstance().GetCurrentIsland() == "BirdIsland" ? "PigIsland" : "BirdIsland");
         if (++s_frame < 90 || island == null) return;
         Vector3 at = Camera.main.WorldToScreenPoint(island.transform.position);
-        if (s_frame == 90)
+        if (s_frame == 90 && ++s_taps > 2)
         {
-            Debug.Log("[host] island selection shows " + GameObject.Find("LocationName").GetComponent<TMPro.TMP_Text>().text + "; tapping " + island.name + " at " + at);
+            // The island has not taken the taps: the player leaves by the screen's map button.
+            Debug.Log("[host] pressing ContinueButton");
+            s_taps = 0;
+            GameObject.Find("ContinueButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        }
+        else if (s_frame == 90)
+        {
+            Debug.Log("[host] island selection shows " + GameObject.Find("LocationName")?.GetComponent<TMPro.TMP_Text>().text + "; tapping " + island.name + " at " + at);
             Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = at });
         }
         else if (s_frame == 91) Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = at });

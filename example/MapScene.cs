@@ -11,7 +11,7 @@ public static class MapScene
     {
         "TimeScaleSystem", "InputSystem", "PopupManager", "HighlightingSystem", "CreditsScreenManager",
         "MapStreamingSystem", "LevelMarkersSystem Map", "LevelMarkerAvatarSystem", "PigNemesisController", "TimedRewardSystem", "VillageBuildingSystem",
-        "VillageConstructionSystem",
+        "StorefrontUISystem",
     };
 
     /// <summary>The Map's objects that the code finds by name (see Program.k_sceneObjects).</summary>
@@ -20,7 +20,7 @@ public static class MapScene
         "MainCamera#MainCamera Camera", "SegmentContainer",
         "UIMapHudController Canvas UIMapHudController MapCeremonyController", " SocialButtonPanel Image Button", "  SocialTimerText TextMeshProUGUI", " SocialTimerPanel",
         " Settings", "  AudioButton Image Button", "   AudioImage Image UISpriteSetter", " MailButton Image Button", "  NotificationImage Image", " ZapparButton Image Button",
-        " IslandSelectGroup", "  IslandSelectButton Image Button", " LastLevelButton Image Button UIButtonInteractionController", " LastLevelButtonLower Image Button",
+        " IslandSelectGroup", "  IslandSelectButton Image Button", " VillageButton Image Button", " LastLevelButton Image Button UIButtonInteractionController", " LastLevelButtonLower Image Button",
         " SaleButton Image Button", "  TimerText TextMeshProUGUI", "  TimerBacking", " DigimarcButton Image Button", "  DigimarcOnIndicator", " ToonsTVButton Image Button",
         " GooglePlayButton Image Button", "  GooglePlayImage Image UISpriteSetter", " PremiumHUDBar CanvasGroup", " EnergyHUDBar",
         " TimedChestPanel Image Button UITimedRewardPanelController", "  Chest_Main Image UISpriteSetter", "  Chest_Secondary Image UISpriteSetter", "  TimerText TextMeshProUGUI", "  AvailableText TextMeshProUGUI",
@@ -148,7 +148,12 @@ public static class MapScene
         }
     }
 
+    /// <summary>Whether the player is back on the Map after Level_2, its markers reported.</summary>
+    public static bool Done => s_step > 6 && !s_secondRun;
+
     private static LevelMarkersSystem s_shownMarkers;
+    private static SalesUIController s_saleClosed;
+    private static bool s_secondRun;
     private static int s_step, s_stepFrame, s_energy;
 
     /// <summary>
@@ -168,12 +173,23 @@ public static class MapScene
         if (markers != s_shownMarkers)
         {
             s_shownMarkers = markers;
-            s_step = s_step > 0 ? 6 : 0;
+            // A later run of the start on the same saved data finds Level_2 unlocked already: the player only reports the Map.
+            s_secondRun |= s_step == 0 && markers.GetLevelMarker("Level_2").GetValue().CurrentState != LevelMarkerData.State.LOCKED;
+            s_step = s_step > 0 || s_secondRun ? 6 : 0;
             s_stepFrame = Time.frameCount;
             ReportMarkers("built");
             Transform chest = Object.FindObjectOfType<UITimedRewardPanelController>().transform;
             Debug.Log("[host] timed chest: available " + chest.Find("AvailableText").gameObject.activeInHierarchy + " \"" + chest.Find("AvailableText").GetComponent<TMPro.TMP_Text>().text
                       + "\", timer " + chest.Find("TimerText").gameObject.activeInHierarchy + " \"" + chest.Find("TimerText").GetComponent<TMPro.TMP_Text>().text + "\"");
+        }
+        // The new sale that the level-unlock event lists shows itself on arrival: the player closes it once its exit button has come in.
+        if (SceneSingleton<PopupManager>.GetInstance().GetDisplayedPopup() is SalesUIController sale && !Done && Time.frameCount - s_stepFrame > 30)
+        {
+            if (sale != s_saleClosed) Debug.Log("[host] the new sale shows on arrival: " + sale.gameObject.FindChildByName("SaleTitle").GetValue().GetComponent<TMPro.TMP_Text>().text + "; pressing its ExitButton");
+            s_saleClosed = sale;
+            sale.gameObject.FindChildByName("ExitButton").GetValue().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            s_stepFrame = Time.frameCount;
+            return;
         }
         LevelCardController card = Object.FindObjectOfType<LevelCardController>();
         UnityEngine.UI.Button go = card.gameObject.FindChildByName("GoButton").GetValue().GetComponent<UnityEngine.UI.Button>();
@@ -190,6 +206,13 @@ public static class MapScene
         else if ((s_step == 1 || s_step == 6) && mapReady)
         {
             ReportMarkers("after the ceremony");
+            if (s_secondRun)
+            {
+                SocialChallengeSystem challenge = AppSingleton<SocialChallengeSystem>.GetInstance();
+                Debug.Log("[host] second run on the Map: tutorial BasicGameplayTutorialLevel1Room3 done " + AppSingleton<TutorialSystem>.GetInstance().HasTutorialCompleted("BasicGameplayTutorialLevel1Room3")
+                          + ", challenge " + challenge.GetChallengeId() + " " + challenge.GetChallengeState() + ", my first level's score "
+                          + (challenge.IsChallengeActive() ? challenge.GetParticipant(AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue()).LevelScores[0].ToString() : "-"));
+            }
             if (s_step == 6)
             {
                 Next();

@@ -25,7 +25,8 @@ public static class MapScreens
         "  MainSaleAmount TextMeshProUGUI", "  PrevMainSaleAmount TextMeshProUGUI", "  Divider", "  PlusText TextMeshProUGUI", "  BonusArea", "  DiscountBacking", "   DiscountText TextMeshProUGUI",
         "  TimerText TextMeshProUGUI", "  BuyButton Image Button", "   BuyText TextMeshProUGUI", "  ExitButton Image Button",
         "MediaCenter Canvas UIMediaCenterController BlurImageController", " Blur RawImage", " InboxPanel UIMessageCenterController", "  InboxUI", "   Scroll ScrollRect UIScrollPopulator", "    Content GridLayoutGroup",
-        "   FacebookButton Image Button", "   NoMessages", " XPromoPanel UINewsfeedController", "  DisplayPanel", " CplPanel UINewsfeedController", "  DisplayPanel", " EventPanel UINewsfeedController", "  DisplayPanel",
+        "   FacebookButton Image Button", "   NoMessages", " XPromoPanel UINewsfeedController", "  DisplayPanel", "  LoadingBackingImage", " CplPanel UINewsfeedController", "  DisplayPanel", "  LoadingBackingImage",
+        " EventPanel UINewsfeedController", "  DisplayPanel", "  LoadingBackingImage",
         " MailCountImage", "  MailCount TextMeshProUGUI", " ButtonsPanel",
         "  MediaMailButton Image Button UISpriteSetter AspectRatioFitter", "   Icon Image", "  MediaXPromoButton Image Button UISpriteSetter AspectRatioFitter", "   Icon Image", "   NewXPromoIcon",
         "  MediaCplButton Image Button UISpriteSetter AspectRatioFitter", "   Icon Image", "   NewCplIcon", "  MediaEventButton Image Button UISpriteSetter AspectRatioFitter", "   Icon Image", "   NewEventIcon",
@@ -45,7 +46,7 @@ public static class MapScreens
     };
 
     /// <summary>The village segment's objects: streamed in once the Map's systems have started, as the segment scene holds them.</summary>
-    public static readonly string[] k_village = new[] { "VillageConstructionSystem VillageConstructionSystem", " VillageMarkers" }
+    public static readonly string[] k_village = MapScene.k_segment.Concat(new[] { "VillageConstructionSystem VillageConstructionSystem", " VillageMarkers" })
         .Concat(k_buildings.SelectMany(b => new[] { "  Marker_" + b + " VillageMarkerController", "   Construct Animator ParticleSystem", "    Node" }))
         .Concat(new[] { " Debris VillageDebrisController" }).Concat(k_buildings.Select(b => "  " + b + "_PartyBits_Node"))
         .Concat(new[] { "aim_info", "sticky_info", "ghost_info", "freeze_info", "bounce_info", "IslandSelect UIIslandSelectButton", " IslandSelectButton Image Button",
@@ -64,6 +65,7 @@ public static class MapScreens
     {
         { "Storefront/StorefrontElement", new[] { "StorefrontElement StorefrontElementController", " ButtonText TextMeshProUGUI", " QuantityText TextMeshProUGUI", " Icon Image UISpriteSetter", " Divider", " RibbonBG", "  CustomText TextMeshProUGUI" } },
         { "Messaging/OneButtonMessage", new[] { "OneButtonMessage", " Avatar Image", " NameText Text", " MainText TextMeshProUGUI", " Button Image Button", "  ButtonIcon Image UISpriteSetter", "  ActionText TextMeshProUGUI" } },
+        { "Storefront/SaleBonusAward", new[] { "SaleBonusAward", " Icon Image UISpriteSetter", " Amount TextMeshProUGUI" } },
         { "Village/SignCanvas", new[] { "SignCanvas Canvas UIBuildingSignController", " Icon Image UISpriteSetter", " Amount", "  Text TextMeshProUGUI" } },
         { "Village/CallToActionCanvas", new[] { "CallToActionCanvas Canvas UICallToActionController DarkeningController", " CallToActionButton Image Button", "  ActionIcon Image UISpriteSetter",
                                                 " ProgressBar UIProgressBar", "  Backing Image", "  Fill Image", "  Text TextMeshProUGUI" } },
@@ -123,6 +125,9 @@ public static class MapScreens
     private static int s_step;
     private static int s_wait;
 
+    /// <summary>Whether the player has visited each screen.</summary>
+    public static bool Visited => s_step >= k_steps.Length;
+
     /// <summary>The player's visit to each of the Map's screens, one step at a time: a step waits until what it presses is shown.</summary>
     private static readonly Func<bool>[] k_steps =
     {
@@ -141,8 +146,10 @@ public static class MapScreens
                 action.OnClickActionButton();
                 Debug.Log("[host] pressing the collect button of the " + powerUp + " building: " + before + " -> " + Amount(powerUp));
             }
-            return Done("back to the levels: " + Press("LastLevelButton"));
+            return true;
         },
+        // The jump-to-map button shows only once the rail's camera is far from the highest unlocked level.
+        () => Done("back to the levels: " + Press("LastLevelButton")),
         () =>
         {
             Debug.Log("[host] the store lists " + string.Join(", ", Rcs.ServicePayment.Catalog.Select(p => p.GetId() + " " + p.GetPrice())));
@@ -159,19 +166,13 @@ public static class MapScreens
         },
         () => Buy(GameObject.Find("BuyButton"), () => Press("BuyButton"), "sale: " + Text("SaleTitle") + ", " + Text("MainSaleAmount") + " for " + Text("BuyText") + ", ends in " + Text("SalesCanvas/SalesRoot/TimerText")
                                                                             + ", the sale button's timer " + GameObject.Find("SaleButton")?.GetComponentInChildren<TMPro.TMP_Text>(true)?.text),
-        () => Okay(() => Press("ExitButton")),
+        () => Okay(() => { }),
+        // The sale's exit is refused until its button has faded back in after the failure box: the player presses it again.
+        () => !Press("ExitButton") || !(SceneSingleton<PopupManager>.GetInstance().GetDisplayedPopup() is SalesUIController) && Done("the sale closed"),
         () => Done("pressing the social button: " + Press("SocialButtonPanel")),
         () =>
         {
             Debug.Log("[host] mails waiting: " + AppSingleton<GiftingSystem>.GetInstance().GetDisplayableMessages().Count);
-            return Done("pressing the mail button: " + Press("MailButton"));
-        },
-        () => Done("pressing the inbox's connect button, which signs in and restarts the sync scene: " + Press("FacebookButton")),
-        () =>
-        {
-            SocialChallengeSystem challenge = AppSingleton<SocialChallengeSystem>.GetInstance();
-            Debug.Log("[host] after the restart: account " + AppSingleton<LocalUserSystem>.GetInstance().GetAccountStatus() + ", challenge " + challenge.GetChallengeId() + " " + challenge.GetChallengeState()
-                      + ", my first level's score " + (challenge.IsChallengeActive() ? challenge.GetParticipant(AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue()).LevelScores[0].ToString() : "-"));
             return Done("pressing the mail button: " + Press("MailButton"));
         },
         () =>
@@ -187,13 +188,14 @@ public static class MapScreens
             SceneSingleton<UIMediaCenterController>.GetInstance().OnClickClose();
             return true;
         },
-        () => Done("pressing the village's island button: " + Press("IslandSelect/IslandSelectButton")),
+        // A press while a screen still shows is refused: the player waits until the last one has gone.
+        () => !SceneSingleton<PopupManager>.GetInstance().IsPopupDisplaying() && Press("IslandSelect/IslandSelectButton") && Done("pressing the village's island button"),
     };
 
     /// <summary>The player's visit to the Map's screens, once a frame while the Map is up.</summary>
     public static void Play()
     {
-        if (SceneManager.GetActiveScene().name != "Map" || SceneSingleton<UIMapHudController>.GetInstance() == null || s_step >= k_steps.Length || --s_wait > 0) return;
+        if (SceneManager.GetActiveScene().name != "Map" || !MapScene.Done || SceneSingleton<UIMapHudController>.GetInstance() == null || s_step >= k_steps.Length || --s_wait > 0) return;
         s_wait = 30;
         try
         {
