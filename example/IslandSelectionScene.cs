@@ -25,6 +25,7 @@ public static class IslandSelectionScene
                 break;
             case Camera camera when camera.transform.parent != null && camera.transform.parent.name == "CameraRail":
                 camera.transform.localPosition = new Vector3(0, 0, -10);
+                camera.transform.localRotation = Quaternion.identity;
                 break;
             case BoxCollider island:
                 island.gameObject.layer = (int)LayerConstant.SELECTABLE;
@@ -36,7 +37,7 @@ public static class IslandSelectionScene
         }
     }
 
-    private static int s_frame, s_taps;
+    private static int s_frame;
 
     /// <summary>The player's part: once the camera has come to rest, taps the island to play on, as a touch down and up on it.</summary>
     public static void Play()
@@ -45,14 +46,7 @@ public static class IslandSelectionScene
         GameObject island = GameObject.Find(AppSingleton<LevelProgressSystem>.GetInstance().IsIslandUnlocked("PigIsland") && AppSingleton<MapDataSystem>.GetInstance().GetCurrentIsland() == "BirdIsland" ? "PigIsland" : "BirdIsland");
         if (++s_frame < 90 || island == null) return;
         Vector3 at = Camera.main.WorldToScreenPoint(island.transform.position);
-        if (s_frame == 90 && ++s_taps > 2)
-        {
-            // The island has not taken the taps: the player leaves by the screen's map button.
-            Debug.Log("[host] pressing ContinueButton");
-            s_taps = 0;
-            GameObject.Find("ContinueButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-        }
-        else if (s_frame == 90)
+        if (s_frame == 90)
         {
             Debug.Log("[host] island selection shows " + GameObject.Find("LocationName")?.GetComponent<TMPro.TMP_Text>().text + "; tapping " + island.name + " at " + at);
             Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = at });

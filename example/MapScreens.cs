@@ -124,6 +124,7 @@ public static class MapScreens
 
     private static int s_step;
     private static int s_wait;
+    private static UIMapHudController s_leftMap;
 
     /// <summary>Whether the player has visited each screen.</summary>
     public static bool Visited => s_step >= k_steps.Length;
@@ -189,7 +190,8 @@ public static class MapScreens
             return true;
         },
         // A press while a screen still shows is refused: the player waits until the last one has gone.
-        () => !SceneSingleton<PopupManager>.GetInstance().IsPopupDisplaying() && Press("IslandSelect/IslandSelectButton") && Done("pressing the village's island button"),
+        () => !SceneSingleton<PopupManager>.GetInstance().IsPopupDisplaying() && Press("IslandSelect/IslandSelectButton") && Done("pressing the village's island button") && (s_leftMap = SceneSingleton<UIMapHudController>.GetInstance()) != null,
+        () => SceneSingleton<UIMapHudController>.GetInstance() != s_leftMap,
     };
 
     /// <summary>The player's visit to the Map's screens, once a frame while the Map is up.</summary>

@@ -87,6 +87,24 @@ public class MapScreensTests : MetaTest, System.IDisposable
     }
 
     [Fact]
+    public void TheNewSaleShowsItselfOnceTheMapCeremonyIsOverAndOnceOnly()
+    {
+        MapScreens.ListStoreProducts();
+        AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("UniversalHighestLevelUnlocked_1");
+        AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("MapCeremonyFinishedOrDidNotHappen");
+        EngineLoop.RunFrames(40, 0.1f);
+        Assert.IsType<SalesUIController>(SceneSingleton<PopupManager>.GetInstance().GetDisplayedPopup());
+        Assert.Equal("level_sale", Text("SaleTitle"));
+        GameObject.Find("ExitButton").GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(20, 0.1f);
+        Assert.False(SceneSingleton<PopupManager>.GetInstance().IsPopupDisplaying());
+
+        AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("MapCeremonyFinishedOrDidNotHappen");
+        EngineLoop.RunFrames(5, 0.1f);
+        Assert.False(SceneSingleton<PopupManager>.GetInstance().IsPopupDisplaying());
+    }
+
+    [Fact]
     public void AGiftInTheMailboxIsListedOnceConnectedAndCollected()
     {
         string me = AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue();
