@@ -591,6 +591,8 @@ namespace UnityEngine
         private float m_resumeTime;
         private int m_yieldFrame;
         internal bool m_done;
+        /// <summary>The coroutine that waits on this one: as the engine does, it goes on in the step where this one ends.</summary>
+        private Coroutine m_waiter;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -645,12 +647,14 @@ namespace UnityEngine
                     continue;
                 }
                 m_waitingOn = current;
+                if (current is Coroutine inner) inner.m_waiter = this;
                 m_yieldFrame = Time.frameCount;
                 if (current is WaitForSeconds wait) m_resumeTime = Time.time + wait.m_seconds;
                 return;
             }
             m_done = true;
             m_owner.m_coroutines.Remove(this);
+            if (m_waiter != null && phase == EngineLoop.Phase.Update) m_waiter.Step(phase);
         }
     }
 

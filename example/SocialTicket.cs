@@ -1,0 +1,42 @@
+// The social ticket in the start: the block with a loot spawner in a room of the level that drops a map piece, the
+// room's pool of tickets that its destruction draws from, and the ticket prefab, in the table form that Program.cs reads.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public static class SocialTicket
+{
+    /// <summary>Each room scene's loot block, built under its RoomContainer after the room template; it stands where the wood block does, so the shot that breaks one breaks both.</summary>
+    public static readonly Dictionary<string, string[]> k_rooms = new Dictionary<string, string[]>
+    {
+        { "Level_1_Room1", new[] { "LootBlock BoxCollider HealthStorage HealthController CollisionHealthAffector SpawnerHealthResponder LootSpawner DestroyHealthResponder" } },
+    };
+
+    /// <summary>The ticket that the spawner draws from the room's pool (named after the drop: "SocialTicketPool", object "SocialTicketPoolReward").</summary>
+    public static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
+    {
+        { "SocialTicket/SocialTicketPoolReward", new[] { "SocialTicketPoolReward Rigidbody SphereCollider LootCollectable" } },
+    };
+
+    /// <summary>The settings that the room and the prefab give these components in the inspector.</summary>
+    public static void Inspect(Component in_component)
+    {
+        switch (in_component)
+        {
+            case RoomPoolsManager room:
+                PoolsManagerComponent pools = room.m_poolsManagerComponent;
+                pools.m_poolInitialisers = pools.m_poolInitialisers.Append(new PoolsManagerComponent.PoolInitialiser
+                    { m_name = "SocialTicketPool", m_size = 1, m_population = new[] { Resources.Load<GameObject>("SocialTicket/SocialTicketPoolReward") } }).ToArray();
+                break;
+            case BoxCollider box when box.name == "LootBlock":
+                box.transform.localPosition = new Vector3(0, 0.5f, 6);
+                box.size = new Vector3(2, 3, 2);
+                break;
+            case LootCollectable ticket:
+                ticket.m_lootType = LootType.INVENTORY;
+                ticket.m_inventoryType = InventoryItemType.SOCIAL_CURRENCY;
+                ticket.GetComponent<Collider>().isTrigger = true;
+                break;
+        }
+    }
+}

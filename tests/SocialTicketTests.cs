@@ -1,0 +1,46 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>The social ticket as the start earns it: Level_1's first room with the host's loot block (example/SocialTicket.cs), the map pieces on.</summary>
+public class SocialTicketTests : LevelPlayTest
+{
+    static SocialTicketTests()
+    {
+        foreach (var prefab in SocialTicket.k_prefabs) k_prefabs[prefab.Key] = prefab.Value;
+    }
+
+    public SocialTicketTests()
+    {
+        InventoryEconomyMetadata.Load();
+        LootDropEconomyMetadata.Load();
+        GameObject.Find("MilenorInitSystem").AddComponent<OnlineStorageSystem>();
+        AppSingleton<MilenorInitSystem>.GetInstance().Init(() => { });
+        AppSingleton<LocalUserSystem>.GetInstance().LoginAuto(() => { }, null, null);
+        EngineLoop.RunUntil(() => AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().HasValue(), 100);
+        Build(new[] { "StagingInventory StagingInventory", "Storage PlayerInventory LevelProgressSystem AdaptiveDifficultySystem MapPiecesSystem" });
+        AppSingleton<OnlineStorageSystem>.GetInstance().PullAllPrivate(() => { });
+    }
+
+    protected override void Inspect(Component in_component)
+    {
+        base.Inspect(in_component);
+        if (in_component is HealthStorage) LevelScene.Inspect(in_component);
+        SocialTicket.Inspect(in_component);
+    }
+
+    [Fact]
+    public void TheBrokenLootBlockOfTheDroppingLevelDropsTheTicketIntoTheLevelsInventory()
+    {
+        EngineLoop.Tick(0.02f);
+        MapPiecesSystem.GetInstance().InitialiseForLevel(LevelsListSystem.GetInstance().GetLevelInfoForLevelName("Level_1"));
+        LootDropEconomyMetadata.InitialiseMapPieceDropProbability(0);
+        GameObject block = Build(SocialTicket.k_rooms["Level_1_Room1"], m_room.transform);
+        EngineLoop.Tick(0.02f);
+
+        Hit(block, 2);
+        Assert.Equal(0, StagingInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.SOCIAL_CURRENCY));
+        Hit(block, 2);
+        Assert.True(block == null);
+        Assert.Equal(1, StagingInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.SOCIAL_CURRENCY));
+    }
+}
