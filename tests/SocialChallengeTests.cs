@@ -176,8 +176,6 @@ public class SocialChallengeTests : MetaTest
         SocialChallengeSystem challenge = StartSession(false);
         challenge.CreateNewChallenge();
         AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(InventoryItemType.SOCIAL_CURRENCY, 1);
-        AppSingleton<OnlineStorageSystem>.GetInstance().SavePrivate("Tutorial", "[\"SocialChallengeTutorialOnShown1\",\"SocialChallengeTutorialOnShown2\",\"SocialChallengeTutorialOnShown3\"]");
-        AppSingleton<TutorialSystem>.GetInstance().Pull(() => { });
         foreach (Type type in new[] { typeof(SceneLoadSystem), typeof(TransitionSystem), typeof(TaggedResourceLoadSystem), typeof(BlurSystem), typeof(AdsSystem), typeof(DebugUIToggleSystem), typeof(MessageBoxSystem), typeof(MapDataSystem) })
         {
             Create(type.Name, type);
@@ -197,6 +195,7 @@ public class SocialChallengeTests : MetaTest
         };
         SceneManager.LoadSceneNow("UISocialChallenge");
         EngineLoop.RunFrames(100, 0.1f);
+        Assert.True(AppSingleton<TutorialSystem>.GetInstance().HasTutorialCompleted("SocialChallengeTutorialOnShown1"));
         Assert.Equal("1", GameObject.Find("SocialChallengeCountText").GetComponent<TMPro.TMP_Text>().text);
         Assert.Matches(@"^(2d 00:00:00|1d 23:5\d:\d\d)$", GameObject.Find("TimeRemainingText").GetComponent<TMPro.TMP_Text>().text);
 
