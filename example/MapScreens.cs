@@ -170,10 +170,16 @@ public static class MapScreens
         () => Okay(() => { }),
         // The sale's exit is refused until its button has faded back in after the failure box: the player presses it again.
         () => !Press("ExitButton") || !(SceneSingleton<PopupManager>.GetInstance().GetDisplayedPopup() is SalesUIController) && Done("the sale closed"),
-        () => Done("pressing the social button: " + Press("SocialButtonPanel")),
         () =>
         {
-            Debug.Log("[host] mails waiting: " + AppSingleton<GiftingSystem>.GetInstance().GetDisplayableMessages().Count);
+            SocialChallengeSystem challenge = AppSingleton<SocialChallengeSystem>.GetInstance();
+            Debug.Log("[host] social tickets " + Amount(InventoryItemType.SOCIAL_CURRENCY) + ", challenge " + challenge.GetChallengeId() + " " + challenge.GetChallengeState()
+                      + ", social button shown " + (GameObject.Find("SocialButtonPanel")?.activeInHierarchy ?? false));
+            return Done("pressing the social button: " + Press("SocialButtonPanel"));
+        },
+        () =>
+        {
+            Debug.Log("[host] mails waiting: " + string.Join(", ", AppSingleton<GiftingSystem>.GetInstance().GetDisplayableMessages().Select(m => m.MsgType + " from " + m.SenderName)));
             return Done("pressing the mail button: " + Press("MailButton"));
         },
         () =>

@@ -43,6 +43,8 @@ public static class SocialChallengeScene
     {
         { "SocialChallenge/InviteFriendButton", new[] { "InviteFriendButton UISocialInviteController", " RankText TextMeshProUGUI", " NameText Text", " LastPlayedText TextMeshProUGUI",
                                                         " InviteButton Image Button", " AvatarImage Image" } },
+        // The challenge's levels' boxes are the board's boxes.
+        { "MysteryBox/MysteryBox_SocialChallengeLevels", MysteryBoxBoard.k_prefabs["MysteryBox/MysteryBox_BirdIsland"] },
     };
 
     /// <summary>The settings that the scene gives these components in the inspector: the buttons' handlers.</summary>
@@ -50,6 +52,11 @@ public static class SocialChallengeScene
     {
         // The key explosion's name holds spaces, which the table cannot write.
         if (in_component is SocialChallengeMysteryBoxSystem) new GameObject("CFXM4 Sparks Pow");
+        // A challenge level's score HUD holds the rank bar that it hides.
+        if (in_component is UIScoreHUD && LevelsListSystem.GetInstance().GetLevelInfoForLevelName(SceneLoadSystem.GetCurrentSceneName())?.LevelType == LevelsListSystem.LevelType.SOCIAL_CHALLENGE_LEVEL)
+        {
+            new GameObject("RankProgressBar", typeof(UIRankProgressBar)).transform.SetParent(in_component.transform, false);
+        }
         if (in_component is Button button && button.transform.parent.GetComponent<UISocialChallengeController>() != null)
         {
             switch (button.name)
@@ -65,13 +72,24 @@ public static class SocialChallengeScene
     }
 
     private static int s_wait;
-    private static bool s_played;
+    private static bool s_played, s_listening;
+    private static UISocialChallengeController s_idle;
 
-    /// <summary>The player's part in the challenge's screen: plays the challenge's level once, then goes back to the Map.</summary>
+    /// <summary>
+    /// The player's part in the challenge's screen: once the screen has gone idle (its tutorial's score ceremony over), plays the
+    /// challenge's level once, then goes back to the Map.
+    /// </summary>
     public static void Play()
     {
-        if (SceneManager.GetActiveScene().name != "UISocialChallenge" || --s_wait > 0) return;
+        if (!s_listening && AppSingleton<GameEventSystem>.GetInstance() != null)
+        {
+            s_listening = true;
+            AppSingleton<GameEventSystem>.GetInstance().OnEvent += in_event => s_idle = in_event == UISocialChallengeController.k_socialCeremonyCompleteEventKey ? UISocialChallengeController.GetInstance() : s_idle;
+        }
+        if (SceneManager.GetActiveScene().name != "UISocialChallenge" || s_idle != UISocialChallengeController.GetInstance() || --s_wait > 0) return;
         s_wait = 30;
+        Debug.Log("[host] the challenge screen is idle: tutorials " + string.Join(", ", Enumerable.Range(1, 3).Select(i => "SocialChallengeTutorialOnShown" + i)
+                  .Select(t => t + " " + AppSingleton<TutorialSystem>.GetInstance().HasTutorialCompleted(t))));
         SocialChallengeSystem challenge = AppSingleton<SocialChallengeSystem>.GetInstance();
         GameObject play = GameObject.Find("PlayButton"), map = GameObject.Find("MapButton");
         Debug.Log("[host] social challenge " + challenge.GetChallengeId() + ": " + challenge.GetChallengeState() + ", level " + (challenge.GetCurrentLevelIndex() + 1)
