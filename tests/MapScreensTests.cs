@@ -126,6 +126,27 @@ public class MapScreensTests : MetaTest, System.IDisposable
         Assert.Empty(AppSingleton<GiftingSystem>.GetInstance().GetDisplayableMessages());
     }
 
+    /// <summary>The ticket that a level drops reaches the Map: the challenge starts and shows its button; its made-up team's gifts arrive, as Map.Start has them sent.</summary>
+    [Fact]
+    public void TheTicketStartsTheChallengeWhoseMadeUpTeamSendsGiftsToTheMail()
+    {
+        SocialChallengeEconomyMetadata.Load();
+        SocialFakeAccountEconData.Load();
+        SocialXPEconomyMetadata.Load();
+        Create("VirtualGiftingSystem", typeof(VirtualGiftingSystem), typeof(AdaptiveDifficultySystem), typeof(ContentTriggeringSystem), typeof(PlayerXP));
+        AppSingleton<OnlineStorageSystem>.GetInstance().PullAllPrivate(() => { });
+        Assert.False(GameObject.Find("SocialButtonPanel") != null);
+        AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(InventoryItemType.SOCIAL_CURRENCY, 1);
+        Assert.Equal("SC_Tutorial", AppSingleton<SocialChallengeSystem>.GetInstance().GetChallengeId());
+        Assert.True(GameObject.Find("SocialButtonPanel").activeInHierarchy);
+
+        AppSingleton<VirtualGiftingSystem>.GetInstance().TryAwardFakeParticipantGifts();
+        List<JSONMessage> gifts = AppSingleton<GiftingSystem>.GetInstance().GetDisplayableMessages();
+        Assert.Equal(AppSingleton<SocialChallengeSystem>.GetInstance().GetFakeParticipants().Count, gifts.Count);
+        Assert.All(gifts, in_gift => Assert.Equal(SocialChallengeSystem.k_fakeName, in_gift.SenderName));
+        Assert.NotEmpty(gifts);
+    }
+
     [Fact]
     public void TheIslandSelectionScreenScrollsToTheShipAndATapOnTheUnlockedIslandGoesBackToItsMap()
     {
