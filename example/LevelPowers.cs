@@ -87,7 +87,7 @@ public static class LevelPowers
             Touch(bird);
             return;
         }
-        if (bird == null || bird.GetCurrentState() != BirdController.State.AIMING || ++s_wait < 30 || !(state is RageAvailableState || state is RageActiveState))
+        if (bird == null || UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Level_2" || bird.GetCurrentState() != BirdController.State.AIMING || ++s_wait < 30 || !(state is RageAvailableState || state is RageActiveState))
         {
             return;
         }

@@ -222,7 +222,7 @@ public static class LevelScene
     /// <summary>The shot that misses: dragged down and to the left, so the bird flies off to the right of the block.</summary>
     private static readonly Vector2[] k_miss = { new Vector2(960, 540), new Vector2(860, 440), new Vector2(760, 340), new Vector2(760, 340), new Vector2(760, 340) };
 
-    private static string s_state;
+    private static string s_state, s_level;
     private static int s_shotFrame = -1;
     private static bool s_failed, s_retried, s_paused, s_reported;
 
@@ -248,6 +248,11 @@ public static class LevelScene
             s_state = name;
             if (name != null) Debug.Log("[host] level state " + name + ", room " + RoomStreamingSystem.GetInstance().GetCurrentSegmentNumber() + ", score " + LevelScoreSystem.GetInstance().Score);
             s_failed |= name == "ReviewLoseState";
+            // Leaving the level: what the progress has recorded of it.
+            LevelsListSystem.LevelInfo level = name == null && s_level != null ? LevelsListSystem.GetInstance().GetLevelInfoForLevelName(s_level) : null;
+            s_level = name != null ? UnityEngine.SceneManagement.SceneManager.GetActiveScene().name : null;
+            if (level != null) Debug.Log("[host] left " + level.LevelName + ": rank " + LevelProgressSystem.GetInstance().GetHighestRankForLevel(level) + ", high score " + LevelProgressSystem.GetInstance().GetHighestScoreForLevel(level)
+                + ", highest unlocked " + LevelProgressSystem.GetInstance().GetHighestUnlockedLevelInfo("BirdIsland").GetValue().LevelName + ", tutorial " + TutorialSystem.k_initialTutorialFinalPart + " done " + TutorialSystem.GetInstance().HasTutorialCompleted(TutorialSystem.k_initialTutorialFinalPart));
         }
         // The fail screen: once its lower panel has grown in, the player presses Retry.
         GameObject failPanel = GameObject.Find("FailSequenceController/UIRoot/Canvas/FailLowerPanel");
@@ -267,7 +272,9 @@ public static class LevelScene
             Debug.Log("[host] pressed PauseButton: paused " + PauseSystem.GetInstance().IsPaused() + ", state " + SceneStateSystem.GetInstance().GetCurrentActiveState().GetType().Name);
         }
         if (PauseSystem.GetInstance() != null && PauseSystem.GetInstance().IsPaused()) return;
-        Maybe<GameObject> loaded = name == "LauncherAimingState" ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
+        // Level_1's player shoots a drag while the rage is offered too; Level_2's rage and power-up are LevelPowers' part.
+        bool aiming = name == "LauncherAimingState" || (name == "RageAvailableState" && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Level_1");
+        Maybe<GameObject> loaded = aiming ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
         if (s_shotFrame < 0 && loaded.HasValue() && loaded.GetValue().GetComponent<BirdController>().GetCurrentState() == BirdController.State.AIMING) s_shotFrame = 0;
         if (s_shotFrame < 0) return;
         // The first attempt misses every shot in the last room.

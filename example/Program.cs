@@ -173,7 +173,8 @@ public static partial class Program
                 DialogScene.Inspect(component);
                 MapScreens.Inspect(component);
                 SocialChallengeScene.Inspect(component);
-                IslandSelectionScene.Inspect(component);
+                // Its settings (every box collider an island) are the island scene's own.
+                if (SceneManager.GetActiveScene().name == "IslandSelection") IslandSelectionScene.Inspect(component);
             }
             if (levels.Count <= depth + 1) levels.Add(null);
             levels[depth + 1] = go.transform;

@@ -109,6 +109,23 @@ public class ObjectiveTests : LevelPlayTest
         Assert.Equal(new[] { "room 1", "level" }, m_events);
     }
 
+    /// <summary>The first level's last tutorial, begun with room 3, ends with the room's block (named as the host's rooms hold it) destroyed, not on its first bird.</summary>
+    [Fact]
+    public void TheRoom3TutorialCompletesWhenTheRoomsTargetIsDestroyed()
+    {
+        Build(new[] { "OnlineStorageSystem OnlineStorageSystem TutorialSystem" });
+        TutorialSystem tutorials = TutorialSystem.GetInstance();
+        tutorials.Pull(() => { });
+        GameObject block = Block(k_target.Replace("Wood ", "WoodBlock "), new Vector3(0, 0.5f, 6), 1);
+        EngineLoop.Tick(0.02f);
+        GameEventSystem.GetInstance().TriggerEvent("RoomGameplayBegins_Level_1_Room3");
+        GameEventSystem.GetInstance().TriggerEvent("BirdSelectReady");
+        Assert.True(tutorials.IsTutorialRunning(TutorialSystem.k_initialTutorialFinalPart));
+
+        Hit(block, 1);
+        Assert.True(tutorials.HasTutorialCompleted(TutorialSystem.k_initialTutorialFinalPart));
+    }
+
     [Fact]
     public void TheLevelTargetCountsOnlyTheRoomsFromTheStartRoomAndARoomLeftWithMoreToDoDoesNotWin()
     {
