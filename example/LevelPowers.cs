@@ -49,6 +49,10 @@ public static class LevelPowers
             case SphereCollider sphere when sphere.name == "WarpMockBird" || sphere.name == "StickyPowerUp" || sphere.name == "IceWand":
                 sphere.isTrigger = true;
                 break;
+            case UIAttentionSeeker seeker when seeker.name == "GetButton":
+                // The purchase panel starts the Get button's pulse once it has grown in.
+                seeker.m_playAutomatically = false;
+                break;
             case TNTExplodable bomb:
                 bomb.m_interaction = ScriptableObject.CreateInstance<InteractionRestricter>();
                 bomb.m_interaction.m_interactingTags = new[] { "Untagged" };
