@@ -53,7 +53,7 @@ public static class LevelPowers
                 // The purchase panel starts the Get button's pulse once it has grown in.
                 seeker.m_playAutomatically = false;
                 break;
-            case TNTExplodable bomb:
+            case TNTExplodable bomb when bomb.name == "Bomb":
                 bomb.m_interaction = ScriptableObject.CreateInstance<InteractionRestricter>();
                 bomb.m_interaction.m_interactingTags = new[] { "Untagged" };
                 bomb.m_destroyOnExplode = false;
@@ -103,6 +103,12 @@ public static class LevelPowers
             Debug.Log("[host] pressing the power-up bar's " + k_powerUp + ": held " + held + ", premium " + premium);
             button.OnButtonClick();
             s_step++;
+            // A pack already held (a box's prize) is applied by that press: the player shoots at once.
+            if (held > 0)
+            {
+                Debug.Log("[host] applied: active power-up " + PowerUpSystem.GetInstance().GetActivePowerUpType().GetValueOrDefault(InventoryItemType.TOTAL) + "; dragging and releasing the bird");
+                Start(k_drag.Length);
+            }
         }
         else if (s_step == 1 && held > 0 && UIPowerupPurchasePanelController.GetInstance().GetShowState() == UIPowerupPurchasePanelController.ShowState.READY)
         {

@@ -224,6 +224,7 @@ public static class LevelScene
 
     private static string s_state, s_level;
     private static int s_shotFrame = -1;
+    private static int s_waited;
     private static bool s_failed, s_retried, s_paused, s_reported;
 
     /// <summary>
@@ -277,6 +278,13 @@ public static class LevelScene
         Maybe<GameObject> loaded = aiming ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
         if (s_shotFrame < 0 && loaded.HasValue() && loaded.GetValue().GetComponent<BirdController>().GetCurrentState() == BirdController.State.AIMING) s_shotFrame = 0;
         if (s_shotFrame < 0) return;
+        // Once, in Level_2's second room, the player waits before aiming until the aim reminder shows the tutorial finger.
+        if (s_shotFrame == 0 && s_waited < 200 && RoomStreamingSystem.GetInstance().GetCurrentSegmentNumber() == 2 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Level_2")
+        {
+            GameObject finger = GameObject.Find("FingerCanvas/TutorialFinger");
+            if (++s_waited == 200) Debug.Log("[host] waited " + s_waited + " frames to aim: tutorial finger shown " + (finger != null && finger.activeInHierarchy));
+            return;
+        }
         // The first attempt misses every shot in the last room.
         Vector2[] shot = !s_failed && RoomStreamingSystem.GetInstance().GetCurrentSegmentNumber() == 3 ? k_miss : k_shot;
         if (s_shotFrame == 0) Debug.Log("[host] dragging and releasing the bird" + (shot == k_miss ? " to the side" : ""));

@@ -35,7 +35,7 @@ public static class RoomMechanics
     private static readonly Dictionary<string, Vector3[]> k_placing = new Dictionary<string, Vector3[]>
     {
         { "Gem", new[] { new Vector3(0, 0.5f, 1.5f) } }, { "Gem/Sparkle", new[] { Vector3.zero, new Vector3(0.4f, 0, 0) } },
-        { "Fan", new[] { new Vector3(0, 0.5f, 3.5f), Vector3.zero, new Vector3(0, 180, 0) } }, { "Fan/Trigger", new[] { new Vector3(0, 0, 1.5f), new Vector3(2, 2, 2) } }, { "Fan/Blades", new[] { Vector3.zero } },
+        { "Fan", new[] { new Vector3(0, 0.5f, 1.5f) } }, { "Fan/Trigger", new[] { new Vector3(0, 0, 1.5f), new Vector3(2, 2, 2) } }, { "Fan/Blades", new[] { Vector3.zero } },
         { "Scaredy", new[] { new Vector3(3, 0.5f, 3), new Vector3(0.5f, 0, 0) } }, { "Scaredy/Scare", new[] { Vector3.zero, new Vector3(3.2f, 0, 0) } },
         { "TNT", new[] { new Vector3(0, 0.5f, 4), Vector3.one } },
         { "PortalA", new[] { new Vector3(0, 0.5f, 1.5f), new Vector3(2, 2, 0.5f), new Vector3(0, 180, 0) } },
