@@ -225,7 +225,7 @@ public static class LevelScene
     private static string s_state, s_level;
     private static int s_shotFrame = -1;
     private static int s_waited;
-    private static bool s_failed, s_retried, s_paused, s_reported;
+    private static bool s_failed, s_retried, s_failPressed, s_paused, s_reported;
 
     /// <summary>
     /// The player's part, once a frame: reports each change of the level's state and, while the launcher waits for
@@ -255,15 +255,18 @@ public static class LevelScene
             if (level != null) Debug.Log("[host] left " + level.LevelName + ": rank " + LevelProgressSystem.GetInstance().GetHighestRankForLevel(level) + ", high score " + LevelProgressSystem.GetInstance().GetHighestScoreForLevel(level)
                 + ", highest unlocked " + LevelProgressSystem.GetInstance().GetHighestUnlockedLevelInfo("BirdIsland").GetValue().LevelName + ", tutorial " + TutorialSystem.k_initialTutorialFinalPart + " done " + TutorialSystem.GetInstance().HasTutorialCompleted(TutorialSystem.k_initialTutorialFinalPart));
         }
-        // The fail screen: once its lower panel has grown in, the player presses Retry.
+        // The fail screen: once its lower panel has grown in, the player presses Retry the first time, the map button after.
         GameObject failPanel = GameObject.Find("FailSequenceController/UIRoot/Canvas/FailLowerPanel");
-        if (name == "ReviewLoseState" && failPanel != null && failPanel.transform.localScale.x >= 1f && !s_retried)
+        if (name == "ReviewLoseState" && failPanel != null && failPanel.transform.localScale.x >= 1f && !s_failPressed)
         {
+            s_failPressed = true;
+            string button = s_retried ? "MapButton" : "RetryButton";
             s_retried = true;
             Debug.Log("[host] fail screen shows " + failPanel.transform.parent.Find("FailTitlePanel/LevelLabel").GetComponent<TMPro.TMP_Text>().text + ", retry costs "
-                      + failPanel.transform.Find("PriceLabel").GetComponent<TMPro.TMP_Text>().text + "; pressing Retry, energy " + PlayerInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY));
-            failPanel.transform.Find("RetryButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                      + failPanel.transform.Find("PriceLabel").GetComponent<TMPro.TMP_Text>().text + "; pressing " + button + ", energy " + PlayerInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY));
+            failPanel.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         }
+        s_failPressed &= name == "ReviewLoseState";
         // The pause: once, where the pause button shows while the bird waits to be aimed.
         Transform pauseButton = PauseUIController.GetInstance() != null ? PauseUIController.GetInstance().transform.parent.Find("PauseButtonBackground") : null;
         if (!s_paused && name == "LauncherAimingState" && pauseButton != null && pauseButton.gameObject.activeInHierarchy && pauseButton.localScale.x >= 1f && PauseUIController.GetInstance().IsButtonVisible())
@@ -274,7 +277,8 @@ public static class LevelScene
         }
         if (PauseSystem.GetInstance() != null && PauseSystem.GetInstance().IsPaused()) return;
         // Level_1's player shoots a drag while the rage is offered too; Level_2's rage and power-up are LevelPowers' part.
-        bool aiming = name == "LauncherAimingState" || (name == "RageAvailableState" && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Level_1");
+        // A bird that a mechanic has launched and that has come to rest in reach is aimed again as well.
+        bool aiming = name == "LauncherAimingState" || name == "LaunchedState" || (name == "RageAvailableState" && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Level_1");
         Maybe<GameObject> loaded = aiming ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
         if (s_shotFrame < 0 && loaded.HasValue() && loaded.GetValue().GetComponent<BirdController>().GetCurrentState() == BirdController.State.AIMING) s_shotFrame = 0;
         if (s_shotFrame < 0) return;

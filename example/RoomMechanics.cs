@@ -46,7 +46,7 @@ public static class RoomMechanics
         { "Zone", new[] { new Vector3(2, 0.5f, 3.5f), new Vector3(3, 1, 3) } }, { "Roamer", new[] { new Vector3(2, 0.5f, 3.5f), new Vector3(0.5f, 0, 0) } },
         { "Roamer/LeftTrigger", new[] { new Vector3(-0.5f, 0, 0.5f), new Vector3(0.2f, 0, 0) } }, { "Roamer/RightTrigger", new[] { new Vector3(0.5f, 0, 0.5f), new Vector3(0.2f, 0, 0) } },
         { "Roamer/CentreTrigger", new[] { new Vector3(0, 0, 0.7f), new Vector3(0.2f, 0, 0) } },
-        { "Cannon", new[] { new Vector3(0, 0.5f, 2.5f) } }, { "Cannon/Entry", new[] { Vector3.zero, new Vector3(0.6f, 0, 0) } },
+        { "Cannon", new[] { new Vector3(0, 0.5f, 1.2f) } }, { "Cannon/Entry", new[] { Vector3.zero, new Vector3(0.6f, 0, 0) } },
         { "Pole", new[] { new Vector3(0, 0.5f, 4.5f), new Vector3(0.3f, 0, 0) } },
     };
 
