@@ -10,7 +10,7 @@ public class RoomMechanicsTests : LevelPlayTest
 {
     private readonly List<BirdController.State> m_states = new List<BirdController.State>();
     private GameObject m_bird;
-    private float m_slowest = float.MaxValue;
+    private float m_fastest;
     private float m_longestStep;
 
     public RoomMechanicsTests()
@@ -41,7 +41,7 @@ public class RoomMechanicsTests : LevelPlayTest
             RoomMechanics.Play();
             BirdController.State state = m_bird.GetComponent<BirdController>().GetCurrentState();
             if (m_states.Count == 0 || m_states[m_states.Count - 1] != state) m_states.Add(state);
-            m_slowest = Mathf.Min(m_slowest, m_bird.GetComponent<Rigidbody>().velocity.magnitude);
+            m_fastest = Mathf.Max(m_fastest, m_bird.GetComponent<Rigidbody>().velocity.magnitude);
             m_longestStep = Mathf.Max(m_longestStep, (m_bird.transform.position - at).magnitude);
         }
     }
@@ -53,11 +53,11 @@ public class RoomMechanicsTests : LevelPlayTest
     }
 
     [Fact]
-    public void TheBirdCollectsTheGemIsSlowedByTheFanScaresThePigAndSetsOffTheTNT()
+    public void TheBirdCollectsTheGemIsBlownOnByTheFanScaresThePigAndSetsOffTheTNT()
     {
         ShootInto(1, 20);
         Assert.Equal(100, LevelScoreSystem.GetInstance().Score);
-        Assert.True(m_slowest < 8f);
+        Assert.True(m_fastest > 10.1f);
         Assert.True(Mechanic("Scaredy").GetComponent<Rigidbody>().velocity.x > 5f);
         Assert.Equal(0, Mechanic("TNT").GetComponent<HealthStorage>().GetHealth());
         EngineLoop.RunFrames(150, 0.02f);
@@ -87,7 +87,6 @@ public class RoomMechanicsTests : LevelPlayTest
     public void TheCannonTakesTheBirdAndFiresItOnTheTapIntoTheSwingPole()
     {
         ShootInto(4, 120);
-        Assert.Equal(new[] { BirdController.State.RUNNING, BirdController.State.CANNON, BirdController.State.FLYING }, m_states.GetRange(0, 3));
-        Assert.Contains(BirdController.State.SWINGPOLE, m_states);
+        Assert.Equal(new[] { BirdController.State.CANNON, BirdController.State.FLYING, BirdController.State.SWINGPOLE }, m_states.GetRange(0, 3));
     }
 }
