@@ -52,6 +52,9 @@ public static class MysteryBoxBoard
             case MysteryBoxController box:
                 box.gameObject.layer = (int)LayerConstant.SELECTABLE;
                 break;
+            case UISpriteSetter prize when prize.name == "Prize":
+                prize.m_atlasFilePath = "InventoryUI/InventoryUI";
+                break;
             case ParticleSystem particles when particles.name == "CFXM4_Mystery_Box":
                 // The table's names have no spaces: this one is named as the prefab holds it.
                 particles.name = "CFXM4 Mystery Box";
@@ -82,6 +85,7 @@ public static class MysteryBoxBoard
     private static MysteryBoxController s_box;
     private static int s_tapFrame = -1;
     private static int s_coins;
+    private static int s_held;
 
     /// <summary>
     /// The player's part, once a frame: once the board waits for a pick and a key is left, taps a closed box (one
@@ -101,6 +105,7 @@ public static class MysteryBoxBoard
             MysteryBoxController[] closed = board.GetComponentsInChildren<MysteryBoxController>().Where(b => !b.IsOpen()).ToArray();
             s_box = closed.FirstOrDefault(b => b.GetItemType() == InventoryItemType.GRIND_CURRENCY) ?? closed.FirstOrDefault();
             s_coins = storage.GetAmount(InventoryItemType.GRIND_CURRENCY);
+            s_held = storage.GetAmount(s_box.GetItemType());
             Debug.Log("[host] tapping a mystery box with " + storage.GetAmount(InventoryItemType.KEYS) + " key(s), " + s_coins + " coins");
             s_tapFrame = 0;
         }
@@ -116,9 +121,9 @@ public static class MysteryBoxBoard
             Debug.Log("[host] box opened " + s_box.IsOpen() + ": prize " + s_box.GetPrize().m_amount + " " + s_box.GetItemType() + ", keys left " + storage.GetAmount(InventoryItemType.KEYS));
             s_tapFrame = s_box.IsOpen() ? 3 : -1;
         }
-        else if (s_tapFrame == 3 && storage.GetAmount(InventoryItemType.GRIND_CURRENCY) != s_coins)
+        else if (s_tapFrame == 3 && storage.GetAmount(s_box.GetItemType()) != s_held)
         {
-            Debug.Log("[host] prize awarded: coins " + s_coins + " -> " + storage.GetAmount(InventoryItemType.GRIND_CURRENCY));
+            Debug.Log("[host] prize awarded: " + s_box.GetItemType() + " " + s_held + " -> " + storage.GetAmount(s_box.GetItemType()));
             s_tapFrame = -1;
         }
     }
