@@ -184,7 +184,7 @@ public static class LevelScene
             case InventoryItemHUDController bar:
                 bar.m_itemType = InventoryItemType.ENERGY;
                 break;
-            case UISpriteSetter sprite when sprite.transform.parent?.name == "StackableListElement" || sprite.name == "Plus":
+            case UISpriteSetter sprite when sprite.transform.parent?.name == "StackableListElement" || sprite.name == "Plus" || sprite.name == "PackImage" || sprite.name == "CeremonyObject":
                 sprite.m_atlasFilePath = "InventoryUI/InventoryUI";
                 sprite.m_spriteKey = "HUDIconStandard";
                 break;
@@ -192,7 +192,7 @@ public static class LevelScene
                 sprite.m_atlasFilePath = "SharedUI/SharedUI";
                 sprite.m_spriteKey = sprite.name == "AudioImage" ? "IconVillageSound" : "RageIconFrontRed";
                 break;
-            case UISpriteSetter sprite:
+            case UISpriteSetter sprite when UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Map":
                 sprite.m_atlasFilePath = "ObjectiveUI/ObjectiveUI";
                 sprite.m_spriteKey = "HUDObjectiveDestroy2Hit";
                 break;
