@@ -58,6 +58,12 @@ public static class AudioAndDebug
                     chuck.m_rageStopSfxId = bird + "RageStop";
                 }
                 break;
+            case TNTExplodable tnt:
+                tnt.m_explosionSfxId = "TNTExplosion";
+                break;
+            case IceExplodable ice:
+                ice.m_explosionSfxId = "IceExplosion";
+                break;
             case FPSMonitor fps:
                 fps.m_fpsImage = fps.transform.parent.Find("FPS").GetComponent<Image>();
                 fps.m_fpsLabel = fps.m_fpsImage.GetComponentInChildren<Text>(true);
