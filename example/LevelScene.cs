@@ -184,7 +184,7 @@ public static class LevelScene
             case InventoryItemHUDController bar:
                 bar.m_itemType = InventoryItemType.ENERGY;
                 break;
-            case UISpriteSetter sprite when sprite.transform.parent?.name == "StackableListElement" || sprite.name == "Plus":
+            case UISpriteSetter sprite when sprite.transform.parent?.name == "StackableListElement" || sprite.name == "Plus" || sprite.name == "PackImage" || sprite.name == "CeremonyObject":
                 sprite.m_atlasFilePath = "InventoryUI/InventoryUI";
                 sprite.m_spriteKey = "HUDIconStandard";
                 break;
@@ -192,7 +192,7 @@ public static class LevelScene
                 sprite.m_atlasFilePath = "SharedUI/SharedUI";
                 sprite.m_spriteKey = sprite.name == "AudioImage" ? "IconVillageSound" : "RageIconFrontRed";
                 break;
-            case UISpriteSetter sprite:
+            case UISpriteSetter sprite when UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Map":
                 sprite.m_atlasFilePath = "ObjectiveUI/ObjectiveUI";
                 sprite.m_spriteKey = "HUDObjectiveDestroy2Hit";
                 break;
@@ -222,9 +222,10 @@ public static class LevelScene
     /// <summary>The shot that misses: dragged down and to the left, so the bird flies off to the right of the block.</summary>
     private static readonly Vector2[] k_miss = { new Vector2(960, 540), new Vector2(860, 440), new Vector2(760, 340), new Vector2(760, 340), new Vector2(760, 340) };
 
-    private static string s_state;
+    private static string s_state, s_level;
     private static int s_shotFrame = -1;
-    private static bool s_failed, s_retried, s_paused, s_reported;
+    private static int s_waited;
+    private static bool s_failed, s_retried, s_failPressed, s_paused, s_reported;
 
     /// <summary>
     /// The player's part, once a frame: reports each change of the level's state and, while the launcher waits for
@@ -248,16 +249,24 @@ public static class LevelScene
             s_state = name;
             if (name != null) Debug.Log("[host] level state " + name + ", room " + RoomStreamingSystem.GetInstance().GetCurrentSegmentNumber() + ", score " + LevelScoreSystem.GetInstance().Score);
             s_failed |= name == "ReviewLoseState";
+            // Leaving the level: what the progress has recorded of it.
+            LevelsListSystem.LevelInfo level = name == null && s_level != null ? LevelsListSystem.GetInstance().GetLevelInfoForLevelName(s_level) : null;
+            s_level = name != null ? UnityEngine.SceneManagement.SceneManager.GetActiveScene().name : null;
+            if (level != null) Debug.Log("[host] left " + level.LevelName + ": rank " + LevelProgressSystem.GetInstance().GetHighestRankForLevel(level) + ", high score " + LevelProgressSystem.GetInstance().GetHighestScoreForLevel(level)
+                + ", highest unlocked " + LevelProgressSystem.GetInstance().GetHighestUnlockedLevelInfo("BirdIsland").GetValue().LevelName + ", tutorial " + TutorialSystem.k_initialTutorialFinalPart + " done " + TutorialSystem.GetInstance().HasTutorialCompleted(TutorialSystem.k_initialTutorialFinalPart));
         }
-        // The fail screen: once its lower panel has grown in, the player presses Retry.
+        // The fail screen: once its lower panel has grown in, the player presses Retry the first time, the map button after.
         GameObject failPanel = GameObject.Find("FailSequenceController/UIRoot/Canvas/FailLowerPanel");
-        if (name == "ReviewLoseState" && failPanel != null && failPanel.transform.localScale.x >= 1f && !s_retried)
+        if (name == "ReviewLoseState" && failPanel != null && failPanel.transform.localScale.x >= 1f && !s_failPressed)
         {
+            s_failPressed = true;
+            string button = s_retried ? "MapButton" : "RetryButton";
             s_retried = true;
             Debug.Log("[host] fail screen shows " + failPanel.transform.parent.Find("FailTitlePanel/LevelLabel").GetComponent<TMPro.TMP_Text>().text + ", retry costs "
-                      + failPanel.transform.Find("PriceLabel").GetComponent<TMPro.TMP_Text>().text + "; pressing Retry, energy " + PlayerInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY));
-            failPanel.transform.Find("RetryButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                      + failPanel.transform.Find("PriceLabel").GetComponent<TMPro.TMP_Text>().text + "; pressing " + button + ", energy " + PlayerInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY));
+            failPanel.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         }
+        s_failPressed &= name == "ReviewLoseState";
         // The pause: once, where the pause button shows while the bird waits to be aimed.
         Transform pauseButton = PauseUIController.GetInstance() != null ? PauseUIController.GetInstance().transform.parent.Find("PauseButtonBackground") : null;
         if (!s_paused && name == "LauncherAimingState" && pauseButton != null && pauseButton.gameObject.activeInHierarchy && pauseButton.localScale.x >= 1f && PauseUIController.GetInstance().IsButtonVisible())
@@ -267,9 +276,19 @@ public static class LevelScene
             Debug.Log("[host] pressed PauseButton: paused " + PauseSystem.GetInstance().IsPaused() + ", state " + SceneStateSystem.GetInstance().GetCurrentActiveState().GetType().Name);
         }
         if (PauseSystem.GetInstance() != null && PauseSystem.GetInstance().IsPaused()) return;
-        Maybe<GameObject> loaded = name == "LauncherAimingState" ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
+        // Level_1's player shoots a drag while the rage is offered too; Level_2's rage and power-up are LevelPowers' part.
+        // A bird that a mechanic has launched and that has come to rest in reach is aimed again as well.
+        bool aiming = name == "LauncherAimingState" || name == "LaunchedState" || (name == "RageAvailableState" && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Level_1");
+        Maybe<GameObject> loaded = aiming ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
         if (s_shotFrame < 0 && loaded.HasValue() && loaded.GetValue().GetComponent<BirdController>().GetCurrentState() == BirdController.State.AIMING) s_shotFrame = 0;
         if (s_shotFrame < 0) return;
+        // Once, in Level_2's second room, the player waits before aiming until the aim reminder shows the tutorial finger.
+        if (s_shotFrame == 0 && s_waited < 200 && RoomStreamingSystem.GetInstance().GetCurrentSegmentNumber() == 2 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Level_2")
+        {
+            GameObject finger = GameObject.Find("FingerCanvas/TutorialFinger");
+            if (++s_waited == 200) Debug.Log("[host] waited " + s_waited + " frames to aim: tutorial finger shown " + (finger != null && finger.activeInHierarchy));
+            return;
+        }
         // The first attempt misses every shot in the last room.
         Vector2[] shot = !s_failed && RoomStreamingSystem.GetInstance().GetCurrentSegmentNumber() == 3 ? k_miss : k_shot;
         if (s_shotFrame == 0) Debug.Log("[host] dragging and releasing the bird" + (shot == k_miss ? " to the side" : ""));
