@@ -89,6 +89,7 @@ public static partial class Program
             MysteryBoxBoard.Play();
             RoomMechanics.Play();
             MapScreens.Play();
+            SocialTicket.Play();
             SocialChallengeScene.Play();
             IslandSelectionScene.Play();
             if (SceneManager.GetActiveScene().name != scene)

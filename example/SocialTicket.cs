@@ -16,6 +16,9 @@ public static class SocialTicket
     public static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
     {
         { "SocialTicket/SocialTicketPoolReward", new[] { "SocialTicketPoolReward Rigidbody SphereCollider LootCollectable" } },
+        // The Map ceremony's zip of the ticket to the social button, with its trail.
+        { "Map/LevelCompleteResource", new[] { "LevelCompleteResource Image UISpriteSetter" } },
+        { "Map/AwardParticleTrail", new[] { "AwardParticleTrail ParticleSystem" } },
     };
 
     /// <summary>The settings that the room and the prefab give these components in the inspector.</summary>
@@ -32,11 +35,24 @@ public static class SocialTicket
                 box.transform.localPosition = new Vector3(0, 0.5f, 6);
                 box.size = new Vector3(2, 3, 2);
                 break;
+            case UISpriteSetter sprite when sprite.name == "LevelCompleteResource":
+                sprite.m_atlasFilePath = "InventoryUI/InventoryUI";
+                break;
             case LootCollectable ticket:
                 ticket.m_lootType = LootType.INVENTORY;
                 ticket.m_inventoryType = InventoryItemType.SOCIAL_CURRENCY;
                 ticket.GetComponent<Collider>().isTrigger = true;
                 break;
         }
+    }
+
+    private static int s_tickets;
+
+    /// <summary>Reports each ticket that the level's inventory takes in, once a frame while a level is up.</summary>
+    public static void Play()
+    {
+        int tickets = StagingInventory.GetInstance() != null ? StagingInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.SOCIAL_CURRENCY) : 0;
+        if (tickets > s_tickets) Debug.Log("[host] the loot block broke: the level's social tickets " + s_tickets + " -> " + tickets + ", map pieces dropping in " + MapPiecesSystem.GetInstance().GetNumOfDroppingLevels("BirdIsland") + " level(s)");
+        s_tickets = tickets;
     }
 }

@@ -34,14 +34,14 @@ public class LootCollectable : Collectable
     protected sealed override void OnRoomStart()
     {
         this.m_rigidbody = base.GetComponentInParent<Rigidbody>();
-        this.m_score = SceneSingleton<LevelScoreSystem>.GetInstance().GetGeneralScoreData(LootCollectable.k_lootScoresFile);
     }
 
     private void OnEnable()
     {
         // Cleared on enable so a pooled instance that was collected before can be collected again
-        // after reuse.
+        // after reuse; the score is read here, as a spawner collects its drop as soon as it takes it from the pool.
         this.m_collected = false;
+        this.m_score = SceneSingleton<LevelScoreSystem>.GetInstance().GetGeneralScoreData(LootCollectable.k_lootScoresFile);
     }
 
     private void ChangeState(LootCollectable.CollectableState in_newState)
