@@ -30,6 +30,7 @@ public static class SocialChallengeScene
         "    ProgressGodRay GodRay", "     Clockwise Image", "     AntiClockwise Image", "    ProgressBarParticles ParticleSystem", "    CurrentScoreMarker", "   ProgressExplosion",
         "  ChallengeOutcomePanel UIChallengeOutcomePanelController", "   TitleText TextMeshPro", "   OutcomeMessageText TextMeshPro", "   OutcomeImage Image UISpriteSetter",
         "  SocialXPPanel UISocialXPPanelController", "   ScoreText TextMeshPro", "   NameText Text", "   LastPlayedText TextMeshPro", "   ChallengeTitleText TextMeshPro", "   AvatarImage Image",
+        "   SocialXPProgressBar UISocialRankProgressBar", "    Fill Image", "    XPText TextMeshPro", "    RankText TextMeshPro",
         "   RewardsPanel UIRewardPanelController", "    RewardContentPanel UIScrollPopulator", "     Content", "   CloseButton Image Button",
         " MysteryBox", "  ParticleEffects", "   ShowKeysEffect",
         "  MysteryBoxUI Canvas MysteryBoxUIController SocialChallengeMysteryBoxSystem", "   KeyPool PoolsManagerPool", "   PremiumHUDBar", "   EnergyHUDBar", "   KeysRoot", "    CurrentKeysRoot", "     CurrentKeysPanel", "      CurrentKeysIcon",
@@ -81,6 +82,7 @@ public static class SocialChallengeScene
     /// </summary>
     public static void Play()
     {
+        PlayLevel();
         if (!s_listening && AppSingleton<GameEventSystem>.GetInstance() != null)
         {
             s_listening = true;
@@ -101,5 +103,30 @@ public static class SocialChallengeScene
         s_played |= press == play;
         Debug.Log("[host] pressing " + press.name);
         press.GetComponent<Button>().onClick.Invoke();
+    }
+
+    /// <summary>The player's drag, a touch a frame: press on the screen's centre, drag down, release.</summary>
+    private static readonly Vector2[] k_shot = { new Vector2(960, 540), new Vector2(960, 440), new Vector2(960, 340), new Vector2(960, 340), new Vector2(960, 340) };
+    private static int s_shotFrame = -1;
+
+    /// <summary>In a challenge level, the player shoots the bird while its rage is offered as while it waits to be aimed (which the level's player does).</summary>
+    private static void PlayLevel()
+    {
+        ISceneState state = SceneManager.GetActiveScene().name.StartsWith("SC_") && SceneStateSystem.GetInstance() != null ? SceneStateSystem.GetInstance().GetCurrentActiveState() : null;
+        Maybe<GameObject> bird = state is RageAvailableState ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
+        if (s_shotFrame < 0 && bird.HasValue() && bird.GetValue().GetComponent<BirdController>().GetCurrentState() == BirdController.State.AIMING)
+        {
+            s_shotFrame = 0;
+            Debug.Log("[host] " + SceneManager.GetActiveScene().name + ": dragging and releasing the bird, score " + LevelScoreSystem.GetInstance().Score);
+        }
+        if (s_shotFrame < 0) return;
+        if (s_shotFrame < k_shot.Length)
+        {
+            Input.SetTouches(new Touch { fingerId = 0, phase = s_shotFrame == 0 ? TouchPhase.Began : s_shotFrame == k_shot.Length - 1 ? TouchPhase.Ended : TouchPhase.Moved, position = k_shot[s_shotFrame] });
+            s_shotFrame++;
+            return;
+        }
+        Input.SetTouches();
+        s_shotFrame = -1;
     }
 }

@@ -38,7 +38,7 @@ public static class SocialTicket
             case UISpriteSetter sprite when sprite.name == "LevelCompleteResource":
                 sprite.m_atlasFilePath = "InventoryUI/InventoryUI";
                 break;
-            case LootCollectable ticket:
+            case LootCollectable ticket when ticket.name == "SocialTicketPoolReward":
                 ticket.m_lootType = LootType.INVENTORY;
                 ticket.m_inventoryType = InventoryItemType.SOCIAL_CURRENCY;
                 ticket.GetComponent<Collider>().isTrigger = true;
