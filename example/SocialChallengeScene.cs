@@ -44,6 +44,7 @@ public static class SocialChallengeScene
     {
         { "SocialChallenge/InviteFriendButton", new[] { "InviteFriendButton UISocialInviteController", " RankText TextMeshProUGUI", " NameText Text", " LastPlayedText TextMeshProUGUI",
                                                         " InviteButton Image Button", " AvatarImage Image" } },
+        { "SocialChallenge/RewardIcon", new[] { "RewardIcon Image UISpriteSetter UIRewardIconController", " CountImage Image", "  CountText TextMeshProUGUI" } },
         // The challenge's levels' boxes are the board's boxes.
         { "MysteryBox/MysteryBox_SocialChallengeLevels", MysteryBoxBoard.k_prefabs["MysteryBox/MysteryBox_BirdIsland"] },
     };
@@ -53,6 +54,15 @@ public static class SocialChallengeScene
     {
         // The key explosion's name holds spaces, which the table cannot write.
         if (in_component is SocialChallengeMysteryBoxSystem) new GameObject("CFXM4 Sparks Pow");
+        if (in_component is UISpriteSetter sprite && sprite.name == "RewardIcon")
+        {
+            sprite.m_atlasFilePath = "InventoryUI/InventoryUI";
+        }
+        // The team's score flies to the progress bar's current score.
+        if (in_component is TMPro.TMP_Text text && text.name == "CurrentScoreText" && text.transform.parent.GetComponent<UISocialChallengeProgressBar>() != null)
+        {
+            text.transform.parent.GetComponent<UISocialChallengeProgressBar>().m_text = text;
+        }
         // A challenge level's score HUD holds the rank bar that it hides.
         if (in_component is UIScoreHUD && LevelsListSystem.GetInstance().GetLevelInfoForLevelName(SceneLoadSystem.GetCurrentSceneName())?.LevelType == LevelsListSystem.LevelType.SOCIAL_CHALLENGE_LEVEL)
         {
