@@ -1,6 +1,6 @@
 // The start: a short console host that does the engine's part. It creates each scene's objects as the scene
 // holds them (one GameObject a system, named after it; each scene's tables in its own file) and runs the frame
-// loop until the app quits or the frame count given on the command line (default 600, about 20 s of game time)
+// loop until the app quits or the frame count given on the command line (default 9000, five minutes of game time)
 // runs out. The player is the host too: it presses each scene's buttons once they are shown.
 using System;
 using System.Collections.Generic;
@@ -67,7 +67,7 @@ public static partial class Program
 
     public static void Main(string[] args)
     {
-        int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
+        int frames = args.Length > 0 ? int.Parse(args[0]) : 9000;
         s_game = typeof(AppSingleton<>).Assembly;
         EngineLoop.SceneBuilder = BuildScene;
         Resources.PrefabProvider = BuildPrefab;
