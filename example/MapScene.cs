@@ -20,7 +20,8 @@ public static class MapScene
         "MainCamera#MainCamera Camera", "SegmentContainer",
         "UIMapHudController Canvas UIMapHudController MapCeremonyController", " SocialButtonPanel Image Button", "  SocialTimerText TextMeshProUGUI", " SocialTimerPanel",
         " Settings", "  AudioButton Image Button", "   AudioImage Image UISpriteSetter", " MailButton Image Button", "  NotificationImage Image", " ZapparButton Image Button",
-        " IslandSelectGroup", "  IslandSelectButton Image Button", " VillageButton Image Button", " LastLevelButton Image Button UIButtonInteractionController", " LastLevelButtonLower Image Button",
+        " IslandSelectGroup", "  IslandSelectButton Image Button UIIslandSwapButton", "   IslandSelectIcon Image UISpriteSetter", "  IslandAvailablePig", "  AnimatedPig SpriteAnimator", "  Speechbubble",
+        " VillageButton Image Button", " LastLevelButton Image Button UIButtonInteractionController", " LastLevelButtonLower Image Button",
         " SaleButton Image Button", "  TimerText TextMeshProUGUI", "  TimerBacking", " DigimarcButton Image Button", "  DigimarcOnIndicator", " ToonsTVButton Image Button",
         " GooglePlayButton Image Button", "  GooglePlayImage Image UISpriteSetter", " PremiumHUDBar CanvasGroup", " EnergyHUDBar",
         " TimedChestPanel Image Button UITimedRewardPanelController", "  Chest_Main Image UISpriteSetter", "  Chest_Secondary Image UISpriteSetter", "  TimerText TextMeshProUGUI", "  AvailableText TextMeshProUGUI",
@@ -61,7 +62,7 @@ public static class MapScene
         new[] { "GooglePlayButton", "UIMapHudController", "OnClickedGooglePlay" }, new[] { "TimedChestPanel", "TimedChestPanel", "OnPress", "UITimedRewardPanelController" },
         new[] { "GoButton", "LevelCardCanvas", "OnClickGo", "LevelCardUIController" }, new[] { "LevelCardCanvas/CloseButton", "LevelCardCanvas", "OnClickClose", "LevelCardUIController" },
         new[] { "AskButton", "EnergyRestockPanel", "OnAskPressed", "EnergyRestockPanelController" }, new[] { "WatchButton", "EnergyRestockPanel", "OnWatchPressed", "EnergyRestockPanelController" },
-        new[] { "RefillButton", "EnergyRestockPanel", "OnRefillPressed", "EnergyRestockPanelController" },
+        new[] { "RefillButton", "EnergyRestockPanel", "OnRefillPressed", "EnergyRestockPanelController" }, new[] { "IslandSelectGroup/IslandSelectButton", "UIMapHudController", "OnClickIslandSwitch" },
         new[] { "WoFRespinButton", "LevelCardController", "OnRespinPressed", "WoFController" }, new[] { "WoFGoButton", "LevelCardController", "OnProceedPressed", "WoFController" },
     };
 

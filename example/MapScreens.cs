@@ -177,11 +177,9 @@ public static class MapScreens
                       + ", social button shown " + (GameObject.Find("SocialButtonPanel")?.activeInHierarchy ?? false));
             return Done("pressing the social button: " + Press("SocialButtonPanel"));
         },
-        () =>
-        {
-            Debug.Log("[host] mails waiting: " + string.Join(", ", AppSingleton<GiftingSystem>.GetInstance().GetDisplayableMessages().Select(m => m.MsgType + " from " + m.SenderName)));
-            return Done("pressing the mail button: " + Press("MailButton"));
-        },
+        // After signing in, the player waits for the boot scene to come back to the Map.
+        () => SceneSingleton<UIMapHudController>.GetInstance() != s_leftMap && Done("mails waiting: " + string.Join(", ", AppSingleton<GiftingSystem>.GetInstance().GetDisplayableMessages().Select(m => m.MsgType + " from " + m.SenderName)))
+              && Done("pressing the mail button: " + Press("MailButton")),
         () =>
         {
             Button collect = GameObject.Find("InboxUI").GetComponentsInChildren<Button>().FirstOrDefault(b => b.name == "Button");
@@ -191,6 +189,13 @@ public static class MapScreens
                 int energy = Amount(InventoryItemType.ENERGY);
                 collect.onClick.Invoke();
                 Debug.Log("[host] pressing Collect: energy " + energy + " -> " + Amount(InventoryItemType.ENERGY));
+            }
+            else if (Press("FacebookButton"))
+            {
+                // Signing in reloads the boot scene, which goes on to the Map, where the player opens the mail again.
+                s_leftMap = SceneSingleton<UIMapHudController>.GetInstance();
+                s_step -= 2;
+                return Done("pressing Connect");
             }
             SceneSingleton<UIMediaCenterController>.GetInstance().OnClickClose();
             return true;

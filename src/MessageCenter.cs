@@ -386,12 +386,15 @@ public class MessageCenter : AppSingleton<MessageCenter>, IOnlineStorage, IMilen
     public void OnPushedPrivate() { }
 
     /// <summary>
-    /// Appends to the current state instead of replacing it. Pulling twice without a Reset queues
-    /// the entries twice.
+    /// Replaces the current state, so pulling twice (the boot scene again after signing in) queues
+    /// nothing twice.
     /// </summary>
     public void OnPullSuccess(string in_data)
     {
         Maybe<SaveData> remoteData = JsonUtils.ParseJsonFileFromBuffer<SaveData>(in_data);
+        m_selfMessages.Clear();
+        m_msgsToDelete.Clear();
+        m_outgoingMessages.Clear();
 
         if (remoteData.GetValue().DeleteList != null)
         {

@@ -267,9 +267,12 @@ public class OnlineStorageSystem : AppSingleton<OnlineStorageSystem>, IMilenorSy
         }
     }
 
+    /// <summary>
+    /// The first of each type: a reloaded boot scene's second copies are only destroyed at the end of its first frame.
+    /// </summary>
     private static IOnlineStorage[] GetStorages()
     {
-        return FindObjectsOfType<MonoBehaviour>().OfType<IOnlineStorage>().ToArray();
+        return FindObjectsOfType<MonoBehaviour>().OfType<IOnlineStorage>().GroupBy(s => s.GetType()).Select(g => g.First()).ToArray();
     }
 
     private IOnlineStorage FindStorage(string in_key)

@@ -110,13 +110,27 @@ public class MapScreensTests : MetaTest, System.IDisposable
         string me = AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue();
         AppSingleton<PlayerInventory>.GetInstance().GetStorage().RemoveItem(InventoryItemType.ENERGY, 1);
         AppSingleton<GiftingSystem>.GetInstance().SendGift(me, "Ada", GiftingSystem.GiftingMessage.Specification.GENERIC);
-        // A guest sees no mail: the player connects in the inbox and comes back as a full user, as a full user of the last session signs in.
+        // A guest sees no mail: the player connects in the inbox, and the boot scene comes back, with second copies of
+        // the app's systems that are destroyed at the end of its first frame, and pulls the saved data again.
+        Create("TransitionSystem", typeof(TransitionSystem), typeof(MapDataSystem));
+        bool pulled = false;
+        EngineLoop.SceneBuilder = in_name =>
+        {
+            if (in_name != "HatchSync") return;
+            Create("Storage", typeof(PlayerInventory), typeof(LevelProgressSystem), typeof(TutorialSystem), typeof(SalesProgressSystem), typeof(SocialChallengeSystem), typeof(GiftingSystem));
+            AppSingleton<OnlineStorageSystem>.GetInstance().PullAllPrivate(() => pulled = true);
+        };
         SceneSingleton<UIMediaCenterController>.GetInstance().ShowMediaCenter();
         EngineLoop.RunFrames(5, 0.1f);
-        Assert.True(GameObject.Find("FacebookButton").activeSelf);
-        PlayerPrefs.SetInt("LastSessionFullUser", 1);
-        AppSingleton<LocalUserSystem>.GetInstance().LoginAuto(() => { }, null, null);
-        SceneSingleton<UIMediaCenterController>.GetInstance().OnClickClose();
+        Assert.DoesNotContain(GameObject.Find("InboxUI").GetComponentsInChildren<Button>(), b => b.name == "Button");
+        GameObject.Find("FacebookButton").GetComponent<Button>().onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => pulled, 200, 0.1f));
+        Assert.Equal(LocalUserSystem.AccountStatus.FULL_USER, AppSingleton<LocalUserSystem>.GetInstance().GetAccountStatus());
+        foreach (System.Type type in new[] { typeof(InputSystem), typeof(PopupManager), typeof(HighlightingSystem), typeof(StorefrontUISystem) })
+        {
+            Create(type.Name, type);
+        }
+        BuildMap();
         SceneSingleton<UIMediaCenterController>.GetInstance().ShowMediaCenter();
         EngineLoop.RunFrames(5, 0.1f);
         Button collect = Assert.Single(GameObject.Find("InboxUI").GetComponentsInChildren<Button>(), b => b.name == "Button");
@@ -148,7 +162,7 @@ public class MapScreensTests : MetaTest, System.IDisposable
     }
 
     [Fact]
-    public void TheIslandSelectionScreenScrollsToTheShipAndATapOnTheUnlockedIslandGoesBackToItsMap()
+    public void TheIslandSelectionScreenScrollsToTheShipAndATapOnTheUnlockedIslandSwitchesTheMapToIt()
     {
         foreach (System.Type type in new[] { typeof(DigimarcStateSystem), typeof(MapDataSystem), typeof(TransitionSystem), typeof(AnalyticsStorageSystem) })
         {
@@ -167,14 +181,24 @@ public class MapScreensTests : MetaTest, System.IDisposable
         EngineLoop.RunFrames(60, 0.1f);
         Assert.Equal(10, GameObject.Find("CameraRail").transform.position.x, 3);
 
-        Vector3 at = Camera.main.WorldToScreenPoint(GameObject.Find("BirdIsland").transform.position);
+        // A locked island keeps the player on the screen; once unlocked, its tap goes to its map.
+        TapIsland("PigIsland");
+        EngineLoop.RunFrames(20, 0.1f);
+        Assert.Equal("IslandSelection", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        AppSingleton<LevelProgressSystem>.GetInstance().UnlockIsland("PigIsland");
+        TapIsland("PigIsland");
+        EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Map", 100, 0.1f);
+        Assert.Equal("Map", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal("PigIsland", AppSingleton<MapDataSystem>.GetInstance().GetCurrentIsland());
+    }
+
+    private static void TapIsland(string in_name)
+    {
+        Vector3 at = Camera.main.WorldToScreenPoint(GameObject.Find(in_name).transform.position);
         Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = at });
         EngineLoop.Tick(0.1f);
         Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = at });
         EngineLoop.Tick(0.1f);
         Input.SetTouches();
-        EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Map", 100, 0.1f);
-        Assert.Equal("Map", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-        Assert.Equal("BirdIsland", AppSingleton<MapDataSystem>.GetInstance().GetCurrentIsland());
     }
 }

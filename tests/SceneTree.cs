@@ -60,6 +60,8 @@ public static class SceneTree
     {
         GameObject holder = new GameObject("Prefabs");
         holder.SetActive(false);
+        // Prefabs are assets: they outlive a scene load.
+        UnityEngine.Object.DontDestroyOnLoad(holder);
         Dictionary<string, GameObject> built = new Dictionary<string, GameObject>();
         Resources.PrefabProvider = in_path =>
         {

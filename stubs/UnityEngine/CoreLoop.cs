@@ -154,7 +154,7 @@ namespace UnityEngine
 
             foreach (MonoBehaviour mb in Behaviours())
             {
-                if (mb.m_awoken && !mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled)
+                if (mb.m_awoken && !mb.m_started && !mb.m_destroyed && !mb.m_pendingDestroy && mb.isActiveAndEnabled)
                 {
                     mb.m_started = true;
                     CallMessage(mb, "Start", null);
