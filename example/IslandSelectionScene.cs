@@ -48,7 +48,8 @@ public static class IslandSelectionScene
         Vector3 at = Camera.main.WorldToScreenPoint(island.transform.position);
         if (s_frame == 90)
         {
-            Debug.Log("[host] island selection shows " + GameObject.Find("LocationName")?.GetComponent<TMPro.TMP_Text>().text + "; tapping " + island.name + " at " + at);
+            Debug.Log("[host] island selection shows " + GameObject.Find("LocationName")?.GetComponent<TMPro.TMP_Text>().text + "; PigIsland unlocked "
+                      + AppSingleton<LevelProgressSystem>.GetInstance().IsIslandUnlocked("PigIsland") + "; tapping " + island.name + " at " + at);
             Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = at });
         }
         else if (s_frame == 91) Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = at });

@@ -102,6 +102,9 @@ public static class MapScreens
             case Image fill when fill.name == "Fill" && fill.transform.parent.GetComponent<UIProgressBar>() != null:
                 fill.transform.parent.GetComponent<UIProgressBar>().m_fillRect = (RectTransform)fill.transform;
                 break;
+            case TMPro.TMP_Text text when text.name == "Text" && text.transform.parent.GetComponent<UIProgressBar>() != null:
+                text.transform.parent.GetComponent<UIProgressBar>().m_text = text;
+                break;
             case AspectRatioFitter fitter:
                 fitter.aspectRatio = 1;
                 break;
