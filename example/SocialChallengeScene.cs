@@ -20,7 +20,7 @@ public static class SocialChallengeScene
     /// </summary>
     public static readonly string[] k_objects = new[]
     {
-        "SocialChallenge", " MainCamera#MainCamera Camera", " InfoPanelExplosion", " MysteryBox_Position_Markers Animator MysteryBoxGridController",
+        "SocialChallenge", " MainCamera#MainCamera Camera", " InfoPanelExplosion", " MysteryBox_Position_Markers Animator MysteryBoxGridController", "  MysteryBox_PositionMarker_1", "  MysteryBox_PositionMarker_2", "  MysteryBox_PositionMarker_3",
         " SocialCanvas Canvas BlurImageController", "  Blur RawImage",
         "  UISocialChallenge UISocialChallengeController", "   InfoPanel", "    RibbonImage Image UISpriteSetter", "    SocialChallengeTitleText TextMeshProUGUI", "    SocialChallengeCountText TextMeshProUGUI",
         "    TimerPanel", "     TimeRemainingText TextMeshProUGUI", "   PlayButton Image Button", "    PlayText TextMeshProUGUI", "    PremiumImage Image", "    CostText TextMeshProUGUI",
