@@ -27,6 +27,8 @@ public abstract class LevelSceneTest : LevelTest, IDisposable
     private GameObject m_prefabHolder;
     private readonly Dictionary<string, GameObject> m_prefabCache = new Dictionary<string, GameObject>();
     protected readonly List<string> m_missingPrefabs = new List<string>();
+    /// <summary>The room's magazine, once BuildLauncherScene has built it.</summary>
+    protected LauncherMagazine m_magazine;
 
     protected LevelSceneTest()
     {
@@ -108,6 +110,37 @@ public abstract class LevelSceneTest : LevelTest, IDisposable
         return in_names.Select(n => new PoolsManagerComponent.PoolInitialiser { m_name = n, m_size = 4, m_population = new[] { Prefab("Pools/PoolItem") } }).ToArray();
     }
 
+    /// <summary>The room's launcher and magazine and the scene's systems (in_scene), the camera above the room, the launcher set up for the room.</summary>
+    protected void BuildLauncherScene(string[] in_scene)
+    {
+        Build(new[] { "Launcher LauncherConfig" }, m_room.transform);
+        Build(new[] { "RoomPools RoomPoolsManager", "LauncherMagazine LauncherMagazine" }, m_roomSystems.transform);
+        m_magazine = m_roomSystems.GetComponentInChildren<LauncherMagazine>();
+        Build(in_scene);
+        AppSingleton<MilenorInitSystem>.GetInstance().Init(() => { });
+        Camera.main.transform.position = new Vector3(0, 20, 0);
+        Camera.main.transform.rotation = Quaternion.Euler(90, 0, 0);
+        EngineLoop.Tick(0.02f);
+        LauncherSystem.GetInstance().SetupRoomLauncher();
+    }
+
+    /// <summary>Loads in_bird into the launcher and drags from the screen centre by in_drag pixels, then lets go.</summary>
+    protected void Shoot(GameObject in_bird, System.Action in_beforeDrag = null, float in_drag = 200)
+    {
+        LauncherSystem.GetInstance().LoadLaunchable(in_bird);
+        LauncherSystem.GetInstance().BeginAiming();
+        SceneStateSystem.GetInstance().SetActiveState(LauncherAimingState.GetInstance());
+        EngineLoop.Tick(0.02f);
+        in_beforeDrag?.Invoke();
+        Input.SetTouches(Touch(TouchPhase.Began, 960, 540));
+        EngineLoop.Tick(0.02f);
+        Input.SetTouches(Touch(TouchPhase.Moved, 960, 540 - in_drag));
+        EngineLoop.RunFrames(5, 0.02f);
+        Input.SetTouches(Touch(TouchPhase.Ended, 960, 540 - in_drag));
+        EngineLoop.Tick(0.02f);
+        Input.SetTouches();
+    }
+
     protected static Touch Touch(TouchPhase in_phase, float in_x, float in_y)
     {
         return new Touch { fingerId = 0, phase = in_phase, position = new Vector2(in_x, in_y) };
@@ -126,19 +159,9 @@ public class LevelFlightTests : LevelSceneTest
         "SceneStateSystem SceneStateSystem", "LauncherAimingState LauncherAimingState", "LauncherSystem LauncherSystem",
     };
 
-    private readonly LauncherMagazine m_magazine;
-
     public LevelFlightTests()
     {
-        Build(new[] { "Launcher LauncherConfig" }, m_room.transform);
-        GameObject systems = Build(new[] { "RoomPools RoomPoolsManager", "LauncherMagazine LauncherMagazine" }, m_roomSystems.transform);
-        m_magazine = m_roomSystems.GetComponentInChildren<LauncherMagazine>();
-        Build(k_scene);
-        AppSingleton<MilenorInitSystem>.GetInstance().Init(() => { });
-        Camera.main.transform.position = new Vector3(0, 20, 0);
-        Camera.main.transform.rotation = Quaternion.Euler(90, 0, 0);
-        EngineLoop.Tick(0.02f);
-        LauncherSystem.GetInstance().SetupRoomLauncher();
+        BuildLauncherScene(k_scene);
     }
 
     [Fact]
@@ -154,18 +177,7 @@ public class LevelFlightTests : LevelSceneTest
         block.GetComponent<ScoreGiver>().m_interactionRestricter = Tags("Bird");
 
         GameObject bird = m_magazine.PopNextBird().GetValue().m_object;
-        LauncherSystem.GetInstance().LoadLaunchable(bird);
-        LauncherSystem.GetInstance().BeginAiming();
-        SceneStateSystem.GetInstance().SetActiveState(LauncherAimingState.GetInstance());
-        EngineLoop.Tick(0.02f);
-
-        Input.SetTouches(Touch(TouchPhase.Began, 960, 540));
-        EngineLoop.Tick(0.02f);
-        Input.SetTouches(Touch(TouchPhase.Moved, 960, 340));
-        EngineLoop.RunFrames(5, 0.02f);
-        Input.SetTouches(Touch(TouchPhase.Ended, 960, 340));
-        EngineLoop.Tick(0.02f);
-        Input.SetTouches();
+        Shoot(bird);
         BirdController controller = bird.GetComponent<BirdController>();
         Assert.True(controller.HasBeenLaunched());
         int turns = bird.GetComponent<TurnsController>().GetTurnsLeft();

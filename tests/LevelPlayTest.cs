@@ -18,19 +18,9 @@ public abstract class LevelPlayTest : LevelSceneTest
 
     protected static readonly string[] k_pools = { "Feathers", "TNTExplosionDecalPool", "TNTExplosionParticleEffects", "IceExplosion2DPool", "IceExplosionDecalPool" };
 
-    protected readonly LauncherMagazine m_magazine;
-
     protected LevelPlayTest()
     {
-        Build(new[] { "Launcher LauncherConfig" }, m_room.transform);
-        Build(new[] { "RoomPools RoomPoolsManager", "LauncherMagazine LauncherMagazine" }, m_roomSystems.transform);
-        m_magazine = m_roomSystems.GetComponentInChildren<LauncherMagazine>();
-        Build(k_scene);
-        AppSingleton<MilenorInitSystem>.GetInstance().Init(() => { });
-        Camera.main.transform.position = new Vector3(0, 20, 0);
-        Camera.main.transform.rotation = Quaternion.Euler(90, 0, 0);
-        EngineLoop.Tick(0.02f);
-        LauncherSystem.GetInstance().SetupRoomLauncher();
+        BuildLauncherScene(k_scene);
     }
 
     protected override void Inspect(Component in_component)
@@ -65,22 +55,5 @@ public abstract class LevelPlayTest : LevelSceneTest
         foreach (IExternalCollisionResponder r in in_target.GetComponents<IExternalCollisionResponder>().ToArray()) r.OnExternalTriggerResponse(collider);
         Object.Destroy(bird);
         EngineLoop.RunFrames(3, 0.02f);
-    }
-
-    /// <summary>Loads in_bird into the launcher and drags from the screen centre by in_drag pixels, then lets go.</summary>
-    protected void Shoot(GameObject in_bird, System.Action in_beforeDrag = null, float in_drag = 200)
-    {
-        LauncherSystem.GetInstance().LoadLaunchable(in_bird);
-        LauncherSystem.GetInstance().BeginAiming();
-        SceneStateSystem.GetInstance().SetActiveState(LauncherAimingState.GetInstance());
-        EngineLoop.Tick(0.02f);
-        in_beforeDrag?.Invoke();
-        Input.SetTouches(Touch(TouchPhase.Began, 960, 540));
-        EngineLoop.Tick(0.02f);
-        Input.SetTouches(Touch(TouchPhase.Moved, 960, 540 - in_drag));
-        EngineLoop.RunFrames(5, 0.02f);
-        Input.SetTouches(Touch(TouchPhase.Ended, 960, 540 - in_drag));
-        EngineLoop.Tick(0.02f);
-        Input.SetTouches();
     }
 }
