@@ -124,9 +124,36 @@ public static class LevelScene
         { "BottomWallCollider", new[] { new Vector3(0, 5, -9.5f), new Vector3(20, 12, 1) } },
     };
 
+    /// <summary>The materials, the bird prefab's settings and the aiming drag's icons, which the level tests' launcher scene shares.</summary>
+    public static void InspectLauncher(Component in_component)
+    {
+        switch (in_component)
+        {
+            case Renderer renderer:
+                renderer.sharedMaterial = NewMaterial();
+                break;
+            case AimLineRenderer line:
+                line.m_opaqueMaterials = line.m_transparentMaterials = new[] { NewMaterial(), NewMaterial(), NewMaterial(), NewMaterial() };
+                break;
+            case BirdController bird:
+                bird.gameObject.layer = (int)LayerConstant.CHARACTER;
+                break;
+            case CollisionDamagePayload payload:
+                payload.DefaultDamage = 2;
+                break;
+            case BirdViewController view:
+                view.m_feathersPoolName = "Feathers";
+                break;
+            case AimingDragIndicator drag:
+                drag.m_tapStartIconPrefab = drag.m_tapDashPrefab = Prefab("Pools/PoolItem");
+                break;
+        }
+    }
+
     /// <summary>The settings that the scene or prefab gives these components in the inspector.</summary>
     public static void Inspect(Component in_component)
     {
+        InspectLauncher(in_component);
         if (k_placing.TryGetValue(in_component.name, out Vector3[] place) && in_component is Transform)
         {
             in_component.transform.localPosition = place[0];
@@ -149,12 +176,6 @@ public static class LevelScene
             case BoxCollider box when place != null:
                 box.size = place[1];
                 break;
-            case Renderer renderer:
-                renderer.sharedMaterial = NewMaterial();
-                break;
-            case AimLineRenderer line:
-                line.m_opaqueMaterials = line.m_transparentMaterials = new[] { NewMaterial(), NewMaterial(), NewMaterial(), NewMaterial() };
-                break;
             case LevelPoolsManager level:
                 level.m_poolsManagerComponent.m_poolInitialisers = Pools("AimingDragIndicatorDashesPool", "AimLineIndicatorPool", "AimLineGuideIndicatorPool", "AimLineImpactPool:Pools/ImpactMarker");
                 break;
@@ -164,18 +185,6 @@ public static class LevelScene
             case Braking braking:
                 // The bird prefab's braking curve: half the braking power at every speed.
                 braking.m_curve = new AnimationCurve(new Keyframe(0, 0.5f), new Keyframe(1, 0.5f));
-                break;
-            case BirdController bird:
-                bird.gameObject.layer = (int)LayerConstant.CHARACTER;
-                break;
-            case CollisionDamagePayload payload:
-                payload.DefaultDamage = 2;
-                break;
-            case BirdViewController view:
-                view.m_feathersPoolName = "Feathers";
-                break;
-            case AimingDragIndicator drag:
-                drag.m_tapStartIconPrefab = drag.m_tapDashPrefab = Prefab("Pools/PoolItem");
                 break;
             case HealthStorage health:
                 health.gameObject.layer = (int)LayerConstant.WORLD_GEOMETRY_DESTRUCTIBLE;

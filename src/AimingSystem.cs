@@ -1098,7 +1098,7 @@ public class AimingSystem : SceneSingleton<AimingSystem>
 
         m_aimingAdheresToGuide = aimingTouchesTarget && aimingFlickedInTheRightAngle;
 
-        // The player's line is drawn as BONUS while it adheres and BAD otherwise.
+        // The player's line is drawn as GOOD while it adheres and BAD otherwise.
         // DisableGuideAimLine sets it back to NORMAL.
         m_renderer.SetVisualType(m_aimingAdheresToGuide ? AimLineRenderer.VisualType.GOOD : AimLineRenderer.VisualType.BAD );
     }

@@ -488,7 +488,7 @@ public class SocialChallengeSystem : AppSingleton<SocialChallengeSystem>, IOnlin
 			localParticipant.IsInLevel = false;
 			int score = SceneSingleton<LevelScoreSystem>.GetInstance().Score;
 			int teamScore = score + this.GetTeamScoreWithoutLocalPlayer(in_levelInfo.LevelIndex);
-			bool is_ready = teamScore >= this.m_saveData.PublicData.m_scoreTargets[in_levelInfo.LevelIndex];
+			bool is_ready = teamScore > this.m_saveData.PublicData.m_scoreTargets[in_levelInfo.LevelIndex];
 			int levelPlayedXpReward = SocialChallengeEconomyMetadata.GetLevelPlayedXpReward(in_levelInfo.IslandName, in_levelInfo.LevelIndex);
 			AppSingleton<PlayerXP>.GetInstance().AwardSocialXP(levelPlayedXpReward);
 			if (score > localParticipant.LevelScores[in_levelInfo.LevelIndex])

@@ -71,38 +71,16 @@ public abstract class LevelSceneTest : LevelTest, IDisposable
     /// <summary>The settings that the scene or prefab gives these components in the inspector.</summary>
     protected virtual void Inspect(Component in_component)
     {
+        LevelScene.InspectLauncher(in_component);
         switch (in_component)
         {
-            case Renderer renderer:
-                renderer.sharedMaterial = NewMaterial();
-                break;
-            case AimLineRenderer line:
-                line.m_opaqueMaterials = line.m_transparentMaterials = new[] { NewMaterial(), NewMaterial(), NewMaterial(), NewMaterial() };
-                break;
             case LevelPoolsManager level:
                 level.m_poolsManagerComponent.m_poolInitialisers = Pools("AimingDragIndicatorDashesPool", "AimLineIndicatorPool", "AimLineGuideIndicatorPool", "AimLineImpactPool");
                 break;
             case RoomPoolsManager room:
                 room.m_poolsManagerComponent.m_poolInitialisers = Pools("Feathers");
                 break;
-            case BirdController bird:
-                bird.gameObject.layer = (int)LayerConstant.CHARACTER;
-                break;
-            case CollisionDamagePayload payload:
-                payload.DefaultDamage = 2;
-                break;
-            case BirdViewController view:
-                view.m_feathersPoolName = "Feathers";
-                break;
-            case AimingDragIndicator drag:
-                drag.m_tapStartIconPrefab = drag.m_tapDashPrefab = Prefab("Pools/PoolItem");
-                break;
         }
-    }
-
-    private static Material NewMaterial()
-    {
-        return (Material)Activator.CreateInstance(typeof(Material), true);
     }
 
     protected PoolsManagerComponent.PoolInitialiser[] Pools(params string[] in_names)

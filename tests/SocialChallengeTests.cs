@@ -207,12 +207,14 @@ public class SocialChallengeTests : MetaTest
     }
 
     [Fact]
-    public void ATeamThatReachesTheTargetExactlyHasItsRewardsWaiting()
+    public void ATeamThatReachesTheTargetExactlyWaitsAndOnePointPastItHasItsRewardsWaiting()
     {
         SocialChallengeSystem challenge = StartSession();
         challenge.CreateNewChallenge();
         Play(challenge, 4000 - challenge.GetTeamScoreWithoutLocalPlayer(0));
         Assert.Equal(4000, challenge.GetCurrentAccumulativeScore());
+        Assert.False(challenge.AreRewardsWaiting());
+        Play(challenge, 4001 - challenge.GetTeamScoreWithoutLocalPlayer(0));
         Assert.True(challenge.AreRewardsWaiting());
     }
 

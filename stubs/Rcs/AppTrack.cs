@@ -14,12 +14,8 @@ namespace Rcs
             PlayerProgress5
         }
 
-        /// <summary>The last event tracked in this run, if any.</summary>
-        public static Event? LastEvent { get; private set; }
-
         public static void TrackEvent(Event in_event)
         {
-            LastEvent = in_event;
         }
     }
 }

@@ -86,11 +86,6 @@ namespace Rcs
             }
         }
 
-        public void Logout()
-        {
-            m_loggedIn = false;
-        }
-
         public bool IsLoggedIn()
         {
             return m_loggedIn;

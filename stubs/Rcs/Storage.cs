@@ -24,7 +24,6 @@ namespace Rcs
         public delegate void DataGetErrorCallback(string in_key, Storage.ErrorCode in_errorCode);
         /// <summary>Account id to value, for the accounts that have a value under the key.</summary>
         public delegate void DataByAccountIdGetCallback(string in_key, StringDict in_accountToValue);
-        public delegate void AllDataGetCallback(StringDict in_keyToValue);
 
         private class StorageFile
         {
@@ -86,23 +85,6 @@ namespace Rcs
         public void GetPrivateData(string in_key, DataGetCallback in_successCallback, DataGetErrorCallback in_errorCallback)
         {
             Get(false, in_key, in_successCallback, in_errorCallback);
-        }
-
-        public void GetPublicData(string in_key, DataGetCallback in_successCallback, DataGetErrorCallback in_errorCallback)
-        {
-            Get(true, in_key, in_successCallback, in_errorCallback);
-        }
-
-        /// <summary>Every private key and value of the signed-in account.</summary>
-        public void GetAllPrivateData(AllDataGetCallback in_successCallback)
-        {
-            StorageFile file = LocalFiles.Load<StorageFile>(k_storageFile);
-            StringDict result = new StringDict();
-            foreach (KeyValuePair<string, string> pair in Values(file.Private, ServiceSession.LocalAccountId))
-            {
-                result[pair.Key] = pair.Value;
-            }
-            if (in_successCallback != null) in_successCallback(result);
         }
 
         /// <summary>One public key of several accounts; accounts with no value under it are left out.</summary>

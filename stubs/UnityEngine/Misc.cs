@@ -29,11 +29,6 @@ namespace UnityEngine
 
 		public static string[] names { get { return new[] { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" }; } }
 
-		public static int GetQualityLevel()
-		{
-			return s_level;
-		}
-
 		public static void SetQualityLevel(int in_index, bool in_applyExpensiveChanges = true)
 		{
 			s_level = Mathf.Clamp(in_index, 0, names.Length - 1);
