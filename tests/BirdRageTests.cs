@@ -66,7 +66,7 @@ public class BirdRageTests : PowerUpHudTest
     }
 
     /// <summary>The player's touch: pressed at the screen centre, moved down by in_drag pixels over frames (0: a tap), released.</summary>
-    private static void Touches(float in_drag)
+    internal static void Touches(float in_drag)
     {
         Input.SetTouches(Touch(TouchPhase.Began, 960, 540));
         EngineLoop.Tick(0.02f);
