@@ -82,6 +82,7 @@ public static partial class Program
             EngineLoop.Tick(1f / 30f);
             PressShownButtons();
             LevelPowers.Play();
+            LevelBirds.Play();
             LevelScene.Play();
             MapScene.Play();
             BootScene.Play();
