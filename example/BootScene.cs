@@ -58,6 +58,18 @@ public static class BootScene
         { "Audio/AudioSource", new[] { "AudioSource AudioSource AudioSourceData PooledGameObject" } },
     };
 
+    /// <summary>The project's physics settings: the layer pairs that do not collide (a warping bird passes through blocks and characters).</summary>
+    private static readonly LayerConstant[][] k_ignoredLayerPairs =
+    {
+        new[] { LayerConstant.CHARACTER_WARPING, LayerConstant.WORLD_GEOMETRY_DESTRUCTIBLE }, new[] { LayerConstant.CHARACTER_WARPING, LayerConstant.CHARACTER },
+    };
+
+    /// <summary>As the engine does when it starts, before the first scene (whose InitialiseSystem reads it into its layer masks): the layer collision matrix.</summary>
+    public static void SetPhysics()
+    {
+        foreach (LayerConstant[] pair in k_ignoredLayerPairs) Physics.IgnoreLayerCollision((int)pair[0], (int)pair[1]);
+    }
+
     /// <summary>The boot's buttons that the player presses once shown: none, Play presses them in their order.</summary>
     public static readonly string[] k_presses = { };
 

@@ -58,6 +58,12 @@ public static class LevelPowers
                 bomb.m_interaction.m_interactingTags = new[] { "Untagged" };
                 bomb.m_destroyOnExplode = false;
                 break;
+            case IceExplodable wand when wand.name == "IceWand":
+                // The wand's blast freezes the blocks and pigs about the bird's hit; it stays on the bird for its next bounce.
+                wand.m_interaction = ScriptableObject.CreateInstance<InteractionRestricter>();
+                wand.m_interaction.m_interactingTags = new[] { "Untagged", "Pig" };
+                wand.m_destroyOnExplode = false;
+                break;
             case RoomPoolsManager room:
                 PoolsManagerComponent.PoolInitialiser[] pools = room.m_poolsManagerComponent.m_poolInitialisers;
                 room.m_poolsManagerComponent.m_poolInitialisers = pools.Concat(k_roomPools.Select(n => new PoolsManagerComponent.PoolInitialiser

@@ -74,6 +74,7 @@ public static partial class Program
         MapScreens.ListStoreProducts();
         SceneManager.BuildScenes.AddRange(new[] { "HatchSync", "Level", "Map", "UISocialChallenge", "Transition", "IslandSelection" });
 
+        BootScene.SetPhysics();
         Debug.Log("[host] loading scene HatchSync");
         SceneManager.LoadSceneNow("HatchSync");
         string scene = SceneManager.GetActiveScene().name;

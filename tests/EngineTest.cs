@@ -10,6 +10,12 @@ public abstract class EngineTest : IDisposable
 {
     protected readonly string m_dataDir;
 
+    /// <summary>The engine starts with the project's physics settings (the host's, example/BootScene.cs).</summary>
+    static EngineTest()
+    {
+        BootScene.SetPhysics();
+    }
+
     protected EngineTest()
     {
         m_dataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));

@@ -1,14 +1,14 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>The IceWand power-up: after the launch, the bird's hit sets off its ice blast, which freezes what stands near.</summary>
+/// <summary>The IceWand power-up as the host's prefab holds it: after the launch, the bird's hit sets off its ice blast, which freezes what stands near.</summary>
 public class IceWandTests : PowerUpHudTest
 {
     private const string k_pig = "Pig#Pig SphereCollider Animator IceFreezeAnimationResponder HealthStorage HealthController ExplosionHealthAffector";
 
     static IceWandTests()
     {
-        k_prefabs.TryAdd("PowerUps/IceWand", new[] { "IceWand SphereCollider IceExplodable IceWand" });
+        k_prefabs.TryAdd("PowerUps/IceWand", LevelPowers.k_prefabs["PowerUps/IceWand"]);
     }
 
     private readonly GameObject m_bird;
@@ -18,15 +18,11 @@ public class IceWandTests : PowerUpHudTest
         m_bird = LoadBird("Red", "", " Bird_mesh MeshRenderer");
     }
 
+    /// <summary>The wand prefab's settings are the host's (example/LevelPowers.cs).</summary>
     protected override void Inspect(Component in_component)
     {
         base.Inspect(in_component);
-        if (in_component is IceExplodable ice)
-        {
-            ice.m_interaction = Tags("Pig");
-            ice.m_explosionRadius = 3f;
-            ice.m_destroyOnExplode = false;
-        }
+        LevelPowers.Inspect(in_component);
     }
 
     private IceWand Wand()
@@ -49,8 +45,8 @@ public class IceWandTests : PowerUpHudTest
         Assert.Equal(0f, pig.GetComponent<Animator>().speed);
         Assert.Equal(1, pig.GetComponent<HealthStorage>().GetHealth());
         Assert.NotNull(pig.GetComponent<CollisionHealthAffector>());
-        // Both of the pig's ice responders (its pose and its health) score.
-        Assert.Equal(200, LevelScoreSystem.GetInstance().Score);
+        // Both of the pig's ice responders (its pose and its health) score, and the hit block's health.
+        Assert.Equal(300, LevelScoreSystem.GetInstance().Score);
         Assert.False(PowerUpSystem.GetInstance().IsPowerUpActive());
         EngineLoop.Tick(0.02f);
         Assert.Null(Wand());

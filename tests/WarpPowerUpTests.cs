@@ -1,43 +1,29 @@
-using System;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The Warp power-up: WarpDrive puts the bird on the warping layer, which the project's collision matrix lets pass
-/// through blocks and characters, and its mock bird trigger hurts the characters it passes, until the time runs out.
+/// The Warp power-up: WarpDrive puts the bird on the warping layer, which the project's collision matrix (set as the
+/// engine starts, example/BootScene.cs) lets pass through blocks and characters, and its mock bird trigger hurts the
+/// characters it passes, until the time runs out.
 /// </summary>
-public class WarpPowerUpTests : PowerUpHudTest, IDisposable
+public class WarpPowerUpTests : PowerUpHudTest
 {
-    private static readonly LayerConstant[] k_passedThrough = { LayerConstant.WORLD_GEOMETRY_DESTRUCTIBLE, LayerConstant.CHARACTER };
-
     static WarpPowerUpTests()
     {
-        k_prefabs.TryAdd("PowerUps/WarpPowerup", new[] { "WarpPowerup WarpPowerup" });
+        k_prefabs.TryAdd("PowerUps/WarpPowerup", LevelPowers.k_prefabs["PowerUps/WarpPowerup"]);
     }
 
     private readonly GameObject m_bird;
 
     public WarpPowerUpTests()
     {
-        foreach (LayerConstant layer in k_passedThrough) Physics.IgnoreLayerCollision((int)LayerConstant.CHARACTER_WARPING, (int)layer);
-        LayerUtils.Initialise();
         m_bird = LoadBird("Red", "SecondaryLayerObserver WarpDrive", " Bird_mesh MeshRenderer", " WarpMockBird SphereCollider WarpMockBirdTrigger");
-    }
-
-    public new void Dispose()
-    {
-        foreach (LayerConstant layer in k_passedThrough) Physics.IgnoreLayerCollision((int)LayerConstant.CHARACTER_WARPING, (int)layer, false);
-        LayerUtils.Initialise();
-        base.Dispose();
     }
 
     protected override void Inspect(Component in_component)
     {
         base.Inspect(in_component);
-        if (in_component is SphereCollider sphere && in_component.name == "WarpMockBird")
-        {
-            sphere.isTrigger = true;
-        }
+        LevelPowers.Inspect(in_component);
     }
 
     [Fact]
