@@ -1,7 +1,7 @@
 // The level's power-ups and rages in the start: the rage states and power-up overlay that the Level scene holds,
 // the prefabs that rages and power-ups load by path with their inspector settings, and the player's part: it buys
 // a power-up from the bar, applies it and shoots (the launch spends it), then taps the bird whose rage is full and
-// shoots the rage.
+// shoots the rage back into Level_2_Room2's bouncer.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -74,6 +74,9 @@ public static class LevelPowers
 
     /// <summary>A touch a frame: the bird's rage is tapped with the first two, a shot is dragged with all.</summary>
     private static readonly Vector2[] k_drag = { new Vector2(960, 540), new Vector2(960, 540), new Vector2(955, 440), new Vector2(950, 340), new Vector2(950, 340) };
+    /// <summary>The rage's shot, dragged up: the bird flies back from the launcher, into Level_2_Room2's bouncer.</summary>
+    private static readonly Vector2[] k_rageDrag = { new Vector2(960, 540), new Vector2(960, 540), new Vector2(963, 640), new Vector2(965, 740), new Vector2(965, 740) };
+    private static Vector2[] s_drag = k_drag;
     private const InventoryItemType k_powerUp = InventoryItemType.POWERUP_AIMLINE;
 
     private static int s_step;
@@ -130,13 +133,14 @@ public static class LevelPowers
         }
         else if (s_step != 1 && s_step != 3)
         {
-            Debug.Log("[host] dragging and releasing the " + (state is RageActiveState ? "rage" : "bird") + " at " + bird.transform.position);
-            Start(k_drag.Length);
+            Debug.Log("[host] dragging and releasing the " + (state is RageActiveState ? "rage back" : "bird") + " at " + bird.transform.position);
+            Start(k_drag.Length, state is RageActiveState ? k_rageDrag : k_drag);
         }
     }
 
-    private static void Start(int in_touches)
+    private static void Start(int in_touches, Vector2[] in_drag = null)
     {
+        s_drag = in_drag ?? k_drag;
         s_touches = in_touches;
         s_touch = 0;
         s_step++;
@@ -148,7 +152,7 @@ public static class LevelPowers
         if (s_touch < s_touches)
         {
             TouchPhase phase = s_touch == 0 ? TouchPhase.Began : s_touch == s_touches - 1 ? TouchPhase.Ended : TouchPhase.Moved;
-            Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = k_drag[s_touch] });
+            Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = s_drag[s_touch] });
             s_touch++;
             return;
         }

@@ -1,5 +1,5 @@
 // The rooms' mechanics: Level_2's rooms, each holding some of the mechanics that act on the bird in play (fan,
-// TNT, ice, portal, cannon, swing pole, ramp, patroller, roamer, spookable pig, collectable), the pools and
+// TNT, ice, portal, cannon, swing pole, ramp, bouncer, stickable block, patroller, roamer, spookable pig, collectable), the pools and
 // inspector settings they need, and the host's report of what each did, in the table form that Program.cs reads.
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +17,8 @@ public static class RoomMechanics
                                    "Fan AimLineTransfromInvalidator Fan", " Trigger BoxCollider FanTrigger", " Blades Animator SimpleViewController",
                                    "Scaredy#Pig Rigidbody SphereCollider SpeedData Braking Spookable HealthStorage HealthController CollisionHealthAffector", " Scare SphereCollider SpookableTrigger",
                                    "TNT BoxCollider " + k_hit + " TNTExplodable ExplodeHealthResponder" } },
-        { "Level_2_Room2", new[] { "PortalA BoxCollider PortalController", " TeleportNode", "PortalB BoxCollider PortalController", " TeleportNode", "Ramp BoxCollider RampTriggerController" } },
+        { "Level_2_Room2", new[] { "PortalA BoxCollider PortalController", " TeleportNode", "PortalB BoxCollider PortalController", " TeleportNode", "Ramp BoxCollider RampTriggerController",
+                                   "Bouncer BoxCollider Stickable Bouncer", "StickyBlock BoxCollider " + k_hit + " Stickable" } },
         { "Level_2_Room3", new[] { "Ice BoxCollider " + k_hit + " IceExplodable ExplodeHealthResponder",
                                    "Path CurvySpline", " P0 CurvySplineSegment", " P1 CurvySplineSegment", "Patroller#Pig Rigidbody SphereCollider PatrollerController " + k_hit,
                                    "Zone BoxCollider", "Roamer#Pig Rigidbody SphereCollider RoamerController " + k_hit,
@@ -41,6 +42,7 @@ public static class RoomMechanics
         { "PortalA", new[] { new Vector3(0, 0.5f, 1.5f), new Vector3(2, 2, 0.5f), new Vector3(0, 180, 0) } },
         { "PortalB", new[] { new Vector3(0, 0.5f, 2.5f), new Vector3(2, 2, 0.5f), new Vector3(0, 180, 0) } }, { "PortalB/TeleportNode", new[] { new Vector3(0, 0, -1.5f) } },
         { "Ramp", new[] { new Vector3(0, 0, 4.5f), new Vector3(2, 1, 1), new Vector3(0, 180, 0) } },
+        { "Bouncer", new[] { new Vector3(0, 0.5f, -1.2f), new Vector3(2, 1, 0.3f) } }, { "StickyBlock", new[] { new Vector3(-2.5f, 0.5f, 0), new Vector3(2, 1, 0.3f), new Vector3(0, 90, 0) } },
         { "Ice", new[] { new Vector3(0, 0.5f, 2.5f), Vector3.one } },
         { "Path/P0", new[] { new Vector3(-1.5f, 0.5f, 4) } }, { "Path/P1", new[] { new Vector3(1.5f, 0.5f, 4) } }, { "Patroller", new[] { new Vector3(-1.5f, 0.5f, 4), new Vector3(0.5f, 0, 0) } },
         { "Zone", new[] { new Vector3(2, 0.5f, 3.5f), new Vector3(3, 1, 3) } }, { "Roamer", new[] { new Vector3(2, 0.5f, 3.5f), new Vector3(0.5f, 0, 0) } },
@@ -140,6 +142,10 @@ public static class RoomMechanics
                 cannon.m_launchSpeed = 10f;
                 cannon.m_pitchAngle = 80f;
                 break;
+            case Bouncer bouncer:
+                bouncer.gameObject.layer = (int)LayerConstant.WORLD_GEOMETRY;
+                bouncer.m_percentageSpeedIncrease = 150;
+                break;
             case Swingpole pole:
                 pole.m_minExitSpeedPercent = pole.m_maxExitSpeedPercent = pole.m_minSpinSpeedPercent = pole.m_maxSpinSpeedPercent = 100f;
                 break;
@@ -192,11 +198,16 @@ public static class RoomMechanics
         HealthStorage health = in_mechanic.GetComponent<HealthStorage>();
         Rigidbody body = in_mechanic.GetComponent<Rigidbody>();
         BoxCollider wind = in_mechanic.GetComponent<Fan>() ? in_mechanic.GetComponentInChildren<FanTrigger>().GetComponent<BoxCollider>() : null;
+        Bounds bouncer = in_mechanic.GetComponent<Bouncer>() ? in_mechanic.GetComponent<Collider>().bounds : new Bounds();
         bool moved = in_mechanic.transform.hasChanged;
         in_mechanic.transform.hasChanged = false;
         BirdController bird = Object.FindObjectsOfType<BirdController>().FirstOrDefault(b => wind != null && wind.bounds.Contains(b.transform.position));
+        // A bird beside the bouncer and moving away from it has just been bounced.
+        BirdController bounced = Object.FindObjectsOfType<BirdController>().FirstOrDefault(b => bouncer.size != Vector3.zero && (b.transform.position - bouncer.ClosestPoint(b.transform.position)).magnitude < 1f
+                                                                                             && Vector3.Dot(b.transform.position - bouncer.ClosestPoint(b.transform.position), b.GetComponent<Rigidbody>().velocity) > 0f);
         return (health != null ? "health " + health.GetHealth() : "") + (body != null && !body.isKinematic ? ", velocity " + body.velocity : "")
              + (in_mechanic.GetComponent<RoamerController>() || in_mechanic.GetComponent<PatrollerController>() ? ", " + (moved ? "moving" : "still") : "")
-             + (in_mechanic.GetComponentInChildren<BirdController>() ? "holds the bird" : "") + (bird != null ? "blows on the bird, speed " + Mathf.Round(bird.GetComponent<Rigidbody>().velocity.magnitude) : "");
+             + (in_mechanic.GetComponentInChildren<BirdController>() ? "holds the bird" : "") + (bird != null ? "blows on the bird, speed " + Mathf.Round(bird.GetComponent<Rigidbody>().velocity.magnitude) : "")
+             + (bounced != null ? "bounces the " + (bounced.IsRaging() ? "raging " : "") + "bird, speed " + Mathf.Round(bounced.GetComponent<Rigidbody>().velocity.magnitude) : "");
     }
 }

@@ -124,8 +124,8 @@ public abstract class LevelSceneTest : LevelTest, IDisposable
         LauncherSystem.GetInstance().SetupRoomLauncher();
     }
 
-    /// <summary>Loads in_bird into the launcher and drags from the screen centre by in_drag pixels, then lets go.</summary>
-    protected void Shoot(GameObject in_bird, System.Action in_beforeDrag = null, float in_drag = 200)
+    /// <summary>Loads in_bird into the launcher and drags from the screen centre by in_drag pixels down (and in_side across), then lets go.</summary>
+    protected void Shoot(GameObject in_bird, System.Action in_beforeDrag = null, float in_drag = 200, float in_side = 0)
     {
         LauncherSystem.GetInstance().LoadLaunchable(in_bird);
         LauncherSystem.GetInstance().BeginAiming();
@@ -134,9 +134,9 @@ public abstract class LevelSceneTest : LevelTest, IDisposable
         in_beforeDrag?.Invoke();
         Input.SetTouches(Touch(TouchPhase.Began, 960, 540));
         EngineLoop.Tick(0.02f);
-        Input.SetTouches(Touch(TouchPhase.Moved, 960, 540 - in_drag));
+        Input.SetTouches(Touch(TouchPhase.Moved, 960 + in_side, 540 - in_drag));
         EngineLoop.RunFrames(5, 0.02f);
-        Input.SetTouches(Touch(TouchPhase.Ended, 960, 540 - in_drag));
+        Input.SetTouches(Touch(TouchPhase.Ended, 960 + in_side, 540 - in_drag));
         EngineLoop.Tick(0.02f);
         Input.SetTouches();
     }

@@ -1,14 +1,12 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>The Sticky power-up: the shot bird clings to the stickable block it hits, whose health waits until it lets go.</summary>
+/// <summary>The Sticky power-up's pack and spending (its shot at the room's stickable block: RoomPowersTests).</summary>
 public class StickyPowerUpTests : PowerUpHudTest
 {
-    private const string k_stickyWood = "Wood BoxCollider HealthStorage HealthController CollisionHealthAffector Stickable";
-
     static StickyPowerUpTests()
     {
-        k_prefabs.TryAdd("PowerUps/StickyPowerUp", new[] { "StickyPowerUp SphereCollider StickyPowerUp" });
+        k_prefabs.TryAdd("PowerUps/StickyPowerUp", LevelPowers.k_prefabs["PowerUps/StickyPowerUp"]);
     }
 
     private readonly GameObject m_bird;
@@ -16,47 +14,6 @@ public class StickyPowerUpTests : PowerUpHudTest
     public StickyPowerUpTests()
     {
         m_bird = LoadBird("Red", "", " Bird_mesh MeshRenderer");
-    }
-
-    private StickyPowerUp Sticky()
-    {
-        return (StickyPowerUp)PowerUpSystem.GetInstance().GetActivePowerUp().GetValue();
-    }
-
-    /// <summary>The player's drag from the screen centre, released.</summary>
-    private static void Drag(float in_x, float in_y)
-    {
-        Input.SetTouches(Touch(TouchPhase.Began, 960, 540));
-        EngineLoop.Tick(0.02f);
-        Input.SetTouches(Touch(TouchPhase.Moved, 960 + in_x, 540 + in_y));
-        EngineLoop.RunFrames(5, 0.02f);
-        Input.SetTouches(Touch(TouchPhase.Ended, 960 + in_x, 540 + in_y));
-        EngineLoop.Tick(0.02f);
-        Input.SetTouches();
-    }
-
-    [Fact]
-    public void AStickyBirdShotAtABlockSticksToItScoresAndTheBlocksDamageWaitsUntilItLeaves()
-    {
-        GameObject block = Block(k_stickyWood, new Vector3(0, 0.5f, 6));
-        block.GetComponent<BoxCollider>().size = new Vector3(2, 3, 2);
-        EngineLoop.Tick(0.02f);
-        PowerUpSystem.GetInstance().Apply(InventoryItemType.POWERUP_STICKY);
-        Shoot(m_bird);
-        EngineLoop.RunUntil(() => m_bird.GetComponent<BirdController>().IsInStuckState(), 200);
-
-        Assert.True(m_bird.GetComponent<BirdController>().IsInStuckState());
-        Assert.Same(block, Sticky().GetObjectStuckTo());
-        Assert.Equal(100, LevelScoreSystem.GetInstance().Score);
-        // The bird's own impact waits while it clings.
-        EngineLoop.RunFrames(10, 0.02f);
-        Assert.Equal(3, block.GetComponent<HealthStorage>().GetHealth());
-
-        // Launched off again, away from the block, with its only stick, the power-up is spent and the block takes the waiting hit.
-        Drag(0, 200);
-        EngineLoop.RunFrames(3, 0.02f);
-        Assert.False(PowerUpSystem.GetInstance().IsPowerUpActive());
-        Assert.Equal(1, block.GetComponent<HealthStorage>().GetHealth());
     }
 
     [Fact]
