@@ -39,20 +39,34 @@ public static class IslandSelectionScene
 
     private static int s_frame;
 
-    /// <summary>The player's part: once the camera has come to rest, taps the island to play on, as a touch down and up on it.</summary>
+    /// <summary>
+    /// The player's part: once the camera has come to rest on the ship between the islands, swipes to the island to
+    /// play on; once its name shows, reads it and taps the island, as a touch down and up on it.
+    /// </summary>
     public static void Play()
     {
         if (SceneManager.GetActiveScene().name != "IslandSelection" || SceneSingleton<IslandSelectionSystem>.GetInstance() == null) return;
         GameObject island = GameObject.Find(AppSingleton<LevelProgressSystem>.GetInstance().IsIslandUnlocked("PigIsland") && AppSingleton<MapDataSystem>.GetInstance().GetCurrentIsland() == "BirdIsland" ? "PigIsland" : "BirdIsland");
         if (++s_frame < 90 || island == null) return;
+        TMPro.TMP_Text name = GameObject.Find("LocationName")?.GetComponent<TMPro.TMP_Text>();
         Vector3 at = Camera.main.WorldToScreenPoint(island.transform.position);
-        if (s_frame == 90)
+        if (s_frame < 96)
         {
-            Debug.Log("[host] island selection shows " + GameObject.Find("LocationName")?.GetComponent<TMPro.TMP_Text>().text + "; PigIsland unlocked "
-                      + AppSingleton<LevelProgressSystem>.GetInstance().IsIslandUnlocked("PigIsland") + "; tapping " + island.name + " at " + at);
-            Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = at });
+            // A finger drawn across the screen towards the far island, 130 pixels a frame, then lifted where it stopped.
+            float x = island.transform.position.x > Camera.main.transform.position.x ? 1400 - 130 * (s_frame - 90) : 500 + 130 * (s_frame - 90);
+            if (s_frame == 90) Debug.Log("[host] island selection shows \"" + name?.text + "\" at the ship; swiping to " + island.name);
+            Input.SetTouches(new Touch { fingerId = 0, phase = s_frame == 90 ? TouchPhase.Began : s_frame == 95 ? TouchPhase.Ended : TouchPhase.Moved, position = new Vector2(x, 540) });
         }
-        else if (s_frame == 91) Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = at });
+        else if (s_frame == 96) Input.SetTouches();
+        else if (s_frame < 200 && (name == null || !name.gameObject.activeInHierarchy || name.text == "")) return;
+        else if (s_frame < 1000)
+        {
+            Debug.Log("[host] island selection shows \"" + name?.text + "\"; PigIsland unlocked " + AppSingleton<LevelProgressSystem>.GetInstance().IsIslandUnlocked("PigIsland")
+                      + "; tapping " + island.name + " at " + at);
+            Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = at });
+            s_frame = 1000;
+        }
+        else if (s_frame == 1001) Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = at });
         else
         {
             Input.SetTouches();

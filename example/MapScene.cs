@@ -11,26 +11,29 @@ public static class MapScene
     {
         "TimeScaleSystem", "InputSystem", "PopupManager", "HighlightingSystem", "CreditsScreenManager",
         "MapStreamingSystem", "LevelMarkersSystem Map", "LevelMarkerAvatarSystem", "PigNemesisController", "TimedRewardSystem", "VillageBuildingSystem",
-        "StorefrontUISystem",
+        "StorefrontUISystem", "LightingController",
     };
 
     /// <summary>The Map's objects that the code finds by name (see Program.k_sceneObjects).</summary>
     public static readonly string[] k_objects = new[]
     {
-        "MainCamera#MainCamera Camera", "SegmentContainer",
+        "MainCamera#MainCamera Camera", "SegmentContainer", "MapSegmentTriggerDetector MapSegmentTriggerDetector SphereCollider Rigidbody",
         "UIMapHudController Canvas UIMapHudController MapCeremonyController", " SocialButtonPanel Image Button", "  SocialTimerText TextMeshProUGUI", " SocialTimerPanel",
         " Settings", "  AudioButton Image Button", "   AudioImage Image UISpriteSetter", " MailButton Image Button", "  NotificationImage Image", " ZapparButton Image Button",
         " IslandSelectGroup", "  IslandSelectButton Image Button UIIslandSwapButton", "   IslandSelectIcon Image UISpriteSetter", "  IslandAvailablePig", "  AnimatedPig SpriteAnimator", "  Speechbubble",
         " VillageButton Image Button", " LastLevelButton Image Button UIButtonInteractionController", " LastLevelButtonLower Image Button",
         " SaleButton Image Button", "  TimerText TextMeshProUGUI", "  TimerBacking", " DigimarcButton Image Button", "  DigimarcOnIndicator", " ToonsTVButton Image Button",
         " GooglePlayButton Image Button", "  GooglePlayImage Image UISpriteSetter", " PremiumHUDBar CanvasGroup", " EnergyHUDBar",
-        " TimedChestPanel Image Button UITimedRewardPanelController", "  Chest_Main Image UISpriteSetter", "  Chest_Secondary Image UISpriteSetter", "  TimerText TextMeshProUGUI", "  AvailableText TextMeshProUGUI",
+        " TimedChestPanel Image Button UITimedRewardPanelController PunchAnimator", "  Chest_Main Image UISpriteSetter", "  Chest_Secondary Image UISpriteSetter", "  TimerText TextMeshProUGUI", "  AvailableText TextMeshProUGUI",
+        "  GodRay Image PunchAnimator",
         "PowerupCanvas Canvas", " UIPowerupSelectionController UIPowerupSelectionController", "  HorizontalScrollList UIScrollPopulator", "   Content",
         " UIPowerupPurchasePanelController UIPowerupPurchasePanelController", "  MainPanel", "   TitleBacking", "    TitleLabel TextMeshProUGUI UILocalisedTextSetter",
         "   PackImage Image UISpriteSetter", "   GetButton Image Button UIAttentionSeeker", "   DescriptionLabel TextMeshProUGUI UILocalisedTextSetter", "   PackSizeLabel TextMeshProUGUI",
         "   PriceBacking", "    PriceLabel TextMeshProUGUI InlineGraphicManager", "   CloseButton Image Button", "   PriceFlash Image",
         "LevelCard", " LevelCardRig", "  LevelCardCamera Camera",
         " LevelCardController LevelCardController BlurImageController WoFController", "  Blur RawImage", "  LevelCard3DPanel Animator", "   WoodPanel_mesh MeshRenderer",
+        "   Star01 Animator LevelCardStarController MeshRenderer", "    Shadow Image", "    Shine MeshRenderer ScrollUVs", "   Star02 Animator LevelCardStarController MeshRenderer", "    Shadow Image", "    Shine MeshRenderer ScrollUVs",
+        "   Star03 Animator LevelCardStarController MeshRenderer", "    Shadow Image", "    Shine MeshRenderer ScrollUVs", "   StarGrey01 MeshRenderer ScrollUVs", "   StarGrey02 MeshRenderer ScrollUVs", "   StarGrey03 MeshRenderer ScrollUVs",
         "  Panel", "   Canvas", "    LevelCardCanvas Canvas LevelCardUIController", "     LevelTitle TextMeshProUGUI", "     ScoreText TextMeshProUGUI", "     ObjectiveImage Image UISpriteSetter",
         "     GoButton Image Button UIAttentionSeeker", "     CloseButton Image Button", "     HighScores UIHighScoreTable", "      FacebookLogin", "      ErrorMessage TextMeshProUGUI",
         "      Loading LoadingAnimController", "       LoadingAnim", "      Scroll UIRectScrollController UIScrollPopulator", "       Content",
@@ -46,13 +49,23 @@ public static class MapScene
         "    RequestEnergyPanel RequestEnergyPanelController", "     TitleText TextMeshProUGUI", "     ScrollList UIRectScrollController UIScrollPopulator", "      Content",
         "  WheelOfFortune Animator", "   Wheel_Position", "  OutcomeNodeMain", "   Slot1", "    Icon Image UISpriteSetter", "  Bird Animator",
         "  WoFCanvas Canvas", "   WoFContText TextMeshProUGUI", "   WoFRespinButton Image Button", "   WoFGoButton Image Button", "   WoFRespinCostText TextMeshProUGUI",
-    }.Concat(MysteryBoxBoard.k_currencyCeremony).ToArray();
+        "ZapparController ZapparController", "AndroidPermissionsZappar AndroidPermissionsControllerZappar", "AndroidPermissionsDigimarc AndroidPermissionsControllerDigimarc",
+    }.Concat(MysteryBoxBoard.k_currencyCeremony).Concat(k_digimarc).ToArray();
+
+    /// <summary>The Digimarc screen: its content pages (one for each of UIDigimarcController.ContentPanel's, by its name), its three button rows, the rewards it dims while locked.</summary>
+    private static string[] k_digimarc => new[] { "UIDigimarc Canvas UIDigimarcController UIDigimarcRewardsController", " Blur BlurImageController", "  Backing RawImage", " DigimarcPanel", "  InnerPanel" }
+        .Concat(k_digimarcPages.SelectMany(n => n == "REWARD_INFO_GENERAL" ? new[] { "  " + n, "   Rewards", "    Hatchlings Image", "    MightyEagle Image", "    ExtraMovieClip Image" } : new[] { "  " + n }))
+        .Concat(new[] { "  SinglePositive", "   PositiveButton Image Button", "    Text TextMeshProUGUI UILocalisedTextSetter", "  SingleNegative", "   NegativeButton Image Button", "    Text TextMeshProUGUI UILocalisedTextSetter",
+                        "  PositiveNegative", "   PositiveButton Image Button", "    Text TextMeshProUGUI UILocalisedTextSetter", "   NegativeButton Image Button", "    Text TextMeshProUGUI UILocalisedTextSetter",
+                        "  CloseButton Image Button" }).ToArray();
+
+    private static IEnumerable<string> k_digimarcPages => System.Enum.GetNames(typeof(UIDigimarcController.ContentPanel)).Take((int)UIDigimarcController.ContentPanel.COUNT);
 
     /// <summary>A map segment's additive scene: "{scene}" is the segment's name; one marker place a level, and the camera's rail.</summary>
     public static readonly string[] k_segment =
     {
         "{scene}_Container", " LevelMarkers", "  Marker1", "  Marker2", "  Marker3", "  Marker4",
-        " CameraRail Animator CameraRail", "  CameraNode", "   CameraNodeAxisAdjusted",
+        " CameraRail Animator CameraRail", "  CameraNode", "   CameraNodeAxisAdjusted", " MusicZone MapSegmentTrigger BoxCollider",
     };
 
     /// <summary>The Map's buttons: button ("Parent/Name" where two share a name), system, method, and the component where it is not named as its object.</summary>
@@ -63,6 +76,9 @@ public static class MapScene
         new[] { "GoButton", "LevelCardCanvas", "OnClickGo", "LevelCardUIController" }, new[] { "LevelCardCanvas/CloseButton", "LevelCardCanvas", "OnClickClose", "LevelCardUIController" },
         new[] { "AskButton", "EnergyRestockPanel", "OnAskPressed", "EnergyRestockPanelController" }, new[] { "WatchButton", "EnergyRestockPanel", "OnWatchPressed", "EnergyRestockPanelController" },
         new[] { "RefillButton", "EnergyRestockPanel", "OnRefillPressed", "EnergyRestockPanelController" }, new[] { "IslandSelectGroup/IslandSelectButton", "UIMapHudController", "OnClickIslandSwitch" },
+        new[] { "SinglePositive/PositiveButton", "UIDigimarc", "OnPositivePressed", "UIDigimarcController" }, new[] { "PositiveNegative/PositiveButton", "UIDigimarc", "OnPositivePressed", "UIDigimarcController" },
+        new[] { "SingleNegative/NegativeButton", "UIDigimarc", "OnNegativePressed", "UIDigimarcController" }, new[] { "PositiveNegative/NegativeButton", "UIDigimarc", "OnNegativePressed", "UIDigimarcController" },
+        new[] { "DigimarcPanel/CloseButton", "UIDigimarc", "OnClosePressed", "UIDigimarcController" },
         new[] { "WoFRespinButton", "LevelCardController", "OnRespinPressed", "WoFController" }, new[] { "WoFGoButton", "LevelCardController", "OnProceedPressed", "WoFController" },
     };
 
@@ -122,14 +138,36 @@ public static class MapScene
         switch (in_component)
         {
             case Transform place when place.name.StartsWith("Marker") && place.parent != null && place.parent.name == "LevelMarkers":
-                // The rail's camera stays where its node is (the rail's animation is art that the stand-in does not play),
-                // so the markers stand within 3 units of its focus, 10 ahead: the scroll to the highest unlocked one ends there.
-                place.localPosition = new Vector3(0, 0, 2 + 1.5f * (place.name[place.name.Length - 1] - '1'));
+                // The markers lie along the segment's length (60 units), 15 apart, from 10 units past its start.
+                place.localPosition = new Vector3(0, 0, 10 + 15 * (place.name[place.name.Length - 1] - '1'));
                 break;
+            case Animator rail when rail.name == "CameraRail":
+                // The rail's animation carries its camera node along the segment's length.
+                AnimationClip clip = new AnimationClip { name = "Rail", length = 1 };
+                clip.SetCurve("CameraNode", typeof(Transform), "localPosition.z", new AnimationCurve(new Keyframe(0, 0, 60, 60), new Keyframe(1, 60, 60, 60)));
+                rail.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { clip } };
+                break;
+            case BoxCollider music when music.GetComponent<MapSegmentTrigger>() != null:
+                // The segment's music zone covers its length; the detector enters it where the camera looks.
+                music.isTrigger = true;
+                music.center = new Vector3(0, 0, 30);
+                music.size = new Vector3(100, 40, 80);
+                music.GetComponent<MapSegmentTrigger>().m_musicTrackName = "BeachMusic";
+                break;
+
             case Transform node when node.name == "CameraNodeAxisAdjusted":
                 // The rail's camera looks down on the segment's markers.
                 node.position = new Vector3(0, 12, -6);
                 node.rotation = Quaternion.Euler(60, 0, 0);
+                break;
+            case UnityEngine.UI.Button close when close.name == "CloseButton" && close.transform.parent.parent.GetComponent<UIDigimarcController>() != null:
+                // The screen's last row: its pages and rows are in place for the controller's references.
+                UIDigimarcController digimarc = close.transform.parent.parent.GetComponent<UIDigimarcController>();
+                digimarc.m_mainPanel = close.transform.parent;
+                digimarc.m_innerPanel = digimarc.m_mainPanel.Find("InnerPanel");
+                digimarc.m_contentPanels = k_digimarcPages.Select(n => digimarc.m_mainPanel.Find(n)).ToArray();
+                digimarc.m_buttonPanels = new[] { "SinglePositive", "SingleNegative", "PositiveNegative" }.Select(n => digimarc.m_mainPanel.Find(n)).ToArray();
+                digimarc.m_closeButton = close.transform;
                 break;
             case LevelMarkerData marker:
                 marker.gameObject.layer = (int)LayerConstant.SELECTABLE;
@@ -183,9 +221,10 @@ public static class MapScene
             Debug.Log("[host] timed chest: available " + chest.Find("AvailableText").gameObject.activeInHierarchy + " \"" + chest.Find("AvailableText").GetComponent<TMPro.TMP_Text>().text
                       + "\", timer " + chest.Find("TimerText").gameObject.activeInHierarchy + " \"" + chest.Find("TimerText").GetComponent<TMPro.TMP_Text>().text + "\"");
         }
-        // The new sale that the level-unlock event lists shows itself on arrival: the player closes it once its exit button has come in.
-        if (SceneSingleton<PopupManager>.GetInstance().GetDisplayedPopup() is SalesUIController sale && !Done && Time.frameCount - s_stepFrame > 30)
+        // The new sale that the level-unlock event lists shows itself on arrival: the player reads it and closes it once its exit button has faded in.
+        if (SceneSingleton<PopupManager>.GetInstance().GetDisplayedPopup() is SalesUIController sale && !Done)
         {
+            if (!sale.AllowDismissal() || Time.frameCount - s_stepFrame <= 30) return;
             if (sale != s_saleClosed) Debug.Log("[host] the new sale shows on arrival: " + sale.gameObject.FindChildByName("SaleTitle").GetValue().GetComponent<TMPro.TMP_Text>().text + "; pressing its ExitButton");
             s_saleClosed = sale;
             sale.gameObject.FindChildByName("ExitButton").GetValue().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
@@ -249,9 +288,15 @@ public static class MapScene
 
     private static void Tap(TouchPhase in_phase)
     {
-        Vector3 marker = LevelMarkersSystem.GetInstance().GetLevelMarker("Level_2").GetValue().transform.position;
-        Input.SetTouches(new Touch { fingerId = 0, phase = in_phase, position = Camera.main.WorldToScreenPoint(marker) });
+        TapMarker("Level_2", in_phase);
         Next();
+    }
+
+    /// <summary>A finger down or up where the level's marker shows on the screen.</summary>
+    public static void TapMarker(string in_level, TouchPhase in_phase)
+    {
+        Vector3 marker = LevelMarkersSystem.GetInstance().GetLevelMarker(in_level).GetValue().transform.position;
+        Input.SetTouches(new Touch { fingerId = 0, phase = in_phase, position = Camera.main.WorldToScreenPoint(marker) });
     }
 
     private static void Next()
@@ -270,10 +315,11 @@ public static class MapScene
             LevelsListSystem.LevelInfo level = LevelsListSystem.GetInstance().GetLevelInfoForLevelName(marker.LevelName);
             states += " " + (marker.LevelName == "" ? "(missing)" : marker.LevelName) + ":" + marker.CurrentState + (level != null && LevelProgressSystem.GetInstance().GetHighestRankForLevel(level) > 0 ? " rank " + LevelProgressSystem.GetInstance().GetHighestRankForLevel(level) : "");
         }
-        Debug.Log("[host] map markers " + in_when + ":" + states + "; energy " + AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY));
+        Debug.Log("[host] map markers " + in_when + ":" + states + "; energy " + AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY)
+                  + "; music \"" + AppSingleton<AudioSystem>.GetInstance().GetCurrentMusicTrack() + "\"");
     }
 
-    private static void ReportCard(LevelCardController in_card, string in_how)
+    public static void ReportCard(LevelCardController in_card, string in_how)
     {
         Transform canvas = in_card.GetComponentInChildren<LevelCardUIController>().transform;
         Debug.Log("[host] " + in_how + " the level card: \"" + canvas.Find("LevelTitle").GetComponent<TMPro.TMP_Text>().text + "\", best score " + canvas.Find("ScoreText").GetComponent<TMPro.TMP_Text>().text

@@ -96,6 +96,10 @@ public static class MapScreens
             case Button islands when islands.name == "IslandSelectButton" && islands.transform.parent.GetComponent<UIIslandSelectButton>() != null:
                 islands.onClick.AddListener(() => islands.GetComponentInParent<UIIslandSelectButton>().OnClickIslandSelect());
                 break;
+            case Button action when action.name == "CallToActionButton":
+                // Bound to the prefab's controller, as the inspector binds it: each copy's button calls its own.
+                action.onClick.AddListener(action.transform.parent.GetComponent<UICallToActionController>().OnClickActionButton);
+                break;
             case Button facebook when facebook.name == "FacebookButton":
                 facebook.onClick.AddListener(() => facebook.GetComponentInParent<UIMessageCenterController>().OnFacebookConnect());
                 break;
@@ -147,13 +151,51 @@ public static class MapScreens
             {
                 InventoryItemType powerUp = InventoryItemTypeUtils.GetPowerUpForBuilding(action.GetComponentInParent<VillageBuildingController>().BuildingType);
                 int before = Amount(powerUp);
-                action.OnClickActionButton();
+                action.transform.Find("CallToActionButton").GetComponent<Button>().onClick.Invoke();
                 Debug.Log("[host] pressing the collect button of the " + powerUp + " building: " + before + " -> " + Amount(powerUp));
             }
             return true;
         },
-        // The jump-to-map button shows only once the rail's camera is far from the highest unlocked level.
-        () => Done("back to the levels: " + Press("LastLevelButton")),
+        // From the village, Level_1's marker is in view: the player taps it, and its card shows the stars of its rank.
+        () => { MapScene.TapMarker("Level_1", TouchPhase.Began); s_wait = 1; return Done("tapping Level_1's marker from the village"); },
+        () => { MapScene.TapMarker("Level_1", TouchPhase.Ended); s_wait = 1; return true; },
+        () =>
+        {
+            Input.SetTouches();
+            LevelCardController card = UnityEngine.Object.FindObjectOfType<LevelCardController>();
+            Button close = card.gameObject.FindChildByName("CloseButton").GetValue().GetComponent<Button>();
+            if (!card.IsVisible() || !close.interactable) return false;
+            // The stars come in 0.3 seconds apart once the card is in.
+            s_wait = 40;
+            MapScene.ReportCard(card, "the tap shows");
+            return true;
+        },
+        () =>
+        {
+            LevelCardController card = UnityEngine.Object.FindObjectOfType<LevelCardController>();
+            Button close = card.gameObject.FindChildByName("CloseButton").GetValue().GetComponent<Button>();
+            Debug.Log("[host] the card's stars: " + card.GetComponentsInChildren<LevelCardStarController>().Count(s => s.GetComponent<MeshRenderer>().enabled) + " shown for rank "
+                      + AppSingleton<LevelProgressSystem>.GetInstance().GetHighestRankForLevel(LevelsListSystem.GetInstance().GetLevelInfoForLevelName("Level_1")) + "; its CloseButton enabled " + close.interactable);
+            close.onClick.Invoke();
+            return Done("pressing the card's CloseButton");
+        },
+        // The jump-to-map button shows while the highest unlocked level is far along the rail from the camera's focus.
+        () => !SceneSingleton<PopupManager>.GetInstance().IsPopupDisplaying() && Done("LastLevelButton shown " + (GameObject.Find("LastLevelButton")?.activeInHierarchy ?? false)
+              + ", the highest unlocked level's marker " + AheadOfFocus() + " units beyond the camera's focus") && Done("back to the levels: " + Press("LastLevelButton")),
+        () => !(GameObject.Find("LastLevelButton")?.activeInHierarchy ?? false) && Done("the camera came back: the highest unlocked level's marker " + AheadOfFocus() + " units beyond its focus"),
+        () =>
+        {
+            Press("TimedChestPanel");
+            s_wait = 3;
+            return Done("pressing the timed chest before its time: chests waiting " + AppSingleton<MiscellaneousStorage>.GetInstance().GetPendingTimedRewardChests());
+        },
+        () => Done("the chest punches: scale " + GameObject.Find("TimedChestPanel").transform.localScale.x.ToString("0.00") + ", chests waiting " + AppSingleton<MiscellaneousStorage>.GetInstance().GetPendingTimedRewardChests()
+                   + ", its timer \"" + GameObject.Find("TimedChestPanel").transform.Find("TimerText").GetComponent<TMPro.TMP_Text>().text + "\""),
+        () => Done("pressing the Map's ZapparButton: " + Press("ZapparButton") + "; the device refuses the camera"),
+        () => Done("pressing the Map's DigimarcButton: " + Press("DigimarcButton")),
+        () => Digimarc("PositiveButton"),
+        () => Digimarc("DigimarcPanel/CloseButton"),
+        () => Done("the Digimarc screen closed: " + !SceneSingleton<PopupManager>.GetInstance().IsPopupDisplaying()),
         () =>
         {
             Debug.Log("[host] the store lists " + string.Join(", ", Rcs.ServicePayment.Catalog.Select(p => p.GetId() + " " + p.GetPrice())));
@@ -248,6 +290,25 @@ public static class MapScreens
         box.transform.Find("ConfirmButton").GetComponent<Button>().onClick.Invoke();
         in_close();
         return Done("pressing Okay: pending purchase " + AppSingleton<IAPSystem>.GetInstance().GetPendingPurchaseState());
+    }
+
+    /// <summary>Reads the Digimarc screen's page and its button, and presses the named button of the page.</summary>
+    private static bool Digimarc(string in_press)
+    {
+        Transform panel = GameObject.Find("DigimarcPanel")?.transform;
+        if (panel == null || !panel.gameObject.activeInHierarchy) return Done("the Digimarc screen is not shown");
+        Transform page = Enumerable.Range(0, panel.childCount).Select(panel.GetChild).First(p => p.gameObject.activeSelf && p.name.ToUpper() == p.name);
+        Transform button = Enumerable.Range(0, panel.childCount).Select(panel.GetChild).Where(p => p.gameObject.activeSelf && p.GetComponent<Button>() == null && p.Find("PositiveButton") != null).Select(p => p.Find("PositiveButton")).FirstOrDefault();
+        Debug.Log("[host] the Digimarc screen shows " + page.name + ", its button \"" + button?.Find("Text").GetComponent<TMPro.TMP_Text>().text + "\"; pressing " + in_press);
+        (in_press == "PositiveButton" ? button : panel.Find("CloseButton")).GetComponent<Button>().onClick.Invoke();
+        return true;
+    }
+
+    /// <summary>How far the highest unlocked level's marker stands beyond the Map camera's focus (10 units ahead of it).</summary>
+    private static string AheadOfFocus()
+    {
+        string level = AppSingleton<LevelProgressSystem>.GetInstance().GetHighestUnlockedLevelInfo(AppSingleton<MapDataSystem>.GetInstance().GetCurrentIsland()).GetValue().LevelName;
+        return (LevelMarkersSystem.GetInstance().GetLevelMarker(level).GetValue().transform.position.z - Camera.main.transform.position.z - 10).ToString("0.0") + " (" + level + ")";
     }
 
     private static string Text(string in_name)

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Events' UnityAction and UnityEvent: a plain listener list that Invoke calls in order.
+// Stand-in for UnityEngine.Events' UnityAction and UnityEvent: a plain listener list that Invoke calls in order;
+// an Instantiate'd copy gets its own list, its listeners bound to a copied object's method calling the copy's.
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -17,6 +18,17 @@ namespace UnityEngine.Events
         public void RemoveAllListeners()
         {
             m_listeners.Clear();
+        }
+
+        /// <summary>As Instantiate copies an event: a new one, whose listeners bound to a copied object's method call the copy's.</summary>
+        internal UnityEvent CopyFor(IDictionary<object, object> in_copies)
+        {
+            UnityEvent copy = (UnityEvent)System.Activator.CreateInstance(GetType(), true);
+            foreach (UnityAction call in m_listeners)
+            {
+                copy.m_listeners.Add(call.Target != null && in_copies.TryGetValue(call.Target, out object target) ? (UnityAction)System.Delegate.CreateDelegate(typeof(UnityAction), target, call.Method) : call);
+            }
+            return copy;
         }
 
         public void Invoke()

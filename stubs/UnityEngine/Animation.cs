@@ -1,14 +1,49 @@
 // Stand-in for UnityEngine's animation: Animator (with AnimatorStateInfo, AnimatorClipInfo, AnimationClip),
-// StateMachineBehaviour, the legacy Animation component, AnimationCurve and Keyframe. Nothing animates: an
-// Animator keeps the states, parameters, weights and speed the game sets (it has no controller, so it names
-// no clips and calls no StateMachineBehaviour; the host may). AnimationCurve evaluates for real.
+// StateMachineBehaviour, the legacy Animation component, AnimationCurve and Keyframe. An Animator keeps the
+// states, parameters, weights and speed the game sets and calls no StateMachineBehaviour (the host may); only
+// where the host gives it a controller does its Update pose the current state's clip (the clip of the state's
+// name), whose curves move Transforms' local positions. AnimationCurve evaluates for real.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public class AnimationClip : Object
 	{
+		private readonly List<KeyValuePair<string[], AnimationCurve>> m_curves = new List<KeyValuePair<string[], AnimationCurve>>();
+
 		public float length { get; set; }
+
+		/// <summary>Only a Transform's "localPosition.x", ".y" or ".z" is animated.</summary>
+		public void SetCurve(string in_relativePath, System.Type in_type, string in_propertyName, AnimationCurve in_curve)
+		{
+			m_curves.Add(new KeyValuePair<string[], AnimationCurve>(new[] { in_relativePath, in_propertyName }, in_curve));
+		}
+
+		public void SampleAnimation(GameObject in_root, float in_time)
+		{
+			foreach (KeyValuePair<string[], AnimationCurve> curve in m_curves)
+			{
+				Transform target = curve.Key[0] == "" ? in_root.transform : in_root.transform.Find(curve.Key[0]);
+				if (target == null)
+				{
+					continue;
+				}
+				Vector3 position = target.localPosition;
+				float value = curve.Value.Evaluate(in_time);
+				switch (curve.Key[1])
+				{
+					case "localPosition.x": position.x = value; break;
+					case "localPosition.y": position.y = value; break;
+					case "localPosition.z": position.z = value; break;
+				}
+				target.localPosition = position;
+			}
+		}
+	}
+
+	public class RuntimeAnimatorController : Object
+	{
+		public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
 	}
 
 	public struct AnimatorClipInfo
@@ -59,8 +94,21 @@ namespace UnityEngine
 		public void SetLookAtPosition(Vector3 in_position) { }
 		public void SetLookAtWeight(float in_weight, float in_bodyWeight = 0.0f, float in_headWeight = 1.0f, float in_eyesWeight = 0.0f, float in_clampWeight = 0.5f) { }
 
-		/// <summary>Poses nothing: there are no clips to sample.</summary>
-		public void Update(float in_deltaTime) { }
+		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
+		/// <summary>Moves the first layer's state on by the time at its speed and poses its clip there; without a controller, poses nothing.</summary>
+		public void Update(float in_deltaTime)
+		{
+			AnimatorStateInfo state = GetCurrentAnimatorStateInfo(0);
+			AnimationClip clip = runtimeAnimatorController == null ? null : System.Array.Find(runtimeAnimatorController.animationClips, c => c.name == state.m_name);
+			if (clip == null || clip.length <= 0.0f)
+			{
+				return;
+			}
+			state.normalizedTime += in_deltaTime * speed / clip.length;
+			m_states[0] = state;
+			clip.SampleAnimation(gameObject, state.normalizedTime * clip.length);
+		}
 
 		/// <summary>No playback recording is kept, so there is nothing to stop.</summary>
 		public void StopPlayback() { }

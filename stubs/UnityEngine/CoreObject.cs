@@ -377,6 +377,7 @@ namespace UnityEngine
                     object value = f.GetValue(c);
                     if (value == null) continue;
                     if (value is Object && map.TryGetValue(value, out object mapped)) f.SetValue(c, mapped);
+                    else if (value is UnityEngine.Events.UnityEvent ev) f.SetValue(c, ev.CopyFor(map));
                     else if (value is Array arr && typeof(Object).IsAssignableFrom(arr.GetType().GetElementType()))
                     {
                         Array copy = (Array)arr.Clone();
