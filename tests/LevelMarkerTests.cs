@@ -99,3 +99,25 @@ public class LevelMarkerTests : MetaTest, System.IDisposable
         Assert.True(none);
     }
 }
+
+/// <summary>A level card on the Map as the start builds it: tapping a won level's marker shows the card with the stars of its rank.</summary>
+public class LevelCardTests : MapSceneTest
+{
+    public LevelCardTests() : base(WonLevel1)
+    {
+    }
+
+    [Fact]
+    public void AWonLevelsCardShowsTheStarsOfItsRankAndCanBeClosed()
+    {
+        TapMarker("Level_1");
+        LevelCardController card = Object.FindObjectOfType<LevelCardController>();
+        UnityEngine.UI.Button close = card.gameObject.FindChildByName("CloseButton").GetValue().GetComponent<UnityEngine.UI.Button>();
+        Assert.True(EngineLoop.RunUntil(() => card.IsVisible() && close.interactable, 100));
+        EngineLoop.RunFrames(30);
+        Assert.Equal(new[] { true, false, false }, card.GetComponentsInChildren<LevelCardStarController>().Select(s => s.GetComponent<MeshRenderer>().enabled).ToArray());
+
+        close.onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => !card.IsVisible(), 100));
+    }
+}

@@ -202,3 +202,54 @@ public class MapScreensTests : MetaTest, System.IDisposable
         Input.SetTouches();
     }
 }
+
+/// <summary>The Map's HUD as the start builds it: its music, the jump to the highest level and to the village, Zappar and Digimarc.</summary>
+public class MapHudTests : MapSceneTest
+{
+    public MapHudTests() : base(WonLevel1)
+    {
+    }
+
+    /// <summary>How far Level_2's marker, the highest unlocked, stands beyond the camera's focus (10 units ahead of it).</summary>
+    private static float BeyondFocus()
+    {
+        return LevelMarkersSystem.GetInstance().GetLevelMarker("Level_2").GetValue().transform.position.z - Camera.main.transform.position.z - 10;
+    }
+
+    private static bool JumpShown()
+    {
+        return GameObject.Find("UIMapHudController/LastLevelButton") != null;
+    }
+
+    [Fact]
+    public void TheMapPlaysItsMusicAndItsJumpButtonsMoveTheCameraAlongTheRail()
+    {
+        Assert.Equal("BeachMusic", AppSingleton<AudioSystem>.GetInstance().GetCurrentMusicTrack());
+        // The Map opens at the village, the highest unlocked level far along the rail.
+        Assert.True(BeyondFocus() > 13);
+        Assert.True(JumpShown());
+
+        Press("LastLevelButton");
+        Assert.True(EngineLoop.RunUntil(() => !JumpShown(), 300));
+        EngineLoop.RunFrames(60);
+        Assert.True(Mathf.Abs(BeyondFocus()) < 3);
+
+        Press("VillageButton");
+        Assert.True(EngineLoop.RunUntil(JumpShown, 300));
+        Assert.True(BeyondFocus() > 13);
+    }
+
+    [Fact]
+    public void TheZapparButtonAsksForTheCameraAndTheDigimarcButtonOpensItsScreen()
+    {
+        Press("ZapparButton");
+        EngineLoop.RunFrames(30);
+        Press("DigimarcButton");
+        Assert.True(EngineLoop.RunUntil(() => GameObject.Find("UIDigimarc/DigimarcPanel/REWARD_INFO_GENERAL") != null, 100));
+        Assert.Equal("How?", GameObject.Find("UIDigimarc/DigimarcPanel/SinglePositive/PositiveButton/Text").GetComponent<TMPro.TMP_Text>().text);
+        Press("UIDigimarc/DigimarcPanel/SinglePositive/PositiveButton");
+        Assert.NotNull(GameObject.Find("UIDigimarc/DigimarcPanel/HOW_TO_DIGIMARC"));
+        Press("UIDigimarc/DigimarcPanel/CloseButton");
+        Assert.True(EngineLoop.RunUntil(() => !SceneSingleton<PopupManager>.GetInstance().IsPopupDisplaying(), 100));
+    }
+}

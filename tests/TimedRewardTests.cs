@@ -86,3 +86,31 @@ public class TimedRewardTests : MetaTest
         Assert.True((DateTime.UtcNow - Storage().GetLastChestReadyTime().GetValue()).TotalSeconds >= 100);
     }
 }
+
+/// <summary>The Map's timed chest as the start builds it: pressed early it punches; once its time has passed it is saved ready and opens.</summary>
+public class TimedChestTests : MapSceneTest
+{
+    [Fact]
+    public void TheChestPunchesWhenPressedEarlyAndOpensOnceItsTimeHasPassed()
+    {
+        Transform chest = GameObject.Find("TimedChestPanel").transform;
+        Press("TimedChestPanel");
+        EngineLoop.RunFrames(3);
+        Assert.True(chest.localScale.x > 1.05f);
+        Assert.Equal(0, AppSingleton<MiscellaneousStorage>.GetInstance().GetPendingTimedRewardChests());
+
+        // The player comes back four hours after the chest's clock started.
+        AppSingleton<MiscellaneousStorage>.GetInstance().SetLastChestReadyTime(DateTime.UtcNow.AddSeconds(-14401));
+        EngineLoop.RunFrames(2);
+        Assert.Equal(1, AppSingleton<MiscellaneousStorage>.GetInstance().GetPendingTimedRewardChests());
+        Assert.True(chest.Find("GodRay").localScale.x > 1.0f);
+        Assert.Equal("Free chest!", chest.Find("AvailableText").GetComponent<TMPro.TMP_Text>().text);
+        Assert.False(chest.Find("TimerText").gameObject.activeSelf);
+
+        EngineLoop.RunFrames(30);
+        Press("TimedChestPanel");
+        Assert.Equal(0, AppSingleton<MiscellaneousStorage>.GetInstance().GetPendingTimedRewardChests());
+        Assert.True(EngineLoop.RunUntil(() => !SceneSingleton<PopupManager>.GetInstance().IsPopupDisplaying(), 300));
+        Assert.True(chest.Find("TimerText").gameObject.activeSelf);
+    }
+}

@@ -71,7 +71,7 @@ public class VillageTests : MetaTest
         Assert.Equal(VillageBuilding.Type.STICKY, building.BuildingType);
         Assert.Equal("0", GameObject.Find("sticky_info").GetComponentInChildren<TMPro.TMP_Text>().text);
 
-        building.GetComponentInChildren<UICallToActionController>().OnClickActionButton();
+        building.GetComponentInChildren<UICallToActionController>().transform.Find("CallToActionButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.Equal(1, Inventory().GetAmount(InventoryItemType.POWERUP_STICKY));
     }
 
