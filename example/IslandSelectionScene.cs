@@ -54,7 +54,7 @@ public static class IslandSelectionScene
         {
             // A finger drawn across the screen towards the far island, 130 pixels a frame, then lifted where it stopped.
             float x = island.transform.position.x > Camera.main.transform.position.x ? 1400 - 130 * (s_frame - 90) : 500 + 130 * (s_frame - 90);
-            if (s_frame == 90) Debug.Log("[host] island selection shows \"" + name?.text + "\" at the ship; swiping to " + island.name);
+            if (s_frame == 90) Debug.Log("[host] island selection: the camera rests on the ship, its name shown " + (name != null && name.gameObject.activeInHierarchy) + "; swiping to " + island.name);
             Input.SetTouches(new Touch { fingerId = 0, phase = s_frame == 90 ? TouchPhase.Began : s_frame == 95 ? TouchPhase.Ended : TouchPhase.Moved, position = new Vector2(x, 540) });
         }
         else if (s_frame == 96) Input.SetTouches();
