@@ -38,10 +38,15 @@ public static class IslandSelectionScene
     }
 
     private static int s_frame;
+    private static int s_pigStep, s_pigFrame, s_pigEnergy;
+
+    /// <summary>Whether the player has played PigIsland's first level from its card and is back on its Map.</summary>
+    public static bool PigIslandDone => s_pigStep > 4;
 
     /// <summary>The player's part: once the camera has come to rest, taps the island to play on, as a touch down and up on it.</summary>
     public static void Play()
     {
+        PlayPigIsland();
         if (SceneManager.GetActiveScene().name != "IslandSelection" || SceneSingleton<IslandSelectionSystem>.GetInstance() == null) return;
         GameObject island = GameObject.Find(AppSingleton<LevelProgressSystem>.GetInstance().IsIslandUnlocked("PigIsland") && AppSingleton<MapDataSystem>.GetInstance().GetCurrentIsland() == "BirdIsland" ? "PigIsland" : "BirdIsland");
         if (++s_frame < 90 || island == null) return;
@@ -58,5 +63,74 @@ public static class IslandSelectionScene
             Input.SetTouches();
             s_frame = 0;
         }
+    }
+
+    /// <summary>
+    /// The player's part on PigIsland's Map once the screens are visited: once the map has settled, taps PI_Level1's
+    /// marker, reports its card and presses Go (LevelScene plays the level); back on the Map, closes the card that the
+    /// unlock ceremony brings up and reports what the progress recorded.
+    /// </summary>
+    private static void PlayPigIsland()
+    {
+        LevelMarkersSystem markers = LevelMarkersSystem.GetInstance();
+        if (SceneManager.GetActiveScene().name != "Map" || !MapScreens.Visited || PigIslandDone || markers == null || !markers.GetLevelMarker(0).HasValue()
+            || AppSingleton<MapDataSystem>.GetInstance().GetCurrentIsland() != "PigIsland" || AppSingleton<TransitionSystem>.GetInstance().IsLoading())
+        {
+            return;
+        }
+        // A new Map (the first on PigIsland, or the one back from the level): the player waits for it to settle.
+        if (markers != s_pigMarkers)
+        {
+            s_pigMarkers = markers;
+            s_pigFrame = Time.frameCount;
+            if (s_pigStep == 3) s_pigStep++;
+        }
+        LevelCardController card = Object.FindObjectOfType<LevelCardController>();
+        UnityEngine.UI.Button go = card.gameObject.FindChildByName("GoButton").GetValue().GetComponent<UnityEngine.UI.Button>();
+        bool settled = !MapCeremonyController.GetInstance().IsCeremonyActive() && !SceneSingleton<PopupManager>.GetInstance().IsPopupDisplaying() && Time.frameCount - s_pigFrame > 30;
+        bool cardReady = card.IsVisible() && go.interactable && go.transform.localScale.x >= 1f && Time.frameCount - s_pigFrame > 30;
+        LevelsListSystem.LevelInfo level = LevelsListSystem.GetInstance().GetLevelInfoForLevelName("PI_Level1");
+        Vector3 at = Camera.main.WorldToScreenPoint(markers.GetLevelMarker("PI_Level1").GetValue().transform.position);
+        if (s_pigStep == 0 && settled && !card.IsVisible())
+        {
+            Debug.Log("[host] tapping PI_Level1's marker at " + at);
+            Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = at });
+            NextPigStep();
+        }
+        else if (s_pigStep == 1)
+        {
+            Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = at });
+            NextPigStep();
+        }
+        else if (s_pigStep == 2 && cardReady)
+        {
+            Input.SetTouches();
+            s_pigEnergy = AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY);
+            Debug.Log("[host] PI_Level1's card: \"" + card.GetComponentInChildren<LevelCardUIController>().transform.Find("LevelTitle").GetComponent<TMPro.TMP_Text>().text
+                      + "\", objective " + ObjectiveUtils.LoadObjectiveForRoom(level.LevelName, 1).GetValue().ObjectiveType + ", ranks at "
+                      + string.Join("/", LevelEconomyMetadata.GetRanks(level).GetValue()) + "; pressing GoButton, energy " + s_pigEnergy);
+            go.onClick.Invoke();
+            NextPigStep();
+        }
+        else if (s_pigStep == 4 && (cardReady || settled && !card.IsVisible()))
+        {
+            if (card.IsVisible())
+            {
+                Debug.Log("[host] back on PigIsland, the ceremony shows the card \"" + card.GetComponentInChildren<LevelCardUIController>().transform.Find("LevelTitle").GetComponent<TMPro.TMP_Text>().text + "\"; pressing its CloseButton");
+                card.gameObject.FindChildByName("CloseButton").GetValue().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            }
+            Debug.Log("[host] PI_Level1 won from its card: rank " + LevelProgressSystem.GetInstance().GetHighestRankForLevel(level) + ", high score " + LevelProgressSystem.GetInstance().GetHighestScoreForLevel(level)
+                      + ", energy " + s_pigEnergy + " -> " + AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY)
+                      + ", highest unlocked on PigIsland " + LevelProgressSystem.GetInstance().GetHighestUnlockedLevelInfo("PigIsland").GetValue().LevelName);
+            NextPigStep();
+        }
+    }
+
+    private static LevelMarkersSystem s_pigMarkers;
+
+    private static void NextPigStep()
+    {
+        s_pigStep++;
+        s_pigFrame = Time.frameCount;
     }
 }

@@ -110,6 +110,9 @@ public static class LevelScene
             " BuyBackground Image UISpriteSetter", "  Plus Image UISpriteSetter", " Glow Image UISpriteSetter", " Highlight GodRay", "  Clockwise Image", "  AntiClockwise Image" } },
         { "PowerUps/GodRay", new[] { "GodRay GodRay", " Clockwise Image", " AntiClockwise Image" } },
         { "ParticleEffects/Rain/CFXM2_RainHeavy", new[] { "CFXM2_RainHeavy ParticleSystem" } },
+        { "Level/GiftBox", new[] { "GiftBox Animator", " Gift_mesh MeshRenderer" } },
+        // The board's box on PigIsland is laid out as BirdIsland's.
+        { "MysteryBox/MysteryBox_PigIsland", MysteryBoxBoard.k_prefabs["MysteryBox/MysteryBox_BirdIsland"].Select(l => l.Replace("BirdIsland", "PigIsland")).ToArray() },
     };
 
     /// <summary>Where the room's objects stand: name, position, size.</summary>
@@ -173,6 +176,9 @@ public static class LevelScene
                 break;
             case BirdViewController view:
                 view.m_feathersPoolName = "Feathers";
+                // The triggers of the win screen's gift that the bird holds.
+                view.m_giftDisplayTrigger = "GiftingDisplay";
+                view.m_giftSentTrigger = "GiftSent";
                 break;
             case AimingDragIndicator drag:
                 drag.m_tapStartIconPrefab = drag.m_tapDashPrefab = Prefab("Pools/PoolItem");
@@ -195,6 +201,10 @@ public static class LevelScene
             case UISpriteSetter sprite when UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Map":
                 sprite.m_atlasFilePath = "ObjectiveUI/ObjectiveUI";
                 sprite.m_spriteKey = "HUDObjectiveDestroy2Hit";
+                break;
+            case WinSequenceController win:
+                // The gift that a full user's last bird holds on the win screen.
+                win.m_giftPrefab = Prefab("Level/GiftBox");
                 break;
             case UIRoomCard card:
                 card.m_roomIconPrefab = Prefab("UI/RoomIcon");
@@ -276,9 +286,10 @@ public static class LevelScene
             Debug.Log("[host] pressed PauseButton: paused " + PauseSystem.GetInstance().IsPaused() + ", state " + SceneStateSystem.GetInstance().GetCurrentActiveState().GetType().Name);
         }
         if (PauseSystem.GetInstance() != null && PauseSystem.GetInstance().IsPaused()) return;
-        // Level_1's player shoots a drag while the rage is offered too; Level_2's rage and power-up are LevelPowers' part.
+        // Level_1's and PigIsland's player shoots a drag while the rage is offered too; Level_2's rage and power-up are LevelPowers' part.
         // A bird that a mechanic has launched and that has come to rest in reach is aimed again as well.
-        bool aiming = name == "LauncherAimingState" || name == "LaunchedState" || (name == "RageAvailableState" && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Level_1");
+        string scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+        bool aiming = name == "LauncherAimingState" || name == "LaunchedState" || (name == "RageAvailableState" && (scene == "Level_1" || scene.StartsWith("PI_")));
         Maybe<GameObject> loaded = aiming ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
         if (s_shotFrame < 0 && loaded.HasValue() && loaded.GetValue().GetComponent<BirdController>().GetCurrentState() == BirdController.State.AIMING) s_shotFrame = 0;
         if (s_shotFrame < 0) return;

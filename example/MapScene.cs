@@ -174,8 +174,8 @@ public static class MapScene
         if (markers != s_shownMarkers)
         {
             s_shownMarkers = markers;
-            // A later run of the start on the same saved data finds Level_2 unlocked already: the player only reports the Map.
-            s_secondRun |= s_step == 0 && markers.GetLevelMarker("Level_2").GetValue().CurrentState != LevelMarkerData.State.LOCKED;
+            // A later run of the start on the same saved data finds Level_2 unlocked already, or PigIsland's Map: the player only reports the Map.
+            s_secondRun |= s_step == 0 && (!markers.GetLevelMarker("Level_2").HasValue() || markers.GetLevelMarker("Level_2").GetValue().CurrentState != LevelMarkerData.State.LOCKED);
             s_step = s_step > 0 || s_secondRun ? 6 : 0;
             s_stepFrame = Time.frameCount;
             ReportMarkers("built");
