@@ -7,8 +7,9 @@ using Xunit.Abstractions;
 [assembly: TestCollectionOrderer("StartTestLast", "Game.Tests")]
 
 /// <summary>
-/// The start as the host plays it: a new player's first level, its fail and retry, the win, the box, the Map. It
-/// runs last, since the boot loads the economy data that the other tests build their scenes without.
+/// The start as the host plays it: a new player's first level, its fail and retry, the win, the box, the Map, and on
+/// to PigIsland's first level played from its card. It runs last, since the boot loads the economy data that the
+/// other tests build their scenes without (and the boot runs once a process: its first-run flags are static).
 /// </summary>
 public class StartTest : EngineTest
 {
@@ -17,7 +18,7 @@ public class StartTest : EngineTest
     {
         try
         {
-            Program.Main(new[] { "2100" });
+            Program.Main(new[] { "6000" });
         }
         finally
         {
@@ -25,8 +26,11 @@ public class StartTest : EngineTest
         }
         LevelsListSystem.LevelInfo level1 = LevelsListSystem.GetInstance().GetLevelInfoForLevelName("Level_1");
         Assert.True(LevelProgressSystem.GetInstance().GetHighestRankForLevel(level1) >= 1);
-        Assert.Equal("Level_2", LevelProgressSystem.GetInstance().GetHighestUnlockedLevelInfo("BirdIsland").GetValue().LevelName);
+        Assert.Equal("Level_3", LevelProgressSystem.GetInstance().GetHighestUnlockedLevelInfo("BirdIsland").GetValue().LevelName);
         Assert.True(TutorialSystem.GetInstance().HasTutorialCompleted(TutorialSystem.k_initialTutorialFinalPart));
+        // After the island switch, PigIsland's first level was played from its card and won.
+        Assert.True(LevelProgressSystem.GetInstance().GetHighestRankForLevel(LevelsListSystem.GetInstance().GetLevelInfoForLevelName("PI_Level1")) >= 1);
+        Assert.Equal("PI_Level2", LevelProgressSystem.GetInstance().GetHighestUnlockedLevelInfo("PigIsland").GetValue().LevelName);
         // The win's key was spent on the box's prize.
         Assert.Equal(0, PlayerInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.KEYS));
     }
