@@ -87,22 +87,31 @@ public static class MysteryBoxBoard
     private static int s_coins;
     private static int s_held;
 
+    /// <summary>Whether a box bounces, as the board's boxes do while it waits for a pick.</summary>
+    private static bool Bouncing(MysteryBoxController in_box)
+    {
+        Animator bounce = in_box.GetComponentInChildren<Animator>();
+        return bounce.speed > 0 && bounce.GetCurrentAnimatorStateInfo(0).IsName("Play");
+    }
+
     /// <summary>
-    /// The player's part, once a frame: once the board waits for a pick and a key is left, taps a closed box (one
-    /// holding coins where there is one, so that the coin ceremony plays) at its screen point, then reports the
-    /// prize it held and the coins that reach the inventory.
+    /// The player's part, once a frame, on the level's board or the social challenge's: once the board waits for a
+    /// pick (its closed boxes bounce) and a key is left, taps a closed box (one holding coins where there is one, so
+    /// that the coin ceremony plays) at its screen point, then reports the prize it held and the amount that
+    /// reaches the inventory.
     /// </summary>
     public static void Play()
     {
         MysteryBoxSystem board = MysteryBoxSystem.GetInstance();
-        if (board == null || !board.gameObject.activeInHierarchy)
+        if ((board == null || !board.gameObject.activeInHierarchy) && SocialChallengeMysteryBoxSystem.GetInstance() == null)
         {
             return;
         }
         InventoryStorage storage = AppSingleton<PlayerInventory>.GetInstance().GetStorage();
         if (s_tapFrame < 0 && storage.GetAmount(InventoryItemType.KEYS) > 0 && Time.frameCount % 30 == 0)
         {
-            MysteryBoxController[] closed = board.GetComponentsInChildren<MysteryBoxController>().Where(b => !b.IsOpen()).ToArray();
+            MysteryBoxController[] closed = Object.FindObjectsOfType<MysteryBoxController>().Where(b => !b.IsOpen() && Bouncing(b)).ToArray();
+            if (closed.Length == 0) return;
             s_box = closed.FirstOrDefault(b => b.GetItemType() == InventoryItemType.GRIND_CURRENCY) ?? closed.FirstOrDefault();
             s_coins = storage.GetAmount(InventoryItemType.GRIND_CURRENCY);
             s_held = storage.GetAmount(s_box.GetItemType());

@@ -28,7 +28,7 @@ public static class SocialChallengeScene
         "   InviteList UIInviteListController", "    Scroll UIRectScrollController UIScrollPopulator", "     Content", "    FacebookLogin", "    NoFriendsText TextMeshProUGUI",
         "  ProgressPanel", "   TargetScoreProgressBar UISocialChallengeProgressBar", "    Fill Image", "    FloatingScoreText TextMeshProUGUI", "    TargetScoreText TextMeshProUGUI", "    CurrentScoreText TextMeshProUGUI",
         "    ProgressGodRay GodRay", "     Clockwise Image", "     AntiClockwise Image", "    ProgressBarParticles ParticleSystem", "    CurrentScoreMarker", "   ProgressExplosion",
-        "  ChallengeOutcomePanel UIChallengeOutcomePanelController", "   TitleText TextMeshPro", "   OutcomeMessageText TextMeshPro", "   OutcomeImage Image UISpriteSetter",
+        "  ChallengeOutcomePanel UIChallengeOutcomePanelController", "   TitleText TextMeshPro", "   OutcomeMessageText TextMeshPro", "   OutcomeImage Image UISpriteSetter", "   NextButton Image Button",
         "  SocialXPPanel UISocialXPPanelController", "   ScoreText TextMeshPro", "   NameText Text", "   LastPlayedText TextMeshPro", "   ChallengeTitleText TextMeshPro", "   AvatarImage Image",
         "   SocialXPProgressBar UISocialRankProgressBar", "    Fill Image", "    XPText TextMeshPro", "    RankText TextMeshPro",
         "   RewardsPanel UIRewardPanelController", "    RewardContentPanel UIScrollPopulator", "     Content", "   CloseButton Image Button",
@@ -36,8 +36,12 @@ public static class SocialChallengeScene
         "  MysteryBoxUI Canvas MysteryBoxUIController SocialChallengeMysteryBoxSystem", "   KeyPool PoolsManagerPool", "   PremiumHUDBar", "   EnergyHUDBar", "   KeysRoot", "    CurrentKeysRoot", "     CurrentKeysPanel", "      CurrentKeysIcon",
         "      CurrentKeyAmount TextMeshProUGUI", "    GodRay", "    BuyKeysRoot", "     BuyKeysMainPanel Image Button", "      BuyCost TextMeshProUGUI", "     BuyKeysSidePanelRoot", "      KeyAwardAmount TextMeshProUGUI",
         "   CollectRewardsRoot", "    CollectRewardsText TextMeshProUGUI",
-        " SocialPlayerCanvases",
-    }.Concat(Enumerable.Range(1, 5).SelectMany(i => new[] { "  SocialPlayer" + i + " UISocialPlayerMarkerController" }.Concat(k_marker.Select(l => "  " + l)))).ToArray();
+        // The boxes' power-up prizes fly to the power-up bar, their coins through the coin ceremony, as on the Map.
+        " PowerupCanvas Canvas", "  UIPowerupSelectionController UIPowerupSelectionController", "   HorizontalScrollList UIScrollPopulator", "    Content",
+        "  UIPowerupPurchasePanelController UIPowerupPurchasePanelController", "   MainPanel", "    TitleBacking", "     TitleLabel TextMeshProUGUI UILocalisedTextSetter",
+        "    PackImage Image UISpriteSetter", "    GetButton Image Button UIAttentionSeeker", "    DescriptionLabel TextMeshProUGUI UILocalisedTextSetter", "    PackSizeLabel TextMeshProUGUI",
+        "    PriceBacking", "     PriceLabel TextMeshProUGUI InlineGraphicManager", "    CloseButton Image Button", "    PriceFlash Image",
+    }.Concat(MysteryBoxBoard.k_currencyCeremony.Select(l => " " + l)).Concat(new[] { " SocialPlayerCanvases" }).Concat(Enumerable.Range(1, 5).SelectMany(i => new[] { "  SocialPlayer" + i + " UISocialPlayerMarkerController" }.Concat(k_marker.Select(l => "  " + l)))).ToArray();
 
     /// <summary>The prefabs that the scene loads by path.</summary>
     public static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
@@ -52,6 +56,12 @@ public static class SocialChallengeScene
     /// <summary>The settings that the scene gives these components in the inspector: the buttons' handlers.</summary>
     public static void Inspect(Component in_component)
     {
+        // The screen's camera looks at the box grid from in front.
+        if (in_component is Camera camera && camera.transform.parent?.name == "SocialChallenge")
+        {
+            camera.transform.localPosition = new Vector3(0, 0, -10);
+            camera.transform.localRotation = Quaternion.identity;
+        }
         // The key explosion's name holds spaces, which the table cannot write.
         if (in_component is SocialChallengeMysteryBoxSystem) new GameObject("CFXM4 Sparks Pow");
         if (in_component is UISpriteSetter sprite && sprite.name == "RewardIcon")
@@ -68,6 +78,14 @@ public static class SocialChallengeScene
         {
             new GameObject("RankProgressBar", typeof(UIRankProgressBar)).transform.SetParent(in_component.transform, false);
         }
+        if (in_component is Button next && next.name == "NextButton" && next.transform.parent.GetComponent<UIChallengeOutcomePanelController>() != null)
+        {
+            next.onClick.AddListener(() => next.GetComponentInParent<UIChallengeOutcomePanelController>().OnClickNextButton());
+        }
+        if (in_component is Button gift && gift.name == "GiftButton")
+        {
+            gift.onClick.AddListener(() => gift.GetComponentInParent<UISocialPlayerMarkerController>().OnClickGiftButton());
+        }
         if (in_component is Button button && button.transform.parent.GetComponent<UISocialChallengeController>() != null)
         {
             switch (button.name)
@@ -83,12 +101,13 @@ public static class SocialChallengeScene
     }
 
     private static int s_wait;
-    private static bool s_played, s_listening;
+    private static bool s_played, s_listening, s_gifted, s_collecting;
     private static UISocialChallengeController s_idle;
 
     /// <summary>
-    /// The player's part in the challenge's screen: once the screen has gone idle (its tutorial's score ceremony over), plays the
-    /// challenge's level once, then goes back to the Map.
+    /// The player's part in the challenge's screen: once the screen has gone idle (its tutorial's score ceremony over), sends a
+    /// teammate a gift through their marker's gift button and plays the challenge's level once; back with the rewards waiting,
+    /// lets the box board (MysteryBoxBoard.Play) collect them, then leaves through the outcome panel's Next or the Map button.
     /// </summary>
     public static void Play()
     {
@@ -100,9 +119,37 @@ public static class SocialChallengeScene
         }
         if (SceneManager.GetActiveScene().name != "UISocialChallenge" || s_idle != UISocialChallengeController.GetInstance() || --s_wait > 0) return;
         s_wait = 30;
+        SocialChallengeSystem challenge = AppSingleton<SocialChallengeSystem>.GetInstance();
+        UIChallengeOutcomePanelController outcome = GameObject.Find("ChallengeOutcomePanel").GetComponent<UIChallengeOutcomePanelController>();
+        if (challenge.AreRewardsWaiting() || s_collecting)
+        {
+            // The screen passes from idle to the box board, which the box player plays; the board's end collects the rewards.
+            if (!s_collecting) Debug.Log("[host] social challenge " + challenge.GetChallengeState() + ": the box board comes in, social XP to award " + AppSingleton<PlayerXP>.GetInstance().PointsToBeAwarded);
+            s_collecting = challenge.AreRewardsWaiting();
+            if (!s_collecting) Debug.Log("[host] rewards collected: challenge " + challenge.GetChallengeState() + ", keys " + AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.KEYS)
+                                         + ", social XP to award " + AppSingleton<PlayerXP>.GetInstance().PointsToBeAwarded);
+            return;
+        }
+        if (outcome.IsShowing())
+        {
+            Debug.Log("[host] challenge outcome: " + outcome.transform.Find("TitleText").GetComponent<TMPro.TMP_Text>().text + ", " + outcome.transform.Find("OutcomeMessageText").GetComponent<TMPro.TMP_Text>().text + "; pressing NextButton");
+            outcome.transform.Find("NextButton").GetComponent<Button>().onClick.Invoke();
+            return;
+        }
         Debug.Log("[host] the challenge screen is idle: tutorials " + string.Join(", ", Enumerable.Range(1, 3).Select(i => "SocialChallengeTutorialOnShown" + i)
                   .Select(t => t + " " + AppSingleton<TutorialSystem>.GetInstance().HasTutorialCompleted(t))));
-        SocialChallengeSystem challenge = AppSingleton<SocialChallengeSystem>.GetInstance();
+        // The first marker is the local player's (the screen's order); a teammate's gift button is shown where it may be sent.
+        Button gift = s_gifted ? null : GameObject.Find("SocialPlayerCanvases").GetComponentsInChildren<UISocialPlayerMarkerController>().Skip(1)
+                                                  .Select(m => m.transform.Find("GiftButton").GetComponent<Button>()).FirstOrDefault(b => b.gameObject.activeInHierarchy && b.interactable);
+        if (gift != null)
+        {
+            s_gifted = true;
+            UISocialPlayerMarkerController marker = gift.GetComponentInParent<UISocialPlayerMarkerController>();
+            Debug.Log("[host] pressing " + marker.name + "'s GiftButton (" + marker.transform.Find("NameText").GetComponent<Text>().text + ")");
+            gift.onClick.Invoke();
+            Debug.Log("[host] gifts recorded as sent to " + string.Join(", ", challenge.GetParticipantsList().Where(challenge.HasGiftBeenSent)) + "; the button interactable " + gift.interactable);
+            return;
+        }
         GameObject play = GameObject.Find("PlayButton"), map = GameObject.Find("MapButton");
         Debug.Log("[host] social challenge " + challenge.GetChallengeId() + ": " + challenge.GetChallengeState() + ", level " + (challenge.GetCurrentLevelIndex() + 1)
                   + " of " + challenge.GetCurrentChallengeLevelCount() + ", team score " + challenge.GetCurrentAccumulativeScore() + " of " + challenge.GetCurrentTargetScore()

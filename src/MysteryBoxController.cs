@@ -113,11 +113,12 @@ public class MysteryBoxController : MonoBehaviour
                                     : 0;
 
                 // This path tries the continue button after awarding. The power-up path below
-                // tries it before.
+                // tries it before. The social challenge's board has no MysteryBoxSystem, so no
+                // continue button to try.
                 m_prize.m_transform.DOScale(1f, k_prizeScaleDuration).SetEase(Ease.OutElastic).OnComplete(() =>
                 {
                     AwardPrize(in_onComplete, ceremonyIndex);
-                    SceneSingleton<MysteryBoxSystem>.GetInstance().TryShowContinueButton();
+                    SceneSingleton<MysteryBoxSystem>.GetInstance()?.TryShowContinueButton();
                 });
                 break;
             case InventoryItemType.POWERUP_AIMLINE:
@@ -132,7 +133,7 @@ public class MysteryBoxController : MonoBehaviour
                     Camera.main.WorldToScreenPoint(m_prize.m_transform.position),
                     () =>
                     {
-                        SceneSingleton<MysteryBoxSystem>.GetInstance().TryShowContinueButton();
+                        SceneSingleton<MysteryBoxSystem>.GetInstance()?.TryShowContinueButton();
                         AwardPrize(in_onComplete);
                     },
                     1f,
@@ -176,8 +177,8 @@ public class MysteryBoxController : MonoBehaviour
             case InventoryItemType.POWERUP_AIMLINE:
             case InventoryItemType.POWERUP_ICEWAND:
             case InventoryItemType.POWERUP_BOUNCY:
-            case InventoryItemType.POWERUPBUFF_STICKY:
-            case InventoryItemType.POWERUPBUFF_WARP:
+            case InventoryItemType.POWERUP_STICKY:
+            case InventoryItemType.POWERUP_WARP:
                 // The prize image stays hidden for 0.9s, then reappears just before the caller is
                 // notified.
                 m_prize.m_image.enabled = false;

@@ -36,7 +36,7 @@ public class MysteryBoxTests : MetaTest
 
     /// <summary>The board as the Level scene holds it (example/MysteryBoxBoard.cs), its marker on the main camera.</summary>
     [Fact]
-    public void TheBoardThatTheWinRequestsOpensTheTappedBoxAndAwardsItsCoins()
+    public void TheBoardThatTheWinRequestsOpensTheBoxTappedOnceItsBoxesBounceAndAwardsItsCoins()
     {
         UnityEngine.SceneManagement.SceneManager.LoadSceneNow("Level_1");
         UnlockEconomyMetadata.Load();
@@ -57,18 +57,29 @@ public class MysteryBoxTests : MetaTest
         storage.AddItem(InventoryItemType.KEYS, 1);
 
         CutsceneManager.GetInstance().Request(CutsceneManager.Name.MYSTERY_BOX_SEQUENCE);
-        EngineLoop.RunFrames(60, 0.1f);
+        EngineLoop.RunFrames(2, 0.1f);
         MysteryBoxController[] boxes = MysteryBoxSystem.GetInstance().GetComponentsInChildren<MysteryBoxController>();
         Assert.Equal(3, boxes.Select(b => b.GetPrize()).Distinct().Count());
         MysteryBoxController box = boxes[1];
         Assert.Equal(InventoryItemType.GRIND_CURRENCY, box.GetItemType());
-        Vector2 point = camera.WorldToScreenPoint(box.transform.position);
-        foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+        System.Func<bool> bouncing = () => boxes.All(b => b.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Play") && b.GetComponent<Animator>().speed > 0);
+        System.Action tap = () =>
         {
-            Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = point });
-            EngineLoop.Tick(0.1f);
-        }
-        Input.SetTouches();
+            foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+            {
+                Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = camera.WorldToScreenPoint(box.transform.position) });
+                EngineLoop.Tick(0.1f);
+            }
+            Input.SetTouches();
+        };
+
+        // While the board comes in, its boxes stand still and a tap opens none; once they bounce, the board takes the pick.
+        Assert.False(bouncing());
+        tap();
+        Assert.False(box.IsOpen());
+        Assert.Equal(1, storage.GetAmount(InventoryItemType.KEYS));
+        Assert.True(EngineLoop.RunUntil(bouncing, 100, 0.1f));
+        tap();
 
         Assert.True(box.IsOpen());
         Assert.False(boxes[0].IsOpen());

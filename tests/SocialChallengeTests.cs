@@ -170,18 +170,26 @@ public class SocialChallengeTests : MetaTest
         Assert.Equal(400, next.GetParticipant(Me()).LevelScores[0]);
     }
 
-    [Fact]
-    public void TheChallengeScreenShowsTheTutorialChallengeWhosePlayButtonStartsItsFirstLevel()
+    /// <summary>
+    /// Loads the challenge screen as the start's scene tables hold it (example/SocialChallengeScene.cs, with the settings
+    /// that the Map's power-up bar and the coin ceremony carry there too, and the prefabs that the game loads by path) and
+    /// runs it 10 seconds.
+    /// </summary>
+    private static void OpenChallengeScreen()
     {
-        SocialChallengeSystem challenge = StartSession(false);
-        challenge.CreateNewChallenge();
-        AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(InventoryItemType.SOCIAL_CURRENCY, 1);
-        foreach (Type type in new[] { typeof(SceneLoadSystem), typeof(TransitionSystem), typeof(TaggedResourceLoadSystem), typeof(BlurSystem), typeof(AdsSystem), typeof(DebugUIToggleSystem), typeof(MessageBoxSystem), typeof(MapDataSystem) })
+        // The power-up bar orders its power-ups by their unlocks, the coin ceremony fills the gold chest: data that the boot loads.
+        UnlockEconomyMetadata.Load();
+        GoldChestEconomyMetadata.Load();
+        // A path that two tables hold is served from the first, as the start serves it.
+        Action<Component> inspect = in_c => { MapScene.Inspect(in_c); MysteryBoxBoard.Inspect(in_c); MapScreens.Inspect(in_c); SocialChallengeScene.Inspect(in_c); };
+        SceneTree.ProvidePrefabs(new[] { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs, MysteryBoxBoard.k_prefabs, SocialChallengeScene.k_prefabs }.SelectMany(d => d)
+                                 .GroupBy(p => p.Key).ToDictionary(g => g.Key, g => g.First().Value), inspect);
+        foreach (Type type in new[] { typeof(SceneLoadSystem), typeof(TransitionSystem), typeof(TaggedResourceLoadSystem), typeof(BlurSystem), typeof(AdsSystem), typeof(DebugUIToggleSystem), typeof(MessageBoxSystem), typeof(MapDataSystem), typeof(DiffInventory), typeof(GoldChestCeremonySystem) })
         {
             Create(type.Name, type);
         }
         AppSingleton<LocalisationSystem>.GetInstance().LoadLocalisedText();
-        SceneTree.ProvidePrefabs(BootScene.k_prefabs.Concat(SocialChallengeScene.k_prefabs).ToDictionary(p => p.Key, p => p.Value));
+        AppSingleton<GoldChestCeremonySystem>.GetInstance().Pull(() => { });
         EngineLoop.SceneBuilder = in_name =>
         {
             if (in_name == "UISocialChallenge")
@@ -190,11 +198,82 @@ public class SocialChallengeTests : MetaTest
                 {
                     Create(system, typeof(SocialChallengeSystem).Assembly.GetType(system));
                 }
-                SceneTree.Build(SocialChallengeScene.k_objects, null, in_c => { MapScreens.Inspect(in_c); SocialChallengeScene.Inspect(in_c); });
+                SceneTree.Build(SocialChallengeScene.k_objects, null, inspect);
             }
         };
         SceneManager.LoadSceneNow("UISocialChallenge");
         EngineLoop.RunFrames(100, 0.1f);
+    }
+
+    [Fact]
+    public void BackWithTheRewardsWaitingTheBoxBoardsThreeKeysOpenItsBoxesAwardTheirPrizesAndCompleteTheChallenge()
+    {
+        SocialChallengeSystem challenge = StartSession(false);
+        challenge.CreateNewChallenge();
+        Play(challenge, 1000);
+        Assert.True(challenge.AreRewardsWaiting());
+        InventoryStorage storage = AppSingleton<PlayerInventory>.GetInstance().GetStorage();
+        storage.AddItem(InventoryItemType.SOCIAL_CURRENCY, 1);
+        OpenChallengeScreen();
+
+        // The screen passes to the board, which gives three keys; each tap on a bouncing box spends one and opens it.
+        MysteryBoxController[] boxes = UnityEngine.Object.FindObjectsOfType<MysteryBoxController>();
+        Assert.Equal(3, boxes.Length);
+        Assert.Equal(3, storage.GetAmount(InventoryItemType.KEYS));
+        Dictionary<InventoryItemType, int> expected = boxes.GroupBy(b => b.GetItemType()).ToDictionary(g => g.Key, g => storage.GetAmount(g.Key) + g.Sum(b => b.GetPrize().m_amount));
+        foreach (MysteryBoxController box in boxes)
+        {
+            Assert.True(EngineLoop.RunUntil(() => box.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Play") && box.GetComponent<Animator>().speed > 0, 200, 0.1f));
+            foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+            {
+                Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = Camera.main.WorldToScreenPoint(box.transform.position) });
+                EngineLoop.Tick(0.1f);
+            }
+            Input.SetTouches();
+            Assert.True(box.IsOpen());
+            EngineLoop.RunFrames(40, 0.1f);
+        }
+        Assert.Equal(0, storage.GetAmount(InventoryItemType.KEYS));
+
+        // The last prize awarded, the board leaves: the rewards collected complete the one-level challenge, whose panel shows the win.
+        UIChallengeOutcomePanelController outcome = GameObject.Find("ChallengeOutcomePanel").GetComponent<UIChallengeOutcomePanelController>();
+        Assert.True(EngineLoop.RunUntil(outcome.IsShowing, 200, 0.1f));
+        Assert.True(challenge.IsChallengeComplete());
+        Assert.All(expected, in_prize => Assert.Equal(in_prize.Value, storage.GetAmount(in_prize.Key)));
+        Assert.Equal("Congratulations", outcome.transform.Find("TitleText").GetComponent<TMPro.TMP_Text>().text);
+    }
+
+    [Fact]
+    public void ATeammatesGiftButtonOnTheChallengeScreenSendsThemAGiftAndGreys()
+    {
+        SocialChallengeSystem challenge = StartSession(false);
+        challenge.CreateNewChallenge();
+        AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(InventoryItemType.SOCIAL_CURRENCY, 1);
+        GiftingEconomyMetadata.Load();
+        Create("GiftingSystem", typeof(GiftingSystem));
+        OpenChallengeScreen();
+
+        // The first marker is the local player's; the teammates' gift buttons are shown and may be pressed.
+        UnityEngine.UI.Button gift = GameObject.Find("SocialPlayerCanvases").GetComponentsInChildren<UISocialPlayerMarkerController>().Skip(1)
+            .Select(m => m.transform.Find("GiftButton").GetComponent<UnityEngine.UI.Button>()).First(b => b.gameObject.activeInHierarchy);
+        Assert.True(gift.interactable);
+        gift.onClick.Invoke();
+
+        string teammate = Assert.Single(challenge.GetParticipantsList(), challenge.HasGiftBeenSent);
+        Assert.NotEqual(Me(), teammate);
+        Assert.False(gift.interactable);
+        string mailbox = File.ReadAllText(Path.Combine(m_dataDir, "Rcs", "mailbox.json"));
+        Assert.Contains(teammate, mailbox);
+        Assert.Contains("GIFTING", mailbox);
+    }
+
+    [Fact]
+    public void TheChallengeScreenShowsTheTutorialChallengeWhosePlayButtonStartsItsFirstLevel()
+    {
+        SocialChallengeSystem challenge = StartSession(false);
+        challenge.CreateNewChallenge();
+        AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(InventoryItemType.SOCIAL_CURRENCY, 1);
+        OpenChallengeScreen();
         Assert.True(AppSingleton<TutorialSystem>.GetInstance().HasTutorialCompleted("SocialChallengeTutorialOnShown1"));
         Assert.Equal("1", GameObject.Find("SocialChallengeCountText").GetComponent<TMPro.TMP_Text>().text);
         Assert.Matches(@"^(2d 00:00:00|1d 23:5\d:\d\d)$", GameObject.Find("TimeRemainingText").GetComponent<TMPro.TMP_Text>().text);
