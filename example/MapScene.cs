@@ -44,7 +44,10 @@ public static class MapScene
         "     LowerBG", "      SpeechImage Image", "       Text TextMeshProUGUI", "      Red Image", "      RefillButton Image Button UIAttentionSeeker", "       Text TextMeshProUGUI",
         "      EnergyIcon Image", "      EnergyIconStarburst Image", "      PremiumCost TextMeshProUGUI", "       Image Image", "      FullText TextMeshProUGUI",
         "    RequestEnergyPanel RequestEnergyPanelController", "     TitleText TextMeshProUGUI", "     ScrollList UIRectScrollController UIScrollPopulator", "      Content",
-        "  WheelOfFortune Animator", "   Wheel_Position", "  OutcomeNodeMain", "   Slot1", "    Icon Image UISpriteSetter", "  Bird Animator",
+        // The wheel's eight slots (45 degrees apart, as WoFController turns it), the outcome types repeating round them.
+        "  WheelOfFortune Animator", "   Wheel_Position", "  OutcomeNodeMain",
+        "   Slot1", "    Icon Image UISpriteSetter", "   Slot2", "    Icon Image UISpriteSetter", "   Slot3", "    Icon Image UISpriteSetter", "   Slot4", "    Icon Image UISpriteSetter",
+        "   Slot5", "    Icon Image UISpriteSetter", "   Slot6", "    Icon Image UISpriteSetter", "   Slot7", "    Icon Image UISpriteSetter", "   Slot8", "    Icon Image UISpriteSetter", "  Bird Animator",
         "  WoFCanvas Canvas", "   WoFContText TextMeshProUGUI", "   WoFRespinButton Image Button", "   WoFGoButton Image Button", "   WoFRespinCostText TextMeshProUGUI",
     }.Concat(MysteryBoxBoard.k_currencyCeremony).ToArray();
 

@@ -47,7 +47,7 @@ public static partial class Program
     private static readonly string[][] k_buttonWiring = BootScene.k_buttons.Concat(LevelScene.k_buttons).Concat(MapScene.k_buttons).Concat(AudioAndDebug.k_buttons).Concat(MysteryBoxBoard.k_buttons).Concat(LevelPowers.k_buttons).Concat(MapScreens.k_buttons).ToArray();
 
     /// <summary>The prefabs that the game loads by path, laid out as the scene objects above.</summary>
-    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs, AudioAndDebug.k_prefabs, MysteryBoxBoard.k_prefabs, LevelPowers.k_prefabs, MapScreens.k_prefabs, SocialChallengeScene.k_prefabs, SocialTicket.k_prefabs };
+    private static readonly Dictionary<string, string[]>[] k_prefabs = { BootScene.k_prefabs, LevelScene.k_prefabs, MapScene.k_prefabs, AudioAndDebug.k_prefabs, MysteryBoxBoard.k_prefabs, LevelPowers.k_prefabs, MapScreens.k_prefabs, SocialChallengeScene.k_prefabs, SocialTicket.k_prefabs, WheelPrize.k_prefabs };
 
     /// <summary>The buttons that the host presses, as a player would, once they are shown, grown and faded in.</summary>
     private static readonly string[] k_playerPresses = BootScene.k_presses.Concat(LevelScene.k_presses).Concat(MapScene.k_presses).Concat(MysteryBoxBoard.k_presses).Concat(LevelPowers.k_presses).Concat(DialogScene.k_presses).ToArray();
@@ -92,6 +92,7 @@ public static partial class Program
             SocialTicket.Play();
             SocialChallengeScene.Play();
             IslandSelectionScene.Play();
+            WheelPrize.Play();
             if (SceneManager.GetActiveScene().name != scene)
             {
                 scene = SceneManager.GetActiveScene().name;
@@ -115,6 +116,7 @@ public static partial class Program
         if (k_sceneObjects.TryGetValue(kind, out string[] tree)) BuildTree(tree.Select(l => l.Replace("{scene}", in_name)).ToArray(), null);
         if (RoomMechanics.k_rooms.TryGetValue(in_name, out string[] mechanics)) BuildTree(mechanics, GameObject.Find(in_name + "_Container").transform);
         if (SocialTicket.k_rooms.TryGetValue(in_name, out string[] loot)) BuildTree(loot, GameObject.Find(in_name + "_Container").transform);
+        if (WheelPrize.k_rooms.TryGetValue(in_name, out string[] drops)) BuildTree(drops, GameObject.Find(in_name + "_Container").transform);
 
         List<string> missing = new List<string>();
         int created = 0;
@@ -178,6 +180,7 @@ public static partial class Program
                 // Its settings (every box collider an island) are the island scene's own.
                 if (SceneManager.GetActiveScene().name == "IslandSelection") IslandSelectionScene.Inspect(component);
                 SocialTicket.Inspect(component);
+                WheelPrize.Inspect(component);
             }
             if (levels.Count <= depth + 1) levels.Add(null);
             levels[depth + 1] = go.transform;
