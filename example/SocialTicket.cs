@@ -16,6 +16,8 @@ public static class SocialTicket
     public static readonly Dictionary<string, string[]> k_prefabs = new Dictionary<string, string[]>
     {
         { "SocialTicket/SocialTicketPoolReward", new[] { "SocialTicketPoolReward Rigidbody SphereCollider LootCollectable" } },
+        // The coin that the block drops once the level drops no map piece (Economy/LootDrops: "Coins").
+        { "Loot/CoinsPoolReward", new[] { "CoinsPoolReward Rigidbody SphereCollider LootCollectable" } },
         // The Map ceremony's zip of the ticket to the social button, with its trail.
         { "Map/LevelCompleteResource", new[] { "LevelCompleteResource Image UISpriteSetter" } },
         { "Map/AwardParticleTrail", new[] { "AwardParticleTrail ParticleSystem" } },
@@ -28,8 +30,9 @@ public static class SocialTicket
         {
             case RoomPoolsManager room:
                 PoolsManagerComponent pools = room.m_poolsManagerComponent;
-                pools.m_poolInitialisers = pools.m_poolInitialisers.Append(new PoolsManagerComponent.PoolInitialiser
-                    { m_name = "SocialTicketPool", m_size = 1, m_population = new[] { Resources.Load<GameObject>("SocialTicket/SocialTicketPoolReward") } }).ToArray();
+                pools.m_poolInitialisers = pools.m_poolInitialisers.Concat(new[] { new PoolsManagerComponent.PoolInitialiser
+                    { m_name = "SocialTicketPool", m_size = 1, m_population = new[] { Resources.Load<GameObject>("SocialTicket/SocialTicketPoolReward") } },
+                    new PoolsManagerComponent.PoolInitialiser { m_name = "CoinsPool", m_size = 1, m_population = new[] { Resources.Load<GameObject>("Loot/CoinsPoolReward") } } }).ToArray();
                 break;
             case BoxCollider box when box.name == "LootBlock":
                 box.transform.localPosition = new Vector3(0, 0.5f, 6);
@@ -38,9 +41,9 @@ public static class SocialTicket
             case UISpriteSetter sprite when sprite.name == "LevelCompleteResource":
                 sprite.m_atlasFilePath = "InventoryUI/InventoryUI";
                 break;
-            case LootCollectable ticket when ticket.name == "SocialTicketPoolReward":
+            case LootCollectable ticket when ticket.name == "SocialTicketPoolReward" || ticket.name == "CoinsPoolReward":
                 ticket.m_lootType = LootType.INVENTORY;
-                ticket.m_inventoryType = InventoryItemType.SOCIAL_CURRENCY;
+                ticket.m_inventoryType = ticket.name == "CoinsPoolReward" ? InventoryItemType.GRIND_CURRENCY : InventoryItemType.SOCIAL_CURRENCY;
                 ticket.GetComponent<Collider>().isTrigger = true;
                 break;
         }

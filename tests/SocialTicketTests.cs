@@ -43,4 +43,20 @@ public class SocialTicketTests : LevelPlayTest
         Assert.True(block == null);
         Assert.Equal(1, StagingInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.SOCIAL_CURRENCY));
     }
+
+    /// <summary>Level_1 replayed from the Map: the level drops no map piece, so the block's loot comes from Economy/LootDrops.</summary>
+    [Fact]
+    public void OnceTheLevelDropsNoMapPieceTheBrokenLootBlockDropsItsCoin()
+    {
+        EngineLoop.Tick(0.02f);
+        LootDropEconomyMetadata.InitialiseMapPieceDropProbability(0);
+        GameObject block = Build(SocialTicket.k_rooms["Level_1_Room1"], m_room.transform);
+        EngineLoop.Tick(0.02f);
+
+        Hit(block, 2);
+        Hit(block, 2);
+        Assert.True(block == null);
+        Assert.Equal(0, StagingInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.SOCIAL_CURRENCY));
+        Assert.Equal(1, StagingInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.GRIND_CURRENCY));
+    }
 }
