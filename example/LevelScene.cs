@@ -110,6 +110,8 @@ public static class LevelScene
             " BuyBackground Image UISpriteSetter", "  Plus Image UISpriteSetter", " Glow Image UISpriteSetter", " Highlight GodRay", "  Clockwise Image", "  AntiClockwise Image" } },
         { "PowerUps/GodRay", new[] { "GodRay GodRay", " Clockwise Image", " AntiClockwise Image" } },
         { "ParticleEffects/Rain/CFXM2_RainHeavy", new[] { "CFXM2_RainHeavy ParticleSystem" } },
+        // The gift that the last bird holds out to a full user on the win's leaderboard (the win sequence's m_giftPrefab).
+        { "WinSequence/Gift", new[] { "Gift", " GiftBox Animator" } },
     };
 
     /// <summary>Where the room's objects stand: name, position, size.</summary>
@@ -198,6 +200,9 @@ public static class LevelScene
                 break;
             case UIRoomCard card:
                 card.m_roomIconPrefab = Prefab("UI/RoomIcon");
+                break;
+            case WinSequenceController win:
+                win.m_giftPrefab = Prefab("WinSequence/Gift");
                 break;
             case TransitionPanel panel:
                 panel.m_transitionInTypes = panel.m_transitionOutTypes = new[] { TransitionPanel.ACTION_TYPES.FADE };

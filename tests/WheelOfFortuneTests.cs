@@ -75,4 +75,21 @@ public class WheelOfFortuneTests : MetaTest
         Assert.Equal(new[] { WoFOutcome.OutcomeType.NONE, WoFOutcome.OutcomeType.WIND, WoFOutcome.OutcomeType.RANDOM },
             outcomes.Distinct().OrderBy(in_outcome => in_outcome).ToArray());
     }
+
+    /// <summary>The level card's wheel as the Map holds it (example/MapScene.cs): its slots give each outcome of Level_2's wheel a place, so it lands on the box.</summary>
+    [Fact]
+    public void TheMapsWheelLandsLevel2OnTheBoxAndTurnsThatSlotToThePointer()
+    {
+        Create("Resources", typeof(SceneLoadSystem), typeof(TaggedResourceLoadSystem));
+        AppSingleton<TaggedResourceLoadSystem>.GetInstance().DetermineTags("English");
+        // The card's wheel, bird and wheel canvas, one level up under the object that holds the controller.
+        string[] wheel = MapScene.k_objects.SkipWhile(l => l != "  WheelOfFortune Animator").TakeWhile(l => !l.StartsWith("   WoFRespinCostText")).Append("   WoFRespinCostText TextMeshProUGUI").ToArray();
+        SceneTree.Build(new[] { "LevelCardController WoFController" }.Concat(wheel.Select(l => l.Substring(1))).ToArray(), null, c => { MapScene.Inspect(c); MapScreens.Inspect(c); });
+        EngineLoop.Tick(0.1f);
+        Object.FindObjectOfType<WoFController>().Init(Level("Level_2"));
+        Assert.Equal(WoFOutcome.OutcomeType.RANDOM, AppSingleton<WoFDataSystem>.GetInstance().GetCurrentOutcome().GetValue());
+        Transform slots = GameObject.Find("OutcomeNodeMain").transform;
+        int chosen = Enumerable.Range(0, slots.childCount).First(i => slots.GetChild(i).GetComponentInChildren<UISpriteSetter>().m_spriteKey == "WheelIconRandom");
+        Assert.Equal(360 - 45 * chosen, GameObject.Find("Wheel_Position").transform.localEulerAngles.z, 3);
+    }
 }
