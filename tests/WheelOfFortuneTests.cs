@@ -92,4 +92,36 @@ public class WheelOfFortuneTests : MetaTest
         int chosen = Enumerable.Range(0, slots.childCount).First(i => slots.GetChild(i).GetComponentInChildren<UISpriteSetter>().m_spriteKey == "WheelIconRandom");
         Assert.Equal(360 - 45 * chosen, GameObject.Find("Wheel_Position").transform.localEulerAngles.z, 3);
     }
+
+    /// <summary>Level_2 as the host streams it in (example/LevelScene.cs's room, example/WheelPrize.cs's drop spot): the box that the wheel won drops at the first room's spot.</summary>
+    [Fact]
+    public void TheBoxThatTheWheelWonDropsAtTheSpotOfLevel2sFirstRoom()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadSceneNow("Level_2");
+        System.Action<Component> inspect = c => { LevelScene.Inspect(c); WheelPrize.Inspect(c); };
+        SceneTree.ProvidePrefabs(LevelScene.k_prefabs.Concat(WheelPrize.k_prefabs).ToDictionary(p => p.Key, p => p.Value), inspect);
+        EngineLoop.SceneBuilder = in_name =>
+        {
+            GameObject room = SceneTree.Build(LevelScene.k_room.Select(l => l.Replace("{scene}", in_name)).ToArray(), null, inspect);
+            SceneTree.Build(WheelPrize.k_rooms[in_name], room.transform, inspect);
+        };
+        Create("SceneLoadSystem", typeof(SceneLoadSystem));
+        Create("SegmentContainer");
+        Create("Level", typeof(TimeScaleSystem), typeof(RoomStreamingSystem), typeof(RoomSystemManager), typeof(LevelScoreSystem));
+        EngineLoop.Tick(0.02f);
+        int rooms = RoomStreamingSystem.GetInstance().InitialiseSegments(Level("Level_2")).Count;
+        RoomSystemManager.GetInstance().InitialiseWithConfig(LevelConfigUtil.Load("Level_2"));
+        RoomStreamingSystem.GetInstance().StartStreaming(rooms, 1);
+        Assert.True(EngineLoop.RunUntil(() => RoomSystemManager.GetInstance().IsActiveRoom(0), 20));
+
+        WoFDataSystem wof = AppSingleton<WoFDataSystem>.GetInstance();
+        bool landed = false;
+        wof.OnApplyComplete += () => landed = true;
+        wof.SetCurrentOutcome(WoFOutcome.OutcomeType.RANDOM);
+        wof.ApplyGeneratedOutcome(true);
+        Assert.True(EngineLoop.RunUntil(() => landed, 200, 0.05f));
+        Transform box = Object.FindObjectsOfType<LuckyDropLocation>().Single(in_spot => in_spot.transform.parent.name == "Level_2_Room1_Container").transform.GetChild(0);
+        Assert.Equal("Dropped_RANDOM", box.name);
+        Assert.Equal(Vector3.zero, box.localPosition);
+    }
 }
