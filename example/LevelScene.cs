@@ -230,7 +230,7 @@ public static class LevelScene
     private static string s_state, s_level;
     private static int s_shotFrame = -1;
     private static int s_waited;
-    private static bool s_failed, s_retried, s_failPressed, s_paused, s_reported;
+    private static bool s_failed, s_retried, s_failPressed, s_paused, s_reported, s_offered;
 
     /// <summary>
     /// The player's part, once a frame: reports each change of the level's state and, while the launcher waits for
@@ -272,6 +272,12 @@ public static class LevelScene
             failPanel.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         }
         s_failPressed &= name == "ReviewLoseState";
+        // The revive offer that comes first: its price, once its buttons have come in (the player closes it).
+        Transform revive = name == "ReviewLoseState" ? FailSequenceController.GetInstance().transform.Find("UIRoot/Canvas/RevivePanel/MainPanel") : null;
+        bool offered = revive != null && revive.Find("CloseButton").GetComponent<UnityEngine.UI.Button>().interactable;
+        if (offered && !s_offered) Debug.Log("[host] the revive offer shows its price \"" + revive.Find("ReviveButton/Price/PriceBacking/PriceLabel").GetComponent<TMPro.TMP_Text>().text
+                                            + "\", premium " + PlayerInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.PREMIUM_CURRENCY));
+        s_offered = offered;
         // The pause: once, where the pause button shows while the bird waits to be aimed.
         Transform pauseButton = PauseUIController.GetInstance() != null ? PauseUIController.GetInstance().transform.parent.Find("PauseButtonBackground") : null;
         if (!s_paused && name == "LauncherAimingState" && pauseButton != null && pauseButton.gameObject.activeInHierarchy && pauseButton.localScale.x >= 1f && PauseUIController.GetInstance().IsButtonVisible())
