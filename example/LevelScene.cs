@@ -110,9 +110,10 @@ public static class LevelScene
             " BuyBackground Image UISpriteSetter", "  Plus Image UISpriteSetter", " Glow Image UISpriteSetter", " Highlight GodRay", "  Clockwise Image", "  AntiClockwise Image" } },
         { "PowerUps/GodRay", new[] { "GodRay GodRay", " Clockwise Image", " AntiClockwise Image" } },
         { "ParticleEffects/Rain/CFXM2_RainHeavy", new[] { "CFXM2_RainHeavy ParticleSystem" } },
-        { "Level/GiftBox", new[] { "GiftBox Animator", " Gift_mesh MeshRenderer" } },
         // The board's box on PigIsland is laid out as BirdIsland's.
         { "MysteryBox/MysteryBox_PigIsland", MysteryBoxBoard.k_prefabs["MysteryBox/MysteryBox_BirdIsland"].Select(l => l.Replace("BirdIsland", "PigIsland")).ToArray() },
+        // The gift that the last bird holds out to a full user on the win's leaderboard (the win sequence's m_giftPrefab).
+        { "WinSequence/Gift", new[] { "Gift", " GiftBox Animator" } },
     };
 
     /// <summary>Where the room's objects stand: name, position, size.</summary>
@@ -211,12 +212,11 @@ public static class LevelScene
                 sprite.m_atlasFilePath = "ObjectiveUI/ObjectiveUI";
                 sprite.m_spriteKey = "HUDObjectiveDestroy2Hit";
                 break;
-            case WinSequenceController win:
-                // The gift that a full user's last bird holds on the win screen.
-                win.m_giftPrefab = Prefab("Level/GiftBox");
-                break;
             case UIRoomCard card:
                 card.m_roomIconPrefab = Prefab("UI/RoomIcon");
+                break;
+            case WinSequenceController win:
+                win.m_giftPrefab = Prefab("WinSequence/Gift");
                 break;
             case TransitionPanel panel:
                 panel.m_transitionInTypes = panel.m_transitionOutTypes = new[] { TransitionPanel.ACTION_TYPES.FADE };
@@ -244,7 +244,7 @@ public static class LevelScene
     private static string s_state, s_level;
     private static int s_shotFrame = -1;
     private static int s_waited;
-    private static bool s_failed, s_retried, s_failPressed, s_paused, s_reported;
+    private static bool s_failed, s_retried, s_failPressed, s_paused, s_reported, s_offered;
 
     /// <summary>
     /// The player's part, once a frame: reports each change of the level's state and, while the launcher waits for
@@ -286,6 +286,12 @@ public static class LevelScene
             failPanel.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         }
         s_failPressed &= name == "ReviewLoseState";
+        // The revive offer that comes first: its price, once its buttons have come in (the player closes it).
+        Transform revive = name == "ReviewLoseState" ? FailSequenceController.GetInstance().transform.Find("UIRoot/Canvas/RevivePanel/MainPanel") : null;
+        bool offered = revive != null && revive.Find("CloseButton").GetComponent<UnityEngine.UI.Button>().interactable;
+        if (offered && !s_offered) Debug.Log("[host] the revive offer shows its price \"" + revive.Find("ReviveButton/Price/PriceBacking/PriceLabel").GetComponent<TMPro.TMP_Text>().text
+                                            + "\", premium " + PlayerInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.PREMIUM_CURRENCY));
+        s_offered = offered;
         // The pause: once, where the pause button shows while the bird waits to be aimed.
         Transform pauseButton = PauseUIController.GetInstance() != null ? PauseUIController.GetInstance().transform.parent.Find("PauseButtonBackground") : null;
         if (!s_paused && name == "LauncherAimingState" && pauseButton != null && pauseButton.gameObject.activeInHierarchy && pauseButton.localScale.x >= 1f && PauseUIController.GetInstance().IsButtonVisible())
