@@ -111,6 +111,10 @@ public static class RoomMechanics
                 fan.m_fanComponent.m_minAcceleration = 10f;
                 fan.m_fanComponent.m_interactionRestrictor = Tags("Bird");
                 break;
+            case WindController wind:
+                // The level's wind, which the wheel's WIND outcome starts, blows on birds as a fan does.
+                wind.m_fanComponent.m_interactionRestrictor = Tags("Bird");
+                break;
             case SimpleViewController view:
                 view.m_sfxId = "FanActive";
                 break;

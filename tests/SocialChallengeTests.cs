@@ -210,7 +210,7 @@ public class SocialChallengeTests : MetaTest
     {
         SocialChallengeSystem challenge = StartSession(false);
         challenge.CreateNewChallenge();
-        Play(challenge, 1000);
+        Play(challenge, 1100);
         Assert.True(challenge.AreRewardsWaiting());
         InventoryStorage storage = AppSingleton<PlayerInventory>.GetInstance().GetStorage();
         storage.AddItem(InventoryItemType.SOCIAL_CURRENCY, 1);

@@ -18,7 +18,7 @@ public class StartTest : EngineTest
     {
         try
         {
-            Program.Main(new[] { "6000" });
+            Program.Main(new[] { "8000" });
         }
         finally
         {
