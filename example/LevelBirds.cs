@@ -62,8 +62,7 @@ public static class LevelBirds
             Report();
         }
         ISceneState state = SceneStateSystem.GetInstance() != null ? SceneStateSystem.GetInstance().GetCurrentActiveState() : null;
-        Maybe<GameObject> loaded = LauncherSystem.GetInstance() != null ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
-        BirdController bird = loaded.HasValue() ? loaded.GetValue().GetComponent<BirdController>() : null;
+        BirdController bird = LevelPowers.LoadedBird();
         if (s_touch >= 0)
         {
             TouchOnce(bird);

@@ -93,8 +93,7 @@ public static class LevelPowers
     public static void Play()
     {
         ISceneState state = SceneStateSystem.GetInstance() != null ? SceneStateSystem.GetInstance().GetCurrentActiveState() : null;
-        Maybe<GameObject> loaded = LauncherSystem.GetInstance() != null ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
-        BirdController bird = loaded.HasValue() ? loaded.GetValue().GetComponent<BirdController>() : null;
+        BirdController bird = LoadedBird();
         if (s_touch >= 0)
         {
             Touch(bird);
@@ -136,6 +135,13 @@ public static class LevelPowers
             Debug.Log("[host] dragging and releasing the " + (state is RageActiveState ? "rage back" : "bird") + " at " + bird.transform.position);
             Start(k_drag.Length, state is RageActiveState ? k_rageDrag : k_drag);
         }
+    }
+
+    /// <summary>The bird in the launcher, if a level is loaded and holds one.</summary>
+    internal static BirdController LoadedBird()
+    {
+        Maybe<GameObject> loaded = LauncherSystem.GetInstance() != null ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
+        return loaded.HasValue() ? loaded.GetValue().GetComponent<BirdController>() : null;
     }
 
     private static void Start(int in_touches, Vector2[] in_drag = null)
