@@ -891,7 +891,7 @@ public class MapCeremonyController : SceneSingleton<MapCeremonyController>
     }
 
     /// <summary>
-    /// Adds all non-grind rewards to storage at once and then plays the flying icons. Each type
+    /// Adds all non-grind rewards but power-ups (their own ceremony adds them) to storage at once and then plays the flying icons. Each type
     /// shows at most 5 icons, so the icon count does not reflect the amount. Grind is summed up and
     /// shown at the end through CurrencyCeremonyUIController.
     /// </summary>
@@ -923,8 +923,11 @@ public class MapCeremonyController : SceneSingleton<MapCeremonyController>
         foreach (KeyValuePair<InventoryItemType, int> rewardTypeToQuantity in rewardTypeToQuantityDictionary)
         {
             // Items go into storage before the animation; the zips only update the displayed
-            // amount.
-            AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(rewardTypeToQuantity.Key, rewardTypeToQuantity.Value, false, false, true);
+            // amount. Power-ups are added by their own award ceremony when it ends.
+            if (!InventoryItemTypeUtils.IsPowerUpType(rewardTypeToQuantity.Key))
+            {
+                AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(rewardTypeToQuantity.Key, rewardTypeToQuantity.Value, false, false, true);
+            }
 
             if (rewardTypeToQuantity.Value <= 5)
             {

@@ -87,7 +87,7 @@ public class TimedRewardTests : MetaTest
     }
 }
 
-/// <summary>The Map's timed chest as the start builds it: pressed early it punches; once its time has passed it is saved ready and opens.</summary>
+/// <summary>The Map's timed chest as the start builds it: pressed early it punches; once its time has passed it is saved ready and opens, and its prize is counted once.</summary>
 public class TimedChestTests : MapSceneTest
 {
     [Fact]
@@ -108,9 +108,14 @@ public class TimedChestTests : MapSceneTest
         Assert.False(chest.Find("TimerText").gameObject.activeSelf);
 
         EngineLoop.RunFrames(30);
+        // With this seed the chest's prize is one Aim Line, counted once: the power-up's award ceremony adds it.
+        UnityEngine.Random.seed = 2;
+        int aimLines = AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.POWERUP_AIMLINE);
         Press("TimedChestPanel");
         Assert.Equal(0, AppSingleton<MiscellaneousStorage>.GetInstance().GetPendingTimedRewardChests());
         Assert.True(EngineLoop.RunUntil(() => !SceneSingleton<PopupManager>.GetInstance().IsPopupDisplaying(), 300));
         Assert.True(chest.Find("TimerText").gameObject.activeSelf);
+        EngineLoop.RunFrames(90);
+        Assert.Equal(aimLines + 1, AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.POWERUP_AIMLINE));
     }
 }
