@@ -40,8 +40,8 @@ public static class IslandSelectionScene
     private static int s_frame;
     private static int s_pigStep, s_pigFrame, s_pigEnergy;
 
-    /// <summary>Whether the player has played PigIsland's first level from its card and is back on its Map.</summary>
-    public static bool PigIslandDone => s_pigStep > 4;
+    /// <summary>Whether the player has played PigIsland's first level from its card and, back on its Map, opened the challenge that its ticket started.</summary>
+    public static bool PigIslandDone => s_pigStep > 5;
 
     /// <summary>
     /// The player's part: once the camera has come to rest on the ship between the islands, swipes to the island to
@@ -82,7 +82,8 @@ public static class IslandSelectionScene
     /// <summary>
     /// The player's part on PigIsland's Map once the screens are visited: once the map has settled, taps PI_Level1's
     /// marker, reports its card and presses Go (LevelScene plays the level); back on the Map, closes the card that the
-    /// unlock ceremony brings up and reports what the progress recorded.
+    /// unlock ceremony brings up and reports what the progress recorded; then presses the social button of the challenge
+    /// that the level's ticket started.
     /// </summary>
     private static void PlayPigIsland()
     {
@@ -136,6 +137,14 @@ public static class IslandSelectionScene
             Debug.Log("[host] PI_Level1 won from its card: rank " + LevelProgressSystem.GetInstance().GetHighestRankForLevel(level) + ", high score " + LevelProgressSystem.GetInstance().GetHighestScoreForLevel(level)
                       + ", energy " + s_pigEnergy + " -> " + AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.ENERGY)
                       + ", highest unlocked on PigIsland " + LevelProgressSystem.GetInstance().GetHighestUnlockedLevelInfo("PigIsland").GetValue().LevelName);
+            NextPigStep();
+        }
+        else if (s_pigStep == 5 && settled && !card.IsVisible())
+        {
+            SocialChallengeSystem challenge = AppSingleton<SocialChallengeSystem>.GetInstance();
+            Debug.Log("[host] social tickets " + AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.SOCIAL_CURRENCY) + ", challenge " + challenge.GetChallengeId() + " " + challenge.GetChallengeState()
+                      + " (" + challenge.GetCurrentChallengeLevelCount() + " levels), social button shown " + GameObject.Find("SocialButtonPanel").activeInHierarchy + "; pressing it");
+            GameObject.Find("SocialButtonPanel").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             NextPigStep();
         }
     }

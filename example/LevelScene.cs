@@ -301,10 +301,10 @@ public static class LevelScene
             Debug.Log("[host] pressed PauseButton: paused " + PauseSystem.GetInstance().IsPaused() + ", state " + SceneStateSystem.GetInstance().GetCurrentActiveState().GetType().Name);
         }
         if (PauseSystem.GetInstance() != null && PauseSystem.GetInstance().IsPaused()) return;
-        // Level_1's and PigIsland's player shoots a drag while the rage is offered too; Level_2's rage and power-up are LevelPowers' part.
+        // Level_1's, Level_3's and PigIsland's player shoots a drag while the rage is offered too; Level_2's rage and power-up are LevelPowers' part.
         // A bird that a mechanic has launched and that has come to rest in reach is aimed again as well.
         string scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
-        bool aiming = name == "LauncherAimingState" || name == "LaunchedState" || (name == "RageAvailableState" && (scene == "Level_1" || scene.StartsWith("PI_")));
+        bool aiming = name == "LauncherAimingState" || name == "LaunchedState" || (name == "RageAvailableState" && (scene == "Level_1" || scene == "Level_3" || scene.StartsWith("PI_")));
         Maybe<GameObject> loaded = aiming ? LauncherSystem.GetInstance().GetCurrentLaunchable() : Maybe<GameObject>.None();
         if (s_shotFrame < 0 && loaded.HasValue() && loaded.GetValue().GetComponent<BirdController>().GetCurrentState() == BirdController.State.AIMING) s_shotFrame = 0;
         if (s_shotFrame < 0) return;

@@ -101,12 +101,12 @@ public static class SocialChallengeScene
     }
 
     private static int s_wait;
-    private static bool s_played, s_listening, s_gifted, s_collecting;
+    private static bool s_listening, s_gifted, s_collecting;
     private static UISocialChallengeController s_idle;
 
     /// <summary>
     /// The player's part in the challenge's screen: once the screen has gone idle (its tutorial's score ceremony over), sends a
-    /// teammate a gift through their marker's gift button and plays the challenge's level once; back with the rewards waiting,
+    /// teammate a gift through their marker's gift button and plays each of the challenge's levels once; back with the rewards waiting,
     /// lets the box board (MysteryBoxBoard.Play) collect them, then leaves through the outcome panel's Next or the Map button.
     /// </summary>
     public static void Play()
@@ -136,6 +136,8 @@ public static class SocialChallengeScene
             outcome.transform.Find("NextButton").GetComponent<Button>().onClick.Invoke();
             return;
         }
+        // A complete challenge is left through its outcome panel's Next (which ends it and spends its ticket), once the board has gone.
+        if (challenge.IsChallengeComplete()) return;
         Debug.Log("[host] the challenge screen is idle: tutorials " + string.Join(", ", Enumerable.Range(1, 3).Select(i => "SocialChallengeTutorialOnShown" + i)
                   .Select(t => t + " " + AppSingleton<TutorialSystem>.GetInstance().HasTutorialCompleted(t))));
         // The first marker is the local player's (the screen's order); a teammate's gift button is shown where it may be sent.
@@ -155,9 +157,9 @@ public static class SocialChallengeScene
                   + " of " + challenge.GetCurrentChallengeLevelCount() + ", team score " + challenge.GetCurrentAccumulativeScore() + " of " + challenge.GetCurrentTargetScore()
                   + ", my best " + challenge.GetParticipant(AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue()).LevelScores[challenge.GetCurrentLevelIndex()]
                   + ", time left " + GameObject.Find("TimeRemainingText")?.GetComponent<TMPro.TMP_Text>().text);
-        GameObject press = !s_played && play != null ? play : map;
+        // Each of the challenge's levels is played once: while the current one has no score of the player's.
+        GameObject press = challenge.GetParticipant(AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue()).LevelScores[challenge.GetCurrentLevelIndex()] == 0 && play != null ? play : map;
         if (press == null) return;
-        s_played |= press == play;
         Debug.Log("[host] pressing " + press.name);
         press.GetComponent<Button>().onClick.Invoke();
     }

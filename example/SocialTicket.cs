@@ -10,6 +10,10 @@ public static class SocialTicket
     public static readonly Dictionary<string, string[]> k_rooms = new Dictionary<string, string[]>
     {
         { "Level_1_Room1", new[] { "LootBlock BoxCollider HealthStorage HealthController CollisionHealthAffector SpawnerHealthResponder LootSpawner DestroyHealthResponder" } },
+        // The other levels that the map pieces' data drops the ticket in (each island's highest unlocked level as the ticket is spent): their one room.
+        { "Level_3_Room1", new[] { "LootBlock BoxCollider HealthStorage HealthController CollisionHealthAffector SpawnerHealthResponder LootSpawner DestroyHealthResponder" } },
+        { "PI_Level1_Room1", new[] { "LootBlock BoxCollider HealthStorage HealthController CollisionHealthAffector SpawnerHealthResponder LootSpawner DestroyHealthResponder" } },
+        { "PI_Level2_Room1", new[] { "LootBlock BoxCollider HealthStorage HealthController CollisionHealthAffector SpawnerHealthResponder LootSpawner DestroyHealthResponder" } },
     };
 
     /// <summary>The ticket that the spawner draws from the room's pool (named after the drop: "SocialTicketPool", object "SocialTicketPoolReward").</summary>

@@ -44,6 +44,33 @@ public class SocialTicketTests : LevelPlayTest
         Assert.Equal(1, StagingInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.SOCIAL_CURRENCY));
     }
 
+    /// <summary>
+    /// As the start leaves its player once a challenge has spent its ticket (Level_3 the highest unlocked level on BirdIsland,
+    /// PI_Level2 on PigIsland): the map pieces drop the next ticket in those levels, whose room's loot block drops it.
+    /// </summary>
+    [Fact]
+    public void TheNextTicketDropsFromTheLootBlockOfEachIslandsHighestUnlockedLevel()
+    {
+        LevelProgressSystem.LevelProgressSaveData save = new LevelProgressSystem.LevelProgressSaveData();
+        save.Reset();
+        save.SetUnlockedLevelsCount("BirdIsland", 3);
+        save.SetUnlockedLevelsCount("PigIsland", 2);
+        LevelProgressSystem.GetInstance().OnPullSuccess(JsonUtils.SerialiseDataToJson(save));
+        EngineLoop.Tick(0.02f);
+        foreach (string level in new[] { "Level_3", "PI_Level2" })
+        {
+            StagingInventory.GetInstance().GetStorage().Reset();
+            MapPiecesSystem.GetInstance().InitialiseForLevel(LevelsListSystem.GetInstance().GetLevelInfoForLevelName(level));
+            LootDropEconomyMetadata.InitialiseMapPieceDropProbability(0);
+            GameObject block = Build(SocialTicket.k_rooms[level + "_Room1"], m_room.transform);
+            EngineLoop.Tick(0.02f);
+
+            Hit(block, 2);
+            Hit(block, 2);
+            Assert.Equal(1, StagingInventory.GetInstance().GetStorage().GetAmount(InventoryItemType.SOCIAL_CURRENCY));
+        }
+    }
+
     /// <summary>Level_1 replayed from the Map: the level drops no map piece, so the block's loot comes from Economy/LootDrops.</summary>
     [Fact]
     public void OnceTheLevelDropsNoMapPieceTheBrokenLootBlockDropsItsCoin()
