@@ -50,6 +50,7 @@ public static class RoomMechanics
         { "Roamer/CentreTrigger", new[] { new Vector3(0, 0, 0.7f), new Vector3(0.2f, 0, 0) } },
         { "Cannon", new[] { new Vector3(0, 0.5f, 1.2f) } }, { "Cannon/Entry", new[] { Vector3.zero, new Vector3(0.6f, 0, 0) } },
         { "Pole", new[] { new Vector3(0, 0.5f, 4.5f), new Vector3(0.3f, 0, 0) } },
+        { "WindSystem/Trigger", new[] { Vector3.zero, new Vector3(44, 24, 44) } },
     };
 
     /// <summary>The mechanics that the host reports on, by name, and what it last reported.</summary>
@@ -68,6 +69,14 @@ public static class RoomMechanics
         else if (in_component is SpookableTrigger || in_component is SidePodTrigger || in_component is CentrePodTrigger)
         {
             in_component.GetComponent<Collider>().isTrigger = true;
+        }
+        if (in_component is WindSystem wind)
+        {
+            // The level's wind, moved into each room as it comes in and covering it (k_placing), which the wheel's WIND outcome
+            // starts: it blows on birds as a fan does, at a medium strength and turn speed that the player's straight shot still carries through.
+            wind.GetComponent<WindController>().m_fanComponent.m_interactionRestrictor = Tags("Bird");
+            wind.m_mediumWindStrength = 2f;
+            wind.m_mediumWindTurnSpeed = 20f;
         }
         Transform parent = in_component.transform.parent;
         bool top = parent == null || parent.GetComponent<RoomContainer>() != null;
@@ -110,10 +119,6 @@ public static class RoomMechanics
                 fan.m_fanComponent.m_maxAcceleration = 15f;
                 fan.m_fanComponent.m_minAcceleration = 10f;
                 fan.m_fanComponent.m_interactionRestrictor = Tags("Bird");
-                break;
-            case WindController wind:
-                // The level's wind, which the wheel's WIND outcome starts, blows on birds as a fan does.
-                wind.m_fanComponent.m_interactionRestrictor = Tags("Bird");
                 break;
             case SimpleViewController view:
                 view.m_sfxId = "FanActive";

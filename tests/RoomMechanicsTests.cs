@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -81,6 +82,23 @@ public class RoomMechanicsTests : LevelPlayTest
         EngineLoop.RunFrames(200, 0.02f);
         Assert.Null(Mechanic("Ice"));
         Assert.Equal(1, Mechanic("Patroller").GetComponent<HealthStorage>().GetHealth());
+    }
+
+    /// <summary>The Level scene's wind (example/LevelScene.cs), which the wheel's WIND outcome starts, pushes the bird shot through the room along its blow.</summary>
+    [Fact]
+    public void TheWindThatTheWheelWonPushesTheBirdAlongItsBlow()
+    {
+        GameObject wind = Build(LevelScene.k_objects.SkipWhile(l => !l.StartsWith("WindSystem")).Take(2).ToArray());
+        Build(new[] { "WoFDataSystem WoFDataSystem WOFDropGenerator" });
+        EngineLoop.Tick(1f / 30);
+        WoFDataSystem.GetInstance().SetCurrentOutcome(WoFOutcome.OutcomeType.WIND);
+        WoFDataSystem.GetInstance().ApplyGeneratedOutcome(true);
+        m_bird = m_magazine.PopNextBird().GetValue().m_object;
+        // Shot across the room's length, so that the wind, whichever way it blows, turns the bird towards its blow.
+        Shoot(m_bird, null, 200, 100);
+        Vector3 shot = m_bird.GetComponent<Rigidbody>().velocity;
+        EngineLoop.RunFrames(10, 1f / 30);
+        Assert.True(Vector3.Dot(m_bird.GetComponent<Rigidbody>().velocity - shot, wind.transform.forward) > 0.01f);
     }
 
     [Fact]

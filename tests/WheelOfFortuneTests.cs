@@ -93,11 +93,14 @@ public class WheelOfFortuneTests : MetaTest
         Assert.Equal(360 - 45 * chosen, GameObject.Find("Wheel_Position").transform.localEulerAngles.z, 3);
     }
 
-    /// <summary>Level_2 as the host streams it in (example/LevelScene.cs's room, example/WheelPrize.cs's drop spot): the box that the wheel won drops at the first room's spot.</summary>
-    [Fact]
-    public void TheBoxThatTheWheelWonDropsAtTheSpotOfLevel2sFirstRoom()
+    /// <summary>A level with a wheel as the host streams it in (example/LevelScene.cs's room, example/WheelPrize.cs's drop spot): the box or the TNT that the wheel won drops at the first room's spot.</summary>
+    [Theory]
+    [InlineData("Level_2", WoFOutcome.OutcomeType.RANDOM)]
+    [InlineData("PI_Level1", WoFOutcome.OutcomeType.RANDOM)]
+    [InlineData("PI_Level2", WoFOutcome.OutcomeType.TNT)]
+    public void TheBoxOrTheTntThatTheWheelWonDropsAtTheSpotOfTheLevelsFirstRoom(string in_level, WoFOutcome.OutcomeType in_outcome)
     {
-        UnityEngine.SceneManagement.SceneManager.LoadSceneNow("Level_2");
+        UnityEngine.SceneManagement.SceneManager.LoadSceneNow(in_level);
         System.Action<Component> inspect = c => { LevelScene.Inspect(c); WheelPrize.Inspect(c); };
         SceneTree.ProvidePrefabs(LevelScene.k_prefabs.Concat(WheelPrize.k_prefabs).ToDictionary(p => p.Key, p => p.Value), inspect);
         EngineLoop.SceneBuilder = in_name =>
@@ -107,21 +110,21 @@ public class WheelOfFortuneTests : MetaTest
         };
         Create("SceneLoadSystem", typeof(SceneLoadSystem));
         Create("SegmentContainer");
-        Create("Level", typeof(TimeScaleSystem), typeof(RoomStreamingSystem), typeof(RoomSystemManager), typeof(LevelScoreSystem));
+        Create("Level", typeof(TimeScaleSystem), typeof(RoomStreamingSystem), typeof(RoomSystemManager), typeof(LevelScoreSystem), typeof(ObjectiveSystem));
         EngineLoop.Tick(0.02f);
-        int rooms = RoomStreamingSystem.GetInstance().InitialiseSegments(Level("Level_2")).Count;
-        RoomSystemManager.GetInstance().InitialiseWithConfig(LevelConfigUtil.Load("Level_2"));
+        int rooms = RoomStreamingSystem.GetInstance().InitialiseSegments(Level(in_level)).Count;
+        RoomSystemManager.GetInstance().InitialiseWithConfig(LevelConfigUtil.Load(in_level));
         RoomStreamingSystem.GetInstance().StartStreaming(rooms, 1);
         Assert.True(EngineLoop.RunUntil(() => RoomSystemManager.GetInstance().IsActiveRoom(0), 20));
 
         WoFDataSystem wof = AppSingleton<WoFDataSystem>.GetInstance();
         bool landed = false;
         wof.OnApplyComplete += () => landed = true;
-        wof.SetCurrentOutcome(WoFOutcome.OutcomeType.RANDOM);
+        wof.SetCurrentOutcome(in_outcome);
         wof.ApplyGeneratedOutcome(true);
-        Assert.True(EngineLoop.RunUntil(() => landed, 200, 0.05f));
-        Transform box = Object.FindObjectsOfType<LuckyDropLocation>().Single(in_spot => in_spot.transform.parent.name == "Level_2_Room1_Container").transform.GetChild(0);
-        Assert.Equal("Dropped_RANDOM", box.name);
+        Assert.True(EngineLoop.RunUntil(() => landed, 300, 1f / 30));
+        Transform box = Object.FindObjectsOfType<LuckyDropLocation>().Single(in_spot => in_spot.transform.parent.name == in_level + "_Room1_Container").transform.GetChild(0);
+        Assert.Equal("Dropped_" + in_outcome, box.name);
         Assert.Equal(Vector3.zero, box.localPosition);
     }
 }
