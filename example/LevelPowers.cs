@@ -1,7 +1,7 @@
 // The level's power-ups and rages in the start: the rage states and power-up overlay that the Level scene holds,
 // the prefabs that rages and power-ups load by path with their inspector settings, and the player's part: it buys
-// a power-up from the bar, applies it and shoots (the launch spends it), then taps the bird whose rage is full and
-// shoots the rage back into Level_2_Room2's bouncer.
+// power-ups from the bar in Level_2_Room2: it applies Sticky and shoots the bird at the stickable block (the launch spends
+// it), then applies Bouncy, taps the bird whose rage is full and shoots the rage back into the bouncer.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -75,9 +75,14 @@ public static class LevelPowers
     /// <summary>A touch a frame: the bird's rage is tapped with the first two, a shot is dragged with all.</summary>
     private static readonly Vector2[] k_drag = { new Vector2(960, 540), new Vector2(960, 540), new Vector2(955, 440), new Vector2(950, 340), new Vector2(950, 340) };
     /// <summary>The rage's shot, dragged up: the bird flies back from the launcher, into Level_2_Room2's bouncer.</summary>
-    private static readonly Vector2[] k_rageDrag = { new Vector2(960, 540), new Vector2(960, 540), new Vector2(963, 640), new Vector2(965, 740), new Vector2(965, 740) };
+    private static readonly Vector2[] k_rageDrag = { new Vector2(960, 540), new Vector2(960, 540), new Vector2(957, 640), new Vector2(955, 740), new Vector2(955, 740) };
+    /// <summary>Sticky's shot, dragged across: the bird runs from the launcher to Level_2_Room2's stickable block.</summary>
+    private static readonly Vector2[] k_sideDrag = { new Vector2(960, 540), new Vector2(960, 540), new Vector2(1060, 535), new Vector2(1160, 530), new Vector2(1160, 530) };
     private static Vector2[] s_drag = k_drag;
-    private const InventoryItemType k_powerUp = InventoryItemType.POWERUP_AIMLINE;
+    /// <summary>The power-ups used in turn in Level_2_Room2, each bought if none is held, and the shot after each (Bouncy's is the rage's).</summary>
+    private static readonly InventoryItemType[] k_powerUps = { InventoryItemType.POWERUP_STICKY, InventoryItemType.POWERUP_BOUNCY };
+    private static readonly Vector2[][] k_powerShots = { k_sideDrag, null };
+    private static int s_use;
 
     private static int s_step;
     private static int s_touch = -1;
@@ -86,9 +91,9 @@ public static class LevelPowers
 
     /// <summary>
     /// The player's part while the bird's rage is available (the level's own player shoots otherwise), a step each time
-    /// the bird waits to be aimed: it presses the power-up's button on the bar and Get buys the pack; it presses the
-    /// button again to apply it and shoots, which spends it; it shoots once more, then taps the bird to activate the
-    /// rage and shoots the rage; later it shoots as usual.
+    /// the bird waits to be aimed in Level_2_Room2: it presses Sticky's button on the bar and Get buys the pack; it presses
+    /// the button again to apply it and shoots, which spends it; the bird stuck, it applies Bouncy so, taps the bird to
+    /// activate the rage and shoots the rage; elsewhere and later it shoots as usual.
     /// </summary>
     public static void Play()
     {
@@ -103,38 +108,47 @@ public static class LevelPowers
         {
             return;
         }
-        UIStackableListElementController button = GameObject.Find(k_powerUp.ToString())?.GetComponent<UIStackableListElementController>();
-        int held = InventoryStorageUtils.GetPlayerAndStagedStorageCount(k_powerUp);
+        InventoryItemType powerUp = k_powerUps[Mathf.Min(s_use, k_powerUps.Length - 1)];
+        UIStackableListElementController button = GameObject.Find(powerUp.ToString())?.GetComponent<UIStackableListElementController>();
+        int held = InventoryStorageUtils.GetPlayerAndStagedStorageCount(powerUp);
         int premium = AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.PREMIUM_CURRENCY);
-        if (s_step == 0 && button != null)
+        bool room2 = RoomStreamingSystem.GetInstance().GetCurrentSegmentNumber() == 2;
+        bool bought = room2 && (s_step == 1 || s_step == 3);
+        if (room2 && (s_step == 0 || s_step == 2) && button != null)
         {
-            Debug.Log("[host] pressing the power-up bar's " + k_powerUp + ": held " + held + ", premium " + premium);
+            StickyPowerUp sticky = PowerUpSystem.GetInstance().GetActivePowerUp().GetValueOrDefault(null) as StickyPowerUp;
+            if (sticky != null) Debug.Log("[host] " + bird.name + " stuck " + bird.IsInStuckState() + " to " + sticky.GetObjectStuckTo().name + " at " + bird.transform.position + ", score " + LevelScoreSystem.GetInstance().Score);
+            Debug.Log("[host] pressing the power-up bar's " + powerUp + ": held " + held + ", premium " + premium);
             button.OnButtonClick();
             s_step++;
             // A pack already held (a box's prize) is applied by that press: the player shoots at once.
-            if (held > 0)
-            {
-                Debug.Log("[host] applied: active power-up " + PowerUpSystem.GetInstance().GetActivePowerUpType().GetValueOrDefault(InventoryItemType.TOTAL) + "; dragging and releasing the bird");
-                Start(k_drag.Length);
-            }
+            if (held > 0) Applied();
         }
-        else if (s_step == 1 && held > 0 && UIPowerupPurchasePanelController.GetInstance().GetShowState() == UIPowerupPurchasePanelController.ShowState.READY)
+        else if (bought && held > 0 && UIPowerupPurchasePanelController.GetInstance().GetShowState() == UIPowerupPurchasePanelController.ShowState.READY)
         {
-            Debug.Log("[host] bought: held " + held + ", premium " + premium + "; pressing " + k_powerUp + " again");
+            Debug.Log("[host] bought: held " + held + ", premium " + premium + "; pressing " + powerUp + " again");
             button.OnButtonClick();
-            Debug.Log("[host] applied: active power-up " + PowerUpSystem.GetInstance().GetActivePowerUpType().GetValueOrDefault(InventoryItemType.TOTAL) + "; dragging and releasing the bird");
-            Start(k_drag.Length);
+            Applied();
         }
-        else if (s_step == 3 && state is RageAvailableState)
+        else if (room2 && s_step == 4 && state is RageAvailableState)
         {
             Debug.Log("[host] tapping " + bird.name + " at " + bird.transform.position + ": rage " + bird.GetComponent<RageStorage>().GetRageAsPercentage() + "%");
             Start(2);
         }
-        else if (s_step != 1 && s_step != 3)
+        else if (!bought && !(room2 && s_step == 4))
         {
             Debug.Log("[host] dragging and releasing the " + (state is RageActiveState ? "rage back" : "bird") + " at " + bird.transform.position);
             Start(k_drag.Length, state is RageActiveState ? k_rageDrag : k_drag);
         }
+    }
+
+    /// <summary>The power-up just applied: its shot is dragged, or the next step follows (Bouncy's shot is the rage's).</summary>
+    private static void Applied()
+    {
+        Vector2[] shot = k_powerShots[s_use++];
+        Debug.Log("[host] applied: active power-up " + PowerUpSystem.GetInstance().GetActivePowerUpType().GetValueOrDefault(InventoryItemType.TOTAL) + (shot != null ? "; dragging and releasing the bird" : ""));
+        if (shot != null) Start(shot.Length, shot);
+        else s_step++;
     }
 
     /// <summary>The bird in the launcher, if a level is loaded and holds one.</summary>
@@ -149,7 +163,7 @@ public static class LevelPowers
         s_drag = in_drag ?? k_drag;
         s_touches = in_touches;
         s_touch = 0;
-        s_step++;
+        if (RoomStreamingSystem.GetInstance().GetCurrentSegmentNumber() == 2) s_step++;
     }
 
     /// <summary>One touch a frame; after a shot, reports what it launched and spent.</summary>
@@ -167,7 +181,8 @@ public static class LevelPowers
         s_wait = 0;
         if (s_step == 2)
         {
-            Debug.Log("[host] launched " + in_bird.HasBeenLaunched() + "; " + k_powerUp + " spent: held " + InventoryStorageUtils.GetPlayerAndStagedStorageCount(k_powerUp));
+            InventoryItemType powerUp = k_powerUps[0];
+            Debug.Log("[host] launched " + in_bird.HasBeenLaunched() + "; " + powerUp + " spent: held " + InventoryStorageUtils.GetPlayerAndStagedStorageCount(powerUp));
         }
         else if (in_bird.IsRaging())
         {

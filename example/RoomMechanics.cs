@@ -42,7 +42,7 @@ public static class RoomMechanics
         { "PortalA", new[] { new Vector3(0, 0.5f, 1.5f), new Vector3(2, 2, 0.5f), new Vector3(0, 180, 0) } },
         { "PortalB", new[] { new Vector3(0, 0.5f, 2.5f), new Vector3(2, 2, 0.5f), new Vector3(0, 180, 0) } }, { "PortalB/TeleportNode", new[] { new Vector3(0, 0, -1.5f) } },
         { "Ramp", new[] { new Vector3(0, 0, 4.5f), new Vector3(2, 1, 1), new Vector3(0, 180, 0) } },
-        { "Bouncer", new[] { new Vector3(0, 0.5f, -1.2f), new Vector3(2, 1, 0.3f) } }, { "StickyBlock", new[] { new Vector3(-2.5f, 0.5f, 0), new Vector3(2, 1, 0.3f), new Vector3(0, 90, 0) } },
+        { "Bouncer", new[] { new Vector3(-1, 0.5f, -1.2f), new Vector3(4, 1, 0.3f) } }, { "StickyBlock", new[] { new Vector3(-2.5f, 0.5f, 0), new Vector3(2, 1, 0.3f), new Vector3(0, 90, 0) } },
         { "Ice", new[] { new Vector3(0, 0.5f, 2.5f), Vector3.one } },
         { "Path/P0", new[] { new Vector3(-1.5f, 0.5f, 4) } }, { "Path/P1", new[] { new Vector3(1.5f, 0.5f, 4) } }, { "Patroller", new[] { new Vector3(-1.5f, 0.5f, 4), new Vector3(0.5f, 0, 0) } },
         { "Zone", new[] { new Vector3(2, 0.5f, 3.5f), new Vector3(3, 1, 3) } }, { "Roamer", new[] { new Vector3(2, 0.5f, 3.5f), new Vector3(0.5f, 0, 0) } },
