@@ -79,10 +79,6 @@ public static class LevelPowers
     /// <summary>Sticky's shot, dragged across: the bird runs from the launcher to Level_2_Room2's stickable block.</summary>
     private static readonly Vector2[] k_sideDrag = { new Vector2(960, 540), new Vector2(960, 540), new Vector2(1060, 535), new Vector2(1160, 530), new Vector2(1160, 530) };
     private static Vector2[] s_drag = k_drag;
-    /// <summary>The power-ups used in turn in Level_2_Room2, each bought if none is held, and the shot after each (Bouncy's is the rage's).</summary>
-    private static readonly InventoryItemType[] k_powerUps = { InventoryItemType.POWERUP_STICKY, InventoryItemType.POWERUP_BOUNCY };
-    private static readonly Vector2[][] k_powerShots = { k_sideDrag, null };
-    private static int s_use;
 
     private static int s_step;
     private static int s_touch = -1;
@@ -92,7 +88,7 @@ public static class LevelPowers
     /// <summary>
     /// The player's part while the bird's rage is available (the level's own player shoots otherwise), a step each time
     /// the bird waits to be aimed in Level_2_Room2: it presses Sticky's button on the bar and Get buys the pack; it presses
-    /// the button again to apply it and shoots, which spends it; the bird stuck, it applies Bouncy so, taps the bird to
+    /// the button again to apply it and shoots, which spends it; the bird stuck, it applies Bouncy the same way, taps the bird to
     /// activate the rage and shoots the rage; elsewhere and later it shoots as usual.
     /// </summary>
     public static void Play()
@@ -108,7 +104,7 @@ public static class LevelPowers
         {
             return;
         }
-        InventoryItemType powerUp = k_powerUps[Mathf.Min(s_use, k_powerUps.Length - 1)];
+        InventoryItemType powerUp = s_step < 2 ? InventoryItemType.POWERUP_STICKY : InventoryItemType.POWERUP_BOUNCY;
         UIStackableListElementController button = GameObject.Find(powerUp.ToString())?.GetComponent<UIStackableListElementController>();
         int held = InventoryStorageUtils.GetPlayerAndStagedStorageCount(powerUp);
         int premium = AppSingleton<PlayerInventory>.GetInstance().GetStorage().GetAmount(InventoryItemType.PREMIUM_CURRENCY);
@@ -121,14 +117,14 @@ public static class LevelPowers
             Debug.Log("[host] pressing the power-up bar's " + powerUp + ": held " + held + ", premium " + premium);
             button.OnButtonClick();
             s_step++;
-            // A pack already held (a box's prize) is applied by that press: the player shoots at once.
-            if (held > 0) Applied();
+            // A pack already held (a box's prize) is applied by that press.
+            if (held > 0) Applied(powerUp);
         }
         else if (bought && held > 0 && UIPowerupPurchasePanelController.GetInstance().GetShowState() == UIPowerupPurchasePanelController.ShowState.READY)
         {
             Debug.Log("[host] bought: held " + held + ", premium " + premium + "; pressing " + powerUp + " again");
             button.OnButtonClick();
-            Applied();
+            Applied(powerUp);
         }
         else if (room2 && s_step == 4 && state is RageAvailableState)
         {
@@ -142,12 +138,12 @@ public static class LevelPowers
         }
     }
 
-    /// <summary>The power-up just applied: its shot is dragged, or the next step follows (Bouncy's shot is the rage's).</summary>
-    private static void Applied()
+    /// <summary>The power-up just applied: Sticky's shot is dragged across; Bouncy's shot is the rage's, which follows.</summary>
+    private static void Applied(InventoryItemType in_powerUp)
     {
-        Vector2[] shot = k_powerShots[s_use++];
-        Debug.Log("[host] applied: active power-up " + PowerUpSystem.GetInstance().GetActivePowerUpType().GetValueOrDefault(InventoryItemType.TOTAL) + (shot != null ? "; dragging and releasing the bird" : ""));
-        if (shot != null) Start(shot.Length, shot);
+        bool sticky = in_powerUp == InventoryItemType.POWERUP_STICKY;
+        Debug.Log("[host] applied: active power-up " + PowerUpSystem.GetInstance().GetActivePowerUpType().GetValueOrDefault(InventoryItemType.TOTAL) + (sticky ? "; dragging and releasing the bird" : ""));
+        if (sticky) Start(k_sideDrag.Length, k_sideDrag);
         else s_step++;
     }
 
@@ -181,8 +177,7 @@ public static class LevelPowers
         s_wait = 0;
         if (s_step == 2)
         {
-            InventoryItemType powerUp = k_powerUps[0];
-            Debug.Log("[host] launched " + in_bird.HasBeenLaunched() + "; " + powerUp + " spent: held " + InventoryStorageUtils.GetPlayerAndStagedStorageCount(powerUp));
+            Debug.Log("[host] launched " + in_bird.HasBeenLaunched() + "; POWERUP_STICKY spent: held " + InventoryStorageUtils.GetPlayerAndStagedStorageCount(InventoryItemType.POWERUP_STICKY));
         }
         else if (in_bird.IsRaging())
         {

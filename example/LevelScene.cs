@@ -184,9 +184,9 @@ public static class LevelScene
                 box.size = place[1];
                 break;
             case WindTrigger wind:
-                // The wind's zone spans the room that the wind system stands in, as the arena does, so a shot stays inside it.
-                wind.transform.localPosition = k_placing["ArenaGround"][0] + Vector3.up * 6;
-                wind.GetComponent<BoxCollider>().size = k_placing["LeftWallCollider"][1] + Vector3.right * 19;
+                // The wind's zone spans the room that the wind system is moved to, within its walls, so a shot stays inside it.
+                wind.transform.localPosition = new Vector3(0, 5, 6);
+                wind.GetComponent<BoxCollider>().size = new Vector3(20, 12, 30);
                 break;
             case LevelPoolsManager level:
                 level.m_poolsManagerComponent.m_poolInitialisers = Pools("AimingDragIndicatorDashesPool", "AimLineIndicatorPool", "AimLineGuideIndicatorPool", "AimLineImpactPool:Pools/ImpactMarker");
