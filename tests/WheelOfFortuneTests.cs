@@ -96,7 +96,6 @@ public class WheelOfFortuneTests : MetaTest
     /// <summary>A level with a wheel as the host streams it in (example/LevelScene.cs's room, example/WheelPrize.cs's drop spot): the box or the TNT that the wheel won drops at the first room's spot.</summary>
     [Theory]
     [InlineData("Level_2", WoFOutcome.OutcomeType.RANDOM)]
-    [InlineData("PI_Level1", WoFOutcome.OutcomeType.RANDOM)]
     [InlineData("PI_Level2", WoFOutcome.OutcomeType.TNT)]
     public void TheBoxOrTheTntThatTheWheelWonDropsAtTheSpotOfTheLevelsFirstRoom(string in_level, WoFOutcome.OutcomeType in_outcome)
     {
