@@ -75,7 +75,7 @@ public static class WheelPrize
         }
         WindSystem wind = wof.GetCurrentOutcome().GetValueOrDefault(WoFOutcome.OutcomeType.NONE) == WoFOutcome.OutcomeType.WIND ? Object.FindObjectOfType<WindSystem>() : null;
         Bounds blown = wind != null ? wind.GetComponentInChildren<WindTrigger>().GetComponent<Collider>().bounds : new Bounds();
-        Rigidbody bird = Object.FindObjectsOfType<BirdController>().Where(b => (b.GetCurrentState() == BirdController.State.RUNNING || b.GetCurrentState() == BirdController.State.FLYING) && blown.Contains(b.transform.position)).Select(b => b.GetComponent<Rigidbody>()).FirstOrDefault();
+        Rigidbody bird = Object.FindObjectsOfType<BirdController>().Where(b => wind != null && (b.GetCurrentState() == BirdController.State.RUNNING || b.GetCurrentState() == BirdController.State.FLYING) && blown.Contains(b.transform.position)).Select(b => b.GetComponent<Rigidbody>()).FirstOrDefault();
         string room = bird != null ? scene + "'s room " + RoomStreamingSystem.GetInstance().GetCurrentSegmentNumber() : null;
         if (bird == null || s_blownRoom == room)
         {
