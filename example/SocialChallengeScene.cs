@@ -153,12 +153,13 @@ public static class SocialChallengeScene
             return;
         }
         GameObject play = GameObject.Find("PlayButton"), map = GameObject.Find("MapButton");
+        int myBest = challenge.GetParticipant(AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue()).LevelScores[challenge.GetCurrentLevelIndex()];
         Debug.Log("[host] social challenge " + challenge.GetChallengeId() + ": " + challenge.GetChallengeState() + ", level " + (challenge.GetCurrentLevelIndex() + 1)
                   + " of " + challenge.GetCurrentChallengeLevelCount() + ", team score " + challenge.GetCurrentAccumulativeScore() + " of " + challenge.GetCurrentTargetScore()
-                  + ", my best " + challenge.GetParticipant(AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue()).LevelScores[challenge.GetCurrentLevelIndex()]
+                  + ", my best " + myBest
                   + ", time left " + GameObject.Find("TimeRemainingText")?.GetComponent<TMPro.TMP_Text>().text);
         // Each of the challenge's levels is played once: while the current one has no score of the player's.
-        GameObject press = challenge.GetParticipant(AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue()).LevelScores[challenge.GetCurrentLevelIndex()] == 0 && play != null ? play : map;
+        GameObject press = myBest == 0 && play != null ? play : map;
         if (press == null) return;
         Debug.Log("[host] pressing " + press.name);
         press.GetComponent<Button>().onClick.Invoke();

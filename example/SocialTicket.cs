@@ -6,14 +6,16 @@ using UnityEngine;
 
 public static class SocialTicket
 {
+    private static readonly string[] k_lootBlock = { "LootBlock BoxCollider HealthStorage HealthController CollisionHealthAffector SpawnerHealthResponder LootSpawner DestroyHealthResponder" };
+
     /// <summary>Each room scene's loot block, built under its RoomContainer after the room template; it stands where the wood block does, so the shot that breaks one breaks both.</summary>
     public static readonly Dictionary<string, string[]> k_rooms = new Dictionary<string, string[]>
     {
-        { "Level_1_Room1", new[] { "LootBlock BoxCollider HealthStorage HealthController CollisionHealthAffector SpawnerHealthResponder LootSpawner DestroyHealthResponder" } },
+        { "Level_1_Room1", k_lootBlock },
         // The other levels that the map pieces' data drops the ticket in (each island's highest unlocked level as the ticket is spent): their one room.
-        { "Level_3_Room1", new[] { "LootBlock BoxCollider HealthStorage HealthController CollisionHealthAffector SpawnerHealthResponder LootSpawner DestroyHealthResponder" } },
-        { "PI_Level1_Room1", new[] { "LootBlock BoxCollider HealthStorage HealthController CollisionHealthAffector SpawnerHealthResponder LootSpawner DestroyHealthResponder" } },
-        { "PI_Level2_Room1", new[] { "LootBlock BoxCollider HealthStorage HealthController CollisionHealthAffector SpawnerHealthResponder LootSpawner DestroyHealthResponder" } },
+        { "Level_3_Room1", k_lootBlock },
+        { "PI_Level1_Room1", k_lootBlock },
+        { "PI_Level2_Room1", k_lootBlock },
     };
 
     /// <summary>The ticket that the spawner draws from the room's pool (named after the drop: "SocialTicketPool", object "SocialTicketPoolReward").</summary>
