@@ -316,7 +316,7 @@ public class AdaptiveDifficultySystem : AppSingleton<AdaptiveDifficultySystem>, 
     public void OnPullSuccess(string in_data)
     {
         Maybe<SaveData> maybeData = JsonUtils.ParseJsonFileFromBuffer<SaveData>(in_data);            
-        m_saveData = maybeData.GetValue();
+        m_saveData = maybeData.GetValueOrDefault() ?? new SaveData();
         
         // Islands or levels added since the data was saved get their default slots here.
         FillOutData(m_saveData);
