@@ -57,9 +57,8 @@ public class AimLineIterator
     {
         m_aimLine = in_aimLine;
         m_generation = m_aimLine.GetGeneration();
-        // Clamped only from above; an index equal to the node count is still passed to
-        // GetNodeAtIndex.
-        m_nodeIndex = Mathf.Min( in_nodeIndex, m_aimLine.GetNodeCount() );
+        // Clamped only from above, to the last node.
+        m_nodeIndex = Mathf.Min( in_nodeIndex, m_aimLine.GetNodeCount() - 1 );
         AimLine.AimLineNode l_node = m_aimLine.GetNodeAtIndex( m_nodeIndex );
         m_distance = l_node.m_distance;
         m_time = l_node.m_time;
@@ -297,8 +296,8 @@ public class AimLineIterator
     {
         int l_returnFlags = 0;
 
-        // Bounce seeking snaps to whole nodes; it neither resets the tween nor reports events or
-        // invalid stretches.
+        // Bounce seeking snaps to whole nodes, resetting the tween and event cursor; it reports no
+        // events or invalid stretches.
         int l_leftBounce = m_aimLine.GetNodeAtIndex( m_nodeIndex ).m_bounceCount;
         if( l_leftBounce < in_bounce )
         {
@@ -312,6 +311,9 @@ public class AimLineIterator
             if( l_node.m_bounceCount < in_bounce ) { l_returnFlags |= k_returnFlags_endOfLine; }
             m_time = l_node.m_time;
             m_distance = l_node.m_distance;
+            m_tween = 0.0f;
+            m_nextEventIndex = m_aimLine.GetIndexOfNextEventForNode( m_nodeIndex, false );
+            m_iteratingBackwards = false;
             return l_returnFlags;
         }
         // Going back, moves to the earliest node that still has at least the target bounce count.
@@ -323,6 +325,9 @@ public class AimLineIterator
         if( l_alternateNode.m_bounceCount > in_bounce ) { l_returnFlags |= k_returnFlags_endOfLine; }
         m_time = l_alternateNode.m_time;
         m_distance = l_alternateNode.m_distance;
+        m_tween = 0.0f;
+        m_nextEventIndex = m_aimLine.GetIndexOfNextEventForNode( m_nodeIndex, false );
+        m_iteratingBackwards = false;
         return l_returnFlags;    
 
     }
