@@ -425,6 +425,10 @@ public class AimLineRenderer : MonoBehaviour
             }
 
             AimLine.AimLineEvent currentEvent = m_aimline.GetEventAtIndex(eventIdx);
+            if (currentEvent.m_nodeIndex < 0) {
+                continue;
+            }
+
             if (m_aimline.GetNodeAtIndex(currentEvent.m_nodeIndex).m_isBounce)
             {
                 GameObject config = m_activeImpacts[markerCount].gameObject;
