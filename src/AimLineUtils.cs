@@ -15,7 +15,7 @@ public class AimLineUtils : MonoBehaviour
 		Vector3 crossPositive = Vector3.Cross( in_surfaceNormal, unitVector );
 
 		// Find a vector parallel to surface using the vector above
-		Vector3 parallel = Vector3.Cross( in_surfaceNormal, crossPositive );
+		Vector3 parallel = Vector3.Cross( in_surfaceNormal, crossPositive ).normalized;
 
 		// Make sure the new vector is in the same general direction, otherwise flip it
 		float dot = Vector3.Dot( parallel, unitVector );

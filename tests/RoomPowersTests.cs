@@ -85,7 +85,7 @@ public class RoomPowersTests : PowerUpHudTest
         Assert.True(m_red.GetComponent<RageStorage>().GetRageAsPercentage() < 100f);
         // The rage scales the bounce only for a bird with a CollisionHealthAffector (RedRageController), which Red has not.
         Vector2 bounce = Bounce();
-        Assert.Equal(bounce.x * 1.5f, bounce.y, 2);
+        Assert.Equal(bounce.x * 1.5f, bounce.y, 0.001f);
     }
 
     [Fact]
