@@ -75,16 +75,20 @@ public class AndroidAchievementPlatform : IAchievementPlatform
 	}
 	
 	/// <summary>
-	/// This calls through m_javaObject, so Authenticate must have run first; the null check in
+	/// This calls through m_javaObject and returns false until Authenticate has run; the null check in
 	/// ReportAchievement comes after this call.
 	/// </summary>
 	public bool IsAuthenticated()
 	{
-		return m_javaObject.CallStatic<bool>("_IsAuthenticated");
+		return m_javaObject != null && m_javaObject.CallStatic<bool>("_IsAuthenticated");
 	}
 	
 	public void Connect()
 	{
+		if (m_javaObject == null)
+		{
+			return;
+		}
 		m_javaObject.CallStatic("_ConnectToGooglePlay");
 	}
 }
