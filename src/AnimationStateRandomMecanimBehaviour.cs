@@ -14,7 +14,8 @@ public class AnimationStateRandomMecanimBehaviour : StateMachineBehaviour
 
 	public override void OnStateEnter(Animator in_animator, AnimatorStateInfo in_stateInfo, int in_layerIndex)
 	{
-		// Swapping in a fixed seed makes each entry pick the same value. Restoring the old seed
+		// Swapping in the stored seed keeps picks reproducible, and the seed is advanced after each
+		// pick so that each entry can choose a different value. Restoring the old seed
 		// afterwards leaves the global random sequence as other code expects it.
 		int oldRandomSeed = Random.seed;
 		Random.seed = m_randomSeed;
@@ -23,6 +24,7 @@ public class AnimationStateRandomMecanimBehaviour : StateMachineBehaviour
         // For example, with 3 anims the values are 0, 0.5 and 1.
         float parameterValue = (float)Random.Range(0, k_numRandomAnims) / (k_numRandomAnims - 1);
 		in_animator.SetFloat(k_randomParameter, parameterValue);
+		m_randomSeed = Random.Range(int.MinValue, int.MaxValue);
 		Random.seed = oldRandomSeed;
 	}
 }
