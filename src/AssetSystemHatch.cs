@@ -231,6 +231,10 @@ public class AssetSystemHatch : IAssetSystem
             for (int i = 0; i < buffer.Count; ++i)
             {
                 ZipEntry entry = zip[buffer[i]];
+                if (entry.IsDirectory)
+                {
+                    continue;
+                }
                 // Entry paths are flattened to bare file names. Entries with the same name in
                 // different folders therefore overwrite each other.
                 entry.FileName = Path.GetFileName(entry.FileName);
