@@ -724,6 +724,11 @@ public class AudioSystem : AppSingleton<AudioSystem>
 
         Maybe<PooledGameObject> pooledObject = m_audioSourcesPools[(int)data.m_channel].GetPooledObject( in_soundId,  Vector3.zero, Vector3.zero, Vector3.one );
 
+        if (data.m_playMode == PlayMode.LOOPING && pooledObject.HasValue() == false)
+        {
+            m_playingLoops.Remove(in_soundId);
+        }
+
         pooledObject.Select(
             (pooledItem) => 
             {
@@ -1113,6 +1118,7 @@ public class AudioSystem : AppSingleton<AudioSystem>
                 UnmuteAll();
                 break;
             case AudioState.SFX_ONLY:
+                UnmuteAll();
                 MuteChannel(AudioChannel.MUSIC);
                 break;
             case AudioState.NONE:
