@@ -5,6 +5,7 @@ public class AudioZoneTriggerDetector : MonoBehaviour
   public float k_DetectorYPos = 8.5f;
 
   private Quaternion m_cameraRotation;
+  private Vector3 m_cameraPosition;
   private Transform m_cameraTransform;
   	
   void Start () 
@@ -15,9 +16,8 @@ public class AudioZoneTriggerDetector : MonoBehaviour
 	void Update() 
   {	
 
-		// Only recomputes when rotation changed, so camera moves without rotating leave the
-		// detector where it was.
-		if(m_cameraRotation != m_cameraTransform.rotation)
+		// Only recomputes when rotation or position changed.
+		if(m_cameraRotation != m_cameraTransform.rotation || m_cameraPosition != m_cameraTransform.position)
     {
       Vector3 cameraForward = m_cameraTransform.forward;      
       // Projects the camera's forward ray down to the plane y = k_DetectorYPos; e.g. camera at y
@@ -32,6 +32,7 @@ public class AudioZoneTriggerDetector : MonoBehaviour
       transform.position = cameraProj;
 
       m_cameraRotation = m_cameraTransform.rotation;
+      m_cameraPosition = m_cameraTransform.position;
     }
 	}
 
