@@ -57,17 +57,17 @@ public class AvatarSystemHatch : IAvatarSystem
             string localPath = Application.persistentDataPath + "/" + in_accountID + k_imageExtension;
 
             bool localFileExists = File.Exists(localPath);
-            DateTime localFileDate = DateTime.Today;
+            DateTime localFileDate = localFileExists ? File.GetLastWriteTime(localPath) : DateTime.Today;
 
             //add a download in flight
             Avatar avatar = new Avatar(localFileDate, localPath, Avatar.AvatarDownloadState.WAITING);
-            m_avatars.Add(in_accountID, avatar);
+            m_avatars[in_accountID] = avatar;
 
             long ticks = DateTime.Today.Ticks - localFileDate.Ticks;
             TimeSpan daysOld = new TimeSpan(ticks);
 
             //check if we need to download a fresh file
-            if (!localFileExists || daysOld.Minutes > k_avatarCachePeriodMinutes)
+            if (!localFileExists || daysOld.TotalMinutes > k_avatarCachePeriodMinutes)
             {
                 m_avatarSystem.StartCoroutine(AsyncDownloadAvatar(in_accountID, localPath, avatarURL));
             }
@@ -152,16 +152,23 @@ public class AvatarSystemHatch : IAvatarSystem
         FileAccess fileAccess = FileAccess.ReadWrite;
         FileShare fileShare = FileShare.None;
 
-        using (FileStream fStream = new FileStream(in_localPath, fileMode, fileAccess, fileShare, bufferSize, true))
+        bool written = false;
+        try
         {
-            fStream.BeginWrite(writeArray, 0, writeArray.Length,
-               delegate(IAsyncResult asyncResult)
-               {
-                // The state turns DOWNLOADED only when the write completes, so waiting readers
-                // never load the file before this point.
-                m_avatars[in_accountID].SetDownloadedState(Avatar.AvatarDownloadState.DOWNLOADED);
-               }, this);
+            using (FileStream fStream = new FileStream(in_localPath, fileMode, fileAccess, fileShare, bufferSize, true))
+            {
+                fStream.Write(writeArray, 0, writeArray.Length);
+            }
+            written = true;
         }
+        catch (Exception e)
+        {
+            LogUtils.ErrorLog("AsyncDownloadAvatar write Failed: " + e.Message + " Path: " + in_localPath);
+        }
+
+        // The state turns DOWNLOADED only when the write completes, so waiting readers
+        // never load the file before this point.
+        m_avatars[in_accountID].SetDownloadedState(written ? Avatar.AvatarDownloadState.DOWNLOADED : Avatar.AvatarDownloadState.FAILED);
 
         www.Dispose();
     }
