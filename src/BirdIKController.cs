@@ -76,6 +76,10 @@ public class BirdIKController : RoomBehaviour
 			// components are zeroed. A target straight above or below gives a zero vector, a dot
 			// of 0 and so 90 degrees.
 			float num = Mathf.Acos(Vector3.Dot(forward.normalized, lhs.normalized)) * 57.29578f;
+			if (Vector3.Cross(forward, lhs).y > 0f)
+			{
+				num = 360f - num;
+			}
 			bool flag = false;
 			if (num > 180f)
 			{
