@@ -716,8 +716,8 @@ public class BirdViewController : RoomBehaviour
 
     /// <summary>
     /// Clears pending triggers and kills every running DOTween tween, not only this bird's. That
-    /// includes m_idleFacingTween, which is not nulled here, so later TurnToFaceVector calls stay
-    /// blocked until something else clears it.
+    /// includes m_idleFacingTween, whose reference is also cleared here, so later TurnToFaceVector
+    /// calls can start a new turn.
     /// </summary>
     public void ShowSad()
     {
@@ -725,6 +725,7 @@ public class BirdViewController : RoomBehaviour
 
         m_triggerQueue.Clear();
         DG.Tweening.DOTween.KillAll();
+        m_idleFacingTween = null;
 
         m_triggerQueue.Enqueue( () =>
         {
