@@ -158,17 +158,22 @@ public class BirdXPSystem : AppSingleton<BirdXPSystem>, IOnlineStorage
 		Dictionary<string, XpData> remoteParsedData = 
 			JsonUtils.ParseJsonFileFromBuffer<Dictionary<string, XpData>>(in_remoteValue).GetValueOrDefault();
 
-		//Loop over local data and compare with remote data finding the higher rank and delta
+		//Loop over local data and compare with remote data finding the side with further progress
 		foreach (string birdName in localParsedData.Keys)
 		{
 			if(!remoteParsedData.ContainsKey(birdName))
 			{
 				continue;
 			}
-			// Rank and remaining delta are each taken as a maximum independently, so the merged
-			// delta may come from a different side than the merged rank.
-			localParsedData[birdName].m_currRank = Mathf.Max(localParsedData[birdName].m_currRank, remoteParsedData[birdName].m_currRank);
-			localParsedData[birdName].m_nextRankDelta = Mathf.Max(localParsedData[birdName].m_nextRankDelta, remoteParsedData[birdName].m_nextRankDelta);
+			// Rank and remaining delta are taken together from the side with further progress:
+			// the higher rank, or at equal rank the smaller remaining delta.
+			XpData localXp = localParsedData[birdName];
+			XpData remoteXp = remoteParsedData[birdName];
+			if (remoteXp.m_currRank > localXp.m_currRank || (remoteXp.m_currRank == localXp.m_currRank && remoteXp.m_nextRankDelta < localXp.m_nextRankDelta))
+			{
+				localXp.m_currRank = remoteXp.m_currRank;
+				localXp.m_nextRankDelta = remoteXp.m_nextRankDelta;
+			}
 
 			BirdTypes.Birds convertedName =  BirdTypes.GetBirdTypeFromString(birdName);
 			// Display delta is recomputed as the XP already gained towards the next rank:
