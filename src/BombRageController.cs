@@ -59,10 +59,11 @@ public class BombRageController : RageController, IAimLineTravellerInwardCollisi
 
     public override void CancelRageAiming()
     {
-        // The flag is not cleared, so a later StartRage turns the extents off again.
+        // The flag is cleared, so a later StartRage only turns the extents off if it set them again.
         if (m_changedAimlineExtents)
         {
             SceneSingleton<AimingSystem>.GetInstance().SetDefaultAimlineExtents(false);
+            m_changedAimlineExtents = false;
         }
     }
 
@@ -118,7 +119,7 @@ public class BombRageController : RageController, IAimLineTravellerInwardCollisi
 
     /// <summary>
     /// Physical collisions and aimline collisions can both queue Explode; the first run disarms the
-    /// bomb but later queued calls are not dropped.
+    /// bomb and later queued calls do nothing.
     /// </summary>
     private void SetupExplosion()
     {
@@ -133,6 +134,10 @@ public class BombRageController : RageController, IAimLineTravellerInwardCollisi
 
     private void Explode()
     {
+        if (!m_isBombTriggered)
+        {
+            return;
+        }
         m_isBombTriggered = false;
         m_fuseRenderer.enabled = false;
         m_explodable.Explode(m_explosionDelay);
