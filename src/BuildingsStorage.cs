@@ -113,6 +113,8 @@ public class VillageStorageSystem : AppSingleton<VillageStorageSystem>
     {
         BuildingsStorageData retValue = new BuildingsStorageData(new List<VillageBuilding.PersistentData>());
 
+        Dictionary<VillageBuilding.Type, VillageBuilding> buildingDic = new Dictionary<VillageBuilding.Type, VillageBuilding>();
+
         VillageBuilding.Type[] buildingsTypes = VillageBuilding.GetAllTypes();
 
         for (int i = 0; i < buildingsTypes.Length; i++)
@@ -123,19 +125,19 @@ public class VillageStorageSystem : AppSingleton<VillageStorageSystem>
 
             VillageBuilding.PersistentData buildingData = building.Serialise();
 
-            Dictionary<VillageBuilding.Type, VillageBuilding> buildingDic = new Dictionary<VillageBuilding.Type, VillageBuilding>();
-
             if (BuildingsEconomyMetadata.GetUnlockLevel(type) == 0)
             {
                 building.TryUnlockBuilding();
                 building.NotifyBuildingBuilt();
-                // The dictionary passed here is always empty, so this call stores an empty
-                // building list.
-                AppSingleton<VillageStorageSystem>.GetInstance().UpdateStoredBuildings(buildingDic);
             }
+
+            buildingDic.Add(type, building);
 
             retValue.buildings.Add(buildingData);
         }
+
+        // The dictionary passed here holds every building type, so the full list is stored.
+        AppSingleton<VillageStorageSystem>.GetInstance().UpdateStoredBuildings(buildingDic);
 
         return retValue;
     }
