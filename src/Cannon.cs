@@ -132,7 +132,10 @@ public class Cannon : RoomBehaviour
 #if UNITY_EDITOR
     private void Update()
     {
-        UpdateAimLineForEditor();
+        if (m_showTestAimLine)
+        {
+            UpdateAimLineForEditor();
+        }
     }
 #endif
 
