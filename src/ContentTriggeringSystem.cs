@@ -121,8 +121,8 @@ public class ContentTriggeringSystem : AppSingleton<ContentTriggeringSystem>
         // A key that is not READY never counts as recently downloaded.
         if (IsKeyReady(levelSpecificKey))
         {
-            long expirationTimestampInSeconds = AppSingleton<ServerTime>.GetInstance().GetServerTimeUnixStamp() + m_configData.DownloadExpiringTimerInHours*3600;
-            hasBeenDownloadedRecently = AppSingleton<DownloadManager>.GetInstance().GetKeyCreationTime(levelSpecificKey) < expirationTimestampInSeconds;
+            long expirationTimestampInSeconds = AppSingleton<DownloadManager>.GetInstance().GetKeyCreationTime(levelSpecificKey) + m_configData.DownloadExpiringTimerInHours*3600;
+            hasBeenDownloadedRecently = AppSingleton<ServerTime>.GetInstance().GetServerTimeUnixStamp() < expirationTimestampInSeconds;
         }
 
         return hasBeenDownloadedRecently;
