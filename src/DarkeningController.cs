@@ -136,7 +136,10 @@ public class DarkeningController : MonoBehaviour
     {
         // Caching the scale here means Darken and ResetState snap back to the scale seen at the
         // last enable or disable, not to one taken mid-animation.
-        m_originalScale = transform.localScale;
+        if (!DOTween.IsTweening(transform))
+        {
+            m_originalScale = transform.localScale;
+        }
 
         // The first OnEnable runs before Start and m_initialised is still false there, so
         // registration happens in Start; later enables register directly.
