@@ -125,8 +125,11 @@ public class DialogueSystem : SceneSingleton<DialogueSystem> {
 			SaveViewedDialoguesCache(m_viewedDialogues);
 
 			// play
-			m_activeDialogueData = CreateDialogueData(in_dialogueID);
-			StartDialogue(m_activeDialogueData, in_allowQueueing, in_allowSkipCurrent);
+			DialogueData data = CreateDialogueData(in_dialogueID);
+			if (data == null) {
+				return false;
+			}
+			StartDialogue(data, in_allowQueueing, in_allowSkipCurrent);
 
 			return true;
 		}
@@ -151,6 +154,7 @@ public class DialogueSystem : SceneSingleton<DialogueSystem> {
 		// When READY, this dialogue takes over and loads the UI. When ACTIVE, the current one is
 		// optionally skipped, then this one is either queued or dropped.
 		if (m_state == SystemState.READY) {
+			m_activeDialogueData = in_dd;
 			m_activeDialogueInstance = new DialogueInstance(in_dd);
 			m_state = SystemState.ACTIVE;
 			// News ads stay blocked from here until HandleOnDialogueFinished unblocks them.
