@@ -67,18 +67,18 @@ public class DifficultyEconomyMetadata : MonoBehaviour
         // Sorted so the entries can be matched by failure count in one pass.
         ReactiveMetadata.Outcomes[] orderedOutcomes = reactiveMetadata.reactiveDifficulty.OrderBy(x => x.failures).ToArray();
         int maxFailures = orderedOutcomes.Last().failures;
-        // The array has maxFailures slots, so the entry at exactly maxFailures itself is never
+        // The array has maxFailures + 1 slots, so the entry at exactly maxFailures is also
         // stored.
-        s_failsToOutcomes = new int[maxFailures];
+        s_failsToOutcomes = new int[maxFailures + 1];
         // The mask is never cleared, so once an outcome is switched on at one failure count it
         // holds for all higher counts. With entries at 0 (advice) and 2 (power-up), counts 2 and
         // up give 1|2 = 3.
         int mask = 0;
         for(int f = 0, i = 0; f < s_failsToOutcomes.Length; ++f)
         {
-            // If two entries share the same failure count, only the first is applied at that
-            // count; the second is never matched later.
-            if (i<orderedOutcomes.Length && orderedOutcomes[i].failures == f)
+            // If two entries share the same failure count, all of them are applied at that
+            // count.
+            while (i<orderedOutcomes.Length && orderedOutcomes[i].failures == f)
             {
                 if (orderedOutcomes[i].advice)
                     mask |= k_shouldShowHints;
