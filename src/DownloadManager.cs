@@ -99,8 +99,9 @@ public class DownloadManager : AppSingleton<DownloadManager> {
 	private bool LoadPersistentData() {
 		if( TextFileUtils.DoesFileExist( k_persistentSavePath, TextFileUtils.Location.PERSISTENT  ) ) {
 			string json = TextFileUtils.ReadFromFile( k_persistentSavePath, TextFileUtils.Location.PERSISTENT );
-			m_persistent = JsonUtils.ParseJsonFileFromBuffer<PersistentData>( json ).GetValueOrDefault();
-			return( m_persistent != null );
+			PersistentData loaded = JsonUtils.ParseJsonFileFromBuffer<PersistentData>( json ).GetValueOrDefault();
+			if( loaded != null ) { m_persistent = loaded; }
+			return( loaded != null );
 		}
 		return( false );
 	}
@@ -430,6 +431,7 @@ public class DownloadManager : AppSingleton<DownloadManager> {
 				for( int i = 0; i < m_persistent.m_requestQueue.Count; ++i ) {
 					if( m_persistent.m_requestQueue[i].Key == in_key ) {
 						m_persistent.m_requestQueue.RemoveAt( i );
+						m_persistent.m_requestQueueChanged = true;	m_persistentChanged = true;
 						break;
 					}
 				}
@@ -483,6 +485,7 @@ public class DownloadManager : AppSingleton<DownloadManager> {
 		out_progress = 0;
 
 		// unrecognised if not in the manifest. otherwise get asset list
+		if( m_manifest == null ) { return( m_initState == InitState.ERROR ? KeyStatus.ERROR : KeyStatus.NOT_RECOGNISED ); }
 		ManifestAsset[] asset_list = m_manifest.GetValueOrDefault( in_key );
 		if( asset_list == null ) { return( KeyStatus.NOT_RECOGNISED ); }
 
@@ -642,7 +645,7 @@ public class DownloadManager : AppSingleton<DownloadManager> {
 		for( int i = 0; i < m_persistent.m_requestQueue.Count; ++i ) {
 			ManifestAsset[] asset_list = m_manifest.GetValueOrDefault( m_persistent.m_requestQueue[i].Key );
 			bool ready = true;
-			for( int j = 0; j < asset_list.Length; ++j ) {
+			for( int j = 0; asset_list != null && j < asset_list.Length; ++j ) {
 				if( AppSingleton<MultiPartDownloadSystem>.GetInstance().GetAssetStatus( asset_list[j].File, false ) != MultiPartDownloadSystem.AssetStatus.READY ) {
 					ready = false;
 					if( initiate_background_downloads ) {
