@@ -17,6 +17,9 @@ public class EnergyUsedUICeremonyController : MonoBehaviour
 	private Transform m_energyBarText;
 	private Transform m_energyBarIcon;
 	private Transform m_energyBarIconUsed;
+	private Color m_iconUsedStartColor;
+	private Quaternion m_iconUsedStartRotation;
+	private Vector2 m_iconUsedStartAnchorPos;
 	private Transform m_energyUseFlash;
 	private GleamAnimator m_gleamAnimator;
 
@@ -27,6 +30,10 @@ public class EnergyUsedUICeremonyController : MonoBehaviour
 		m_energyBarText = m_energyBar.transform.FindChild(k_energyBarTextName);
 		m_energyBarIcon = m_energyBar.transform.FindChild(k_energyBarIconName);
 		m_energyBarIconUsed = m_energyBar.transform.FindChild(k_energyBarIconUsedName);
+		Image startIconUsed = m_energyBarIconUsed.gameObject.GetComponent(typeof(Image)) as Image;
+		m_iconUsedStartColor = startIconUsed.color;
+		m_iconUsedStartRotation = startIconUsed.rectTransform.localRotation;
+		m_iconUsedStartAnchorPos = startIconUsed.rectTransform.anchoredPosition;
 		// The used-icon and flash start hidden and are shown only while the effect plays.
 		m_energyBarIconUsed.gameObject.SetActive(false);
 		m_energyUseFlash = m_energyBar.transform.FindChild(k_energyBarFlashName);
@@ -43,6 +50,9 @@ public class EnergyUsedUICeremonyController : MonoBehaviour
 		m_energyUseFlash.gameObject.SetActive(true);
 		Image iconUsed = m_energyBarIconUsed.gameObject.GetComponent(typeof(Image)) as Image;
 		Image flashIcon = m_energyUseFlash.gameObject.GetComponent(typeof(Image)) as Image;
+		iconUsed.color = m_iconUsedStartColor;
+		iconUsed.rectTransform.localRotation = m_iconUsedStartRotation;
+		iconUsed.rectTransform.anchoredPosition = m_iconUsedStartAnchorPos;
 		m_gleamAnimator.Play();
 		
 		Sequence usedCeremony = DOTween.Sequence();
@@ -56,8 +66,8 @@ public class EnergyUsedUICeremonyController : MonoBehaviour
 		
 		usedCeremony.Insert(0.0f, m_energyBarIcon.DOPunchScale(m_energyBarIcon.localScale * 1.1f, 0.8f, 10, 1f));
 		
-		// The used-icon is faded, rotated and moved but never reset or hidden here, so a replay
-		// starts from its end state.
+		// The used-icon is faded, rotated and moved; it is put back to its start state above, so a
+		// replay starts from the same state.
 		usedCeremony.Insert(0.0f, iconUsed.DOFade(0.0f, 0.8f).SetEase(Ease.InSine));
 		
 		usedCeremony.Insert(0.0f, iconUsed.rectTransform.DOLocalRotate(new Vector3(0, 0, 32), 0.8f, RotateMode.Fast));
