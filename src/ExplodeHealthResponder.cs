@@ -69,7 +69,7 @@ public class ExplodeHealthResponder : DeferredResponse, IHealthResponder
             }
 
             // The scale moves between 1.25 and 0.75 as the timer counts down.
-            transform.localScale = Vector3.Lerp( Vector3.one * 0.75f, Vector3.one * 1.25f, m_debugAnimTimer / m_debugAnimPeriod );
+            transform.localScale = Vector3.Lerp( Vector3.one * 0.75f, Vector3.one * 1.25f, m_debugAnimPeriod > 0f ? m_debugAnimTimer / m_debugAnimPeriod : 0f );
         }
     }
 
