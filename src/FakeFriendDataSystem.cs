@@ -258,6 +258,18 @@ public class FakeFriendDataSystem : AppSingleton<FakeFriendDataSystem>, IOnlineS
             Reset();
         }
         else {
+            // Islands with no stored or current players get freshly generated ones.
+            var previousFollowers = m_fakeFollowingPlayers;
+            var previousLoopers = m_fakeLoopingFriends;
+            CreateFollowingFriends();
+            CreateLoopingFriends();
+            foreach (var previous in previousFollowers) {
+                m_fakeFollowingPlayers[previous.Key] = previous.Value;
+            }
+            foreach (var previous in previousLoopers) {
+                m_fakeLoopingFriends[previous.Key] = previous.Value;
+            }
+
             foreach (var element in localData) {
                 string level = element.Key;
 
