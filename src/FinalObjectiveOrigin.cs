@@ -156,7 +156,7 @@ public abstract class FinalObjectiveOrigin : RoomBehaviour
             m_trigger.transform.position = gameObject.transform.position;
             m_trigger.transform.rotation = gameObject.transform.rotation;
         }
-        else if (m_alwaysRequestTrigger || AppSingleton<ObjectiveSystem>.GetInstance().GetRemainingObjectiveTargets() == 1.0f)
+        else if (IsActive() && (m_alwaysRequestTrigger || AppSingleton<ObjectiveSystem>.GetInstance().GetRemainingObjectiveTargets() == 1.0f))
         {
             RequestTrigger(true);
         }
