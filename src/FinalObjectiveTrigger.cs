@@ -78,7 +78,11 @@ public class FinalObjectiveTrigger : ProximityDetectionTrigger
         for (int i = 0; i < m_validObjectsInside.Count; i++)
         {
             if (!m_origin.IsIncomingObjectQualifiedToCompleteObjective(m_validObjectsInside[i].m_object))
+            {
+                if (m_nearObjects.Remove(m_validObjectsInside[i].m_object))
+                    AppSingleton<ObjectiveSystem>.GetInstance().OnObjectNoLongerNearFinalObjective(m_validObjectsInside[i].m_object, this, m_originLink);
                 continue;
+            }
 
             // Predict incoming object for Near status
             Vector3 currentPos = m_validObjectsInside[i].m_object.transform.position;
