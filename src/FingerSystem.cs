@@ -355,9 +355,9 @@ public class FingerSystem : SceneSingleton<FingerSystem>
 
         // 2. Rotate the arrow in the direction we aim.
         float dirAngle = Mathf.Atan2(-direction.x, direction.y);
-        // The z and w parts are not normalised here; the sign of z follows the sign of the angle.
+        // The z and w parts are the sine and cosine of half the angle, a rotation about z.
         m_arrowContainerRectTransform.rotation = new Quaternion(0, 0,
-            dirAngle > 0 ? 1 : -1,
+            Mathf.Sin(dirAngle * 0.5f),
             Mathf.Cos(dirAngle * 0.5f));
 
         Image fingerImage = m_finger.GetComponent<Image>();
@@ -467,7 +467,7 @@ public class FingerSystem : SceneSingleton<FingerSystem>
         // 2. Rotate the arrow in the direction we aim.
         float dirAngle = Mathf.Atan2(-direction.x, direction.y);
         m_arrowContainerRectTransform.rotation = new Quaternion(0, 0,
-            dirAngle > 0 ? 1 : -1,
+            Mathf.Sin(dirAngle * 0.5f),
             Mathf.Cos(dirAngle * 0.5f));
 
         Image fingerImage = m_finger.GetComponent<Image>();
