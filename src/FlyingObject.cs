@@ -230,6 +230,8 @@ public class FlyingObject : MonoBehaviour
 			base.gameObject.transform.position = m_spline.Interpolate(0f);
 			m_normLinearPosition = 0f;
 			m_hasRaisedEvent = false;
+			m_commandsList.Clear();
+			m_closeControlPoints.Clear();
 			result = true;
 		}
 		return result;
