@@ -236,7 +236,10 @@ public class FriendsStorageSystem : AppSingleton<FriendsStorageSystem>, IOnlineS
         Maybe<Data>     localFile = JsonUtils.ParseJsonFileFromBuffer<Data>(in_data);
 
         //save data
-        m_saveData = localFile.GetValue();
+        if(localFile.HasValue())
+        {
+            m_saveData = localFile.GetValue();
+        }
     }
 
     private void OnPullKeyDoesntExist()
