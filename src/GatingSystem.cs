@@ -79,7 +79,7 @@ public class GatingSystem : AppSingleton<GatingSystem>
         var highestProgressLevel = AppSingleton<LevelProgressSystem>.GetInstance().GetHighestUnlockedLevelInfo(birdUnlockInfo.IslandName).GetValueOrDefault(null);
         // A progress number at or past the bird's unlock level means the bird is already unlocked,
         // so the level is open.
-        if(highestProgressLevel.ProgressNumber >= birdUnlockInfo.LevelNumber)
+        if(highestProgressLevel != null && highestProgressLevel.ProgressNumber >= birdUnlockInfo.LevelNumber)
         {
             return false;            
         }
