@@ -13,6 +13,20 @@ public class GravityNegater : RoomBehaviour
     private const float k_slopeAngleMin = 0.1f;
 
     Rigidbody m_rigidBody;
+    Vector3 m_groundNormal = Vector3.up;
+
+    void OnCollisionStay(Collision collision)
+    {
+        if (collision.contacts.Length > 0)
+        {
+            m_groundNormal = collision.contacts[0].normal;
+        }
+    }
+
+    void OnCollisionExit(Collision collision)
+    {
+        m_groundNormal = Vector3.up;
+    }
 
     protected sealed override void OnRoomAwake()
     {
@@ -21,9 +35,9 @@ public class GravityNegater : RoomBehaviour
 
     protected sealed override void OnRoomUpdate()
     {
-        // Vector3.up is passed as the normal, so the angle is computed from fixed vectors and does
-        // not depend on the surface the body rests on.
-        float angle = CalculateAngle(Vector3.up);
+        // The normal of the surface the body last touched is passed, so the angle depends on the
+        // surface the body rests on.
+        float angle = CalculateAngle(m_groundNormal);
         if (angle > k_slopeAngleMin && angle < k_slopeAngleMax)
         {
             m_rigidBody.useGravity = false;
