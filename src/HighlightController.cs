@@ -66,9 +66,12 @@ public class HighlightController : MonoBehaviour
     }
     private void Subscribe(bool in_enable)
     {
-        // The scale is sampled on every enable and disable, so disabling mid-pulse captures the
-        // enlarged scale as the new original.
-        m_originalScale = transform.localScale;
+        // The scale is sampled on every enable and disable while no pulse is running, so an
+        // enlarged mid-pulse scale is never captured as the original.
+        if (!DOTween.IsTweening(transform))
+        {
+            m_originalScale = transform.localScale;
+        }
 
         // Start runs after the first OnEnable, so the first registration happens here when
         // m_initialised is already true; later enables register directly.
