@@ -84,15 +84,12 @@ public class ImpactEarlyWarning : RoomBehaviour
 		// Fires only when no qualifying event remains this frame.
 		if(m_warningActive && !impactWarning)
 		{
+			// The flag is cleared whether or not an end handler exists, so the warning can fire
+			// again on a later frame.
+			m_warningActive=false;
 			if(ImpactWarningEnds != null)
 			{
 				ImpactWarningEnds();
-			}
-			else
-			{
-				// When an end handler exists the flag stays set, so the warning will not fire
-				// again and ImpactWarningEnds is raised every later frame.
-				m_warningActive=false;
 			}
 		}
 	}
