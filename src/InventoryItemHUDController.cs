@@ -390,6 +390,7 @@ public class InventoryItemHUDController : MonoBehaviour
             }
             else if (m_targetAmount < m_currentCount)
             {
+                ChangeState(State.NONE);
                 UpdateToCurrentCount();
                 m_shouldShowProgressNow = true;
             }
@@ -427,7 +428,16 @@ public class InventoryItemHUDController : MonoBehaviour
 
                     if (m_currentCount >= m_targetAmount)
                     {
-                        ChangeState(State.FULL);
+                        if (m_targetAmount >= m_limit)
+                        {
+                            ChangeState(State.FULL);
+                        }
+                        else
+                        {
+                            m_currentCount = m_targetAmount;
+                            SetCounterText(m_currentCount);
+                            ChangeState(State.NONE);
+                        }
                     }
                 }
                 break;
