@@ -237,6 +237,10 @@ public partial class InventoryStorage
     public void OnPullSuccess(string in_data)
     {
         Maybe<LocalSaveData> saveData = ConvertSaveData(in_data);
+        if (!saveData.HasValue())
+        {
+            return;
+        }
         // The pulled copy replaces local data outright, then its deltas are folded into base
         // amounts.
         m_saveData = saveData.GetValue();
