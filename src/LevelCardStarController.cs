@@ -57,7 +57,7 @@ public class LevelCardStarController : MonoBehaviour {
     {
         // The timer runs while it is zero or above, so ShowUVScroller's 0 starts a cycle on the
         // next frame; a hidden star gets k_uvDelay, so its cycle keeps running.
-        if (m_timer >= 0.0f)
+        if (m_timer >= 0.0f && m_uvScroller != null)
         {
             m_timer -= Time.getDeltaTime(Time.Channel.APP);
             if (m_timer <= 0.0f)
