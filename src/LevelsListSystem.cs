@@ -643,7 +643,11 @@ public class LevelsListSystem : AppSingleton<LevelsListSystem>
 
 	public Maybe<ThemeTypes.Theme> GetThemeOfLevel(string in_levelName)
 	{
-		LevelInfo levelInfo = GetLevelInfoForLevelName(in_levelName);
-		return Maybe<ThemeTypes.Theme>.Some(ThemeConfig.GetThemeForLevel(levelInfo));
+		Maybe<LevelInfo> levelInfo = GetLevelInfoFromLevelName(in_levelName);
+		if (!levelInfo.HasValue())
+		{
+			return Maybe<ThemeTypes.Theme>.None();
+		}
+		return Maybe<ThemeTypes.Theme>.Some(ThemeConfig.GetThemeForLevel(levelInfo.GetValue()));
 	}
 }
