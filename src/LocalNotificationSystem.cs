@@ -260,9 +260,8 @@ public class LocalNotificationSystem
 
         DateTime lastFireDate = m_lastFireDate;
 		int numberFiredToday = m_numberFiredToday;
-		// Starting at 0 means the first accepted entry always resets the count, so the carried
-		// m_numberFiredToday is dropped there.
-		int previousDayDate = 0;
+		// Starting at the last fire day keeps the carried m_numberFiredToday for entries on that day.
+		int previousDayDate = lastFireDate.Day;
 
 		foreach(NotificationData notificationData in m_pendingLocalNotifications)
 		{
