@@ -125,6 +125,11 @@ public class LocalRotator : MonoBehaviour
 
     private void OnDestroy()
     {
+        if (m_tween != null)
+        {
+            m_tween.Kill(false);
+        }
+
         UnsubscribeFromRoomUpdate();
     }
 
@@ -256,7 +261,10 @@ public class LocalRotator : MonoBehaviour
         // Target is the next multiple of m_pauseAngle in the direction of travel, plus the offset.
         // For example, with angle 90, rotation 100 and positive speed, the target is 90 * (1 + 1)
         // + offset = 180 + offset.
-        float targetRotation = m_pauseAngle * (Mathf.Floor(m_rotation / m_pauseAngle) + (m_modifiedRotarySpeed < 0 ? -1 : 1)) + m_pauseAngleOffset;
+        // With no pause angle the target is one full turn on, which a swing clamps to its limit.
+        float targetRotation = m_pauseAngle != 0f
+            ? m_pauseAngle * (Mathf.Floor(m_rotation / m_pauseAngle) + (m_modifiedRotarySpeed < 0 ? -1 : 1)) + m_pauseAngleOffset
+            : m_rotation + (m_modifiedRotarySpeed < 0 ? -360f : 360f);
 
         if (m_swings)
         {
@@ -278,7 +286,7 @@ public class LocalRotator : MonoBehaviour
         
         // Degrees divided by degrees per second gives seconds. For example, 20 degrees at 30 per
         // second lasts about 0.67 seconds.
-        float tweenDuration = Mathf.Abs(angle) / m_rotateSpeed;
+        float tweenDuration = Mathf.Abs(angle) / Mathf.Abs(m_rotateSpeed);
 
         // Passing true makes DOTween ignore Unity's time scale. On completion, pausing leaves the
         // state PAUSED so UpdatePausing restarts the tween after m_pausedTime; otherwise the next
