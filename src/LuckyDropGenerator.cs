@@ -113,10 +113,9 @@ public abstract class LuckyDropGenerator : MonoBehaviour
 			if (hasCurrentDropEnded && !drop.PlayedSound)
 			{
 				m_droppedCount++;
-				// This count is compared with the current list length, which shrinks as drops
-				// finish, so the choice of final-impact sound depends on how many drops are still
-				// in the list.
-				if (m_droppedCount < m_droppingObjects.Count)
+				// The final-impact sound plays only when no other drop in the list is still
+				// waiting to land.
+				if (m_droppingObjects.Exists(other => other != drop && !other.PlayedSound))
 				{
 					AppSingleton< AudioSystem >.GetInstance().Play( "WoFImpact" ); 
 				}
