@@ -162,15 +162,21 @@ public class Mailman : RoomBehaviour
         }
 
         for( int i = 0; i < in_acceptedTypes.Length; i++ ) {
-            // Unlike GetDeliveredMail there is no per-type cap here and nothing is removed, so an
-            // item that matches two accepted types is counted twice.
+            int numPickedUp = 0;
+            // Unlike GetDeliveredMail nothing is removed here, so an item that matches two
+            // accepted types is counted twice.
             for( int bagIndex = m_mailBag.Count - 1; bagIndex >= 0; bagIndex-- ) {
                 for( int childIndex = 0; childIndex < m_mailBag[bagIndex].transform.childCount; childIndex++ ) {
                     MailCollectable check = m_mailBag[bagIndex].transform.GetChild(childIndex).GetComponent<MailCollectable>();
                     if(check != null && check.m_mailType == in_acceptedTypes[i]) {
                         count++;
+                        numPickedUp++;
                         break;
                     }
+                }
+
+                if( in_hasMaxLimit && numPickedUp >= in_maxItems) {
+                    return count;
                 }
             }
         }
