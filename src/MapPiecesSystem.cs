@@ -221,8 +221,11 @@ public class MapPiecesSystem : AppSingleton<MapPiecesSystem>, IOnlineStorage
                         // the last level.
                         aheadIndex = Mathf.Clamp(aheadIndex, 0, levelsCount - 1);
 
-                        AddDroppingLevel(droppingLevels, aheadIndex);
-                        anyListUpdated = true;
+                        if (!droppingLevels.Levels.Any(level => level.LevelIndex == aheadIndex))
+                        {
+                            AddDroppingLevel(droppingLevels, aheadIndex);
+                            anyListUpdated = true;
+                        }
                     }
                 }
 
@@ -519,6 +522,14 @@ public class MapPiecesSystem : AppSingleton<MapPiecesSystem>, IOnlineStorage
 
         Maybe<Dictionary<string, DroppingLevels>> localData = JsonUtils.ParseJsonFileFromBuffer<Dictionary<string, DroppingLevels>>(in_localValue);
         Maybe<Dictionary<string, DroppingLevels>> remoteData = JsonUtils.ParseJsonFileFromBuffer<Dictionary<string, DroppingLevels>>(in_remoteValue);
+        if (!localData.HasValue())
+        {
+            return in_remoteValue;
+        }
+        else if (!remoteData.HasValue())
+        {
+            return in_localValue;
+        }
 
         Dictionary<string, DroppingLevels> localDictionary = localData.GetValue();
         Dictionary<string, DroppingLevels> remoteDictionary = remoteData.GetValue();
