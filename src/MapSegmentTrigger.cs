@@ -12,6 +12,7 @@ public class MapSegmentTriggerDetector : MonoBehaviour
 	private const float k_fadeLightingDuration = 1f;
 	public float k_DetectorYPos = 8.5f;
 	private Quaternion m_cameraRotation;
+	private Vector3 m_cameraPosition;
 	private Transform m_cameraTransform;
 
 	void Start()
@@ -21,9 +22,8 @@ public class MapSegmentTriggerDetector : MonoBehaviour
 
 	void Update()
 	{
-		// Only recomputed when the camera rotation changes; a camera that moves without rotating
-		// leaves the detector where it was.
-		if(m_cameraRotation != m_cameraTransform.rotation)
+		// Only recomputed when the camera rotation or position changes.
+		if(m_cameraRotation != m_cameraTransform.rotation || m_cameraPosition != m_cameraTransform.position)
 		{
 			Vector3 forward = m_cameraTransform.forward;
 			// Projects along the camera's forward ray to the plane y = k_DetectorYPos. Example:
@@ -38,6 +38,7 @@ public class MapSegmentTriggerDetector : MonoBehaviour
 
 			transform.position = newPosition;
 			m_cameraRotation = m_cameraTransform.rotation;
+			m_cameraPosition = m_cameraTransform.position;
 		}
 	}
 
