@@ -182,9 +182,8 @@ public class MapStreamingSystem : SceneSingleton<MapStreamingSystem>, IStreaming
 						// The rail position of the marker becomes a velocity that carries on in
 						// the jump direction.
 						m_cameraVelocity = (right.m_normalisedValue - k_cameraVelocityDecay) * goToSkipStep;
-						// Jumping backwards starts at the far end of the new rail so the scroll
-						// continues naturally.
-						m_pointOnRail = goToSkipStep < 0 ? k_maxAnimationPoint : k_minAnimationPoint;
+						// The rail position matches the camera position next to the marker.
+						m_pointOnRail = right.m_normalisedValue;
 						m_camera.transform.position = right.m_position;
 					}
 					else
