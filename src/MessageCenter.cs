@@ -78,6 +78,7 @@ public class MessageCenter : AppSingleton<MessageCenter>, IOnlineStorage, IMilen
     private const float k_deleteWaitTime = 10.0f;
     private float m_currDeleteWaitTime = 0.0f;
     private readonly Queue<string> m_msgsToDelete = new Queue<string>();
+    private bool m_deleteInFlight = false;
 
     private readonly Queue<QueuedMessage> m_outgoingMessages = new Queue<QueuedMessage>();
     /// <summary>
@@ -85,6 +86,7 @@ public class MessageCenter : AppSingleton<MessageCenter>, IOnlineStorage, IMilen
     /// non-negative and the queue is non-empty.
     /// </summary>
     private float m_queueWaitTime = -1.0f;
+    private bool m_sendInFlight = false;
     private const float k_sendWaitTime = 10.0f;
     private const float k_immediateSendTime = 1.0f;
 
@@ -221,6 +223,7 @@ public class MessageCenter : AppSingleton<MessageCenter>, IOnlineStorage, IMilen
             JSONMessage matchedMsg = m_selfMessages.Find(item => {return item.MsgID == in_messageID;});
             if (m_selfMessages.Remove(matchedMsg))
             {
+                Save();
                 HandleMessagesChanged(new List<JSONMessage>(0));
             }
             else
@@ -261,7 +264,7 @@ public class MessageCenter : AppSingleton<MessageCenter>, IOnlineStorage, IMilen
 
     private void DeleteCachedMsgs()
     {
-        if (m_msgsToDelete.Count <= 0)
+        if (m_msgsToDelete.Count <= 0 || m_deleteInFlight)
         {
             return;
         }
@@ -269,8 +272,10 @@ public class MessageCenter : AppSingleton<MessageCenter>, IOnlineStorage, IMilen
         // Uses Peek, not Dequeue, so a failed delete leaves the ID at the head to be retried after
         // k_deleteWaitTime. On success the chain moves on to the next ID in the same flow.
         string msgID = m_msgsToDelete.Peek();
+        m_deleteInFlight = true;
         m_messageCenter.DeleteMessage( msgID, () => 
             {
+                m_deleteInFlight = false;
                 m_msgsToDelete.Dequeue();
                 Save();
 
@@ -280,13 +285,14 @@ public class MessageCenter : AppSingleton<MessageCenter>, IOnlineStorage, IMilen
             },
             (Rcs.Mailbox.ErrorCode errorCode) =>
             { 
+                m_deleteInFlight = false;
                 m_currDeleteWaitTime = k_deleteWaitTime;
             });
     }
 
     private void SendQueuedMessages()
     {
-        if (m_outgoingMessages.Count <= 0)
+        if (m_outgoingMessages.Count <= 0 || m_sendInFlight)
         {
             return;
         }
@@ -294,9 +300,11 @@ public class MessageCenter : AppSingleton<MessageCenter>, IOnlineStorage, IMilen
         // Sends are strictly in order. The head stays queued until it succeeds, so one failing
         // message blocks those behind it, with a retry every 10 seconds.
         QueuedMessage message = m_outgoingMessages.Peek();
+        m_sendInFlight = true;
         m_messageCenter.SendNetworkMessage(message.Message.RecipientID, message.Message.SenderName, message.Message.MsgType, message.Message.MsgContents, 
             (SendStatus returnCode, JSONMessage msg) =>
             {
+                m_sendInFlight = false;
                 // The caller's callback runs on every attempt, so it can see several FAILED
                 // results before one SUCCESS.
                 message.CompleteAction(returnCode, msg);
@@ -325,13 +333,19 @@ public class MessageCenter : AppSingleton<MessageCenter>, IOnlineStorage, IMilen
     public void ClearAllMessages()
     {
         // Uses the filtered list, so IDs already pending deletion are not requested again. Reset
-        // then wipes the local state, including that pending list.
+        // then wipes the local state, and the pending list is restored afterwards.
         List<JSONMessage> messages = GetMessages();		
         for (int i = 0; i < messages.Count; i++)
         {
             DeleteMessage(messages[i].MsgID);
         }
+        string[] pendingDeletes = m_msgsToDelete.ToArray();
         Reset();
+        for (int i = 0; i < pendingDeletes.Length; i++)
+        {
+            m_msgsToDelete.Enqueue(pendingDeletes[i]);
+        }
+        Save();
     }
 
     /// <summary>
@@ -412,6 +426,7 @@ public class MessageCenter : AppSingleton<MessageCenter>, IOnlineStorage, IMilen
                 // no longer notified.
                 m_outgoingMessages.Enqueue(new QueuedMessage(remoteData.GetValue().OutgoingMessages[i]));
             }
+            m_queueWaitTime = k_immediateSendTime;
         }
 
         if (remoteData.GetValue().SelfMessages != null)

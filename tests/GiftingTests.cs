@@ -107,6 +107,20 @@ public class GiftingTests : MetaTest, IDisposable
     }
 
     [Fact]
+    public void ARequestToOneselfDeletedStaysDeletedNextSession()
+    {
+        string me = StartSession(m_dataDir);
+        AppSingleton<MessageCenter>.GetInstance().Pull(() => { });
+        AppSingleton<GiftingSystem>.GetInstance().SendRequest(me, GiftingSystem.GiftingMessage.Specification.GENERIC);
+        JSONMessage request = Assert.Single(AppSingleton<GiftingSystem>.GetInstance().GetDisplayableMessages());
+        AppSingleton<MessageCenter>.GetInstance().DeleteMessage(request.MsgID);
+
+        StartSession(m_dataDir);
+        AppSingleton<MessageCenter>.GetInstance().Pull(() => { });
+        Assert.Empty(AppSingleton<GiftingSystem>.GetInstance().GetDisplayableMessages());
+    }
+
+    [Fact]
     public void AnEnergyRequestToAFriendWaitsOutTheDaysCooldown()
     {
         GeneralEconomyMetadata.Load();
