@@ -33,12 +33,16 @@ public class MessageCenterHatch : IMessageCenter
         m_serviceMailbox.SetMessagesReceivedCallback(OnMessagesReceived);
         SetAutoSyncMsgs(true);
         // Stored last because OnLocalUserChanged rebuilds from this field. A user change before
-        // Init passes null.
+        // Init is skipped.
         m_serviceManager = in_serviceManager;
     }
 
     public void OnLocalUserChanged(string in_accountId, LocalUserSystem.AccountStatus in_status)
     {
+        if (m_serviceManager == null)
+        {
+            return;
+        }
         InitServiceMailbox(m_serviceManager);
     }
 
