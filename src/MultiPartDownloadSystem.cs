@@ -347,6 +347,10 @@ public class MultiPartDownloadSystem : AppSingleton<MultiPartDownloadSystem>
 		{
 			string base_file = Path.GetFileNameWithoutExtension(pair.Key);
 			Asset partInfo = GetAssetInfo(base_file);
+			if(partInfo == null)
+			{
+				continue;
+			}
 
 			if(File.Exists(partInfo.GetPartPath() + pair.Key))
 			{
@@ -991,10 +995,11 @@ public class MultiPartDownloadSystem : AppSingleton<MultiPartDownloadSystem>
 
 					CurrentState = ( Zipped ? State.READY_TO_UNZIP : State.COMPLETE );
 				}
+			}
 
                 if (Zipped && CurrentState == State.READY_TO_UNZIP)
                 {
-                     FileStream f = new FileStream(path, FileMode.Open);
+                     FileStream f = new FileStream(GetZipFilePath(), FileMode.Open);
                      using (ZipFile zip = ZipFile.Read(f))
                      {
                          // here we throw away zip path folder information!!!
@@ -1009,6 +1014,10 @@ public class MultiPartDownloadSystem : AppSingleton<MultiPartDownloadSystem>
                          for (int i = 0; i < allFileNames.Count; i++)
                          {
                              ZipEntry e = zip[allFileNames[i]];
+                             if (e.IsDirectory)
+                             {
+                                 continue;
+                             }
                              e.FileName = Path.GetFileName(e.FileName);
                              if (e.FileName != System.IO.Path.GetFileName(GetFinalFilePath()))
                                  LogUtils.WarningLog("file " + e.FileName + " in zip " + GetFinalFilePath() + " doesn't match expected filename " + System.IO.Path.GetFileName(GetFinalFilePath()));
@@ -1038,10 +1047,9 @@ public class MultiPartDownloadSystem : AppSingleton<MultiPartDownloadSystem>
                      }
                      else
                      {
-                         LogUtils.WarningLog("Final file is not present after attempting to unzip " + path);
+                         LogUtils.WarningLog("Final file is not present after attempting to unzip " + GetZipFilePath());
                      }
                 }
-            }
 
 			if(CurrentState == State.COMPLETE)
 			{
