@@ -322,6 +322,8 @@ public class NewUnlockController : MonoBehaviour, IPopup<UnlockEconomyMetadata.U
             return;
         }
 
+        m_rootObj.transform.DOKill(true);
+
         m_isShowing = true;
 
         // Unlockables without a panel entry are dismissed at once, after m_isShowing has already
@@ -399,7 +401,7 @@ public class NewUnlockController : MonoBehaviour, IPopup<UnlockEconomyMetadata.U
                             );
 
         // Set before the scale-down tween finishes, so an OnShow arriving during that tenth of a
-        // second goes ahead while the pending OnComplete can still deactivate the root afterwards.
+        // second goes ahead after completing the pending scale-down first.
         m_isShowing = false;
     }
 
