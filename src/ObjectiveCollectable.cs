@@ -126,8 +126,8 @@ public class ObjectiveCollectable : Collectable, IIceExplosionResponder
 
         // The ceremony waits 0.75s so the collect animation can play first.
         yield return new WaitForSeconds(k_objectiveCompleteCeremonyDelayModifier);
-        // Needs m_overrideAnimatorObject set; it is used here without a null check.
-        m_objectiveCeremonyController.StartObjectiveCompleteCeremony(m_overrideAnimatorObject.transform);
+        // Parents the effect to m_overrideAnimatorObject when set; otherwise it stays where it spawned.
+        m_objectiveCeremonyController.StartObjectiveCompleteCeremony(m_overrideAnimatorObject != null ? m_overrideAnimatorObject.transform : null);
         // The parent is destroyed 1s later so particles can finish.
         Destroy(gameObject.transform.parent.gameObject, k_collectAnimParticleDuration);
 
