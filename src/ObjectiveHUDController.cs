@@ -132,14 +132,14 @@ public class ObjectiveHUDController : MonoBehaviour {
 
     void PunchObjectiveBar() {
 
-        // A punch is already playing, so this landing starts no sequence of its own and takes back
-        // the count it added.
+        // A punch is already playing, so this landing starts no sequence of its own; the flight's
+        // OnKill releases the count it added.
         if (m_punchSequence != null) {
-            // Each punch sequence gives one extra decrement, so overlapping landings never stack
-            // punches.
-            m_collectionCeremoniesActive--;
+            // Overlapping landings never stack punches.
         }
         else {
+            // The punch sequence counts as a ceremony until it is killed.
+            m_collectionCeremoniesActive++;
             m_objNumbers.transform.localScale = Vector3.one;
             m_objImage.transform.localScale = Vector3.one;
 
@@ -152,10 +152,9 @@ public class ObjectiveHUDController : MonoBehaviour {
             m_punchSequence.Insert(0.0f, m_flashImage.rectTransform.DOScale(1f, k_scaleTime).SetUpdate(UpdateType.Normal, true));
             m_punchSequence.Insert(0.0f, m_flashImage.DOFade(0f, k_scaleTime).SetEase(Ease.InExpo).SetUpdate(UpdateType.Normal, true));
 
-            // Both callbacks decrement and null the sequence; OnComplete then OnKill can both fire
-            // for one sequence.
+            // Both callbacks null the sequence; OnComplete then OnKill can both fire for one
+            // sequence, so only OnKill decrements.
             m_punchSequence.OnComplete(() => {
-                m_collectionCeremoniesActive--;
                 m_punchSequence = null;
             }).OnKill(() => {
                 m_collectionCeremoniesActive--;
@@ -169,7 +168,7 @@ public class ObjectiveHUDController : MonoBehaviour {
     }
 
     /// <summary>
-    /// Uses &lt;= 0 instead of == 0 because the decrements above can take the counter below zero.
+    /// Uses &lt;= 0 instead of == 0 so a counter below zero still reads as complete.
     /// </summary>
     public bool AreAllCollectionCeremoniesComplete() {
         return m_collectionCeremoniesActive <= 0;

@@ -91,6 +91,19 @@ public class ObjectiveTests : LevelPlayTest
     }
 
     [Fact]
+    public void TheSecondTargetsIconStillFliesAfterTheFirstHasLandedSoTheRoomWaitsForIt()
+    {
+        GameObject[] targets = StartRoom(1, 1);
+        Hit(targets[0], 1);
+        EngineLoop.RunFrames(40, 0.02f);
+        Assert.True(UILevelHUDController.GetInstance().AreAllCollectionCeremoniesComplete());
+
+        Hit(targets[1], 1);
+        Assert.False(UILevelHUDController.GetInstance().AreAllCollectionCeremoniesComplete());
+        Assert.Equal("1/2", Counter());
+    }
+
+    [Fact]
     public void OnlyDestructionByANotifierOfTheRoomsKindCountsAndNothingCountsOnceTheRoomIsDone()
     {
         GameObject wrongKind = Block(k_target, new Vector3(-3, 0.5f, 6), 1);
