@@ -159,14 +159,19 @@ public class ObjectiveHUDSystem : SceneSingleton<ObjectiveHUDSystem>
         tempRect.DOScale(Vector3.one, k_scaleTime);
         // On arrival the pooled icon is released, the bar is punched, and only then is the counter
         // raised and the text redrawn.
+        bool arrived = false;
         tempRect.DOLocalMove(Vector3.zero, k_iconTweenTime).SetEase(Ease.InCubic).OnComplete(() => {
+            arrived = true;
             GameObjectUtils.ReleasePooledObjectOrDestory(hudIcon, 0.0f);
 
             PunchObjectiveBar();
             ++m_activatedObjectives;
             UpdateHUD();
         }).OnKill(() => {
-            --m_collectionCeremoniesActive;
+            if (!arrived)
+            {
+                --m_collectionCeremoniesActive;
+            }
         });
     }
 
@@ -210,7 +215,10 @@ public class ObjectiveHUDSystem : SceneSingleton<ObjectiveHUDSystem>
         });
 
         m_punchSequence.OnKill(() => {
-            --m_collectionCeremoniesActive;
+            if (m_punchSequence != null)
+            {
+                --m_collectionCeremoniesActive;
+            }
             m_punchSequence = null;
         });
 
