@@ -392,7 +392,7 @@ public class ObjectiveSystem : AppSingleton<ObjectiveSystem>
 	public int GetRemainingRooms()
 	{
 		// With 3 rooms while in room 1, this returns 3, counting the current room.
-		return m_numRooms - m_currentRoomNumber + 1;
+		return m_roomNames.Count - m_currentRoomNumber + 1;
 	}
 
 	public bool IsObjectiveComplete()
