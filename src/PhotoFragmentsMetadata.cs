@@ -37,7 +37,8 @@ public static class PhotoFragmentsMetadata
 
         var metadata = JsonUtils.ParseJsonFileFromAssetBundle<Metadata>(k_JSONMetadataFilename, JsonUtils.LoadType.DOWNLOAD);
 
-        m_metadata = metadata.GetValue();
+        // Without metadata, no island gets fragments and every lookup returns None.
+        m_metadata = metadata.GetValueOrDefault(new Metadata());
 
         // Clearing first keeps a reload from adding islands twice, which would throw.
         m_allIslandsPhotoFragments.Clear();
