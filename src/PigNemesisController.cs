@@ -444,7 +444,7 @@ public class PigNemesisController : SceneSingleton<PigNemesisController>
 		// player is about to finish or has finished island
 		// set level placement to end of island to indicate they
 		// should move on if next island is unlocked
-		if( m_highestLvlInfo.LevelIndex == islandMaxLvlIndex - 1 )
+		if( m_highestLvlInfo.LevelIndex >= islandMaxLvlIndex - 1 )
 		{
 			m_nemesisLvlIndex[m_highestLvlInfo.IslandName] = islandMaxLvlIndex + 1;
 		}
