@@ -83,7 +83,7 @@ public class PluginHandler : AppSingleton<PluginHandler>
 
 		// Shows are driven from a copy because viewed or failed rewards pop the real stack while
 		// this loop runs.
-		Stack<DigimarcStateSystem.DigimarcReward> everythingSafeCopy = new Stack<DigimarcStateSystem.DigimarcReward>(m_pendingPayloadsToUnlock);
+		Stack<DigimarcStateSystem.DigimarcReward> everythingSafeCopy = new Stack<DigimarcStateSystem.DigimarcReward>(new Stack<DigimarcStateSystem.DigimarcReward>(m_pendingPayloadsToUnlock));
 
 		while ( everythingSafeCopy.Count > 0)
 		{
