@@ -21,7 +21,7 @@ public class PowerUpSystem : SceneSingleton<PowerUpSystem>
     public void Apply(InventoryItemType in_powerType)
     {
         // If we are trying to re-apply the same powerup, cancel the current one
-        if (GetActivePowerUp().HasValue())
+        if (GetActivePowerUp().HasValue() && GetActivePowerUp().GetValue() != null)
         {
             // Applying the active type again toggles it off without spending inventory.
             if (in_powerType == GetActivePowerUpType().GetValue())
@@ -168,8 +168,13 @@ public class PowerUpSystem : SceneSingleton<PowerUpSystem>
     {
         // Destroyed Unity objects compare equal to null, so a held reference to a destroyed
         // power-up is treated as inactive.
-        if (!IsPowerUpActive() || m_activePowerUp.GetValue() == null)
+        if (!IsPowerUpActive())
         {
+            return;
+        }
+        if (m_activePowerUp.GetValue() == null)
+        {
+            m_activePowerUp = Maybe<PowerUp>.None();
             return;
         }
         if (m_activePowerUp.GetValue().PowerUpType == in_powerupType)
