@@ -83,6 +83,7 @@ public class PunchAnimator : MonoBehaviour
     // 0.2s total and 0.05s pause, the punch runs 0.15s: peak at 0.075s, held until 0.125s.
     m_punchTime = m_totalTimeSeconds - m_pauseAtPeakTimeSeconds;
 
+    m_time = 0.0f;
     m_tweening = true;
   }
 
