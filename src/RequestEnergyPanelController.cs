@@ -17,6 +17,7 @@ public class RequestEnergyPanelController : MonoBehaviour
 	private TMP_Text m_titleText;
 	private string[] m_friendIDs;
 	private System.Action m_dismissAction = null;
+	private System.Action m_pendingOnComplete = null;
 
 	/// <summary>
 	/// Guards the one-time async prefab load so overlapping calls never load it twice.
@@ -132,9 +133,18 @@ public class RequestEnergyPanelController : MonoBehaviour
 
 	void InitAsync(System.Action in_onComplete = null)
 	{
-		// Calls made while a load is in progress or done return without running in_onComplete.
+		// Calls made while a load is in progress queue in_onComplete to run when it finishes;
+		// calls made once done return without running it.
+		if (m_currentInitState == InitState.INITIALISING)
+		{
+			m_pendingOnComplete += in_onComplete;
+			return;
+		}
+
 		if (m_currentInitState != InitState.UNINITIALISED)
 			return;
+
+		m_pendingOnComplete += in_onComplete;
 
 		m_currentInitState = InitState.INITIALISING;
 
@@ -145,9 +155,11 @@ public class RequestEnergyPanelController : MonoBehaviour
 
 			m_currentInitState = InitState.INITIALISED;
 
-			if (in_onComplete != null)
+			var onComplete = m_pendingOnComplete;
+			m_pendingOnComplete = null;
+			if (onComplete != null)
 			{
-				in_onComplete.Invoke();
+				onComplete.Invoke();
 			}
 		}));
 	}
