@@ -226,9 +226,15 @@ public class RoamerController : RoomBehaviour, IStickInterrupt, IIceExplosionRes
         if (m_timeSinceLastDecision >= m_timeToNextDecision)
         {
             int index = Random.Range(0, m_randomStateChoices.Length);
-            // Choosing ROTATING here sets no turn angle. The next Rotate sees an angle of zero or
-            // less and, once the pods are clear, returns straight to walking.
-            ChangeState(m_randomStateChoices[index]);
+            // Choosing ROTATING here picks a turn angle from the random turn range.
+            if (m_randomStateChoices[index] == RoamerState.ROTATING)
+            {
+                PickNewDirection(m_minRandomTurnAngle, m_maxRandomTurnAngle);
+            }
+            else
+            {
+                ChangeState(m_randomStateChoices[index]);
+            }
 
             //See if changing move speed and do so
             if (Random.Range(0, 100.0f) <= m_speedChangeChancePercentage)
@@ -245,17 +251,16 @@ public class RoamerController : RoomBehaviour, IStickInterrupt, IIceExplosionRes
                 }
             }
 
+            // The new interval is drawn before the wait roll, so a wait time set by StartWaiting
+            // is kept.
+            SetNewTimeToDecision();
+            m_timeSinceLastDecision = 0.0f;
+
             //See if waiting
             if (Random.Range(0, 100.0f) <= m_waitChancePercentage)
             {
                 StartWaiting();
             }
-
-            // The new interval is drawn before StartWaiting's wait time is read, but ChangeState
-            // has already set that wait time, so here it replaces the wait time with a full
-            // decision interval.
-            SetNewTimeToDecision();
-            m_timeSinceLastDecision = 0.0f;
         }
     }
 
@@ -316,6 +321,8 @@ public class RoamerController : RoomBehaviour, IStickInterrupt, IIceExplosionRes
         }
 
         CheckForReflexAngle();
+        // The direction is in m_turnDirection; Rotate counts the angle down by its size.
+        m_turnAngle = Mathf.Abs(m_turnAngle);
 
         // A zero angle leaves the state and the pod flags untouched, so the same edge triggers
         // another pick next late update.
@@ -393,8 +400,8 @@ public class RoamerController : RoomBehaviour, IStickInterrupt, IIceExplosionRes
     void Rotate()
     {
         float rotation = m_rotateSpeed * m_turnDirection * Mathf.Min(Time.getDeltaTime(Time.Channel.GAME), 1.0f / 15.0f); //cap time so we don't rotate too far.
-        // Counts down the magnitude, because the angle may be negative for anticlockwise turns. A
-        // negative angle ends after one frame, having turned a single step.
+        // Counts down the magnitude; PickNewDirection stores the angle by its size, so an
+        // anticlockwise turn runs its full angle too.
         m_turnAngle -= Mathf.Abs(rotation);
         transform.Rotate(0.0f, rotation, 0.0f);
 
