@@ -483,7 +483,10 @@ public class RoomSystemManager : SceneSingleton<RoomSystemManager>
         }
 
         // Invoke start callbacks if it's the first invocation
-        m_roomData[m_roomToUpdate].m_roomSubscribers.OnRoomStart();
+        if (MathUtils.IndexWithinRange(m_roomData, m_roomToUpdate))
+        {
+            m_roomData[m_roomToUpdate].m_roomSubscribers.OnRoomStart();
+        }
     }
 
     private void Update()
