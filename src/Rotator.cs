@@ -143,7 +143,7 @@ public class Rotator
 		m_rotation = m_rotation % k_rotationWrapValue;
 		// Target is the next multiple of the pause angle in the direction of travel, plus the
 		// offset. With angle 90, rotation 100 and positive speed, that gives 90 * (1 + 1) = 180.
-		float targetRotation = m_pauseAngle * (Mathf.Floor(m_rotation / m_pauseAngle) + (m_modifiedRotarySpeed < 0 ? -1 : 1)) + m_pauseAngleOffset;
+		float targetRotation = (m_swings && m_pauseAngle == 0f) ? (m_modifiedRotarySpeed < 0 ? m_swingDegreesMin : m_swingDegreesMax) : m_pauseAngle * (Mathf.Floor(m_rotation / m_pauseAngle) + (m_modifiedRotarySpeed < 0 ? -1 : 1)) + m_pauseAngleOffset;
 		if (m_swings)
 		{
 			targetRotation = Mathf.Clamp(targetRotation, m_swingDegreesMin, m_swingDegreesMax);
@@ -159,6 +159,10 @@ public class Rotator
 		}
 		// A zero or negative rotate speed makes this duration infinite or negative.
 		float duration = Mathf.Abs(rotationDelta) / m_rotateSpeed;
+		if (m_tween != null)
+		{
+			m_tween.Kill();
+		}
 		m_tween = DOTween.To(() => m_rotation, delegate (float rot)
 		{
 			m_rotation = rot;
