@@ -8,11 +8,11 @@ using DG.Tweening;
 public class SalesUIController : MonoBehaviour, IPopup
 {
     /// <summary>
-    /// Computed once from the screen size when the component is created, so a later resolution or
+    /// Computed once from the screen size when the component starts, so a later resolution or
     /// orientation change does not move the off-screen target; 1.5x is far enough past either edge
     /// to hide the panel whatever its anchoring.
     /// </summary>
-    private readonly Vector2 k_offscreen = new Vector2(Screen.width * 1.5f, Screen.height * 1.5f);
+    private Vector2 k_offscreen;
 
     #region Constants
     private const string k_bonusItemPrefabPath = "Storefront/SaleBonusAward";
@@ -150,6 +150,7 @@ public class SalesUIController : MonoBehaviour, IPopup
     /// </summary>
     private void Start()
     {
+        k_offscreen = new Vector2(Screen.width * 1.5f, Screen.height * 1.5f);
 		m_loadingBar = GameObjectUtils.FindChildByName( gameObject, k_loadingBarName ).GetValue();
         m_loadingText = m_loadingBar.GetComponentInChildren<TMP_Text>();
         m_birdCharacter = GameObjectUtils.FindChildByName( gameObject, k_birdCharacterName ).GetValue();
