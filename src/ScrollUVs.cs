@@ -132,7 +132,10 @@ public class ScrollUVs : MonoBehaviour
         m_uvOffsets.x = uvOffsetX % 1.0f;
         m_uvOffsets.y = uvOffsetY % 1.0f;
 
-        m_material.mainTextureOffset = m_uvOffsets;
+        if (!m_stopped)
+        {
+            m_material.mainTextureOffset = m_uvOffsets;
+        }
     }
 
     void OnDestroy()
