@@ -107,8 +107,9 @@ public class SegmentStreamer
 
   public void GoToSegmentNumber(int in_segmentNumber)
   {
+    bool forward = (in_segmentNumber > m_currentSegmentNumber);
     m_currentSegmentNumber = in_segmentNumber;
-    RegisterSegmentForLoad(in_segmentNumber);
+    RegisterSegmentForLoad(in_segmentNumber, forward);
   }
 
   public void RegisterSegmentForLoad(int in_segmentNumber)
