@@ -316,8 +316,8 @@ public class ShieldedToy : RoomBehaviour, IStickInterrupt, IIceExplosionResponde
 	private void DecideNewBehaviour()
 	{
 		// Re-derives the angle from the transform, because LookAtPoint rotated it without updating
-		// m_currentAngle. The value is not wrapped, so it can be in (-360, 360).
-		m_currentAngle = transform.eulerAngles.y - m_startRotation.y;
+		// m_currentAngle. The value is wrapped to [-180, 180] relative to the start yaw.
+		m_currentAngle = Mathf.DeltaAngle(m_startRotation.y, transform.eulerAngles.y);
 		m_directionTimer = UnityEngine.Random.Range(m_minTimeChangeDirection, m_maxTimeChangeDirection);
 		m_changeDirectionOnNextSegment = false;
 		m_delayTimer = 0;
@@ -327,6 +327,7 @@ public class ShieldedToy : RoomBehaviour, IStickInterrupt, IIceExplosionResponde
 		if(m_maxAngle == 360.0f || !m_returnToStartOnLost)
 		{
 			RecalculateLimits();
+			m_targetAngle = m_currentAngle;
 
 			m_direction = 1;
 			AssignNewTarget();
@@ -454,14 +455,22 @@ public class ShieldedToy : RoomBehaviour, IStickInterrupt, IIceExplosionResponde
 	{
 		if(in_hasStuck)
 		{
-			// If a second stick arrives while already BLOCK, the stored state becomes BLOCK and
-			// the toy stays blocked after release.
-			m_prevState = m_currentState;
+			// If a second stick arrives while already BLOCK, the stored state is kept so release
+			// restores the state from before blocking.
+			if(m_currentState != State.BLOCK)
+			{
+				m_prevState = m_currentState;
+			}
 			m_currentState = State.BLOCK;
 		}
 		else
 		{
 			m_currentState = m_prevState;
+			if(m_currentState == State.LOOKAT && !m_trackingBird)
+			{
+				ActivateBracedOrRelaxedAnimation(true);
+				m_trackingBird = true;
+			}
 		}
 	}
 }
