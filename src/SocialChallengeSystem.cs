@@ -190,8 +190,6 @@ public class SocialChallengeSystem : AppSingleton<SocialChallengeSystem>, IOnlin
 	{
 		Maybe<string> accountId = AppSingleton<LocalUserSystem>.GetInstance().GetAccountId();
 		string localAccountID = accountId.GetValue();
-		this.m_saveData.PublicData.ClearData();
-		this.m_saveData.PrivateData.ResetLevelData();
 		List<SocialChallengeSystem.SocialMessage> messagesForChallenge = this.GetMessagesForChallenge(in_hostAccountID, in_saveData.m_uniqueChallengeID);
 		for (int msgIndex = 0; msgIndex < messagesForChallenge.Count; msgIndex++)
 		{
@@ -221,9 +219,11 @@ public class SocialChallengeSystem : AppSingleton<SocialChallengeSystem>, IOnlin
 					}
 				}
 				this.PurgeMessagesForSocialChallenge(in_hostAccountID, in_saveData.m_uniqueChallengeID);
-				return true;
+				return false;
 			}
 		}
+		this.m_saveData.PublicData.ClearData();
+		this.m_saveData.PrivateData.ResetLevelData();
 		this.m_saveData.PublicData.CopyData(in_saveData);
 		this.m_saveData.PrivateData.m_challengeCount++;
 		SocialChallengeParticipant socialChallengeParticipant = new SocialChallengeParticipant(localAccountID, MessageCenter.GetLocalUserNameOrFallback(), in_saveData.m_scoreTargets.Length, 1, false, false);
