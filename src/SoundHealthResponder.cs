@@ -40,7 +40,7 @@ public class SoundHealthResponder : RoomBehaviour, IHealthResponder
 
         // The destruction clip plays in addition to the entry at index 0 when health has reached
         // zero.
-        if (destructionIndex == 0 && !string.IsNullOrEmpty(m_onDestructionImpactAudioID))
+        if (Mathf.CeilToInt(in_healthPercentage * 0.01f * m_maxHealth) <= 0 && !string.IsNullOrEmpty(m_onDestructionImpactAudioID))
         {
             AudioSystem.GetInstance().Play(m_onDestructionImpactAudioID, 0f, 0);
         }
