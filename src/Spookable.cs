@@ -217,11 +217,11 @@ public class Spookable : DeferredResponse, IHealthResponder, IStickInterrupt, II
 		{
 			float distance = Vector3.Distance( m_startPosition, transform.position );
 			// Speed after travelling 'distance' under that deceleration. With speed 10 and
-			// distance 5, it is about 7.07 at 2.5 units and 0 at 5. Past the flee distance the
-			// root's argument turns negative, but that value is never applied because the branch
-			// below enters idle instead.
-			float velocity = Mathf.Sqrt(Mathf.Pow(m_fleeSpeed, 2) + 2 * m_acceleration * distance);
-			if(distance >= m_fleeDistance)
+			// distance 5, it is about 7.07 at 2.5 units and 0 at 5. A hit that lowers the speed
+			// mid-flee can turn the root's argument negative before the flee distance; it is held
+			// at zero, and the branch below enters idle once the speed is spent.
+			float velocity = Mathf.Sqrt(Mathf.Max(0.0f, Mathf.Pow(m_fleeSpeed, 2) + 2 * m_acceleration * distance));
+			if(distance >= m_fleeDistance || velocity <= 0.0f)
 			{
 				EnterIdle();
 			}
@@ -331,6 +331,10 @@ public class Spookable : DeferredResponse, IHealthResponder, IStickInterrupt, II
 			// This stops every coroutine, including a pending flee delay and a scheduled return to
 			// idle. Invoke calls are not coroutines and still fire.
 			StopAllCoroutines ();
+			if (m_currentState == State.WAITING)
+			{
+				EnterIdle();
+			}
         }
     }
 }
