@@ -166,8 +166,9 @@ public class SpriteAnimator : MonoBehaviour
 		// The callback runs at most once, and is cleared before the next Play supplies a new one.
 		if (m_completeAction != null)
 		{
-			m_completeAction();
+			System.Action completeAction = m_completeAction;
 			m_completeAction = null;
+			completeAction();
 		}
 	}
 
