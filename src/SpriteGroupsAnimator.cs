@@ -22,8 +22,16 @@ public class SpriteGroupsAnimator : MonoBehaviour
 
 	private bool m_canDestroyOnFinish = true;
 
+	private bool m_hasPlayed;
+
 	void Start()
 	{
+		// A pooled object's first OnPoolStart comes before Start and has already initialised and
+		// played it; initialising again would stop its animators before they ever play.
+		if (m_pooledObject != null)
+		{
+			return;
+		}
 		Initialise();
         if (m_pooledObject == null && m_playAutomatically)
 		{
@@ -43,6 +51,7 @@ public class SpriteGroupsAnimator : MonoBehaviour
 	void Initialise()
 	{
 		m_canDestroyOnFinish = true;
+		m_hasPlayed = false;
 
 		for (int spriteGroup = 0; spriteGroup < m_spriteGroups.Length; ++spriteGroup)
 		{
@@ -61,6 +70,7 @@ public class SpriteGroupsAnimator : MonoBehaviour
 
 	public void Play(float in_delay = 0)
 	{
+		m_hasPlayed = true;
 		for (int spriteGroup = 0; spriteGroup < m_spriteGroups.Length; ++spriteGroup)
 		{
 			if (m_spriteGroups[spriteGroup] != null)
@@ -94,9 +104,9 @@ public class SpriteGroupsAnimator : MonoBehaviour
 
 	void Update()
 	{
-		// Checked every frame, and the object is released as soon as no animator in any group
-		// reports playing.
-		if (m_requestDestroyOnFinish && m_canDestroyOnFinish)
+		// Checked every frame once Play has been called, and the object is released as soon as
+		// no animator in any group reports playing.
+		if (m_requestDestroyOnFinish && m_canDestroyOnFinish && m_hasPlayed)
 		{
 			bool stillPlaying = false;
 			for (int spriteGroup = 0; spriteGroup < m_spriteGroups.Length; ++spriteGroup)
