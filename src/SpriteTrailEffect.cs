@@ -131,6 +131,10 @@ public class SpriteTrailEffect : RoomBehaviour
         {
             // When the pool yields nothing, the oldest sprite still in the trail is moved to the
             // new spot, so the trail keeps its length instead of growing.
+            if (m_pooledObjects.Count == 0)
+            {
+                return;
+            }
             poolableEffect = Maybe<PooledGameObject>.Some(m_pooledObjects.Dequeue());
         }
 
