@@ -125,9 +125,9 @@ public class StorefrontUIController : MonoBehaviour, IPopup {
 		// controller is built from the prefab.
 		yield return null;
 
-		// A failed or empty fetch during loading sets INACTIVE, and then the list is left
+		// A store dismissed during loading is HIDDEN, and then the list is left
 		// uninitialised.
-		if(m_storeState != StoreState.INACTIVE)
+		if(m_storeState != StoreState.HIDDEN)
 		{
 			m_scrollController.Init(itemPrefab);
 
@@ -137,7 +137,7 @@ public class StorefrontUIController : MonoBehaviour, IPopup {
 
 			// The catalogue already finished while the prefab loaded, so activation that
 			// OnCatalogueInitialised skipped happens here.
-			if(m_iapInitialisationState == IAPInitialisationState.INITIALISED)
+			if(m_iapInitialisationState == IAPInitialisationState.INITIALISED && m_catalogue != null)
 			{
 				ChangeStoreState(StoreState.ACTIVE);
 			}
@@ -550,7 +550,7 @@ public class StorefrontUIController : MonoBehaviour, IPopup {
 	private void OnCatalogueInitialised() {
 		HideLoadingBar();
 
-		if(m_isScrollInitialised) {
+		if(m_isScrollInitialised && m_catalogue != null) {
 			ChangeStoreState(StoreState.ACTIVE);
 		}
 	}
