@@ -279,13 +279,13 @@ public class Swingpole : RoomBehaviour, IAimLineCollision, IAimLineTravellerColl
 
         // Do the rotation of the object about the pole...
         float angle = m_swingballPerimeterTurnSpeed * dt * m_rotationDirection;
-        m_loadedSwingballTransform.Rotate(Vector3.up * m_rotationDirection, angle);
+        m_loadedSwingballTransform.Rotate(Vector3.up, angle);
         // The position is pinned again after rotating, so the ball spins in place instead of
         // drifting.
         m_loadedSwingballTransform.position = m_swingPosition;
 
         // Update the aim-arrow rotation
-        m_aimArrow.transform.RotateAround(transform.position, Vector3.up * m_rotationDirection, angle);
+        m_aimArrow.transform.RotateAround(transform.position, Vector3.up, angle);
     }
 
     private void HideAimArrow()
