@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 
 
@@ -118,11 +119,20 @@ public class TNTExplodable : Explodable
                 VelocityChangedEvent velocityChangeEvent = in_objectInBlast.GetComponent<VelocityChangedEvent>();
                 if (velocityChangeEvent != null)
                 {
-                    // Listeners are told the new velocity straight after the force is added, so
-                    // anything that tracks speed sees the push.
-                    velocityChangeEvent.NotifyVelocityChanged(rigidBody.velocity);
+                    // Listeners are told the new velocity once the physics step has applied the
+                    // force, so anything that tracks speed sees the push.
+                    velocityChangeEvent.StartCoroutine(NotifyVelocityAfterPhysicsStep(rigidBody, velocityChangeEvent));
                 }
             }
+        }
+    }
+
+    private IEnumerator NotifyVelocityAfterPhysicsStep(Rigidbody in_body, VelocityChangedEvent in_event)
+    {
+        yield return new WaitForFixedUpdate();
+        if (in_body != null && in_event != null)
+        {
+            in_event.NotifyVelocityChanged(in_body.velocity);
         }
     }
 
