@@ -174,10 +174,13 @@ public class TaggedResourceLoadSystem : AppSingleton<TaggedResourceLoadSystem>
             }
 
             //Register result
-            m_uiAtlasCache[in_sceneName].Add(in_filePath, mayBeResource.GetValue());
+            if (mayBeResource.HasValue())
+            {
+                m_uiAtlasCache[in_sceneName].Add(in_filePath, mayBeResource.GetValue());
+            }
         }
 
-        return mayBeResource.GetValue();
+        return mayBeResource.HasValue() ? mayBeResource.GetValue() : null;
     }
 
     private Maybe<UIAtlasResource> SearchUIAtlas(string in_filePath, Dictionary<string, UIAtlasResource> in_atlases)
@@ -194,8 +197,26 @@ public class TaggedResourceLoadSystem : AppSingleton<TaggedResourceLoadSystem>
         Dictionary<string, UIAtlasResource> atlasCache = null;
         if (m_uiAtlasCache.TryGetValue(in_sceneName, out atlasCache))
         {
-            // Only the dictionary entries are dropped here; Destroy is only called on atlases in
-            // OnRelease.
+            // Atlases that no other scene holds are destroyed here; shared ones are left for their
+            // other scenes.
+            foreach (KeyValuePair<string, UIAtlasResource> atlas in atlasCache)
+            {
+                bool shared = false;
+                foreach (KeyValuePair<string, Dictionary<string, UIAtlasResource>> caches in m_uiAtlasCache)
+                {
+                    if (caches.Key != in_sceneName && caches.Value.ContainsValue(atlas.Value))
+                    {
+                        shared = true;
+                        break;
+                    }
+                }
+
+                if (!shared)
+                {
+                    atlas.Value.Destroy();
+                }
+            }
+
             atlasCache.Clear();
             m_uiAtlasCache.Remove(in_sceneName);
         }
