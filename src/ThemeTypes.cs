@@ -37,9 +37,8 @@ public static class ThemeTypes {
         Array themeValues = Enum.GetValues(typeof(Theme));
 
         for(int valueIndex = 0; valueIndex < themeValues.Length; ++valueIndex) {
-            // The enum name is lowercased but in_name is not: "beach" gives BEACH, "Beach" gives
-            // TOTAL.
-            if(((Theme)themeValues.GetValue(valueIndex)).ToString().ToLower() == in_name)
+            // The match ignores case: "beach" and "Beach" both give BEACH.
+            if(string.Equals(((Theme)themeValues.GetValue(valueIndex)).ToString().ToLower(), in_name, StringComparison.OrdinalIgnoreCase))
                 return (Theme)themeValues.GetValue(valueIndex);
         }
 
