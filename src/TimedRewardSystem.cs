@@ -63,8 +63,8 @@ public class TimedRewardSystem : SceneSingleton<TimedRewardSystem> {
 				type = LocalNotificationSystem.NotificationTypes.TIMED_REWARDS_FULL;
 			}
 			// Example: with 1 pending chest, max 3 and a 3600s recharge, notifications fire at
-			// last + 7200s and last + 10800s.
-			notificationSystem.CreateLocalNotification(lastCollectTime.AddSeconds(m_secondsPerRecharge * (i+1)), type, default(KeyValuePair<string, string>), k_payoutNotificationID, true);
+			// last + 3600s and last + 7200s.
+			notificationSystem.CreateLocalNotification(lastCollectTime.AddSeconds(m_secondsPerRecharge * (i - pendingChests + 1)), type, default(KeyValuePair<string, string>), k_payoutNotificationID, true);
 		}
 	}
 
