@@ -252,7 +252,10 @@ public class TimedToyController : RoomBehaviour, IStickInterrupt, IIceExplosionR
     {
         if (in_hasStuck)
         {
-            ChangeState(State.PAUSED);
+            if (m_currentState != State.PAUSED)
+            {
+                ChangeState(State.PAUSED);
+            }
         }
         else
         {
