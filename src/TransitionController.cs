@@ -111,14 +111,17 @@ public class TransitionController : MonoBehaviour
 			newPosition.x = Mathf.Min(newPosition.x, m_targetXPosition);
 			m_container.anchoredPosition = newPosition;
 
-			// Advancing also needs a callback, so a Show without one stays in SHOW.
-			if(newPosition.x >= m_targetXPosition && m_onTransitionComplete != null)
+			// Advancing does not need a callback, so a Show without one still becomes ACTIVE.
+			if(newPosition.x >= m_targetXPosition)
 			{
 				// The state changes before the callback, so a callback that calls Show or Banish
 				// sees the new state.
 				ChangeState(m_currentState == State.SHOW ? State.ACTIVE : State.NONE);
 
-				m_onTransitionComplete();
+				if(m_onTransitionComplete != null)
+				{
+					m_onTransitionComplete();
+				}
 			}
 		}
 	}
