@@ -121,12 +121,12 @@ public class SlideTransitionAction : BaseTransitionAction {
 	}
 
 	/// <summary>
-	/// Out and in use the same lerp from start to target, so both directions move the same way.
+	/// Out lerps from target back to start, the reverse of in.
 	/// </summary>
 	public override void TransitionOut(float in_normalisedTime) {
 		switch(m_ease) {
 		case EaseType.LINEAR:
-			m_rectTransform.anchoredPosition = EasingUtils.Lerp(m_startPosition, m_target, in_normalisedTime);
+			m_rectTransform.anchoredPosition = EasingUtils.Lerp(m_target, m_startPosition, in_normalisedTime);
 			break;
 		}
 	}
