@@ -182,6 +182,7 @@ public class TransitionSystem : AppSingleton<TransitionSystem>
 
 	IEnumerator Banish()
 	{
+		ChangeState(State.BANISHING);
 		// we need to lazy load, make sure we only do this the first time we need to show.
 		if(m_transitionController == null)
 		{
