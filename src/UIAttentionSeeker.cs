@@ -144,8 +144,11 @@ public class UIAttentionSeeker : MonoBehaviour {
 		m_gleamState = GleamState.COOLDOWN;
 		m_currentGleamTime = 0;
 		m_currentScaleTime = 0;
-		// The object's own transform is not restored here; it keeps the last pulse scale until
-		// Play runs again.
+		// The object's own transform is restored to the base scale captured in Play.
+		if (m_isPlaying)
+		{
+			this.transform.localScale = m_uiInitialScale;
+		}
 		m_uiCurrentScale = Vector3.one;
 
 		if (m_gleamRenderer != null)
