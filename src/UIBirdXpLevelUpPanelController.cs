@@ -237,6 +237,7 @@ public class UIBirdXpLevelUpPanelController : MonoBehaviour
 
         m_sparkleAnimator.Stop();
         m_sparkleAnimator.transform.localScale = Vector3.zero;
+        ShowCloseButton(false);
 
         // The dismiss callback runs only after the slide-off has finished and the sparkles have
         // stopped.
