@@ -173,6 +173,7 @@ public class UIBirdXpProgressBar : MonoBehaviour
                     // AWARDING_XP starts from the true state.
                     AppSingleton<BirdXPSystem>.GetInstance().BirdXpData[birdType].m_displayDelta = displayDelta;
                     AppSingleton<BirdXPSystem>.GetInstance().BirdXpData[birdType].m_displayRank = currRank;
+                    AppSingleton<BirdXPSystem>.GetInstance().BirdXpData[birdType].m_pointToBeAwarded = 0;
                 }
                 else
                 {
