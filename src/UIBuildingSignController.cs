@@ -64,8 +64,7 @@ public class UIBuildingSignController : MonoBehaviour
 
         m_currentBuildingState = in_state;
 
-        // BUILT has no case here, so the element visibility set for UNLOCKED carries over into
-        // BUILT.
+        // BUILT shares the UNLOCKED handling, so the stock counter is shown and the icon hidden.
         switch (m_currentBuildingState)
         {
             case VillageBuilding.State.LOCKED:
@@ -74,6 +73,7 @@ public class UIBuildingSignController : MonoBehaviour
                     break;
                 }
             case VillageBuilding.State.UNLOCKED:
+            case VillageBuilding.State.BUILT:
                 {
                     OnUnlocked();
                     break;

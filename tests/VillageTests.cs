@@ -76,6 +76,20 @@ public class VillageTests : MetaTest
     }
 
     [Fact]
+    public void TheMapsVillageSignOfABuiltBuildingShowsItsStockNotItsLock()
+    {
+        SceneTree.ProvidePrefabs(MapScreens.k_prefabs, MapScreens.Inspect);
+        AppSingleton<LocalisationSystem>.GetInstance().LoadLocalisedText();
+        CreateVillage();
+        SceneTree.Build(MapScreens.k_objects.Concat(MapScreens.k_village).ToArray(), null, MapScreens.Inspect);
+        EngineLoop.RunFrames(50, 0.05f);
+        Assert.Equal(VillageBuilding.State.BUILT, SceneSingleton<VillageBuildingSystem>.GetInstance().GetBuildingState(VillageBuilding.Type.STICKY));
+        Transform sign = GameObject.Find(VillageUtils.GetSignNodeForBuildingType(VillageBuilding.Type.STICKY)).GetComponentInChildren<UIBuildingSignController>().transform;
+        Assert.False(sign.Find("Icon").gameObject.activeSelf);
+        Assert.True(sign.Find("Amount").gameObject.activeSelf);
+    }
+
+    [Fact]
     public void ABuildingBelowThePlayersLevelIsBuiltAtOnceButOneAtItsLevelKeepsItsTutorial()
     {
         VillageBuildingSystem village = CreateVillage();
