@@ -3,6 +3,7 @@ using UnityEngine;
 // disable/enable a button based on the current state of Lock Out
 public class UIButtonInteractionController : MonoBehaviour {
     bool m_disabled = false; // used to test whether we need to just reenable on UI becoming available
+    bool m_lockedOut = false;
 
 	void Start () {
         UIMapHudController ui = SceneSingleton<UIMapHudController>.GetInstance();
@@ -15,7 +16,10 @@ public class UIButtonInteractionController : MonoBehaviour {
 
     public void Enable()
     {
-        if (!m_disabled)
+        // During a lockout the button is only marked, and shown when the lockout ends.
+        if (m_lockedOut)
+            m_disabled = true;
+        else
             gameObject.SetActive(true);
     }
 
@@ -41,11 +45,12 @@ public class UIButtonInteractionController : MonoBehaviour {
 
     public void OnInteractabilityChanged(bool in_interactive)
     {
+        m_lockedOut = !in_interactive;
         if(in_interactive && m_disabled)
         {
             ReEnableInternal();
         }
-        else if (!in_interactive && !m_disabled)
+        else if (!in_interactive && !m_disabled && gameObject.activeSelf)
         {
             DisableInternal();
         }
