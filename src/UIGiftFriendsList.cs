@@ -40,6 +40,9 @@ public class UIGiftFriendsList : SceneSingleton<UIGiftFriendsList>
     //The colour of the in disabled "send" buttons
     private static readonly Color k_disbledColour = Color.magenta;
 
+    //The colour of the enabled "send" buttons, read from the element prefab
+    private Color m_enabledButtonColour;
+
     //Controller for the gosu-blur image behind the UI
     private BlurImageController m_blurController;
 
@@ -87,6 +90,7 @@ public class UIGiftFriendsList : SceneSingleton<UIGiftFriendsList>
     {
         // The pool is created with the expanding policy and 100 initial copies of this instance.
         GameObject prefab = Instantiate<GameObject>(AssetBundleLoaderSystem.LoadResource<GameObject>(k_itemPrefabPath, ".prefab"));
+        m_enabledButtonColour = prefab.GetComponentInChildren<Button>(true).GetComponent<Image>().color;
         m_elementObjectPool = GetComponent<PoolsManagerPool>();
         m_elementObjectPool.RequestPoolCreation(PoolsManagerPool.PoolPolicy.EXPAND, 100, prefab);
 
@@ -196,6 +200,8 @@ public class UIGiftFriendsList : SceneSingleton<UIGiftFriendsList>
 
             //gets the button used Gift button and the text attached
             Button newElementButton = newListElement.GetComponentInChildren<Button>();
+            newElementButton.interactable = true;
+            newElementButton.GetComponent<Image>().color = m_enabledButtonColour;
             newElementButton.GetComponentInChildren<Text>().text = m_giftingState == GiftingState.SEND ? AppSingleton<LocalisationSystem>.GetInstance().GetLocalisedText("SEND_GIFT_TEXT") : AppSingleton<LocalisationSystem>.GetInstance().GetLocalisedText("REQUEST_GIFT_TEXT");
 
             //Functionality used when the gift button is pressed
