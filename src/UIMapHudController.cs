@@ -205,10 +205,16 @@ public class UIMapHudController : SceneSingleton<UIMapHudController>
 	{
 		// The button is always shown. The grey icon marks a player who is not signed in, and
 		// pressing it then tries to connect.
-		this.m_googelPlayButton.SetActive(true);
+		if (this.m_googelPlayButton != null)
+		{
+			this.m_googelPlayButton.SetActive(true);
+		}
 		bool flag = AppSingleton<AchievementSystem>.GetInstance().IsAuthenticated();
 		string spriteName = (!flag) ? "games_controller_grey" : "games_controller";
-		this.m_googePlayIconSetter.SetSprite(spriteName);
+		if (this.m_googePlayIconSetter != null)
+		{
+			this.m_googePlayIconSetter.SetSprite(spriteName);
+		}
 	}
 
 	/// <summary>
@@ -269,16 +275,22 @@ public class UIMapHudController : SceneSingleton<UIMapHudController>
 			double num = AppSingleton<IAPSystem>.GetInstance().GetCurrentSalePurchasable().GetExpirytime() - AppSingleton<ServerTime>.GetInstance().GetServerTimeUnixStamp();
 			if (num > 0.0)
 			{
-				if (!this.m_saleTimerBacking.activeSelf)
+				if (this.m_saleTimerBacking != null && !this.m_saleTimerBacking.activeSelf)
 				{
 					this.m_saleTimerBacking.SetActive(true);
 				}
-				this.m_saleTimerText.text = StringUtils.GetFormattedTimeString(num);
+				if (this.m_saleTimerText != null)
+				{
+					this.m_saleTimerText.text = StringUtils.GetFormattedTimeString(num);
+				}
 			}
 		}
-		else if (this.m_saleTimerText.text.Length > 0)
+		else if (this.m_saleTimerText != null && this.m_saleTimerText.text.Length > 0)
 		{
-			this.m_saleTimerBacking.SetActive(false);
+			if (this.m_saleTimerBacking != null)
+			{
+				this.m_saleTimerBacking.SetActive(false);
+			}
 			this.m_saleTimerText.text = string.Empty;
 		}
 	}
