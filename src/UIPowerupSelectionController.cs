@@ -675,7 +675,7 @@ public class UIPowerupSelectionController : SceneSingleton<UIPowerupSelectionCon
                     // While other ceremonies are running or queued, the bar stays up and only the
                     // callback runs. The last one slides the bar back to hidden and restores the
                     // earlier alignment.
-                    if (m_ceremonyCount > 0 || m_ceremonyQueue.Count > 0)
+                    if (m_ceremonyCount > 0 || m_ceremonyQueue.Count > 1)
                     {
                         if (data.CompleteAction != null)
                         {
@@ -735,7 +735,7 @@ public class UIPowerupSelectionController : SceneSingleton<UIPowerupSelectionCon
 
     private void PlayNextCeremonyInQueue()
     {
-        CeremonyData data = m_ceremonyQueue.Dequeue();
+        CeremonyData data = m_ceremonyQueue.Peek();
         PlayPowerupAwardCeremony(data);
     }
 
@@ -775,12 +775,13 @@ public class UIPowerupSelectionController : SceneSingleton<UIPowerupSelectionCon
             return;
         }
 
+        // Finishes any running slide, so its completion still runs, and a new target always wins.
+        // The state is set to IN_TRANSITION just below, so the early return cannot fire until the
+        // new tween completes.
+        m_rectTransform.DOKill(true);
+
         // transition into a new state
         m_currDisplayType = DisplayState.IN_TRANSITION;
-
-        // Stops any running slide so a new target always wins. The state is set to IN_TRANSITION
-        // just above, so the early return cannot fire until the new tween completes.
-        m_rectTransform.DOKill();
         Vector2 initialPosition = Vector2.zero;
         switch(in_displayType)
         {
@@ -939,8 +940,9 @@ public class UIPowerupSelectionController : SceneSingleton<UIPowerupSelectionCon
                 in_completeAction();
             }
 
-            // The current entry was already dequeued when it began playing, so anything left in
-            // the queue is a later request.
+            // The current entry stays at the head while it plays and is removed here, so anything
+            // left in the queue is a later request.
+            m_ceremonyQueue.Dequeue();
             if (m_ceremonyQueue.Count > 0)
             {
                 PlayNextCeremonyInQueue();
