@@ -39,11 +39,10 @@ public class UIRankProgressBar : MonoBehaviour
             rankSprite.fillAmount = 0;
 		}
 
-        SetRankProgress(0);
-
-		// The room count is loaded after the SetRankProgress(0) call above, so that call divides
-		// by zero rooms; the float division yields infinity or NaN, not an exception.
+		// The room count is loaded before the SetRankProgress(0) call below, which divides by it.
 		m_numOfRooms = LevelConfigUtil.Load(SceneLoadSystem.GetCurrentSceneName()).GetNumberRooms();
+
+        SetRankProgress(0);
 	}
 
 	/// <summary>
@@ -66,7 +65,10 @@ public class UIRankProgressBar : MonoBehaviour
 
 	public void SetRankProgress(float in_currentScore, bool in_forNextRoom = false)
 	{
-		// Assumes at least one rank value; an empty rank list throws here.
+		// With no rank values there is nothing to show.
+		if(m_rankValues.Length == 0)
+			return;
+
 		int resolvedScore = GetFirstStarResolvedScore((int)in_currentScore, m_rankValues[0], in_forNextRoom);
 
 		for(int i = 0; i < m_numberRanks; i++)
