@@ -76,8 +76,8 @@ public class UIRectScroll : MonoBehaviour
 		float pos = p * in_value;
 
 		//	Set for y as the content is rendered from the top down but scroll 0 is at the buttom of the screen ( requires inverted value ).
-		//	Otherwise this will work for either horiz or vert.
-		pos = 1.0f - Mathf.Clamp01( pos );
+		//	Horizontal scroll 0 is already at the left, so it is not inverted.
+		pos = ( m_direction == Direction.VERTICAL ) ? 1.0f - Mathf.Clamp01( pos ) : Mathf.Clamp01( pos );
 
 		ScrollToPosition( pos );
 	}
