@@ -177,7 +177,7 @@ public class UIRectScrollController : MonoBehaviour, IPointerDownHandler, IBegin
         // 24. Only indexes and contents change; row positions stay.
         int halfElements = (int)(elementsNumber * 0.5f);
         int topIndex = in_index - halfElements;
-        topIndex = Mathf.Clamp(topIndex, m_minBoundaryIndex, m_maxBoundaryIndex);
+        topIndex = Mathf.Clamp(topIndex, m_minBoundaryIndex, Mathf.Max(m_minBoundaryIndex, m_maxBoundaryIndex - elementsNumber));
         for(int i = 0; i < elementsNumber; i++)
         {
             m_elements[i].index = topIndex;
