@@ -182,6 +182,7 @@ public class UIScoreHUD : MonoBehaviour
         }
 		else
         {
+			CancelInvoke(k_fadeOutFunctionName);
 			m_multiplierGodRay.gameObject.SetActive(true);
             StartCoroutine(Flash());
 			SetMultiplierText(in_newMultiplier.ToString());
