@@ -55,7 +55,7 @@ public class UIScrollPopulator : MonoBehaviour
     {
 		// Searches content children by name, not the tracked list, so an untracked child can be
 		// found.
-		Transform found = m_contentTransform.FindChild( in_name );
+		Transform found = m_contentTransform != null ? m_contentTransform.FindChild( in_name ) : null;
 
 		if( found != null )
 			return Maybe<GameObject>.Some( m_contentTransform.FindChild( in_name ).gameObject );
