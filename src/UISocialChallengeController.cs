@@ -408,7 +408,8 @@ public class UISocialChallengeController : SceneSingleton<UISocialChallengeContr
 	/// <summary>
 	/// Animates participants one at a time in list order. Each step waits for the marker tween and
 	/// then the bar tween before calling itself for the next index, so the bar receives deltas in
-	/// sequence. Participant i of the list is driven through marker i.
+	/// sequence. The local player is driven through marker 0 and the others from 1, as in
+	/// AssembleAvatars.
 	/// </summary>
 	private void UpdateMemberScore(int in_participantIndex, int in_levelIndex)
 	{
@@ -419,28 +420,29 @@ public class UISocialChallengeController : SceneSingleton<UISocialChallengeContr
 		// DisplayScore 80 give 40 points to animate. Zero or negative deltas skip straight to the
 		// next participant.
 		int deltaScore = participant.LevelScores[in_levelIndex] - currentScore;
+		int markerIndex = GetMarkerIndex(in_participantIndex);
 
 		// If the participant has no score to increment by then exit, we also can't show score particles on participants of 0.
 		if (deltaScore > 0)
 		{
-			m_teamPlayerMarkers[in_participantIndex].ShowScoreParticles(true);
+			m_teamPlayerMarkers[markerIndex].ShowScoreParticles(true);
 			AppSingleton<AudioSystem>.GetInstance().Play("ScoreCountLoop");
 
-			m_teamPlayerMarkers[in_participantIndex].SetScore(
+			m_teamPlayerMarkers[markerIndex].SetScore(
 				deltaScore + currentScore, 
 				k_scoreTweenTime, 
 				currentScore, 
 				() => 
 				{
 					//Callback for score complete:
-					m_teamPlayerMarkers[in_participantIndex].ShowScoreParticles(false);
+					m_teamPlayerMarkers[markerIndex].ShowScoreParticles(false);
 					AppSingleton<AudioSystem>.GetInstance().Stop("ScoreCountLoop");
 
 					// DisplayScore is raised only once the marker tween finishes, so a ceremony
 					// that restarts mid-tween counts this member's points again.
 					participant.DisplayScore = participant.LevelScores[in_levelIndex];
 					// The bar particles start at the marker, moved 10 units back along z.
-					Vector3 particlePos = m_teamPlayerMarkers[in_participantIndex].transform.position - new Vector3(0, 0, 10);
+					Vector3 particlePos = m_teamPlayerMarkers[markerIndex].transform.position - new Vector3(0, 0, 10);
 
 					AppSingleton<AudioSystem>.GetInstance().Play("SCBarLoop");
 					m_progerssBar.BeginProgressCeremony(deltaScore, particlePos, () => 
@@ -473,6 +475,26 @@ public class UISocialChallengeController : SceneSingleton<UISocialChallengeContr
 				CeremonyComplete();
 			}
 		}
+	}
+
+	private int GetMarkerIndex(int in_participantIndex)
+	{
+		List<string> participants = AppSingleton<SocialChallengeSystem>.GetInstance().GetParticipantsList();
+		string localID = AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue();
+		if (participants[in_participantIndex] == localID)
+		{
+			return 0;
+		}
+
+		int markerIndex = 1;
+		for (int i = 0; i < in_participantIndex; ++i)
+		{
+			if (participants[i] != localID)
+			{
+				markerIndex++;
+			}
+		}
+		return markerIndex;
 	}
 
 	/// <summary>
@@ -616,11 +638,15 @@ public class UISocialChallengeController : SceneSingleton<UISocialChallengeContr
 
 		float challengeTargetScore = AppSingleton<SocialChallengeSystem>.GetInstance().GetCurrentTargetScore();
 		float currentScore = 0;
-		for (int i = 0; i < m_participantCount; i++)
+		string localAccountID = AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue();
+		// Marker 0 belongs to the local player and other players follow from 1, as in AssembleAvatars.
+		for (int i = 0, j = 1; i < m_participantCount; i++)
 		{
-			int currentChallengeScore = AppSingleton<SocialChallengeSystem>.GetInstance().GetParticipant(AppSingleton<SocialChallengeSystem>.GetInstance().GetParticipantsList()[i]).DisplayScore;
+			string participantID = AppSingleton<SocialChallengeSystem>.GetInstance().GetParticipantsList()[i];
+			int currentChallengeScore = AppSingleton<SocialChallengeSystem>.GetInstance().GetParticipant(participantID).DisplayScore;
 			currentScore += currentChallengeScore; 
-			m_teamPlayerMarkers[i].SetScore(currentChallengeScore);
+			int markerIndex = participantID == localAccountID ? 0 : j++;
+			m_teamPlayerMarkers[markerIndex].SetScore(currentChallengeScore);
 		}
 
 		// Clamp01 holds the bar at full once the team overshoots. For example, 1500 of 1200 shows
