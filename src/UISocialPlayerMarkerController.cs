@@ -66,11 +66,9 @@ public class UISocialPlayerMarkerController : MonoBehaviour
 		if(!m_initialised)
 		{
 			FindLocalReferences();
+			// Awake resets to INVITE only when Init has not already run and set the state.
+			ChangeState( DisplayState.INVITE );
 		}
-
-		// Awake always resets to INVITE; when Init has already run and set AVATAR, this puts the
-		// marker back to the invite look.
-		ChangeState( DisplayState.INVITE );
 	}
 
 	private void FindLocalReferences()
@@ -215,6 +213,7 @@ public class UISocialPlayerMarkerController : MonoBehaviour
 		// collect the player info
 		SocialChallengeParticipant u = AppSingleton<SocialChallengeSystem>.GetInstance().GetParticipant( in_hatchID );
 		bool failed = false;
+		bool isLocalPlayer = false;
 		// Fake accounts keep their raw id as the display name.
 		string playerName = in_hatchID;
 
@@ -227,6 +226,7 @@ public class UISocialPlayerMarkerController : MonoBehaviour
 				// name again; friend names have no key and are left alone.
 				m_playerKey = "PLAYER_ID_NAME";
 				// Players can't gift themselves.
+				isLocalPlayer = true;
 				m_giftButton.gameObject.SetActive(false);
 			}
 			else 
@@ -264,6 +264,10 @@ public class UISocialPlayerMarkerController : MonoBehaviour
 		{
 			// assign the state
 			ChangeState( DisplayState.AVATAR );
+			if ( isLocalPlayer )
+			{
+				m_giftButton.gameObject.SetActive( false );
+			}
 
 			// set the player name
 			m_nameText.text = playerName;

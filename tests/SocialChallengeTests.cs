@@ -268,6 +268,20 @@ public class SocialChallengeTests : MetaTest
     }
 
     [Fact]
+    public void TheLocalPlayersMarkerOnTheChallengeScreenShowsNoGiftButton()
+    {
+        SocialChallengeSystem challenge = StartSession(false);
+        challenge.CreateNewChallenge();
+        AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(InventoryItemType.SOCIAL_CURRENCY, 1);
+        OpenChallengeScreen();
+
+        // The first marker is the local player's: shown with its name, but a player can't gift themselves.
+        UISocialPlayerMarkerController mine = GameObject.Find("SocialPlayerCanvases").GetComponentsInChildren<UISocialPlayerMarkerController>().First();
+        Assert.True(mine.transform.Find("AvatarBacking").gameObject.activeSelf);
+        Assert.False(mine.transform.Find("GiftButton").gameObject.activeSelf);
+    }
+
+    [Fact]
     public void TheChallengeScreenShowsTheTutorialChallengeWhosePlayButtonStartsItsFirstLevel()
     {
         SocialChallengeSystem challenge = StartSession(false);
