@@ -12,6 +12,7 @@ public class UISocialRankProgressBar : UIProgressBar
 
 	private TextMeshPro m_xpText 				= null;
 	private TextMeshPro m_rankText 				= null;
+	private bool m_rankSet 						= false;
 
 	protected override void OnAwake()
 	{
@@ -28,12 +29,16 @@ public class UISocialRankProgressBar : UIProgressBar
 	/// </summary>
 	private void Start()
 	{
-		SetRank(k_defaultRank);
+		if (!m_rankSet)
+		{
+			SetRank(k_defaultRank);
+		}
 	}
 
 	public void SetRank(int in_rank)
 	{
 		m_rankText.text = in_rank.ToString();
+		m_rankSet = true;
 	}
 
 	public void SetXPText(string in_text)
