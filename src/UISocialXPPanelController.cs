@@ -407,6 +407,7 @@ public class UISocialXPPanelController : SceneSingleton<UISocialXPPanelControlle
 		Maybe<string> id = AppSingleton<LocalUserSystem>.GetInstance().GetAccountId();
 		if(id.GetValue() != m_currentMetadata.HatchID)
 		{
+			m_isLocalPlayer = false;
 			SocialChallengeParticipant sp = AppSingleton<SocialChallengeSystem>.GetInstance().GetParticipant(m_currentMetadata.HatchID);
 			// if the XP data is on the participant, use that
 			if ( sp.IsFakeAccount )
@@ -416,6 +417,7 @@ public class UISocialXPPanelController : SceneSingleton<UISocialXPPanelControlle
 				int requiredForRank = AppSingleton<PlayerXP>.GetInstance().GetTotalXpForRank( sp.SocialRank );
 
 				m_xpMetadata = new PlayerXP.MetaData( sp.SocialRank, requiredForRank );
+				UpdateRankAndXp();
 			}
 			// otherwise request it
 			else
@@ -448,6 +450,15 @@ public class UISocialXPPanelController : SceneSingleton<UISocialXPPanelControlle
 		// AWARDING_XP during the hide.
 		transform.DOKill();
 
+		if (m_currState == State.AWARDING_XP || m_currState == State.DISPLAY_REWARD)
+		{
+			AppSingleton<AudioSystem>.GetInstance().Stop("ScoreCountLoop");
+			if (m_isLocalPlayer)
+			{
+				AwardPendingXp();
+			}
+		}
+
 		m_blurController.ShowBlur(false);
 
 		transform.DOLocalMoveX(m_offScreenX, k_tweenTime, false).SetEase(Ease.OutExpo).OnComplete(() => 
@@ -463,6 +474,28 @@ public class UISocialXPPanelController : SceneSingleton<UISocialXPPanelControlle
 		});
 		
         AppSingleton<AnalyticsEventSystem>.GetInstance().SelectivelyPopUIStack( AnalyticsEventSystem.UIScreen.XP );
+	}
+
+	private void AwardPendingXp()
+	{
+		PlayerXP xp = AppSingleton<PlayerXP>.GetInstance();
+		while (xp.PointsToBeAwarded > 0)
+		{
+			xp.PointsToBeAwarded -= k_decrement;
+			xp.DisplayDelta += k_decrement;
+			int newCurrentPoints = xp.DisplayDelta - xp.GetDeltaXPToNextSocialRank(xp.DisplayRank - 1);
+			if (newCurrentPoints >= 0)
+			{
+				Dictionary <InventoryItemType, int> rankAwards = SocialXPEconomyMetadata.GetRankRewards(xp.DisplayRank - 1);
+				foreach ( KeyValuePair <InventoryItemType, int> kvp in rankAwards )
+				{
+					AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(kvp.Key, kvp.Value);
+				}
+				xp.DisplayDelta = newCurrentPoints;
+				xp.DisplayRank++;
+			}
+		}
+		xp.Save();
 	}
 
 	public void SkipRewards()
