@@ -63,8 +63,7 @@ public class UIStackableListElementController : MonoBehaviour
         m_buyPlusSetter = GameObjectUtils.FindComponentFromChildObject<UISpriteSetter>(m_buySetter.gameObject, k_buyPlus).GetValue();
         m_glowSetter = GameObjectUtils.FindComponentFromChildObject<UISpriteSetter>(gameObject, k_glow).GetValue();
         m_highlightEffect = GameObjectUtils.FindComponentFromChildObject<GodRay>(gameObject, k_highlight).GetValue();
-        // The sparkle is optional here, but Init and PlayCountUpdateAnim use it without a null
-        // check.
+        // The sparkle is optional; Init and PlayCountUpdateAnim skip it when it is missing.
         m_countSparkleRect = GameObjectUtils.FindComponentFromChildObject<RectTransform>(gameObject, k_countSparkleName).GetValueOrDefault(null);
 
         m_button = GetComponent<Button>();
@@ -82,7 +81,10 @@ public class UIStackableListElementController : MonoBehaviour
         SetCount(in_count);
 
         // Hide the sparkle on load
-        m_countSparkleRect.localScale = Vector3.zero;
+        if (m_countSparkleRect != null)
+        {
+            m_countSparkleRect.localScale = Vector3.zero;
+        }
 
         if(in_buttonAction != null)
         {
@@ -110,21 +112,24 @@ public class UIStackableListElementController : MonoBehaviour
             m_textTweener.Kill();
         }
 
-        m_sparkleTweener = DOTween.To(
-            (x) =>
-            {
-                m_countSparkleRect.localScale = Vector3.one * x;
-            },
-            0f,
-            k_emphasisScale,
-            k_emphasisDuration
-        )
-            .SetLoops(k_emphasisLoopCount,LoopType.Yoyo)
-            .SetEase(Ease.InOutCubic)
-            .OnComplete(() =>
-            {
-                 m_countSparkleRect.localScale = Vector3.zero;
-            });
+        if (m_countSparkleRect != null)
+        {
+            m_sparkleTweener = DOTween.To(
+                (x) =>
+                {
+                    m_countSparkleRect.localScale = Vector3.one * x;
+                },
+                0f,
+                k_emphasisScale,
+                k_emphasisDuration
+            )
+                .SetLoops(k_emphasisLoopCount,LoopType.Yoyo)
+                .SetEase(Ease.InOutCubic)
+                .OnComplete(() =>
+                {
+                     m_countSparkleRect.localScale = Vector3.zero;
+                });
+        }
 
         m_textTweener = DOTween.To(
             (x) =>
