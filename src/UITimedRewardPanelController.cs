@@ -103,7 +103,10 @@ public class UITimedRewardPanelController : MonoBehaviour, IPopup<Payout>
         {
             return;
         }
-        SceneSingleton<UIMapHudController>.GetInstance().ResetButtonStun();
+        if (SceneSingleton<UIMapHudController>.GetInstance() != null)
+        {
+            SceneSingleton<UIMapHudController>.GetInstance().ResetButtonStun();
+        }
         Maybe<Payout> maybePayout = SceneSingleton<TimedRewardSystem>.GetInstance().TryGetReward();
         if (!maybePayout.HasValue())
         {
