@@ -107,7 +107,7 @@ public class UnsimulatedCollisionHandler : RoomBehaviour
             otherHealthContorller.RequestHealthDecrease(otherHealthStorage.GetHealth(), healthInfo);
 
             //Do double checks but only take damage if we can still deal damage too as if we can't then we are a bird or something
-            if (CanTakeDamage(otherHealthStorage, otherHealthAffector, otherHealthContorller))
+            if (m_healthStorage != null && m_healthAffector != null && m_healthContorller != null)
             {
                 if (m_healthStorage.GetHealth() > 0)
                     m_healthContorller.RequestHealthDecrease(1, healthInfo);
