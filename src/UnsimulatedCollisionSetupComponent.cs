@@ -24,6 +24,8 @@ public class UnsimulatedCollisionSetupComponent : RoomBehaviour
         unsimulatedCollisionGameObject.transform.parent = base.transform;
         //Reset its positiont
         unsimulatedCollisionGameObject.transform.localPosition = Vector3.zero;
+        unsimulatedCollisionGameObject.transform.localRotation = Quaternion.identity;
+        unsimulatedCollisionGameObject.transform.localScale = Vector3.one;
         //Are there any existing triggers on the object to use?
         bool BaseObjectHasTrigger = false;
         //Collider array for storing the objects colliders
