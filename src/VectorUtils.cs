@@ -41,14 +41,14 @@ public static class VectorUtils
         float x = float.Parse(stringVector.Substring(splitPoint, comma - 1));
 
         splitPoint = prevComma + 1;
-        comma = stringVector.IndexOf(",", prevComma);
+        comma = stringVector.IndexOf(",", prevComma + 1);
         prevComma = comma;
-        float y = float.Parse(stringVector.Substring(splitPoint, comma));
+        float y = float.Parse(stringVector.Substring(splitPoint, comma - splitPoint));
 
         splitPoint = prevComma + 1;
-        comma = stringVector.IndexOf(",", prevComma);
+        comma = stringVector.Length - 1;
         prevComma = comma;
-        float z = float.Parse(stringVector.Substring(splitPoint, comma));   
+        float z = float.Parse(stringVector.Substring(splitPoint, comma - splitPoint));   
 
         // The vector is passed by value, so this Set changes a copy, not the caller's vector.
         in_vector.Set(x, y, z);
@@ -68,9 +68,9 @@ public static class VectorUtils
         float x = float.Parse(stringVector.Substring(splitPoint, comma - 1));
 
         splitPoint = prevComma + 1;
-        comma = stringVector.IndexOf(",", prevComma);
+        comma = stringVector.Length - 1;
         prevComma = comma;
-        float y = float.Parse(stringVector.Substring(splitPoint, comma));
+        float y = float.Parse(stringVector.Substring(splitPoint, comma - splitPoint));
 
         // Set acts on a copy here, the same as in the Vector3 overload.
         in_vector.Set(x, y);
