@@ -2,9 +2,9 @@ public class WarpSoundObserver : RoomBehaviour, IAimLineTravellerObservedCollisi
 {
     public void OnAimLineTravellerObservedCollision(AimLineTraveller in_traveller, SimpleCollisionData in_data)
     {
-        // GetComponentsInChildren returns an array, empty when none are found, so this test always
-        // passes.
-        if(in_traveller.GetComponentsInChildren<WarpPowerup>() != null)
+        // GetComponentsInChildren returns an array, empty when none are found, so test its
+        // length.
+        if(in_traveller.GetComponentsInChildren<WarpPowerup>().Length > 0)
         {
             AppSingleton<AudioSystem>.GetInstance().Play("GhostThroughObject");
         }
