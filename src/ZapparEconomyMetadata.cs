@@ -82,6 +82,12 @@ public static class ZapparEconomyMetadata
 		}
 
 		// If no band matches, rewardPackage is still null here.
+		if (rewardPackage == null)
+		{
+			LogUtils.ErrorLog("GetRewardForCampaign found no band for campaign " + in_campaignKey + ", score " + in_scorePercentage);
+			reward = new List<InventoryEconomyMetadata.Resource>();
+			return reward;
+		}
 		reward = new List<InventoryEconomyMetadata.Resource>(rewardPackage.rewardIds.Length);
 		for (int i = 0; i < rewardPackage.rewardIds.Length; i++)
 		{
