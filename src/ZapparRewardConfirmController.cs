@@ -52,6 +52,8 @@ public class ZapparRewardConfirmController : SceneSingleton<ZapparRewardConfirmC
 	Vector3 m_boxInitialScale = Vector3.zero;
 	Vector3 m_godbeam0InitialScale = Vector3.zero;
 	Vector3 m_godbeam1InitialScale = Vector3.zero;
+	Vector3 m_headerInitialScale = Vector3.one;
+	Vector3 m_explanationInitialScale = Vector3.one;
 
 	/// <summary>
 	/// Indexed by (int)TextContent: AWARD_DEFERRED -&gt; first key, ITEMS_AWARDED_AFTER_TUT -&gt;
@@ -90,6 +92,8 @@ public class ZapparRewardConfirmController : SceneSingleton<ZapparRewardConfirmC
 		m_box = GameObject.Find(k_rewardBoxName);
 		m_godbeam0 = GameObject.Find(k_godbeam0Name);
 		m_godbeam1 = GameObject.Find(k_godbeam1Name);
+		m_headerInitialScale = m_header.transform.localScale;
+		m_explanationInitialScale = m_explanation.transform.localScale;
 
 		var godbeamAnimationRect = (RectTransform)m_box.GetComponent(typeof(RectTransform));
 
@@ -239,6 +243,19 @@ public class ZapparRewardConfirmController : SceneSingleton<ZapparRewardConfirmC
 		m_textContent = in_textContent;
 		
 		gameObject.SetActive(true);
+
+		if(m_textSetter != null)
+		{
+			ChangeText(m_textContent);
+			m_constructionSequence.Kill();
+			m_rootCanvas.GetComponent<RectTransform>().anchoredPosition = m_canvasOffscreen;
+			m_box.transform.localScale = m_boxInitialScale;
+			m_godbeam0.transform.localScale = m_godbeam0InitialScale;
+			m_godbeam1.transform.localScale = m_godbeam1InitialScale;
+			m_header.transform.localScale = m_headerInitialScale;
+			m_explanation.transform.localScale = m_explanationInitialScale;
+			PlayConstructionSequence();
+		}
 	}
 
 	public void OnGainFocus()
