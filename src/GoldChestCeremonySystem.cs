@@ -93,7 +93,7 @@ public class GoldChestCeremonySystem : AppSingleton<GoldChestCeremonySystem>, IO
     public void OnPullSuccess(string in_data)
     {
         var result = JsonUtils.ParseJsonFileFromBuffer<SaveData>(in_data);
-        m_saveData = result.GetValue();
+        m_saveData = result.HasValue() ? result.GetValue() : new SaveData();
     }
 
     private void OnPullKeyDoesntExist()

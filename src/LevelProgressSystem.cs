@@ -340,8 +340,11 @@ public class LevelProgressSystem : AppSingleton<LevelProgressSystem>, IOnlineSto
 	public void OnPullSuccess(string in_data)
 	{
 		Maybe<LevelProgressSaveData> progressData = JsonUtils.ParseJsonFileFromBuffer<LevelProgressSaveData>(in_data);
-		// GetValue is called without a HasValue check. The data is assumed to parse.
-		m_saveData = progressData.GetValue();
+		// Data that does not parse leaves the current progress unchanged.
+		if (progressData.HasValue())
+		{
+			m_saveData = progressData.GetValue();
+		}
 
 		// Scores and timestamp lists are created for any saga island missing from older saves. The
 		// setters index these dictionaries directly and would throw on a missing key.

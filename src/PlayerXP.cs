@@ -139,8 +139,11 @@ public class PlayerXP : AppSingleton<PlayerXP>, IOnlineStorage
     public void OnPullSuccess(string in_data)
     {
         Maybe<MetaData> parseData = JsonUtils.ParseJsonFileFromBuffer<MetaData>(in_data);
-        m_currSocialRank = parseData.GetValue().CurrentRank;
-        m_toNextSocialRank = parseData.GetValue().ToNextRank;
+        if (parseData.HasValue())
+        {
+            m_currSocialRank = parseData.GetValue().CurrentRank;
+            m_toNextSocialRank = parseData.GetValue().ToNextRank;
+        }
     }
 
     public string SolveConflictPublic(string in_localValue, string in_remoteValue)

@@ -517,7 +517,10 @@ public class SalesProgressSystem : AppSingleton<SalesProgressSystem>, IOnlineSto
         // Clears the current data before it is replaced, without triggering a save.
         ResetDontSave();
 
-        m_saveData = loadedData.GetValue();
+        if (loadedData.HasValue())
+        {
+            m_saveData = loadedData.GetValue();
+        }
     }
 
     public void Save()

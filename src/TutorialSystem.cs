@@ -211,7 +211,10 @@ public class TutorialSystem : AppSingleton<TutorialSystem>, IOnlineStorage
     {
         Maybe<string[]> maybe = JsonUtils.ParseJsonFileFromBuffer<string[]>(in_data);
         // Replaces the local list entirely; merging happens only in SolveConflictPrivate.
-        this.m_completedTutorials = new List<string>(maybe.GetValue());
+        if (maybe.HasValue())
+        {
+            this.m_completedTutorials = new List<string>(maybe.GetValue());
+        }
     }
 
     public void Save()
