@@ -59,10 +59,10 @@ public class CurrencyCeremonyUIController : SceneSingleton<CurrencyCeremonyUICon
     private const float k_explosionMaskDelay = 0.3f;
 
     /// <summary>
-    /// Screen.width is read once, when the component is created. The bar is parked two screen
+    /// Screen.width is read once, when the component starts. The bar is parked two screen
     /// widths to the right.
     /// </summary>
-    private readonly float k_grindHUDOffScreenOffset = Screen.width * 2f;
+    private float k_grindHUDOffScreenOffset;
     private readonly Vector2 k_hudSizeDelta = new Vector2(200f, 130f);
     private readonly Vector2 k_hudAnchorMin = new Vector2(0.98f, 0.925f);
     private readonly Vector2 k_hudAnchorMax = new Vector2(0.98f, 0.925f);
@@ -146,6 +146,7 @@ public class CurrencyCeremonyUIController : SceneSingleton<CurrencyCeremonyUICon
 
     private void Start()
     {
+        k_grindHUDOffScreenOffset = Screen.width * 2f;
         GameObject prefab = AssetBundleLoaderSystem.LoadResource<GameObject>(k_coinPrefabPath);
 
         m_backingPanel = GameObjectUtils.FindComponentFromChildObject<UnityEngine.UI.Image>(gameObject, k_panel).GetValue();
