@@ -218,7 +218,10 @@ public class PopUpTimedController : RoomBehaviour, IStickInterrupt, IIceExplosio
 	{
 		if (in_hasStuck)
 		{
-			ChangeState(State.PAUSED);
+			if (m_currentState != State.PAUSED)
+			{
+				ChangeState(State.PAUSED);
+			}
 		}
 		else
 		{
