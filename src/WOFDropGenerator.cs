@@ -21,52 +21,52 @@ public class WOFDropGenerator : LuckyDropGenerator
 	public void InitialiseDrop(LuckyDropType in_type, int in_percent)
 	{
 		OnReset();
-		RoomData[] array = LoadMetaData();
+		RoomData[] rooms = LoadMetaData();
 		m_luckyDropType = in_type;
-		m_dropCounts = new int[array.Length];
-		int num = 0;
-		int num2 = 0;
-		for (int i = 0; i < array.Length; i++)
+		m_dropCounts = new int[rooms.Length];
+		int totalLocations = 0;
+		int remainingWeight = 0;
+		for (int i = 0; i < rooms.Length; i++)
 		{
 			// Locations is indexed by drop type, so each room's metadata needs an entry for every
 			// type used.
-			RoomData.DropTypeData dropTypeData = array[i].Locations[(int)in_type];
-			num += dropTypeData.Count;
-			num2 += dropTypeData.Weight;
+			RoomData.DropTypeData dropTypeData = rooms[i].Locations[(int)in_type];
+			totalLocations += dropTypeData.Count;
+			remainingWeight += dropTypeData.Weight;
 		}
 		// Example: 12 locations at 50% give 6 drops.
-		int num3 = Mathf.FloorToInt((float)num * (float)in_percent * 0.01f);
-		if (num3 <= 0)
+		int remainingDrops = Mathf.FloorToInt((float)totalLocations * (float)in_percent * 0.01f);
+		if (remainingDrops <= 0)
 		{
 			return;
 		}
-		for (int j = 0; j < array.Length; j++)
+		for (int j = 0; j < rooms.Length; j++)
 		{
-			RoomData.DropTypeData dropTypeData2 = array[j].Locations[(int)in_type];
-			float num4;
+			RoomData.DropTypeData dropTypeData = rooms[j].Locations[(int)in_type];
+			float roomShare;
 			// Weights are taken against what is left, not the full total. Example: weights 1,1,2
 			// with 6 drops give 1/4 of 6=1, then 1/3 of 5=1, then 2/2 of 4=4.
-			if (num2 > 0)
+			if (remainingWeight > 0)
 			{
-				num4 = (float)dropTypeData2.Weight / (float)num2;
+				roomShare = (float)dropTypeData.Weight / (float)remainingWeight;
 			}
 			else
 			{
 				// With no weight left, each room gets an even share of the remainder.
-				num4 = 1f / (float)array.Length;
+				roomShare = 1f / (float)rooms.Length;
 				LogUtils.WarningLog($"{GetType()}::InitialiseDrop - No weights. Weak.");
 			}
-			m_dropCounts[j] = Mathf.FloorToInt((float)num3 * num4);
+			m_dropCounts[j] = Mathf.FloorToInt((float)remainingDrops * roomShare);
 			// A room never gets more drops than it has locations; the excess is not passed on to
 			// later rooms.
-			if (m_dropCounts[j] > dropTypeData2.Count)
+			if (m_dropCounts[j] > dropTypeData.Count)
 			{
-				m_dropCounts[j] = dropTypeData2.Count;
+				m_dropCounts[j] = dropTypeData.Count;
 			}
-			num3 -= m_dropCounts[j];
-			num2 -= dropTypeData2.Weight;
+			remainingDrops -= m_dropCounts[j];
+			remainingWeight -= dropTypeData.Weight;
 		}
-		if (num3 > 0)
+		if (remainingDrops > 0)
 		{
 			LogUtils.WarningLog(GetType() + "::InitialiseDrop - Failed To Drop Full Load.");
 		}
@@ -94,43 +94,42 @@ public class WOFDropGenerator : LuckyDropGenerator
 			CompleteDrop();
 			return;
 		}
-		string text = in_type.ToString();
+		string poolPrefix = in_type.ToString();
 		// TNT in a rampage room uses a different pool and object name.
 		if (in_type == LuckyDropType.TNT && AppSingleton<ObjectiveSystem>.GetInstance().GetCurrentRoomObjectiveType() == ObjectiveUtils.ObjectiveTypes.RAMPAGE)
 		{
-			text = k_rampageTNTPoolPrefix;
+			poolPrefix = k_rampageTNTPoolPrefix;
 		}
-		LuckyDropLocation[] componentsInChildren = SceneSingleton<RoomStreamingSystem>.GetInstance().GetCurrentSegment().GetComponentsInChildren<LuckyDropLocation>();
-		LuckyDropLocation[] source = FilterLocationsByType(componentsInChildren, in_type);
-		LuckyDropLocation[] array = MathUtils.GetWeightedRandomItemsFromArray(source, in_amount, (LuckyDropLocation in_location, int in_index) => in_location.m_probabilityWeighting);
+		LuckyDropLocation[] roomLocations = SceneSingleton<RoomStreamingSystem>.GetInstance().GetCurrentSegment().GetComponentsInChildren<LuckyDropLocation>();
+		LuckyDropLocation[] typeLocations = FilterLocationsByType(roomLocations, in_type);
+		LuckyDropLocation[] locations = MathUtils.GetWeightedRandomItemsFromArray(typeLocations, in_amount, (LuckyDropLocation in_location, int in_index) => in_location.m_probabilityWeighting);
 		// The random pick can return fewer locations than asked for.
-		int num = Mathf.Min(in_amount, array.Length);
-		int num2 = 0;
+		int dropCount = Mathf.Min(in_amount, locations.Length);
+		int placedCount = 0;
 		Maybe<RoomPoolsManager> currentRoomSystem = SceneSingleton<RoomSystemManager>.GetInstance().GetCurrentRoomSystem<RoomPoolsManager>();
-		RoomPoolsManager value = currentRoomSystem.GetValue();
-		Maybe<PoolsManagerPool> maybe = value.TryGetPool($"{text}Pool");
-		if (maybe.HasValue())
+		RoomPoolsManager poolsManager = currentRoomSystem.GetValue();
+		Maybe<PoolsManagerPool> poolLookup = poolsManager.TryGetPool($"{poolPrefix}Pool");
+		if (poolLookup.HasValue())
 		{
-			PoolsManagerPool value2 = maybe.GetValue();
-			for (int i = 0; i < num; i++)
+			PoolsManagerPool pool = poolLookup.GetValue();
+			for (int i = 0; i < dropCount; i++)
 			{
-				Maybe<PooledGameObject> pooledObject = value2.GetPooledObject($"Dropped_{text}", Vector3.zero, Vector3.zero, Vector3.one);
+				Maybe<PooledGameObject> pooledObject = pool.GetPooledObject($"Dropped_{poolPrefix}", Vector3.zero, Vector3.zero, Vector3.one);
 				if (!pooledObject.HasValue())
 				{
-					// An empty pool ends placement early; num2 counts only the drops that were
-					// placed.
+					// An empty pool ends placement early.
 					break;
 				}
-				PooledGameObject value3 = pooledObject.GetValue();
-				float delay = (float)num2 * k_dropInterval;
-				LuckyDrop item = new LuckyDrop(value3.gameObject, array[i], delay, 16, in_type, null);
-				m_droppingObjects.Add(item);
-				num2++;
+				PooledGameObject pooledDrop = pooledObject.GetValue();
+				float delay = (float)placedCount * k_dropInterval;
+				LuckyDrop drop = new LuckyDrop(pooledDrop.gameObject, locations[i], delay, 16, in_type, null);
+				m_droppingObjects.Add(drop);
+				placedCount++;
 			}
 		}
 		// Completion waits in unscaled time, since time is stopped, until the last drop has been
 		// placed.
-		StartCoroutine(CoroutineUtils.ScheduleUnscaled(this, k_dropTweenTime + (float)num2 * k_dropInterval, delegate
+		StartCoroutine(CoroutineUtils.ScheduleUnscaled(this, k_dropTweenTime + (float)placedCount * k_dropInterval, delegate
 		{
 			CompleteDrop();
 		}));
@@ -161,11 +160,11 @@ public class WOFDropGenerator : LuckyDropGenerator
 	{
 		// One metadata file per scene; a missing file logs a warning and gives an empty array, so
 		// no drops happen.
-		string text = "Metadata/WheelOfFortune/DropLocations/" + SceneLoadSystem.GetCurrentSceneName() + "_WOF_Drops";
-		Maybe<RoomData[]> maybe = JsonUtils.ParseJsonFileFromAssetBundle<RoomData[]>(text, JsonUtils.LoadType.DOWNLOAD);
+		string path = "Metadata/WheelOfFortune/DropLocations/" + SceneLoadSystem.GetCurrentSceneName() + "_WOF_Drops";
+		Maybe<RoomData[]> maybe = JsonUtils.ParseJsonFileFromAssetBundle<RoomData[]>(path, JsonUtils.LoadType.DOWNLOAD);
 		if (!maybe.HasValue())
 		{
-			LogUtils.WarningLog($"{GetType()}.LoadMetaData: cannot find {text}");
+			LogUtils.WarningLog($"{GetType()}.LoadMetaData: cannot find {path}");
 		}
 		return maybe.GetValueOrDefault(new RoomData[0]);
 	}
