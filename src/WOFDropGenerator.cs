@@ -35,7 +35,7 @@ public class WOFDropGenerator : LuckyDropGenerator
 			remainingWeight += dropTypeData.Weight;
 		}
 		// Example: 12 locations at 50% give 6 drops.
-		int remainingDrops = Mathf.FloorToInt((float)totalLocations * (float)in_percent * 0.01f);
+		int remainingDrops = Mathf.FloorToInt((float)totalLocations * in_percent * 0.01f);
 		if (remainingDrops <= 0)
 		{
 			return;
@@ -48,15 +48,15 @@ public class WOFDropGenerator : LuckyDropGenerator
 			// with 6 drops give 1/4 of 6=1, then 1/3 of 5=1, then 2/2 of 4=4.
 			if (remainingWeight > 0)
 			{
-				roomShare = (float)dropTypeData.Weight / (float)remainingWeight;
+				roomShare = (float)dropTypeData.Weight / remainingWeight;
 			}
 			else
 			{
 				// With no weight left, each room gets an even share of the remainder.
-				roomShare = 1f / (float)rooms.Length;
+				roomShare = 1f / rooms.Length;
 				LogUtils.WarningLog($"{GetType()}::InitialiseDrop - No weights. Weak.");
 			}
-			m_dropCounts[j] = Mathf.FloorToInt((float)remainingDrops * roomShare);
+			m_dropCounts[j] = Mathf.FloorToInt(remainingDrops * roomShare);
 			// A room never gets more drops than it has locations; the excess is not passed on to
 			// later rooms.
 			if (m_dropCounts[j] > dropTypeData.Count)
@@ -121,15 +121,15 @@ public class WOFDropGenerator : LuckyDropGenerator
 					break;
 				}
 				PooledGameObject pooledDrop = pooledObject.GetValue();
-				float delay = (float)placedCount * k_dropInterval;
-				LuckyDrop drop = new LuckyDrop(pooledDrop.gameObject, locations[i], delay, 16, in_type, null);
+				float delay = placedCount * k_dropInterval;
+				LuckyDrop drop = new LuckyDrop(pooledDrop.gameObject, locations[i], delay, LayerUtils.LayerConstantToLayer(LayerConstant.GHOST), in_type, null);
 				m_droppingObjects.Add(drop);
 				placedCount++;
 			}
 		}
 		// Completion waits in unscaled time, since time is stopped, until the last drop has been
 		// placed.
-		StartCoroutine(CoroutineUtils.ScheduleUnscaled(this, k_dropTweenTime + (float)placedCount * k_dropInterval, delegate
+		StartCoroutine(CoroutineUtils.ScheduleUnscaled(this, k_dropTweenTime + placedCount * k_dropInterval, delegate
 		{
 			CompleteDrop();
 		}));
