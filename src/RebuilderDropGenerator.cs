@@ -83,22 +83,22 @@ public class RebuilderDropGenerator : LuckyDropGenerator
 	{
 		FreeLocations freeLocations = new FreeLocations();
 		Transform currentSegment = SceneSingleton<RoomStreamingSystem>.GetInstance().GetCurrentSegment();
-		LuckyDropLocation[] array = FilterLocationsByType(currentSegment.GetComponentsInChildren<LuckyDropLocation>(), LuckyDropType.TOY_CRATE);
-		array = FilterLocationsByAlreadyInUse(array);
-		if (array.Length == 0)
+		LuckyDropLocation[] locations = FilterLocationsByType(currentSegment.GetComponentsInChildren<LuckyDropLocation>(), LuckyDropType.TOY_CRATE);
+		locations = FilterLocationsByAlreadyInUse(locations);
+		if (locations.Length == 0)
 		{
 			LogUtils.WarningLog("RebuilderDropGenerator::GetFreeClassifiedLocations couldn't find any locations for type " + LuckyDropType.TOY_CRATE);
 		}
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < locations.Length; i++)
 		{
 			// Tries the largest radius first, so each spot is filed under the biggest size that
 			// clears ground and slope. Spots where even 0.3 overlaps are dropped.
-			for (int num = 2; num > -1; num--)
+			for (int sizeIndex = 2; sizeIndex > -1; sizeIndex--)
 			{
-				Vector3 position = array[i].transform.position;
-				if (PhysicsUtils.CollidersInSphere(position, k_toysRadiusSizes[num], true, LayerConstant.GROUND, LayerConstant.SLOPE).Length == 0)
+				Vector3 position = locations[i].transform.position;
+				if (PhysicsUtils.CollidersInSphere(position, k_toysRadiusSizes[sizeIndex], true, LayerConstant.GROUND, LayerConstant.SLOPE).Length == 0)
 				{
-					freeLocations.AddLocation(num, array[i]);
+					freeLocations.AddLocation(sizeIndex, locations[i]);
 					break;
 				}
 			}
@@ -110,39 +110,39 @@ public class RebuilderDropGenerator : LuckyDropGenerator
 	{
 		// Drops are capped by the number of free spots. For example, 5 requested with 3 free gives
 		// 3.
-		int num = Mathf.Min(in_dropsCount, in_freeLocations.GetTotalLocationCount());
-		if (num > 0)
+		int dropCount = Mathf.Min(in_dropsCount, in_freeLocations.GetTotalLocationCount());
+		if (dropCount > 0)
 		{
-			SingleUseObjectPool out_cratePool;
-			SingleUseObjectPool[] out_toyPools;
-			RetrieveAllPools(in_rebuilderType, out out_cratePool, out out_toyPools);
-			for (int i = 0; i < num; i++)
+			SingleUseObjectPool cratePool;
+			SingleUseObjectPool[] toyPools;
+			RetrieveAllPools(in_rebuilderType, out cratePool, out toyPools);
+			for (int i = 0; i < dropCount; i++)
 			{
-				Vector2 in_indices = in_freeLocations.ExtractLocation();
-				LuckyDropLocation luckyDropLocation = in_freeLocations.GetLuckyDropLocation(in_indices);
+				Vector2 locationIndices = in_freeLocations.ExtractLocation();
+				LuckyDropLocation luckyDropLocation = in_freeLocations.GetLuckyDropLocation(locationIndices);
 				// The spot's size picks a row of probabilities; the toy's size is then rolled from
 				// that row, so it may differ from the spot's size.
-				LuckyDropLocation.Size size = (LuckyDropLocation.Size)((int)in_indices.x);
-				Maybe<PooledGameObject> pooledObject = out_cratePool.GetPooledObject("Dropped_ToyCrate_" + i, Vector3.zero, Vector3.zero, Vector3.one);
-				LuckyDropLocation.Size size2 = GetSpawnSize(in_spawnProbabilities[(int)size]);
-				Maybe<PooledGameObject> pooledObject2 = out_toyPools[(int)size2].GetPooledObject("Dropped_Toy_" + i, Vector3.zero, Vector3.zero, Vector3.one);
-				GameObject gameObject = pooledObject.GetValue().gameObject;
-				GameObject toyObject = pooledObject2.GetValue().gameObject;
+				LuckyDropLocation.Size spotSize = (LuckyDropLocation.Size)((int)locationIndices.x);
+				Maybe<PooledGameObject> pooledCrate = cratePool.GetPooledObject("Dropped_ToyCrate_" + i, Vector3.zero, Vector3.zero, Vector3.one);
+				LuckyDropLocation.Size toySize = GetSpawnSize(in_spawnProbabilities[(int)spotSize]);
+				Maybe<PooledGameObject> pooledToy = toyPools[(int)toySize].GetPooledObject("Dropped_Toy_" + i, Vector3.zero, Vector3.zero, Vector3.one);
+				GameObject crateObject = pooledCrate.GetValue().gameObject;
+				GameObject toyObject = pooledToy.GetValue().gameObject;
 				// The crate's scale is the toy's diameter. For example, a MEDIUM toy gives 1.1,
 				// and the projector size becomes 0.7 × 1.1 = 0.77.
-				float num2 = k_toysRadiusSizes[(int)size2] * 2f;
-				gameObject.transform.localScale = num2 * Vector3.one;
-				gameObject.GetComponentInChildren<Projector>().orthographicSize = k_projectorFootprintBaseSize * num2;
+				float toyDiameter = k_toysRadiusSizes[(int)toySize] * 2f;
+				crateObject.transform.localScale = toyDiameter * Vector3.one;
+				crateObject.GetComponentInChildren<Projector>().orthographicSize = k_projectorFootprintBaseSize * toyDiameter;
 				// Each drop is staggered by k_dropInterval per index.
-				LuckyDrop item = new LuckyDrop(gameObject, luckyDropLocation, (float)i * k_dropInterval, int.MinValue, LuckyDropType.TOY_CRATE, toyObject);
-				m_droppingObjects.Add(item);
+				LuckyDrop drop = new LuckyDrop(crateObject, luckyDropLocation, (float)i * k_dropInterval, int.MinValue, LuckyDropType.TOY_CRATE, toyObject);
+				m_droppingObjects.Add(drop);
 			}
 			if (in_OnDropCompleteAction != null)
 			{
 				OnDropCompleteAction += in_OnDropCompleteAction;
 			}
 			// Completes after the last drop's delay plus the tween time.
-			StartCoroutine(CoroutineUtils.Schedule(k_dropTweenTime + (float)num * k_dropInterval, delegate
+			StartCoroutine(CoroutineUtils.Schedule(k_dropTweenTime + (float)dropCount * k_dropInterval, delegate
 			{
 				CompleteDrop();
 			}));
@@ -158,20 +158,20 @@ public class RebuilderDropGenerator : LuckyDropGenerator
 		out_cratePool = null;
 		out_toyPools = new SingleUseObjectPool[3];
 		Maybe<RebuilderPoolsManager> currentRoomSystem = SceneSingleton<RoomSystemManager>.GetInstance().GetCurrentRoomSystem<RebuilderPoolsManager>();
-		RebuilderPoolsManager value = currentRoomSystem.GetValue();
+		RebuilderPoolsManager poolsManager = currentRoomSystem.GetValue();
 		// The rebuilder type's integer value indexes k_cratePoolNames, so the enum order must
 		// match that array.
-		Maybe<SingleUseObjectPool> maybe = value.TryGetPool(k_cratePoolNames[(int)in_type]);
-		out_cratePool = maybe.GetValue();
-		string text = (in_type == RebuildingSystem.Type.MIGHTY_EAGLE) ? k_poolAppendMightyEagle : string.Empty;
+		Maybe<SingleUseObjectPool> cratePoolLookup = poolsManager.TryGetPool(k_cratePoolNames[(int)in_type]);
+		out_cratePool = cratePoolLookup.GetValue();
+		string poolSuffix = (in_type == RebuildingSystem.Type.MIGHTY_EAGLE) ? k_poolAppendMightyEagle : string.Empty;
 		for (int i = 0; i < out_toyPools.Length; i++)
 		{
 			LuckyDropLocation.Size size = (LuckyDropLocation.Size)i;
 			// Toy pool names come from the Size enum name plus a MightyEagle suffix for the eagle.
 			// They must match the names set in RebuilderPoolsManager.
-			string poolName = "RebuilderToys_" + size.ToString() + text;
-			Maybe<SingleUseObjectPool> maybe2 = value.TryGetPool(poolName);
-			out_toyPools[i] = maybe2.GetValue();
+			string poolName = "RebuilderToys_" + size.ToString() + poolSuffix;
+			Maybe<SingleUseObjectPool> toyPoolLookup = poolsManager.TryGetPool(poolName);
+			out_toyPools[i] = toyPoolLookup.GetValue();
 		}
 	}
 
@@ -182,12 +182,12 @@ public class RebuilderDropGenerator : LuckyDropGenerator
 	private LuckyDropLocation.Size GetSpawnSize(float[] in_spawnProbabilities)
 	{
 		LuckyDropLocation.Size result = LuckyDropLocation.Size.SMALL;
-		float num = UnityEngine.Random.Range(0f, 100f);
-		if (num < in_spawnProbabilities[2])
+		float roll = UnityEngine.Random.Range(0f, 100f);
+		if (roll < in_spawnProbabilities[2])
 		{
 			result = LuckyDropLocation.Size.LARGE;
 		}
-		else if (num < in_spawnProbabilities[1])
+		else if (roll < in_spawnProbabilities[1])
 		{
 			result = LuckyDropLocation.Size.MEDIUM;
 		}
