@@ -134,7 +134,7 @@ public class RebuilderDropGenerator : LuckyDropGenerator
 				crateObject.transform.localScale = toyDiameter * Vector3.one;
 				crateObject.GetComponentInChildren<Projector>().orthographicSize = k_projectorFootprintBaseSize * toyDiameter;
 				// Each drop is staggered by k_dropInterval per index.
-				LuckyDrop drop = new LuckyDrop(crateObject, luckyDropLocation, (float)i * k_dropInterval, int.MinValue, LuckyDropType.TOY_CRATE, toyObject);
+				LuckyDrop drop = new LuckyDrop(crateObject, luckyDropLocation, i * k_dropInterval, int.MinValue, LuckyDropType.TOY_CRATE, toyObject);
 				m_droppingObjects.Add(drop);
 			}
 			if (in_OnDropCompleteAction != null)
@@ -142,7 +142,7 @@ public class RebuilderDropGenerator : LuckyDropGenerator
 				OnDropCompleteAction += in_OnDropCompleteAction;
 			}
 			// Completes after the last drop's delay plus the tween time.
-			StartCoroutine(CoroutineUtils.Schedule(k_dropTweenTime + (float)dropCount * k_dropInterval, delegate
+			StartCoroutine(CoroutineUtils.Schedule(k_dropTweenTime + dropCount * k_dropInterval, delegate
 			{
 				CompleteDrop();
 			}));
