@@ -57,25 +57,25 @@ public class LootSpawner : RoomBehaviour, IDebrisSpawner
             var lootDrop = LootDropEconomyMetadata.GetLootDrop(this.m_levelInfo, this.m_dropDataType, this.m_difficulty);
             if (lootDrop.HasValue())
             {
-                LootDropEconomyMetadata.LootDrop value = lootDrop.GetValue();
+                LootDropEconomyMetadata.LootDrop drop = lootDrop.GetValue();
                 // Pool and object names come from the drop name: a drop named "A" uses pool
                 // "APool" and object "APoolReward".
-                string str = value.Name + "Pool";
-                string sourceString = str + "Reward";
-                int amount = value.Amount;
+                string poolName = drop.Name + "Pool";
+                string objectName = poolName + "Reward";
+                int amount = drop.Amount;
                 if (!this.m_poolsManager.HasValue())
                 {
                     // The lookup is retried in case no pools manager was found at room start;
                     // GetValue below assumes one exists now.
                     this.InitialisePoolsManagerReference();
                 }
-                RoomPoolsManager value2 = this.m_poolsManager.GetValue();
-                var pool = value2.TryGetPool(str);
-                if (!pool.HasValue())
+                RoomPoolsManager poolsManager = this.m_poolsManager.GetValue();
+                var poolLookup = poolsManager.TryGetPool(poolName);
+                if (!poolLookup.HasValue())
                 {
                     return new GameObject[0];
                 }
-                PoolsManagerPool value3 = pool.GetValue();
+                PoolsManagerPool pool = poolLookup.GetValue();
                 var spawnedObjects = new GameObject[amount];
                 for (int i = 0; i < amount; i++)
                 {
@@ -86,7 +86,7 @@ public class LootSpawner : RoomBehaviour, IDebrisSpawner
                     position.y += this.m_objectCollider.bounds.extents.y * 0.5f;
                     position.x += UnityEngine.Random.Range(0f, this.m_objectCollider.bounds.extents.x) - this.m_objectCollider.bounds.extents.x * 0.5f;
                     position.z += UnityEngine.Random.Range(0f, this.m_objectCollider.bounds.extents.z) - this.m_objectCollider.bounds.extents.z * 0.5f;
-                    var pooledObject = value3.GetPooledObject(sourceString, position, Vector3.zero, Vector3.one);
+                    var pooledObject = pool.GetPooledObject(objectName, position, Vector3.zero, Vector3.one);
                     if (!pooledObject.HasValue())
                     {
                         // If the pool runs out partway, only the i objects already spawned are
@@ -95,18 +95,18 @@ public class LootSpawner : RoomBehaviour, IDebrisSpawner
                         Array.Copy(spawnedObjects, result, i);
                         return result;
                     }
-                    PooledGameObject value4 = pooledObject.GetValue();
-                    GameObject gameObject = value4.gameObject;
+                    PooledGameObject pooledLoot = pooledObject.GetValue();
+                    GameObject lootObject = pooledLoot.gameObject;
 
-                    Rigidbody component = gameObject.GetComponent<Rigidbody>();
+                    Rigidbody body = lootObject.GetComponent<Rigidbody>();
                     Vector3 force = new Vector3(UnityEngine.Random.Range(-25f, 25f), UnityEngine.Random.Range(150f, 150f), UnityEngine.Random.Range(-25f, 25f));
                     // Velocity left from earlier pooled use is cleared so every drop gets the same
                     // upward push and a random sideways push of up to 25.
-                    component.velocity = Vector3.zero;
-                    component.AddForce(force);
-                    LootCollectable componentInChildren = gameObject.GetComponentInChildren<LootCollectable>();
-                    componentInChildren.AutoCollect();
-                    spawnedObjects[i] = gameObject;
+                    body.velocity = Vector3.zero;
+                    body.AddForce(force);
+                    LootCollectable collectable = lootObject.GetComponentInChildren<LootCollectable>();
+                    collectable.AutoCollect();
+                    spawnedObjects[i] = lootObject;
                 }
                 return spawnedObjects;
             }
