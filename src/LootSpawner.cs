@@ -99,7 +99,7 @@ public class LootSpawner : RoomBehaviour, IDebrisSpawner
                     GameObject lootObject = pooledLoot.gameObject;
 
                     Rigidbody body = lootObject.GetComponent<Rigidbody>();
-                    Vector3 force = new Vector3(UnityEngine.Random.Range(-25f, 25f), UnityEngine.Random.Range(150f, 150f), UnityEngine.Random.Range(-25f, 25f));
+                    Vector3 force = new Vector3(UnityEngine.Random.Range(k_minRandomXForce, k_maxRandomXForce), UnityEngine.Random.Range(k_minRandomYForce, k_maxRandomYForce), UnityEngine.Random.Range(k_minRandomZForce, k_maxRandomZForce));
                     // Velocity left from earlier pooled use is cleared so every drop gets the same
                     // upward push and a random sideways push of up to 25.
                     body.velocity = Vector3.zero;
