@@ -81,15 +81,15 @@ public static class RebuildingEconomyMetadata
 		{
 			return RebuildingSystem.Type.PIG_PLANE;
 		}
-		Metadata.Data value = null;
-		m_rebuilderMetadata.TryGetValue(in_islandName, out value);
-		if (value != null)
+		Metadata.Data islandData = null;
+		m_rebuilderMetadata.TryGetValue(in_islandName, out islandData);
+		if (islandData != null)
 		{
 			// The probability is a percentage. For example, 25 becomes 0.25, so about a quarter of
 			// the rolls give the eagle.
-			float num = value.mightyEagleProbability * 0.01f;
-			float num2 = UnityEngine.Random.value;
-			if (num2 <= num)
+			float eagleChance = islandData.mightyEagleProbability * 0.01f;
+			float roll = UnityEngine.Random.value;
+			if (roll <= eagleChance)
 			{
 				return RebuildingSystem.Type.MIGHTY_EAGLE;
 			}
