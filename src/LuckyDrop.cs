@@ -131,10 +131,9 @@ public class LuckyDrop
             return false;
         }
 
-        // Layer 16 is compared as a literal value, whatever layer the caller passed in as its
-        // temporary layer. The original layer comes back once the object is within 1 unit of the
-        // ground.
-        if( m_droppedObject.layer == 16 )
+        // Only the ghost layer is checked, whatever layer the caller passed in as its temporary
+        // layer. The original layer comes back once the object is within 1 unit of the ground.
+        if( m_droppedObject.layer == LayerUtils.LayerConstantToLayer(LayerConstant.GHOST) )
         {
             if( LocalPosition.y < 1.0f)
             {
