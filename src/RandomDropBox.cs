@@ -10,10 +10,8 @@ public class RandomDropBox : RoomBehaviour
 
 	protected sealed override void OnRoomStart()
 	{
-		SpawnerHealthResponder component = GetComponent<SpawnerHealthResponder>();
-		component.SetSpawnDelay(0f);
-		DestroyHealthResponder component2 = GetComponent<DestroyHealthResponder>();
-		component2.SetDestructionDelay(0f);
+		GetComponent<SpawnerHealthResponder>().SetSpawnDelay(0f);
+		GetComponent<DestroyHealthResponder>().SetDestructionDelay(0f);
 	}
 
 	public void OnHealthDecreased(float in_healthPercentage, HealthAffectorInfo in_payload)
