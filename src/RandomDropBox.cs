@@ -11,7 +11,7 @@ public class RandomDropBox : RoomBehaviour
 	protected sealed override void OnRoomStart()
 	{
 		GetComponent<SpawnerHealthResponder>().SetSpawnDelay(0f);
-		GetComponent<DestroyHealthResponder>().SetDestructionDelay(0f);
+		GetComponent<DestroyHealthResponder>().SetDestructionDelay(k_destructionDelay);
 	}
 
 	public void OnHealthDecreased(float in_healthPercentage, HealthAffectorInfo in_payload)
