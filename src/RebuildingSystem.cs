@@ -68,7 +68,7 @@ public class RebuildingSystem : SceneSingleton<RebuildingSystem>
 	/// Starts at float.MaxValue so the overall cooldown counts as already expired before the first
 	/// drop.
 	/// </summary>
-	private float m_overallCooldownElapsedTime = 3.40282347E+38f;
+	private float m_overallCooldownElapsedTime = float.MaxValue;
 
 	private float m_activationElapsedTime;
 
@@ -195,7 +195,7 @@ public class RebuildingSystem : SceneSingleton<RebuildingSystem>
 		{
 			// Reset to float.MaxValue so the first drop after activation is not held back by the
 			// cooldown.
-			this.m_overallCooldownElapsedTime = 3.40282347E+38f;
+			this.m_overallCooldownElapsedTime = float.MaxValue;
 			this.m_activationElapsedTime = 0f;
 			this.m_dropGenerator.Reset();
 			this.m_enable = true;
