@@ -108,10 +108,10 @@ public class RebuildingSystem : SceneSingleton<RebuildingSystem>
 
 	private void Start()
 	{
-		RebuildingSystem.IslandConfig in_config = this.SelectIslandConfig();
-		GameObject original = AssetBundleLoaderSystem.LoadResource<GameObject>("Rebuilder/FlyingObjectSplines", ".prefab");
-		this.m_splinesGameObject = UnityEngine.Object.Instantiate<GameObject>(original);
-		this.m_splinesGameObject.name = original.name;
+		RebuildingSystem.IslandConfig islandConfig = this.SelectIslandConfig();
+		GameObject splinesPrefab = AssetBundleLoaderSystem.LoadResource<GameObject>("Rebuilder/FlyingObjectSplines", ".prefab");
+		this.m_splinesGameObject = UnityEngine.Object.Instantiate<GameObject>(splinesPrefab);
+		this.m_splinesGameObject.name = splinesPrefab.name;
 		this.m_splinesGameObject.transform.SetParent(base.gameObject.transform);
 		this.m_splinesGameObject.transform.localPosition = Vector3.zero;
 		this.m_splinesGameObject.transform.localRotation = Quaternion.identity;
@@ -121,17 +121,17 @@ public class RebuildingSystem : SceneSingleton<RebuildingSystem>
 		// segment and shown.
 		this.m_splinesGameObject.SetActive(false);
 		// A default config from an unknown island has a null path array, so this loop would throw.
-		for (int i = 0; i < in_config.m_flyingObjectPrefabPaths.Length; i++)
+		for (int i = 0; i < islandConfig.m_flyingObjectPrefabPaths.Length; i++)
 		{
-			this.m_flyingObjects[i] = this.LoadFlyingObject((RebuildingSystem.Type)i, in_config.m_flyingObjectPrefabPaths[i]);
+			this.m_flyingObjects[i] = this.LoadFlyingObject((RebuildingSystem.Type)i, islandConfig.m_flyingObjectPrefabPaths[i]);
 		}
 		this.m_dropGenerator = base.GetComponent<RebuilderDropGenerator>();
-		LevelsListSystem.LevelInfo levelInfoForLevelName = AppSingleton<LevelsListSystem>.GetInstance().GetLevelInfoForLevelName(SceneLoadSystem.GetCurrentSceneName());
-		this.m_economyMetadata = RebuildingEconomyMetadata.GetIslandDataSet(levelInfoForLevelName.IslandName);
-		Maybe<LevelsListSystem.LevelInfo> highestUnlockedLevelInfo = AppSingleton<LevelProgressSystem>.GetInstance().GetHighestUnlockedLevelInfo(levelInfoForLevelName.IslandName);
+		LevelsListSystem.LevelInfo levelInfo = AppSingleton<LevelsListSystem>.GetInstance().GetLevelInfoForLevelName(SceneLoadSystem.GetCurrentSceneName());
+		this.m_economyMetadata = RebuildingEconomyMetadata.GetIslandDataSet(levelInfo.IslandName);
+		Maybe<LevelsListSystem.LevelInfo> highestUnlockedLevelInfo = AppSingleton<LevelProgressSystem>.GetInstance().GetHighestUnlockedLevelInfo(levelInfo.IslandName);
 		// Only saga map levels are gated by progress; every other level type, or a missing highest
 		// level, counts as unlocked.
-		if (levelInfoForLevelName.LevelType == LevelsListSystem.LevelType.SAGA_MAP_LEVEL && highestUnlockedLevelInfo.HasValue())
+		if (levelInfo.LevelType == LevelsListSystem.LevelType.SAGA_MAP_LEVEL && highestUnlockedLevelInfo.HasValue())
 		{
 			this.m_hasBeenUnlocked = (highestUnlockedLevelInfo.GetValue().ProgressNumber >= this.m_economyMetadata.unlockLevelNumber);
 		}
@@ -147,17 +147,17 @@ public class RebuildingSystem : SceneSingleton<RebuildingSystem>
 
 	private FlyingObject LoadFlyingObject(RebuildingSystem.Type in_type, string in_prefabPath)
 	{
-		GameObject original = AssetBundleLoaderSystem.LoadResource<GameObject>(in_prefabPath, ".prefab");
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(original);
-		gameObject.name = original.name;
-		gameObject.transform.SetParent(base.gameObject.transform);
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localRotation = Quaternion.identity;
-		gameObject.transform.localScale = Vector3.one;
-		FlyingObject component = gameObject.GetComponent<FlyingObject>();
-		component.Init(in_type);
-		component.OnEventCommand += new Action<FlyingObject>(this.OnFlyingObjectEventCommandRaised);
-		return component;
+		GameObject prefab = AssetBundleLoaderSystem.LoadResource<GameObject>(in_prefabPath, ".prefab");
+		GameObject instance = UnityEngine.Object.Instantiate<GameObject>(prefab);
+		instance.name = prefab.name;
+		instance.transform.SetParent(base.gameObject.transform);
+		instance.transform.localPosition = Vector3.zero;
+		instance.transform.localRotation = Quaternion.identity;
+		instance.transform.localScale = Vector3.one;
+		FlyingObject flyingObject = instance.GetComponent<FlyingObject>();
+		flyingObject.Init(in_type);
+		flyingObject.OnEventCommand += new Action<FlyingObject>(this.OnFlyingObjectEventCommandRaised);
+		return flyingObject;
 	}
 
 	public override void OnRelease()
