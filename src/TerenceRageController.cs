@@ -46,10 +46,10 @@ public class TerenceRageController : RageController
 		m_velocityChangedEvent = GetComponent<VelocityChangedEvent>();
 		m_rigidbody = GetComponent<Rigidbody>();
 		m_collisionDamagePayload = GetComponent<CollisionDamagePayload>();
-		Transform transform = base.transform.Find("CrackedTrail");
-		m_crackedTrail = transform.GetComponent<SpriteTrailEffect>();
-		Transform transform2 = base.transform.Find("Rubble");
-		m_rubbleAnimation = transform2.GetComponent<SpriteAnimator>();
+		Transform crackedTrailNode = base.transform.Find("CrackedTrail");
+		m_crackedTrail = crackedTrailNode.GetComponent<SpriteTrailEffect>();
+		Transform rubbleNode = base.transform.Find("Rubble");
+		m_rubbleAnimation = rubbleNode.GetComponent<SpriteAnimator>();
 		m_rubbleAnimation.Stop();
 		m_birdController = base.transform.GetComponent<BirdController>();
 	}
