@@ -70,8 +70,8 @@ public class TerenceRageController : RageController
 		// Clearing before TurnOn keeps an old trail from reappearing at the new launch.
 		m_crackedTrail.ClearTrail();
 		m_crackedTrail.TurnOn(m_rigidbody);
-		// float.MaxValue duration keeps the rubble looping until it is stopped on purpose.
-		m_rubbleAnimation.Play(0f, 0f, 3.40282347E+38f);
+		// The third argument is the maximum scale speed; float.MaxValue, its default, sets no cap.
+		m_rubbleAnimation.Play(0f, 0f, float.MaxValue);
 	}
 
 	public override void InitDeferredResponse()
@@ -92,7 +92,7 @@ public class TerenceRageController : RageController
 			{
 				if (!m_rubbleAnimation.IsPlaying)
 				{
-					m_rubbleAnimation.Play(0f, 0f, 3.40282347E+38f);
+					m_rubbleAnimation.Play(0f, 0f, float.MaxValue);
 				}
 			}
 			else if (m_rubbleAnimation.IsPlaying)
