@@ -4,7 +4,7 @@ using UnityEngine;
 public class TerenceRageController : RageController
 {
 	/// <summary>
-	/// Damage payload set while aiming; StartRageAiming passes this same value 5 as a literal.
+	/// Damage payload set while aiming, by StartRageAiming.
 	/// </summary>
 	private const int k_damageSent = 5;
 
@@ -130,7 +130,7 @@ public class TerenceRageController : RageController
 	/// </summary>
 	public override void StartRageAiming()
 	{
-		m_collisionDamagePayload.SetDamagePayload(5);
+		m_collisionDamagePayload.SetDamagePayload(k_damageSent);
 		m_warpDriveParameters = m_warpDrive.RequestActivation(2, WarpDrive.WarpType.RAGEPOWER, LayerConstant.TERENCE_RAGE, m_runLength, 5);
 	}
 
