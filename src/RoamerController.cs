@@ -179,8 +179,8 @@ public class RoamerController : RoomBehaviour, IStickInterrupt, IIceExplosionRes
     void OnDyingAnimationPlaying()
     {
         ChangeState(RoamerState.IMMOBILE);
-        // Moves the dying roamer onto layer 16 for the rest of its death animation.
-        this.gameObject.layer = 16;
+        // Moves the dying roamer onto the ghost layer for the rest of its death animation.
+        this.gameObject.layer = LayerUtils.LayerConstantToLayer(LayerConstant.GHOST);
     }
 
     protected sealed override void OnRoomUpdate ()

@@ -136,7 +136,7 @@ public class Spookable : DeferredResponse, IHealthResponder, IStickInterrupt, II
 		// Nothing in this component sets m_shouldUpdate back to true, so the creature neither
 		// flees nor moves from here on.
 		m_shouldUpdate = false;
-		gameObject.layer = 16;
+		gameObject.layer = LayerUtils.LayerConstantToLayer(LayerConstant.GHOST);
 	}
 
 	//-----------------------------------------------------------------------------
