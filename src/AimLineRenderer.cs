@@ -115,7 +115,7 @@ public class AimLineRenderer : MonoBehaviour
     void Start()
     {
         GameObject original = AssetBundleLoaderSystem.LoadResource<GameObject>(k_aimArrowPath, ".prefab");
-        m_aimArrow = Instantiate(original) as GameObject;
+        m_aimArrow = Instantiate(original);
         m_aimArrow.transform.localPosition = Vector3.zero;
         m_aimArrow.SetActive(false);
 

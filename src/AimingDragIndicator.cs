@@ -27,7 +27,7 @@ public class AimingDragIndicator : SceneSingleton<AimingDragIndicator>
 	void Start()
 	{
 		// Instantiated once and reused; shown and hidden rather than recreated per drag.
-		m_tapStartIcon = Instantiate(m_tapStartIconPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+		m_tapStartIcon = Instantiate(m_tapStartIconPrefab, Vector3.zero, Quaternion.identity);
 		m_tapStartIcon.transform.Translate(0,k_heightOffset,0);
 		m_tapStartIcon.SetActive( false);
 

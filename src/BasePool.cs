@@ -59,7 +59,7 @@ public abstract class BasePool : MonoBehaviour
 
 	protected PooledGameObject CreateItem(int in_index)
 	{
-		GameObject newItem = Instantiate(m_prefabs[Random.Range(0, m_prefabs.Length)]) as GameObject;
+		GameObject newItem = Instantiate(m_prefabs[Random.Range(0, m_prefabs.Length)]);
 		PooledGameObject pooledItem = newItem.GetComponent<PooledGameObject>();
 		if(pooledItem == null) { pooledItem = newItem.AddComponent<PooledGameObject>(); }
 

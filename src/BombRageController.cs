@@ -31,7 +31,7 @@ public class BombRageController : RageController, IAimLineTravellerInwardCollisi
         // Instantiate fuse sprite for visual fx
         Maybe<GameObject> fuseDummy = GameObjectUtils.FindChildByName(this.gameObject, k_fuseDummy);
         GameObject fusePrefab = AssetBundleLoaderSystem.LoadResource<GameObject>(k_fusePrefabPath, ".prefab");
-        GameObject fuse = GameObject.Instantiate(fusePrefab) as GameObject;
+        GameObject fuse = GameObject.Instantiate(fusePrefab);
         fuse.transform.parent = fuseDummy.GetValue().transform;
         fuse.transform.localPosition = Vector3.zero;
         m_fuseRenderer = fuse.GetComponent<SpriteRenderer>();

@@ -128,7 +128,7 @@ public class LauncherMagazine : RoomBehaviour, IRoomSystem
     GameObject CreateNewBird(BirdTypes.Birds in_type)
     {
         GameObject prefabToLoad = AssetBundleLoaderSystem.LoadResource<GameObject>(k_resourcesPath + BirdTypes.GetBirdTypeAsString(in_type), ".prefab");
-        GameObject obj = GameObject.Instantiate(prefabToLoad, k_spawnPoint, Quaternion.identity) as GameObject;
+        GameObject obj = GameObject.Instantiate(prefabToLoad, k_spawnPoint, Quaternion.identity);
         // SwapBird relies on this name to recover the type.
         obj.name = BirdTypes.GetBirdTypeAsString(in_type);
         obj.transform.SetParent(transform);

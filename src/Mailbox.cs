@@ -166,7 +166,7 @@ public class Mailbox : ObjectiveProgressNotifier, IAimLineTravellerCollision, IA
     /// </summary>
     /// <param name="in_index">Node to be created on.</param>
     private void CreateContainedItem( int in_index ) {
-        GameObject newEgg = (GameObject)Instantiate( m_collectablePrefab, Vector3.zero, Quaternion.identity );
+        GameObject newEgg = Instantiate( m_collectablePrefab, Vector3.zero, Quaternion.identity );
         newEgg.transform.SetParent( transform );
         // The egg's world position is set from the node after parenting, so the parent's transform
         // does not offset it.

@@ -100,7 +100,7 @@ public class PigNemesisController : SceneSingleton<PigNemesisController>
 		// code uses them without null checks.
 		GameObject nemesisPrefab = AssetBundleLoaderSystem.LoadResource<GameObject>(k_prefabPath, ".prefab");
 		
-		m_nemesisGO = Object.Instantiate(nemesisPrefab) as GameObject;
+		m_nemesisGO = Object.Instantiate(nemesisPrefab);
 
 		m_nemesisAnimator = m_nemesisGO.GetComponentInChildren<Animator>();
 

@@ -82,7 +82,7 @@ public class Swingpole : RoomBehaviour, IAimLineCollision, IAimLineTravellerColl
     void CreateAimArrow()
     {
         var go = AssetBundleLoaderSystem.LoadResource<GameObject>("Aimline/AimLineArrow", ".prefab");
-        m_aimArrow = Object.Instantiate(go) as GameObject;
+        m_aimArrow = Object.Instantiate(go);
         m_aimArrow.transform.SetParent(this.gameObject.transform);
         m_aimArrow.transform.localPosition = Vector3.zero;
         m_aimArrow.transform.localScale = k_AimArrowScale;
