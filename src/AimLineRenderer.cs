@@ -114,8 +114,8 @@ public class AimLineRenderer : MonoBehaviour
 
     void Start()
     {
-        GameObject original = AssetBundleLoaderSystem.LoadResource<GameObject>(k_aimArrowPath, ".prefab");
-        m_aimArrow = Instantiate(original);
+        GameObject arrowPrefab = AssetBundleLoaderSystem.LoadResource<GameObject>(k_aimArrowPath, ".prefab");
+        m_aimArrow = Instantiate(arrowPrefab);
         m_aimArrow.transform.localPosition = Vector3.zero;
         m_aimArrow.SetActive(false);
 
@@ -712,8 +712,7 @@ public class AimLineRenderer : MonoBehaviour
             // The prefab is loaded once per effect type and shared across markers.
             if (m_impactMarkerEffects[(int)in_effect] == null)
             {
-                GameObject original = AssetBundleLoaderSystem.LoadResource<GameObject>(k_ImpactMarkerEffectPrefabPath + k_impactMarkerEffectNames[(int)in_effect], ".prefab");
-                m_impactMarkerEffects[(int)in_effect] = original;
+                m_impactMarkerEffects[(int)in_effect] = AssetBundleLoaderSystem.LoadResource<GameObject>(k_ImpactMarkerEffectPrefabPath + k_impactMarkerEffectNames[(int)in_effect], ".prefab");
             }
 
             effectTransform = Object.Instantiate(m_impactMarkerEffects[(int)in_effect]).transform;
