@@ -4,7 +4,7 @@ using UnityEngine;
 public class TerenceRageController : RageController
 {
 	/// <summary>
-	/// Damage payload set while aiming; StartRageAiming passes this same value 5 as a literal.
+	/// Damage payload set while aiming, by StartRageAiming.
 	/// </summary>
 	private const int k_damageSent = 5;
 
@@ -46,10 +46,10 @@ public class TerenceRageController : RageController
 		m_velocityChangedEvent = GetComponent<VelocityChangedEvent>();
 		m_rigidbody = GetComponent<Rigidbody>();
 		m_collisionDamagePayload = GetComponent<CollisionDamagePayload>();
-		Transform transform = base.transform.Find("CrackedTrail");
-		m_crackedTrail = transform.GetComponent<SpriteTrailEffect>();
-		Transform transform2 = base.transform.Find("Rubble");
-		m_rubbleAnimation = transform2.GetComponent<SpriteAnimator>();
+		Transform crackedTrailNode = base.transform.Find("CrackedTrail");
+		m_crackedTrail = crackedTrailNode.GetComponent<SpriteTrailEffect>();
+		Transform rubbleNode = base.transform.Find("Rubble");
+		m_rubbleAnimation = rubbleNode.GetComponent<SpriteAnimator>();
 		m_rubbleAnimation.Stop();
 		m_birdController = base.transform.GetComponent<BirdController>();
 	}
@@ -70,8 +70,8 @@ public class TerenceRageController : RageController
 		// Clearing before TurnOn keeps an old trail from reappearing at the new launch.
 		m_crackedTrail.ClearTrail();
 		m_crackedTrail.TurnOn(m_rigidbody);
-		// float.MaxValue duration keeps the rubble looping until it is stopped on purpose.
-		m_rubbleAnimation.Play(0f, 0f, 3.40282347E+38f);
+		// The third argument is the maximum scale speed; float.MaxValue, its default, sets no cap.
+		m_rubbleAnimation.Play(0f, 0f, float.MaxValue);
 	}
 
 	public override void InitDeferredResponse()
@@ -92,7 +92,7 @@ public class TerenceRageController : RageController
 			{
 				if (!m_rubbleAnimation.IsPlaying)
 				{
-					m_rubbleAnimation.Play(0f, 0f, 3.40282347E+38f);
+					m_rubbleAnimation.Play(0f, 0f, float.MaxValue);
 				}
 			}
 			else if (m_rubbleAnimation.IsPlaying)
@@ -130,7 +130,7 @@ public class TerenceRageController : RageController
 	/// </summary>
 	public override void StartRageAiming()
 	{
-		m_collisionDamagePayload.SetDamagePayload(5);
+		m_collisionDamagePayload.SetDamagePayload(k_damageSent);
 		m_warpDriveParameters = m_warpDrive.RequestActivation(2, WarpDrive.WarpType.RAGEPOWER, LayerConstant.TERENCE_RAGE, m_runLength, 5);
 	}
 
