@@ -70,30 +70,30 @@ public class BirdIKController : RoomBehaviour
 		{
 			Vector3 forward = base.transform.forward;
 			forward.y = 0f;
-			Vector3 lhs = m_target.position - base.transform.position;
-			lhs.y = 0f;
+			Vector3 toTarget = m_target.position - base.transform.position;
+			toTarget.y = 0f;
 			// Acos yields 0 to 180 degrees, measured on the horizontal plane only since both y
 			// components are zeroed. A target straight above or below gives a zero vector, a dot
 			// of 0 and so 90 degrees.
-			float num = Mathf.Acos(Vector3.Dot(forward.normalized, lhs.normalized)) * 57.29578f;
-			if (Vector3.Cross(forward, lhs).y > 0f)
+			float angleToTarget = Mathf.Acos(Vector3.Dot(forward.normalized, toTarget.normalized)) * 57.29578f;
+			if (Vector3.Cross(forward, toTarget).y > 0f)
 			{
-				num = 360f - num;
+				angleToTarget = 360f - angleToTarget;
 			}
-			bool flag = false;
-			if (num > 180f)
+			bool isOnLastArc = false;
+			if (angleToTarget > 180f)
 			{
-				num = 360f - num;
-				flag = true;
+				angleToTarget = 360f - angleToTarget;
+				isOnLastArc = true;
 			}
-			if (num <= 125f)
+			if (angleToTarget <= 125f)
 			{
 				m_animator.SetLookAtPosition(m_target.position + m_lookOffset);
 				m_animator.SetLookAtWeight(m_ikWeight * m_totalWeight, m_ikWeight * m_bodyWeight, m_ikWeight * m_headWeight, m_ikWeight * m_eyesWeight, m_ikWeight * m_clampWeight);
 			}
 			else
 			{
-				m_animator.SetLookAtPosition(base.transform.position + (flag ? m_maxLookOffsetLastArc : m_maxLookOffsetFirstArc));
+				m_animator.SetLookAtPosition(base.transform.position + (isOnLastArc ? m_maxLookOffsetLastArc : m_maxLookOffsetFirstArc));
 				m_animator.SetLookAtWeight(m_ikWeight * m_totalWeight, m_ikWeight * m_bodyWeight, m_ikWeight * m_headWeight, m_ikWeight * m_eyesWeight, m_ikWeight * m_clampWeight);
 			}
 		}
@@ -128,13 +128,13 @@ public class BirdIKController : RoomBehaviour
 	{
 		while (m_ikWeight != in_target)
 		{
-			float num = in_target - m_ikWeight;
+			float remainingGap = in_target - m_ikWeight;
 			// The step is capped by the remaining gap so the weight lands exactly on the target,
 			// which the equality test in the loop needs. A full 1 to 0 fade takes in_fadeTime
 			// seconds of unscaled time.
-			float num2 = Mathf.Min(Time.getDeltaTime(Time.Channel.GAME_UNSCALED) / in_fadeTime, Mathf.Abs(num));
-			num2 *= ((num > 0f) ? 1f : (-1f));
-			m_ikWeight += num2;
+			float step = Mathf.Min(Time.getDeltaTime(Time.Channel.GAME_UNSCALED) / in_fadeTime, Mathf.Abs(remainingGap));
+			step *= ((remainingGap > 0f) ? 1f : (-1f));
+			m_ikWeight += step;
 			yield return null;
 		}
 		m_ikWeight = in_target;
