@@ -191,9 +191,9 @@ public class FlyingObject : MonoBehaviour
 		for (int i = 0; i < m_controlPoints.Length; i++)
 		{
 			FlyingObjectControlPoint flyingObjectControlPoint = m_controlPoints[i];
-			float num = m_spline.TFToDistance(m_normLinearPosition);
-			float num2 = m_spline.TFToDistance(flyingObjectControlPoint.m_DistanceFromSplineOrigin);
-			if (Mathf.Abs(num2 - num) < 0.2f)
+			float currentDistance = m_spline.TFToDistance(m_normLinearPosition);
+			float pointDistance = m_spline.TFToDistance(flyingObjectControlPoint.m_DistanceFromSplineOrigin);
+			if (Mathf.Abs(pointDistance - currentDistance) < 0.2f)
 			{
 				if (!m_closeControlPoints.Contains(flyingObjectControlPoint))
 				{
@@ -216,15 +216,15 @@ public class FlyingObject : MonoBehaviour
 		bool result = false;
 		if (m_spline.IsInitialized)
 		{
-			bool flag = false;
+			bool hasRaiseEvent = false;
 			m_controlPoints = m_spline.gameObject.GetComponentsInChildren<FlyingObjectControlPoint>();
 			// The loop stops at the first RAISE_EVENT, but the result is never used afterwards.
-			for (int i = 0; i < m_controlPoints.Length && !flag; i++)
+			for (int i = 0; i < m_controlPoints.Length && !hasRaiseEvent; i++)
 			{
 				CommandData[] commands = m_controlPoints[i].m_commands;
-				for (int j = 0; j < commands.Length && !flag; j++)
+				for (int j = 0; j < commands.Length && !hasRaiseEvent; j++)
 				{
-					flag |= (commands[j].m_command == Command.RAISE_EVENT);
+					hasRaiseEvent |= (commands[j].m_command == Command.RAISE_EVENT);
 				}
 			}
 			base.gameObject.transform.position = m_spline.Interpolate(0f);
