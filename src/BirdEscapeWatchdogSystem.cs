@@ -101,7 +101,7 @@ public class BirdEscapeWatchdogSystem : RoomBehaviour, IRoomSystem
 		this.m_currentLaunchable = currentLaunchable.GetValue();
 		this.m_lastValidPos = this.m_currentLaunchable.transform.position;
 		this.m_currentLaunchable.GetComponent<ExhaustedEvent>().OnExhausted += new Action<GameObject>(this.OnBirdExhausted);
-		this.m_activeBirdController = (this.m_currentLaunchable.GetComponent(typeof(BirdController)) as BirdController);
+		this.m_activeBirdController = this.m_currentLaunchable.GetComponent<BirdController>();
 		this.m_previousGroundState = this.m_activeBirdController.GetGroundState();
 	}
 
@@ -115,24 +115,24 @@ public class BirdEscapeWatchdogSystem : RoomBehaviour, IRoomSystem
 			return;
 		}
 		this.m_roomActive = true;
-		List<BoxCollider> list = new List<BoxCollider>(6);
+		List<BoxCollider> boundColliders = new List<BoxCollider>(6);
 		Transform currentSegment = SceneSingleton<RoomStreamingSystem>.GetInstance().GetCurrentSegment();
-		GameObject gameObject = currentSegment.gameObject;
+		GameObject segmentObject = currentSegment.gameObject;
 		for (int i = 0; i < this.k_colliderNames.Length; i++)
 		{
-			Maybe<GameObject> colliderObject = GameObjectUtils.FindChildByName(gameObject, this.k_colliderNames[i]);
+			Maybe<GameObject> colliderObject = GameObjectUtils.FindChildByName(segmentObject, this.k_colliderNames[i]);
 			// Every named collider must exist with a BoxCollider, otherwise this throws.
-			BoxCollider component = colliderObject.GetValue().GetComponent(typeof(BoxCollider)) as BoxCollider;
-			list.Add(component);
+			BoxCollider boundCollider = colliderObject.GetValue().GetComponent<BoxCollider>();
+			boundColliders.Add(boundCollider);
 		}
 		// Each bound is the inner face of its box: centre plus or minus half the size along one
 		// axis, then moved 1 unit inward. Box scale and rotation are ignored.
-		this.m_currentBoundPoints[0] = (list[0].transform.position + list[0].center + list[0].size.y * 0.5f * Vector3.up).y - 1f;
-		this.m_currentBoundPoints[1] = (list[1].transform.position + list[1].center - list[1].size.y * 0.5f * Vector3.up).y + 1f;
-		this.m_currentBoundPoints[2] = (list[2].transform.position + list[2].center + list[2].size.x * 0.5f * Vector3.right).x - 1f;
-		this.m_currentBoundPoints[3] = (list[3].transform.position + list[3].center - list[3].size.x * 0.5f * Vector3.right).x + 1f;
-		this.m_currentBoundPoints[4] = (list[4].transform.position + list[4].center - list[4].size.z * 0.5f * Vector3.forward).z + 1f;
-		this.m_currentBoundPoints[5] = (list[5].transform.position + list[5].center + list[5].size.z * 0.5f * Vector3.forward).z - 1f;
+		this.m_currentBoundPoints[0] = (boundColliders[0].transform.position + boundColliders[0].center + boundColliders[0].size.y * 0.5f * Vector3.up).y - 1f;
+		this.m_currentBoundPoints[1] = (boundColliders[1].transform.position + boundColliders[1].center - boundColliders[1].size.y * 0.5f * Vector3.up).y + 1f;
+		this.m_currentBoundPoints[2] = (boundColliders[2].transform.position + boundColliders[2].center + boundColliders[2].size.x * 0.5f * Vector3.right).x - 1f;
+		this.m_currentBoundPoints[3] = (boundColliders[3].transform.position + boundColliders[3].center - boundColliders[3].size.x * 0.5f * Vector3.right).x + 1f;
+		this.m_currentBoundPoints[4] = (boundColliders[4].transform.position + boundColliders[4].center - boundColliders[4].size.z * 0.5f * Vector3.forward).z + 1f;
+		this.m_currentBoundPoints[5] = (boundColliders[5].transform.position + boundColliders[5].center + boundColliders[5].size.z * 0.5f * Vector3.forward).z - 1f;
 	}
 
 	protected sealed override void OnRoomLateUpdate()
@@ -142,30 +142,30 @@ public class BirdEscapeWatchdogSystem : RoomBehaviour, IRoomSystem
 			return;
 		}
 		Vector3 position = this.m_currentLaunchable.transform.position;
-		SphereCollider sphereCollider = this.m_currentLaunchable.GetComponent(typeof(SphereCollider)) as SphereCollider;
-		float num = sphereCollider.radius;
-		bool flag = false;
-		Rigidbody rigidbody = this.m_currentLaunchable.GetComponent(typeof(Rigidbody)) as Rigidbody;
+		SphereCollider sphereCollider = this.m_currentLaunchable.GetComponent<SphereCollider>();
+		float radius = sphereCollider.radius;
+		bool isOutOfBounds = false;
+		Rigidbody rigidbody = this.m_currentLaunchable.GetComponent<Rigidbody>();
 		Vector3 velocity = rigidbody.velocity;
 		float y = position.y;
 		// The ground bound in slot 0 is never tested; the ground is left to physics.
-		float num2 = this.m_currentBoundPoints[1];
+		float ceilingY = this.m_currentBoundPoints[1];
 		// A ceiling hit resets the position but keeps the vertical velocity.
-		if (y + num > num2)
+		if (y + radius > ceilingY)
 		{
-			flag = true;
+			isOutOfBounds = true;
 		}
-		if (position.x - num < this.m_currentBoundPoints[2] || position.x + num > this.m_currentBoundPoints[3])
+		if (position.x - radius < this.m_currentBoundPoints[2] || position.x + radius > this.m_currentBoundPoints[3])
 		{
 			velocity.x *= -1f;
-			flag = true;
+			isOutOfBounds = true;
 		}
-		if (position.z + num > this.m_currentBoundPoints[4] || position.z - num < this.m_currentBoundPoints[5])
+		if (position.z + radius > this.m_currentBoundPoints[4] || position.z - radius < this.m_currentBoundPoints[5])
 		{
 			velocity.z *= -1f;
-			flag = true;
+			isOutOfBounds = true;
 		}
-		if (flag)
+		if (isOutOfBounds)
 		{
 			rigidbody.velocity = velocity;
 			this.ResetPosition();
@@ -182,7 +182,7 @@ public class BirdEscapeWatchdogSystem : RoomBehaviour, IRoomSystem
 	{
 		this.m_currentLaunchable.transform.position = this.m_lastValidPos;
 		this.m_activeBirdController.WatchdogOverrideSetGroundState(this.m_previousGroundState);
-		AimLineTraveller aimLineTraveller = this.m_currentLaunchable.GetComponent(typeof(AimLineTraveller)) as AimLineTraveller;
+		AimLineTraveller aimLineTraveller = this.m_currentLaunchable.GetComponent<AimLineTraveller>();
 		if (aimLineTraveller != null && aimLineTraveller.IsTravelling())
 		{
 			aimLineTraveller.InterruptTravelling();
