@@ -196,38 +196,38 @@ public abstract class ProximityDetectionTrigger : RoomBehaviour, IAimLineTravell
 		{
 			Vector3 position = this.m_validObjectsInside[k].m_object.transform.position;
 			Vector3 lastPosition = this.m_validObjectsInside[k].m_lastPosition;
-			Vector3 vector = position - lastPosition;
+			Vector3 horizontalMove = position - lastPosition;
 			// Only horizontal movement counts, so falling or bouncing in place does not mark an
 			// object as approaching.
-			vector.y = 0f;
-			bool flag = false;
+			horizontalMove.y = 0f;
+			bool isNear = false;
 			// An object moving less than about 0.03 units per frame horizontally is treated as
 			// stationary, and so as not near, even when it sits inside the near sphere.
-			if (Mathf.Abs(vector.sqrMagnitude) > 0.001f)
+			if (Mathf.Abs(horizontalMove.sqrMagnitude) > 0.001f)
 			{
-				Vector3 vector2 = this.m_nearTrigger.bounds.center - position;
-				if (vector2.magnitude <= this.m_nearTrigger.radius)
+				Vector3 toNearCentre = this.m_nearTrigger.bounds.center - position;
+				if (toNearCentre.magnitude <= this.m_nearTrigger.radius)
 				{
-					flag = true;
+					isNear = true;
 				}
 				else
 				{
-					Ray ray = new Ray(position, vector);
+					Ray ray = new Ray(position, horizontalMove);
 					RaycastHit raycastHit;
 					// An object outside the near sphere still counts as near if its horizontal
 					// heading hits the near sphere within the range radius.
 					if (this.m_nearTrigger.Raycast(ray, out raycastHit, this.m_rangeTrigger.radius))
 					{
-						flag = true;
+						isNear = true;
 					}
 				}
 			}
-			if (flag && !this.m_nearObjects.Contains(this.m_validObjectsInside[k].m_object))
+			if (isNear && !this.m_nearObjects.Contains(this.m_validObjectsInside[k].m_object))
 			{
 				this.m_nearObjects.Add(this.m_validObjectsInside[k].m_object);
 				this.OnObjectEntersProximity();
 			}
-			else if (!flag && this.m_nearObjects.Contains(this.m_validObjectsInside[k].m_object))
+			else if (!isNear && this.m_nearObjects.Contains(this.m_validObjectsInside[k].m_object))
 			{
 				this.m_nearObjects.Remove(this.m_validObjectsInside[k].m_object);
 				this.OnObjectLeavesProximity();
