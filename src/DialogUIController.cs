@@ -91,14 +91,14 @@ public class DialogUIController : MonoBehaviour
 
     private void Awake()
     {
-        Transform transform = base.transform.FindChild("DialogueCamera/BlurCanvas");
-        this.m_blurCanvasRect = transform.GetComponent<RectTransform>();
-        this.m_blurCanvas = transform.GetComponent<Canvas>();
+        Transform blurCanvasNode = base.transform.FindChild("DialogueCamera/BlurCanvas");
+        this.m_blurCanvasRect = blurCanvasNode.GetComponent<RectTransform>();
+        this.m_blurCanvas = blurCanvasNode.GetComponent<Canvas>();
         Vector2 sizeDelta = this.m_blurCanvasRect.sizeDelta;
         // Sizes the blur canvas to fill the camera view at distance 10: height = 2 * 10 *
         // tan(fov/2), with degrees converted to radians. Example: fov 60 gives 20 * tan(30°) ≈
         // 11.55.
-        sizeDelta.y = 20f * Mathf.Tan(this.m_blurCanvas.worldCamera.fieldOfView * 0.5f * 0.017453292f);
+        sizeDelta.y = 20f * Mathf.Tan(this.m_blurCanvas.worldCamera.fieldOfView * 0.5f * Mathf.Deg2Rad);
         sizeDelta.x = sizeDelta.y * this.m_blurCanvas.worldCamera.aspect;
         this.m_blurCanvasRect.sizeDelta = sizeDelta;
         this.ChangeMainState(DialogUIController.State.READY);
@@ -305,19 +305,19 @@ public class DialogUIController : MonoBehaviour
 
     private Vector2 GetOffScreenAnchorPosition(DialogueData.DialoguePositionEnum in_dialoguePos)
     {
-        Vector2 vector;
+        Vector2 offScreenPosition;
         switch (in_dialoguePos)
         {
             case DialogueData.DialoguePositionEnum.TOP:
-                vector = Vector2.up * 1000f;
+                offScreenPosition = Vector2.up * 1000f;
                 // Moves the bubble there immediately as well as returning the target, so the
                 // banish tween starts already off-screen.
-                this.m_speechBubble.rectTransform.anchoredPosition = vector;
-                return vector;
+                this.m_speechBubble.rectTransform.anchoredPosition = offScreenPosition;
+                return offScreenPosition;
             default:
-                vector = Vector2.down * 1000f;
-                this.m_speechBubble.rectTransform.anchoredPosition = vector;
-                return vector;
+                offScreenPosition = Vector2.down * 1000f;
+                this.m_speechBubble.rectTransform.anchoredPosition = offScreenPosition;
+                return offScreenPosition;
         }
     }
 
