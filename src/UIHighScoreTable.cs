@@ -65,9 +65,9 @@ public class UIHighScoreTable : MonoBehaviour
     private void Start()
     {
         //Set the error meassage and ready for pooling if elements need changing
-        Transform transform = this.transform.FindChild(k_errorMessage);
-        m_errorMessage = transform.GetComponent<TMPro.TMP_Text>();
-        m_errorMessage_old = transform.GetComponent<Text>();
+        Transform errorMessageNode = this.transform.FindChild(k_errorMessage);
+        m_errorMessage = errorMessageNode.GetComponent<TMPro.TMP_Text>();
+        m_errorMessage_old = errorMessageNode.GetComponent<Text>();
         if (m_errorMessage)
         {
             m_errorMessage.enabled = false;
