@@ -73,8 +73,8 @@ public class Goal : RoomBehaviour, IAimLineCollision, IAimLineTravellerCollision
 			in_collider.attachedRigidbody.isKinematic = true;
 			this.m_blockingRollable.EnterHole();
 			this.m_blockingRollable.OnExitHole += new Rollable.ExitHoleDelegate(this.ClearHole);
-			Transform transform = in_collider.transform;
-			transform.DOMove(this.m_transform.position, 0.5f, false).OnComplete(delegate
+			Transform colliderTransform = in_collider.transform;
+			colliderTransform.DOMove(this.m_transform.position, 0.5f, false).OnComplete(delegate
 			{
 				this.m_objectiveCeremonyController.StartObjectiveCompleteCeremony(null);
 			});
