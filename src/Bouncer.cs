@@ -83,8 +83,8 @@ public class Bouncer : RoomBehaviour, IAimLineCollision, IAimLineTravellerCollis
 
             // Live bounces get up to ±2° of random yaw unless disabled by command.
             Vector3 velocity = CalculateBounceVelocity(collisionData, m_allowRandom ? k_randomAnglePerturbation : 0f);
-            GameObject gameObject = rb.gameObject;
-            IPostBouncerCollisionAffector[] components = gameObject.GetComponents<IPostBouncerCollisionAffector>();
+            GameObject bouncedObject = rb.gameObject;
+            IPostBouncerCollisionAffector[] components = bouncedObject.GetComponents<IPostBouncerCollisionAffector>();
             // Affectors are chained: each receives the previous one's output.
             for (int i = 0; i < components.Length; i++)
             {
@@ -150,7 +150,6 @@ public class Bouncer : RoomBehaviour, IAimLineCollision, IAimLineTravellerCollis
         // rebound has no direction, so the result is zero even with a minimum speed.
         float spd = Mathf.Max((dir.magnitude / 100f) * m_percentageSpeedIncrease, m_minSpeed);
 
-        Vector3 result = (random * (dir.normalized)) * spd;
-        return result;
+        return (random * (dir.normalized)) * spd;
     }
 }
