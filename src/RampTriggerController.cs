@@ -62,13 +62,13 @@ public class RampTriggerController : MonoBehaviour, IAimLineTravellerTrigger, IA
             return;
         }
 
-        GameObject gameObject = in_collision.gameObject;
-        if (AimLineTraveller.IsGameObjectAimLineTravelling(gameObject))
+        GameObject otherObject = in_collision.gameObject;
+        if (AimLineTraveller.IsGameObjectAimLineTravelling(otherObject))
         {
             return;
         }
 
-        Rigidbody rigidbody = gameObject.GetComponent<Rigidbody>();
+        Rigidbody rigidbody = otherObject.GetComponent<Rigidbody>();
         if (rigidbody != null)
         {
             // Gravity stays off until exit so the object keeps the boosted straight path.
@@ -76,9 +76,9 @@ public class RampTriggerController : MonoBehaviour, IAimLineTravellerTrigger, IA
             rigidbody.velocity = this.CalculateBoost(rigidbody.velocity);
         }
 
-        this.OnEnterRamp(gameObject);
+        this.OnEnterRamp(otherObject);
 
-        VelocityChangedEvent velocityChangedEvent = gameObject.GetComponent<VelocityChangedEvent>();
+        VelocityChangedEvent velocityChangedEvent = otherObject.GetComponent<VelocityChangedEvent>();
         if (velocityChangedEvent != null)
         {
             velocityChangedEvent.NotifyVelocityChanged(rigidbody.velocity);
@@ -87,13 +87,13 @@ public class RampTriggerController : MonoBehaviour, IAimLineTravellerTrigger, IA
 
     private void OnTriggerExit(Collider in_collider)
     {
-        GameObject gameObject = in_collider.gameObject;
-        if (AimLineTraveller.IsGameObjectAimLineTravelling(gameObject))
+        GameObject otherObject = in_collider.gameObject;
+        if (AimLineTraveller.IsGameObjectAimLineTravelling(otherObject))
         {
             return;
         }
 
-        this.OnExitRamp(gameObject);
+        this.OnExitRamp(otherObject);
     }
 
     public bool OnAimLineEnter(RaycastHit in_hit, GameObject in_object, AimLineGenerator.InteractionHistory out_history, AimLineGenerator.GenerationStep out_new)
