@@ -17,9 +17,9 @@ public class GoalFinalObjectiveOrigin : FinalObjectiveOrigin
 	public override bool IsIncomingObjectQualifiedToCompleteObjective(GameObject in_object)
 	{
 		int remainingCapacity = this.m_goal.GetRemainingCapacity();
-		int num = (int)AppSingleton<ObjectiveSystem>.GetInstance().GetRemainingObjectiveTargets();
-		Rigidbody component = in_object.GetComponent<Rigidbody>();
-		return num == 1 && remainingCapacity > 0 && component.velocity.sqrMagnitude > 0f;
+		int remainingTargets = (int)AppSingleton<ObjectiveSystem>.GetInstance().GetRemainingObjectiveTargets();
+		Rigidbody body = in_object.GetComponent<Rigidbody>();
+		return remainingTargets == 1 && remainingCapacity > 0 && body.velocity.sqrMagnitude > 0f;
 	}
 
 	public override Type GetTriggeringType()
