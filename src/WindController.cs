@@ -47,7 +47,7 @@ public class WindController : MonoBehaviour, IFan
 		Vector3 size = m_fanComponent.Trigger.size;
 		// Trigger depth in local units, used so particles die at about three quarters of the
 		// zone's length.
-		float num = size.z * m_fanComponent.Trigger.transform.localScale.z;
+		float zoneDepth = size.z * m_fanComponent.Trigger.transform.localScale.z;
 		for (int i = 0; i < m_particleSystems.Length; i++)
 		{
 			// The cloud system keeps its authored settings and is only tracked for fading.
@@ -60,7 +60,7 @@ public class WindController : MonoBehaviour, IFan
 				// Example: acceleration 20 gives speed 10.2; a 10-unit-deep zone then gives a
 				// lifetime of about 0.74 seconds.
 				m_particleSystems[i].startSpeed = 10f + m_fanComponent.MaxAcceleration / 100f;
-				m_particleSystems[i].startLifetime = num / m_particleSystems[i].startSpeed * 0.75f;
+				m_particleSystems[i].startLifetime = zoneDepth / m_particleSystems[i].startSpeed * 0.75f;
 				// Pre-warms 120 seconds so the stream is already full when the zone appears.
 				m_particleSystems[i].Simulate(120f);
 				m_particleSystems[i].Play();
@@ -104,15 +104,15 @@ public class WindController : MonoBehaviour, IFan
 		{
 			// Meant to be called every frame; alpha falls by 2 per unscaled second, so particles
 			// fade out in at most half a second.
-			ParticleSystem.Particle[] array = new ParticleSystem.Particle[m_cloudParticleSystem.particleCount];
-			m_cloudParticleSystem.GetParticles(array);
-			for (int i = 0; i < array.Length; i++)
+			ParticleSystem.Particle[] particles = new ParticleSystem.Particle[m_cloudParticleSystem.particleCount];
+			m_cloudParticleSystem.GetParticles(particles);
+			for (int i = 0; i < particles.Length; i++)
 			{
-				Color color = array[i].color;
+				Color color = particles[i].color;
 				color.a = Mathf.Max(color.a - 2f * Time.getDeltaTime(Time.Channel.GAME_UNSCALED), 0f);
-				array[i].color = color;
+				particles[i].color = color;
 			}
-			m_cloudParticleSystem.SetParticles(array, array.Length);
+			m_cloudParticleSystem.SetParticles(particles, particles.Length);
 		}
 	}
 
