@@ -101,9 +101,9 @@ public class RoomRewardItemController : MonoBehaviour
 		base.transform.DOMoveZ(base.transform.position.z + 15f, 1f, false).SetDelay(1.4f).SetEase(Ease.InOutCubic);
 		// Equals the 1.4 s collection delay plus 0.5 s, so the pop-up and shrink start after the 1
 		// s forward move ends.
-		float num = 1.9f;
+		float popDelay = 1.9f;
 		float endValue = this.m_activeChild.localPosition.y + 3f;
-		this.m_activeChild.DOLocalMoveY(endValue, 0.1f, false).SetEase(Ease.OutCubic).SetDelay(num).OnUpdate(delegate
+		this.m_activeChild.DOLocalMoveY(endValue, 0.1f, false).SetEase(Ease.OutCubic).SetDelay(popDelay).OnUpdate(delegate
 		{
 			this.m_godBeamTranform.position = this.m_activeChild.position;
 			if (!spinFaster)
@@ -113,12 +113,12 @@ public class RoomRewardItemController : MonoBehaviour
 			}
 		});
 		// The pooled object is released only once the shrink finishes, after about 2 s in all.
-		this.m_activeChild.DOScale(0f, 0.1f).SetEase(Ease.OutCubic).SetDelay(num).OnComplete(delegate
+		this.m_activeChild.DOScale(0f, 0.1f).SetEase(Ease.OutCubic).SetDelay(popDelay).OnComplete(delegate
 		{
 			this.ShowParticles(false);
 			GameObjectUtils.ReleasePooledObjectOrDestory(base.gameObject, 0f);
 		});
-		this.m_godBeamTranform.DOScale(0f, 0.1f).SetEase(Ease.OutCubic).SetDelay(num);
+		this.m_godBeamTranform.DOScale(0f, 0.1f).SetEase(Ease.OutCubic).SetDelay(popDelay);
 	}
 
 	private void ShowParticles(bool in_show)
