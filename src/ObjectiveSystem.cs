@@ -446,24 +446,24 @@ public class ObjectiveSystem : AppSingleton<ObjectiveSystem>
 	void Update()
 	{
 		List<Object> garbageList = null;
-		foreach (var derp in m_gameObjectsNearingFinalObjective)
+		foreach (var entry in m_gameObjectsNearingFinalObjective)
 		{
-			for(int i = derp.Value.Count - 1; i >= 0 ; i--)
+			for(int i = entry.Value.Count - 1; i >= 0 ; i--)
 			{
-				if(derp.Value[i] == null)
+				if(entry.Value[i] == null)
 				{
-					derp.Value.RemoveAt(i);
+					entry.Value.RemoveAt(i);
 				}
 			}
 
-			if(derp.Value.Count == 0)
+			if(entry.Value.Count == 0)
 			{
 				if(garbageList == null)
 				{
 					garbageList = new List<Object>();
 				}
 
-				garbageList.Add(derp.Key);
+				garbageList.Add(entry.Key);
 			}
 		}
 
