@@ -383,15 +383,15 @@ public class UIBirdSelectionController : SceneSingleton<UIBirdSelectionControlle
     if (BirdTypes.GetBirdTypeFromString(currentBirdName) != in_birdType)
     {
       Maybe<LauncherMagazine> magazine    = SceneSingleton<RoomSystemManager>.GetInstance().GetCurrentRoomSystem<LauncherMagazine>();
-      Maybe<GameObject> newBahd = magazine.GetValue().SwapBird(in_birdType, currentBird.GetValue());
+      Maybe<GameObject> newBird = magazine.GetValue().SwapBird(in_birdType, currentBird.GetValue());
 
       // Analytics, the aim reminder and OnBirdSwapped fire only when the magazine actually
       // produced a new bird.
-      if (newBahd.HasValue())
+      if (newBird.HasValue())
       {
-        AppSingleton<AnalyticsEventSystem>.GetInstance().CreateData(AnalyticMicroEvents.CHANGE_BIRD, new string[] { currentBirdName, newBahd.GetValue().name });
+        AppSingleton<AnalyticsEventSystem>.GetInstance().CreateData(AnalyticMicroEvents.CHANGE_BIRD, new string[] { currentBirdName, newBird.GetValue().name });
         SceneSingleton<AimReminderSystem>.GetInstance().SetAimReminderActive(false, false);
-        OnBirdSwapped(newBahd.GetValue(), true);
+        OnBirdSwapped(newBird.GetValue(), true);
       }
     }
 
