@@ -715,8 +715,7 @@ public class AimingSystem : SceneSingleton<AimingSystem>
     {
         // When the touch ray does not hit the zero plane, the position falls back to the world
         // origin.
-        Vector3 result = (CameraUtils.GetZeroPlaneIntersection(Camera.main, in_inputPos) ?? Vector3.zero);
-        return result;
+        return CameraUtils.GetZeroPlaneIntersection(Camera.main, in_inputPos) ?? Vector3.zero;
     }
 
     Vector3 CalculateNormalizedLaunchDirection(Vector3 in_targetPos)
@@ -874,12 +873,12 @@ public class AimingSystem : SceneSingleton<AimingSystem>
     {
         // The band width comes from the screen width and is applied to all four edges. For
         // example, on a 1080-pixel-wide screen every edge band is 54 pixels.
-        float dendWidth = k_screenEdgeDeadZoneWidthFraction * Screen.width;
+        float deadZoneWidth = k_screenEdgeDeadZoneWidthFraction * Screen.width;
 
-        return in_pos.x < dendWidth
-            || in_pos.x >= Screen.width - dendWidth
-            || in_pos.y < dendWidth
-            || in_pos.y >= Screen.height - dendWidth;
+        return in_pos.x < deadZoneWidth
+            || in_pos.x >= Screen.width - deadZoneWidth
+            || in_pos.y < deadZoneWidth
+            || in_pos.y >= Screen.height - deadZoneWidth;
     }
 
     public float GetCurrentRotation()
