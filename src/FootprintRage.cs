@@ -37,7 +37,7 @@ public class FootprintRage : MonoBehaviour
 
         m_footprintChild.transform.localPosition = m_footprintOffset;
 
-        var meshFilter = (MeshFilter)m_footprintChild.GetComponent(typeof(MeshFilter));
+        var meshFilter = m_footprintChild.GetComponent<MeshFilter>();
         meshFilter.mesh = m_footprintMesh;
 
         Initialise();
@@ -61,7 +61,7 @@ public class FootprintRage : MonoBehaviour
         // changes the scale.
         m_initialScale = m_footprintChild.transform.localScale;
 
-        var meshRenderer = (MeshRenderer)m_footprintChild.GetComponent(typeof(MeshRenderer));
+        var meshRenderer = m_footprintChild.GetComponent<MeshRenderer>();
         // Reading material creates a per-renderer instance, so the colour change affects only this
         // footprint.
         Material m = meshRenderer.material;

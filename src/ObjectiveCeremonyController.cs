@@ -29,9 +29,9 @@ public class ObjectiveCeremonyController : RoomBehaviour
             Vector3.zero,
             Vector3.one * k_flashWaveSize);
 
-        // The pooled object may carry no ParticleSystem on its root, so the cast can yield null
+        // The pooled object may carry no ParticleSystem on its root, so the lookup can yield null
         // and is checked.
-        ParticleSystem pSystem = (particleEffect.GetValue().GetComponent(typeof(ParticleSystem))) as ParticleSystem;
+        ParticleSystem pSystem = particleEffect.GetValue().GetComponent<ParticleSystem>();
 
         if (pSystem != null)
         {

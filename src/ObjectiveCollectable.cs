@@ -38,11 +38,11 @@ public class ObjectiveCollectable : Collectable, IIceExplosionResponder
 
         if (m_overrideAnimatorObject != null)
         {
-            m_animator = (Animator)m_overrideAnimatorObject.GetComponent(typeof(Animator));
+            m_animator = m_overrideAnimatorObject.GetComponent<Animator>();
         }
         else
         {
-            m_animator = ((Animator)GetComponentInChildren(typeof(Animator)));
+            m_animator = GetComponentInChildren<Animator>();
         }
 
         m_objectiveCeremonyController = GetComponent<ObjectiveCeremonyController>();
@@ -91,7 +91,7 @@ public class ObjectiveCollectable : Collectable, IIceExplosionResponder
         m_collected = true;
 
         // Expects a parent transform; a parent without a patroller just skips the interruption.
-        PatrollerController patroller = (PatrollerController)gameObject.transform.parent.GetComponent(typeof(PatrollerController));
+        PatrollerController patroller = gameObject.transform.parent.GetComponent<PatrollerController>();
         if (patroller != null)
             patroller.OnStuckInterruption(true);
 

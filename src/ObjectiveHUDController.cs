@@ -105,7 +105,7 @@ public class ObjectiveHUDController : MonoBehaviour {
         GameObject hudIcon = pooledObj.GetValue().gameObject;
 
         hudIcon.GetComponent<Image>().sprite = m_objImage.GetComponent<Image>().sprite;
-        RectTransform rectTrans = (RectTransform)hudIcon.GetComponent(typeof(RectTransform));
+        RectTransform rectTrans = hudIcon.GetComponent<RectTransform>();
         rectTrans.SetParent(m_objImage.transform);
         rectTrans.localScale = Vector3.one * 0.5f;
         rectTrans.localRotation = Quaternion.identity;

@@ -144,7 +144,7 @@ public class ObjectiveHUDSystem : SceneSingleton<ObjectiveHUDSystem>
         // Copies the goal sprite so the flying icon matches the HUD image.
         hudIcon.gameObject.GetComponent<Image>().sprite = m_objImage.GetComponent<Image>().sprite;
 
-        RectTransform tempRect = (RectTransform)hudIcon.GetComponent(typeof(RectTransform));
+        RectTransform tempRect = hudIcon.GetComponent<RectTransform>();
         // Parenting to the goal image makes local zero the image's centre, which is the tween's
         // end point.
         tempRect.SetParent(m_objImage.transform);

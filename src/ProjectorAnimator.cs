@@ -26,7 +26,7 @@ public class ProjectorAnimator : RoomBehaviour
 	{
 		if (m_decalProjector == null)
 		{
-			m_decalProjector = (Projector)GetComponent(typeof(Projector));
+			m_decalProjector = GetComponent<Projector>();
 		}
 		enabled = true;
 

@@ -60,7 +60,7 @@ public class Shouter : RoomBehaviour, IAimLineTrigger, IIceExplosionResponder
 
         m_timedParent.OnActivated += StartShouting;
         m_timedParent.OnDeactivated += StopShouting;
-        m_animLineInvalidator = (AimLineInvalidator)GetComponent(typeof(AimLineInvalidator));
+        m_animLineInvalidator = GetComponent<AimLineInvalidator>();
     }
 
     protected sealed override void OnRoomUpdate()

@@ -59,7 +59,7 @@ public class TurnsIndicatorController : SceneSingleton<TurnsIndicatorController>
 
         Transform canvas    = transform.FindChild("Canvas");
 
-        m_canvasGroup = (CanvasGroup)canvas.GetComponent(typeof(CanvasGroup));
+        m_canvasGroup = canvas.GetComponent<CanvasGroup>();
         m_canvasGroup.alpha = 0.0f;
     }
 

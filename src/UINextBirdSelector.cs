@@ -8,7 +8,7 @@ public class UINextBirdSelector : MonoBehaviour {
     [Tooltip("Sprite ID for Red | Chuck | Terence | Bomb")]public string[] k_birdSpriteNames = {"NextBirdRed", "NextBirdChuck", "NextBirdTerence", "NextBirdBomb"};
 
     void Start () {
-        m_birdImageSetter = (UISpriteSetter)gameObject.GetComponent(typeof(UISpriteSetter));
+        m_birdImageSetter = gameObject.GetComponent<UISpriteSetter>();
     }
 
     /// <summary>

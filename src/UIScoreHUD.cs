@@ -67,7 +67,7 @@ public class UIScoreHUD : MonoBehaviour
         m_flashImage.rectTransform.localScale = Vector2.zero;
 
 		GameObject godRayGo = GameObjectUtils.FindChildByName(gameObject, k_godrayName).GetValueOrDefault(null);
-		m_multiplierGodRay = (GodRay) godRayGo.GetComponent(typeof(GodRay));
+		m_multiplierGodRay = godRayGo.GetComponent<GodRay>();
 		// The god ray's original speed and scale are captured here because later changes multiply
 		// them by the entry's scale rather than compounding.
 		m_originalGodrayRotationSpeed = m_multiplierGodRay.m_rotationSpeed;

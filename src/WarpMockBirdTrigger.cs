@@ -32,12 +32,12 @@ public class WarpMockBirdTrigger : RoomBehaviour
 
     protected sealed override void OnRoomAwake()
     {
-        m_collider = (SphereCollider)this.gameObject.GetComponent(typeof(SphereCollider));
+        m_collider = this.gameObject.GetComponent<SphereCollider>();
         m_collider.enabled = false;
 
         // Copies the parent's sphere so the trigger covers the same area; a parent is needed here
         // before the null check further down.
-        SphereCollider parentCollider = (SphereCollider)this.transform.parent.GetComponent(typeof(SphereCollider));
+        SphereCollider parentCollider = this.transform.parent.GetComponent<SphereCollider>();
         m_collider.center = parentCollider.center;
         m_collider.radius = parentCollider.radius;
 
@@ -45,7 +45,7 @@ public class WarpMockBirdTrigger : RoomBehaviour
 
         if(this.transform.parent != null)
         {
-            m_parentImpactView = (ImpactView)this.transform.parent.gameObject.GetComponent(typeof(ImpactView));
+            m_parentImpactView = this.transform.parent.gameObject.GetComponent<ImpactView>();
         }
 
         m_score = SceneSingleton<LevelScoreSystem>.GetInstance().GetGeneralScoreData(k_scoreFileId);
@@ -130,7 +130,7 @@ public class WarpMockBirdTrigger : RoomBehaviour
 
             m_outOfTriggerFrameCounter = k_outOfTriggerMaxFrames;
 
-            Mailbox mailbox = (Mailbox)in_collider.GetComponent(typeof(Mailbox));
+            Mailbox mailbox = in_collider.GetComponent<Mailbox>();
             if(mailbox != null)
             {
                 mailbox.TryReceive(this.transform.parent.gameObject);
@@ -145,17 +145,17 @@ public class WarpMockBirdTrigger : RoomBehaviour
            in_collider.gameObject.layer == (int)(LayerConstant.BIRD) ||
            in_collider.gameObject.layer == (int)(LayerConstant.ADDITIONAL_BIRD_SLOT))
         {
-            HealthController controller = (HealthController)in_collider.GetComponent(typeof(HealthController));        
+            HealthController controller = in_collider.GetComponent<HealthController>();        
             if(controller != null)
             {
                 controller.RequestHealthDecrease(m_damageToSend, HealthAffectorInfo.CreateCollisionInfo(new SimpleCollisionData()));
             }
             else
             {
-                TotemPoleController totemController = (TotemPoleController)in_collider.GetComponent(typeof(TotemPoleController));
+                TotemPoleController totemController = in_collider.GetComponent<TotemPoleController>();
                 if(totemController != null)
                 {
-                    totemController.DamageBottomOfTotem((Collider)this.gameObject.GetComponent(typeof(Collider)));
+                    totemController.DamageBottomOfTotem(this.gameObject.GetComponent<Collider>());
                 }
             }
 
