@@ -91,45 +91,44 @@ public class WinReviewLeaderboardElementController : LeaderboardElementControlle
 
 	private void SetButtonState(ButtonState in_buttonState)
 	{
-		// flag is the gift button, flag2 the loading/tick backing, flag3 the spinner rotation.
-		bool flag = false;
-		bool flag2 = false;
-		bool flag3 = false;
-		string sprite = string.Empty;
+		bool showGiftButton = false;
+		bool showBacking = false;
+		bool spinLoading = false;
+		string backingSpriteName = string.Empty;
 		// Resets any spin left from a previous LOADING state so the tick sprite is drawn upright.
 		m_loadingRotator.transform.localRotation = UnityEngine.Quaternion.identity;
 		switch (in_buttonState)
 		{
 		case ButtonState.GIFT:
-			flag = true;
-			flag2 = false;
+			showGiftButton = true;
+			showBacking = false;
 			break;
 		case ButtonState.LOADING:
-			flag = false;
-			flag2 = true;
-			sprite = "Loading2";
-			flag3 = true;
+			showGiftButton = false;
+			showBacking = true;
+			backingSpriteName = "Loading2";
+			spinLoading = true;
 			break;
 		case ButtonState.TICK:
-			flag = false;
-			flag2 = true;
-			sprite = "RankingTick";
+			showGiftButton = false;
+			showBacking = true;
+			backingSpriteName = "RankingTick";
 			break;
 		case ButtonState.OFF:
-			flag = false;
-			flag2 = false;
-			flag3 = false;
+			showGiftButton = false;
+			showBacking = false;
+			spinLoading = false;
 			break;
 		}
-		m_giftingButton.enabled = flag;
-		m_giftingButton.gameObject.SetActive(flag);
-		m_loadingRotator.enabled = flag3;
-		m_loadingBackingImage.SetActive(flag2);
+		m_giftingButton.enabled = showGiftButton;
+		m_giftingButton.gameObject.SetActive(showGiftButton);
+		m_loadingRotator.enabled = spinLoading;
+		m_loadingBackingImage.SetActive(showBacking);
 		// A sprite is set only when the backing is shown without the button, which is LOADING or
 		// TICK.
-		if (!flag && flag2)
+		if (!showGiftButton && showBacking)
 		{
-			m_loadingImageSetter.SetSprite(sprite);
+			m_loadingImageSetter.SetSprite(backingSpriteName);
 		}
 	}
 
