@@ -26,9 +26,8 @@ public class ThemeTimeOfDaySystem : AppSingleton<ThemeTimeOfDaySystem>
 		// Adding 60 keeps the difference non-negative when the current minute is below the saved
 		// one.
 		int minutesSinceEpoch = (60 + (DateTime.Now.Minute - m_epochMins)) % 60;
-		// Integer division happens before flooring, so phase alternates every cycle duration;
-		// duration zero would throw.
-		int phase = Mathf.FloorToInt((float)(minutesSinceEpoch / GeneralEconomyMetadata.GetDayCycleDurationMins())) % 2;
+		// The phase alternates every cycle duration; duration zero would throw.
+		int phase = (minutesSinceEpoch / GeneralEconomyMetadata.GetDayCycleDurationMins()) % 2;
 		// Time of day only updates when loading the map scene.
 		if (AppSingleton<SceneLoadSystem>.GetInstance().GetCurrentSceneType() == SceneLoadSystem.Scenes.MAP)
 		{
