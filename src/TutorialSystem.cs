@@ -41,9 +41,9 @@ public class TutorialSystem : AppSingleton<TutorialSystem>, IOnlineStorage
 
     public override void OnAwake()
     {
-        Maybe<Dictionary<string, string[]>> maybe = JsonUtils.ParseJsonFileFromAssetBundle<Dictionary<string, string[]>>("Tutorial/TutorialTriggers", JsonUtils.LoadType.DOWNLOAD);
+        Maybe<Dictionary<string, string[]>> triggers = JsonUtils.ParseJsonFileFromAssetBundle<Dictionary<string, string[]>>("Tutorial/TutorialTriggers", JsonUtils.LoadType.DOWNLOAD);
         // A missing or unreadable trigger file leaves an empty table, so no tutorial ever starts.
-        this.m_TutorialFilesForEvents = maybe.GetValueOrDefault(new Dictionary<string, string[]>());
+        this.m_TutorialFilesForEvents = triggers.GetValueOrDefault(new Dictionary<string, string[]>());
     }
 
     private void Start()
@@ -59,22 +59,22 @@ public class TutorialSystem : AppSingleton<TutorialSystem>, IOnlineStorage
         {
             this.m_instance.OnEvent(in_event);
         }
-        string[] array;
-        if (this.m_TutorialFilesForEvents.TryGetValue(in_event, out array))
+        string[] tutorialFiles;
+        if (this.m_TutorialFilesForEvents.TryGetValue(in_event, out tutorialFiles))
         {
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < tutorialFiles.Length; i++)
             {
-                if (!this.HasTutorialCompleted(array[i]))
+                if (!this.HasTutorialCompleted(tutorialFiles[i]))
                 {
                     // Only one tutorial runs at once; later triggers for the same event are
                     // dropped with a warning and not queued.
                     if (this.m_instance != null)
                     {
-                        LogUtils.WarningLog("Trying to start tutorial " + array[i] + " while tutorial " + this.m_instance.GetName() + " has not finished");
+                        LogUtils.WarningLog("Trying to start tutorial " + tutorialFiles[i] + " while tutorial " + this.m_instance.GetName() + " has not finished");
                     }
                     else
                     {
-                        this.StartTutorial(array[i]);
+                        this.StartTutorial(tutorialFiles[i]);
                     }
                 }
             }
@@ -84,8 +84,8 @@ public class TutorialSystem : AppSingleton<TutorialSystem>, IOnlineStorage
     private void StartTutorial(string in_file)
     {
         // A missing tutorial file yields empty data, which has no frames and so finishes at once.
-        TutorialData value = JsonUtils.ParseJsonFileFromAssetBundle<TutorialData>("Tutorial/" + in_file, JsonUtils.LoadType.DOWNLOAD).GetValueOrDefault(new TutorialData());
-        this.m_instance = new TutorialInstance(in_file, value);
+        TutorialData tutorialData = JsonUtils.ParseJsonFileFromAssetBundle<TutorialData>("Tutorial/" + in_file, JsonUtils.LoadType.DOWNLOAD).GetValueOrDefault(new TutorialData());
+        this.m_instance = new TutorialInstance(in_file, tutorialData);
         this.m_instance.OnTutorialFinished += new TutorialInstance.TutorialFinishedDelegate(this.OnTutorialFinishes);
         this.m_instance.OnTutorialShouldBeMarkedComplete += new TutorialInstance.MarkTutorialCompleteDelegate(this.MarkTutorialComplete);
         this.m_instance.StartTutorial();
@@ -107,18 +107,18 @@ public class TutorialSystem : AppSingleton<TutorialSystem>, IOnlineStorage
             {
                 this.MarkTutorialComplete(in_instance.GetName());
             }
-            string text = this.m_instance.GetName();
+            string tutorialName = this.m_instance.GetName();
             // Cleared before the events are raised so listeners can start another tutorial from
             // them.
             this.m_instance = null;
             if (in_completed)
             {
-                AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("TutorialFinished_" + text);
+                AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("TutorialFinished_" + tutorialName);
                 AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("TutorialFinished");
             }
             else
             {
-                AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("TutorialCancelled_" + text);
+                AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("TutorialCancelled_" + tutorialName);
                 AppSingleton<GameEventSystem>.GetInstance().TriggerEvent("TutorialCancelled");
             }
         }
@@ -209,11 +209,11 @@ public class TutorialSystem : AppSingleton<TutorialSystem>, IOnlineStorage
 
     public void OnPullSuccess(string in_data)
     {
-        Maybe<string[]> maybe = JsonUtils.ParseJsonFileFromBuffer<string[]>(in_data);
+        Maybe<string[]> pulled = JsonUtils.ParseJsonFileFromBuffer<string[]>(in_data);
         // Replaces the local list entirely; merging happens only in SolveConflictPrivate.
-        if (maybe.HasValue())
+        if (pulled.HasValue())
         {
-            this.m_completedTutorials = new List<string>(maybe.GetValue());
+            this.m_completedTutorials = new List<string>(pulled.GetValue());
         }
     }
 
@@ -243,18 +243,18 @@ public class TutorialSystem : AppSingleton<TutorialSystem>, IOnlineStorage
         {
             return in_local;
         }
-        Maybe<List<string>> maybe = JsonUtils.ParseJsonFileFromBuffer<List<string>>(in_local);
-        Maybe<List<string>> maybe2 = JsonUtils.ParseJsonFileFromBuffer<List<string>>(in_remote);
-        List<string> value = maybe.GetValue();
-        List<string> value2 = maybe2.GetValue();
-        for (int i = 0; i < value2.Count; i++)
+        Maybe<List<string>> parsedLocal = JsonUtils.ParseJsonFileFromBuffer<List<string>>(in_local);
+        Maybe<List<string>> parsedRemote = JsonUtils.ParseJsonFileFromBuffer<List<string>>(in_remote);
+        List<string> localCompleted = parsedLocal.GetValue();
+        List<string> remoteCompleted = parsedRemote.GetValue();
+        for (int i = 0; i < remoteCompleted.Count; i++)
         {
-            if (!value.Contains(value2[i]))
+            if (!localCompleted.Contains(remoteCompleted[i]))
             {
-                value.Add(value2[i]);
+                localCompleted.Add(remoteCompleted[i]);
             }
         }
-        return JsonUtils.SerialiseDataToJson<List<string>>(value, false);
+        return JsonUtils.SerialiseDataToJson<List<string>>(localCompleted, false);
     }
 
     public void Reset()
