@@ -89,20 +89,20 @@ public class TutorialInstance
 
     private void ActivateNextFrameOrFinish()
     {
-        bool flag = false;
+        bool stopped = false;
         // Keeps advancing past frames that do not wait for an event, so several frames can execute
         // in one call; stops at the first waiting frame or at the end.
-        while (!flag)
+        while (!stopped)
         {
             this.m_frameIndex++;
             if (this.m_frameIndex < this.m_data.GetFrameCount())
             {
-                flag = this.ActivateCurrentFrame();
+                stopped = this.ActivateCurrentFrame();
             }
             else
             {
                 this.FinishTutorial();
-                flag = true;
+                stopped = true;
             }
         }
     }
