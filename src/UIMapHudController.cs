@@ -159,10 +159,10 @@ public class UIMapHudController : SceneSingleton<UIMapHudController>
 		this.m_digimarcButton = GameObjectUtils.FindChildByName(base.gameObject, "DigimarcButton").GetValue();
 		this.m_digimarcOnIndicator = GameObjectUtils.FindChildByName(base.gameObject, "DigimarcOnIndicator").GetValue();
 		this.m_toonsButton = GameObjectUtils.FindChildByName(base.gameObject, "ToonsTVButton").GetValue();
-		Canvas component = base.GetComponent<Canvas>();
+		Canvas canvas = base.GetComponent<Canvas>();
 		// The canvas is given the scene's main camera so it renders and takes input through that
 		// camera.
-		component.worldCamera = Camera.main;
+		canvas.worldCamera = Camera.main;
 		// The mail badge starts hidden until new content or messages arrive.
 		this.UpdateMailButton(false);
 		this.m_googePlayIconSetter = GameObjectUtils.FindComponentFromChildObject<UISpriteSetter>(base.gameObject, "GooglePlayImage").GetValueOrDefault(null);
@@ -209,8 +209,8 @@ public class UIMapHudController : SceneSingleton<UIMapHudController>
 		{
 			this.m_googelPlayButton.SetActive(true);
 		}
-		bool flag = AppSingleton<AchievementSystem>.GetInstance().IsAuthenticated();
-		string spriteName = (!flag) ? "games_controller_grey" : "games_controller";
+		bool isAuthenticated = AppSingleton<AchievementSystem>.GetInstance().IsAuthenticated();
+		string spriteName = (!isAuthenticated) ? "games_controller_grey" : "games_controller";
 		if (this.m_googePlayIconSetter != null)
 		{
 			this.m_googePlayIconSetter.SetSprite(spriteName);
@@ -387,8 +387,7 @@ public class UIMapHudController : SceneSingleton<UIMapHudController>
 
 	public void OnClickedGooglePlay()
 	{
-		bool flag = AppSingleton<AchievementSystem>.GetInstance().IsAuthenticated();
-		if (flag)
+		if (AppSingleton<AchievementSystem>.GetInstance().IsAuthenticated())
 		{
 			AppSingleton<AchievementSystem>.GetInstance().ShowAchievements();
 		}
@@ -476,7 +475,7 @@ public class UIMapHudController : SceneSingleton<UIMapHudController>
 		this.m_islandSwapGroup.SetActive(in_show);
 		if (in_show)
 		{
-			UIIslandSwapButton uiislandSwapButton = (UIIslandSwapButton)this.m_islandSelectionButton.GetComponent(typeof(UIIslandSwapButton));
+			UIIslandSwapButton uiislandSwapButton = this.m_islandSelectionButton.GetComponent<UIIslandSwapButton>();
 			uiislandSwapButton.UpdateContents();
 		}
 	}
@@ -716,12 +715,12 @@ public class UIMapHudController : SceneSingleton<UIMapHudController>
 		{
 			return;
 		}
-		UnityEngine.UI.Button component = (UnityEngine.UI.Button)in_object.GetComponent(typeof(UnityEngine.UI.Button));
-		if (component == null)
+		UnityEngine.UI.Button button = in_object.GetComponent<UnityEngine.UI.Button>();
+		if (button == null)
 		{
 			return;
 		}
-		component.enabled = in_enabled;
+		button.enabled = in_enabled;
 	}
 
 	public Vector3 GetIslandSelectPosition()
