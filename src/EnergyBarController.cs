@@ -28,10 +28,10 @@ public class EnergyBarController : MonoBehaviour
 
     private void RefreshFreeRefillStatus()
     {
-        bool flag = EnergyBarController.ShouldShowRefillAvailable();
-        if (flag != this.m_lastShowRefillStatus)
+        bool showRefill = EnergyBarController.ShouldShowRefillAvailable();
+        if (showRefill != this.m_lastShowRefillStatus)
         {
-            if (flag)
+            if (showRefill)
             {
                 this.m_HUDController.SetDropDownMessageKey("ENERGY_REFILL_FREE");
                 this.m_HUDController.RequestDropDown();
@@ -40,7 +40,7 @@ public class EnergyBarController : MonoBehaviour
             {
                 this.m_HUDController.DismissDropDown();
             }
-            this.m_lastShowRefillStatus = flag;
+            this.m_lastShowRefillStatus = showRefill;
         }
     }
 
@@ -79,8 +79,7 @@ public class EnergyBarController : MonoBehaviour
         Maybe<LevelsListSystem.LevelInfo> highestUnlockedLevelOfAnyIsland = AppSingleton<LevelProgressSystem>.GetInstance().GetHighestUnlockedLevelOfAnyIsland();
         // Free refill applies only while the highest unlocked level comes before the level where
         // energy starts to cost. Example: intro level 10 with highest unlocked level 9 gives true.
-        bool flag = highestUnlockedLevelOfAnyIsland.GetValue().AbsoluteLevelIndex < GeneralEconomyMetadata.GetEnergyCostIntroLevel();
-        return flag;
+        return highestUnlockedLevelOfAnyIsland.GetValue().AbsoluteLevelIndex < GeneralEconomyMetadata.GetEnergyCostIntroLevel();
     }
 
     public static bool IsEnergyRefillable()
