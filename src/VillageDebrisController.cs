@@ -15,11 +15,11 @@ public class VillageDebrisController : MonoBehaviour
 
     void Awake()
     {
-        int num = (int)VillageBuilding.Type.TOTAL;
+        int typeCount = (int)VillageBuilding.Type.TOTAL;
 
-        m_debris = new GameObject[num];
+        m_debris = new GameObject[typeCount];
 
-        for (int i = 0; i < num; ++i)
+        for (int i = 0; i < typeCount; ++i)
         {
             string nodeName = string.Format("{0}{1}", ((VillageBuilding.Type)i).ToString(), k_nodeNameSuffix);
             Transform node = transform.FindChild(nodeName);
