@@ -22,9 +22,9 @@ public static class JsonUtils {
 	public static Maybe<T> ParseJsonFileFromAssetBundle<T>( string in_resourcesRelativePath, LoadType in_loadType = LoadType.DOWNLOAD ) {
 		// Whether the singleton exists decides between the bundle path and the local fallback, and
 		// is checked once here.
-		bool in_assetsSystemExists = AppSingleton<AssetsSystem>.GetInstance() != null;
+		bool assetsSystemExists = AppSingleton<AssetsSystem>.GetInstance() != null;
 
-		if ( !in_assetsSystemExists
+		if ( !assetsSystemExists
 			&& Application.isPlaying
 			&& in_loadType == LoadType.DOWNLOAD ) {
 			LogUtils.WarningLog( $"ParseJsonFileFromAssetBundle:: Loading {in_resourcesRelativePath} from local files because Asset System not yet initialised" );
@@ -36,7 +36,7 @@ public static class JsonUtils {
 		// file is always read locally.
 		if ( Application.isPlaying
 		  && in_loadType == LoadType.DOWNLOAD
-		  && in_assetsSystemExists == true ) {
+		  && assetsSystemExists == true ) {
 			asyncFileContent = AppSingleton<AssetsSystem>.GetInstance().LoadTextFile( in_resourcesRelativePath );
 		} else {
 			TextAsset textAsset = AssetBundleLoaderSystem.LoadResource<TextAsset>( in_resourcesRelativePath, ".json" );
