@@ -27,8 +27,8 @@ public class ThemePrefabSwapController : ThemeController
         for (int i = 0; i < values.Length && !result; i++)
         {
             // Suffix includes the extension so only a name ending in the theme is matched.
-            string in_themeSuffix = ThemeTypes.GetThemeName((ThemeTypes.Theme)values.GetValue(i)) + ".prefab";
-            result |= RemoveThemeFromPath(in_themeSuffix, ref out_path);
+            string themeSuffix = ThemeTypes.GetThemeName((ThemeTypes.Theme)values.GetValue(i)) + ".prefab";
+            result |= RemoveThemeFromPath(themeSuffix, ref out_path);
         }
 
         return result;
