@@ -93,7 +93,7 @@ public class VillageConstructionSystem : SceneSingleton<VillageConstructionSyste
 
             // Create sign post
             GameObject signNode = GameObject.Find(VillageUtils.GetSignNodeForBuildingType(type));
-            GameObject signGO = GameObject.Instantiate(m_signCanvasPrefab) as GameObject;
+            GameObject signGO = GameObject.Instantiate(m_signCanvasPrefab);
             signGO.transform.SetParent(signNode.transform);
             signGO.transform.localPosition = Vector3.zero;
             signGO.transform.localRotation = Quaternion.identity;
@@ -194,14 +194,11 @@ public class VillageConstructionSystem : SceneSingleton<VillageConstructionSyste
     {
         OnBuildingUnlocked(in_type, in_buildingInfo);
 
-        // Locals captured by the completion lambda.
-        VillageBuilding.Type buildingTypt = in_type;
-        VillageMapBuildingInfo buildingInfo = in_buildingInfo;
         in_buildingInfo.m_markerController.PlayConstructBuildingAnimation(
             () => 
             {
-                CreateCallToActionCanvas(buildingTypt, buildingInfo.m_buildingObject);
-                VillageBuildingSystem.GetInstance().NotifyBuildingBuilt(buildingTypt);
+                CreateCallToActionCanvas(in_type, in_buildingInfo.m_buildingObject);
+                VillageBuildingSystem.GetInstance().NotifyBuildingBuilt(in_type);
             }
         );
     }
@@ -264,7 +261,7 @@ public class VillageConstructionSystem : SceneSingleton<VillageConstructionSyste
 
         // Create the call to action
         GameObject ctaCanvasPrefab = Resources.Load<GameObject>(k_ctaCanvasPrefabPath);
-        GameObject ctaCanvasGO = GameObject.Instantiate(ctaCanvasPrefab) as GameObject;
+        GameObject ctaCanvasGO = GameObject.Instantiate(ctaCanvasPrefab);
         ctaCanvasGO.name = ctaCanvasPrefab.name;
 
         // Attach it to the locator
