@@ -37,7 +37,6 @@ public class AssetDownloadGatingDialog : AppSingleton<AssetDownloadGatingDialog>
 	private float GetKeysProgress(HashSet<string> in_keys)
 	{
 		// Any key set, even an empty one, reports 1.
-		float num = 1f;
-		return num;
+		return 1f;
 	}
 }
