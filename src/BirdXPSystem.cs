@@ -197,8 +197,7 @@ public class BirdXPSystem : AppSingleton<BirdXPSystem>, IOnlineStorage
 		}
 
 		//Serialize the data back to Json
-		string data = JsonUtils.SerialiseDataToJson(localParsedData);
-		return data;
+		return JsonUtils.SerialiseDataToJson(localParsedData);
 	}
 
 	public string SolveConflictPublic( string in_localValue, string in_remoteValue )
