@@ -524,8 +524,7 @@ public class UIRectScrollController : MonoBehaviour, IPointerDownHandler, IBegin
             // line.
             Vector3 p1 = Camera.main.WorldToScreenPoint(m_topPosition);
             Vector3 p2 = Camera.main.WorldToScreenPoint(m_elements[0].rectTransform.position);
-            Vector3 diference = p1 - p2;
-            return diference;
+            return p1 - p2;
         }
         return m_topPosition - m_elements[0].rectTransform.position;
     }
@@ -536,8 +535,7 @@ public class UIRectScrollController : MonoBehaviour, IPointerDownHandler, IBegin
         {
             Vector3 p1 = Camera.main.WorldToScreenPoint(m_bottomPosition);
             Vector3 p2 =  Camera.main.WorldToScreenPoint(m_elements[m_elements.Count -1].rectTransform.position);
-            Vector3 diference = p2 - p1;
-            return diference;
+            return p2 - p1;
         }
         // Positive when the last row is above the bottom line.
         return m_elements[m_elements.Count -1].rectTransform.position - m_bottomPosition;
