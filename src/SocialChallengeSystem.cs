@@ -1116,8 +1116,7 @@ public class SocialChallengeSystem : AppSingleton<SocialChallengeSystem>, IOnlin
 	
 	public LevelsListSystem.LevelInfo GetCurrentLevelInfo()
 	{
-		LevelsListSystem.LevelInfo levelInfoForLevelName = AppSingleton<LevelsListSystem>.GetInstance().GetLevelInfoForLevelName(this.m_saveData.PublicData.m_levelsList[this.GetCurrentLevelIndex()]);
-		return levelInfoForLevelName;
+		return AppSingleton<LevelsListSystem>.GetInstance().GetLevelInfoForLevelName(this.m_saveData.PublicData.m_levelsList[this.GetCurrentLevelIndex()]);
 	}
 	
 	public void RecordGiftSent(string in_hatchID)
