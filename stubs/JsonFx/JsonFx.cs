@@ -34,8 +34,7 @@ namespace Pathfinding.Serialization.JsonFx
             JsonSerializer serializer = JsonFxRules.CreateSerializer(false);
             using (JsonTextReader reader = new JsonTextReader(new System.IO.StringReader(m_input ?? string.Empty)))
             {
-                object result = serializer.Deserialize(reader, in_type);
-                return result;
+                return serializer.Deserialize(reader, in_type);
             }
         }
 
