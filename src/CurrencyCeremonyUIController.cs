@@ -160,7 +160,7 @@ public class CurrencyCeremonyUIController : SceneSingleton<CurrencyCeremonyUICon
 
         m_grindBarFlash = GameObjectUtils.FindChildByName(m_grindHUDBar, k_grindHUDBarFlashName).GetValue();
 
-        m_premiumHUDBarGroup = (CanvasGroup)GameObjectUtils.FindChildByName(gameObject, k_premiumHUDBarName).GetValue().GetComponent(typeof(CanvasGroup));
+        m_premiumHUDBarGroup = GameObjectUtils.FindChildByName(gameObject, k_premiumHUDBarName).GetValue().GetComponent<CanvasGroup>();
         // This world position is captured once, at Start. A premium reward flies toward it.
         m_premiumBarCoinPos = GameObjectUtils.FindChildByName(m_premiumHUDBarGroup.gameObject, k_premiumHUDBarIconName).GetValue().transform.position;
         // The premium bar stays invisible and ignores clicks until a premium-currency reward fades
@@ -197,7 +197,7 @@ public class CurrencyCeremonyUIController : SceneSingleton<CurrencyCeremonyUICon
             m_pileOfCoins[i] = Instantiate(coinMultiplePrefab);
             m_pileOfCoins[i].transform.localScale = Vector3.one;
             m_pileOfCoins[i].transform.SetParent(m_grindHUDBar.transform.parent);
-            m_grindRewardTextLabels[i] = m_pileOfCoins[i].GetComponentInChildren(typeof(TMP_Text)) as TMP_Text;
+            m_grindRewardTextLabels[i] = m_pileOfCoins[i].GetComponentInChildren<TMP_Text>();
             m_pileOfCoins[i].SetActive(false);
         }
 
@@ -724,7 +724,7 @@ public class CurrencyCeremonyUIController : SceneSingleton<CurrencyCeremonyUICon
                     .SetLoops(k_rewardBounceLoops, LoopType.Yoyo).SetUpdate(true));
 
                 Vector3 premiumCoinTarget = m_premiumBarCoinPos;
-                RectTransform premiumHUDRect = (RectTransform)m_premiumHUDBarGroup.gameObject.GetComponent(typeof(RectTransform));
+                RectTransform premiumHUDRect = m_premiumHUDBarGroup.gameObject.GetComponent<RectTransform>();
                 premiumCoinTarget.x += premiumHUDRect.offsetMin.x * 0.5f;
                 premiumCoinTarget.y += premiumHUDRect.offsetMin.y * 0.5f;
 

@@ -1008,7 +1008,7 @@ public class DigimarcStateSystem : AppSingleton<DigimarcStateSystem>, IPopup
 		var go = GameObject.Find("AndroidPermissionsDigimarc");
 		if (go != null)
 		{
-			var controller = go.GetComponent(typeof(AndroidPermissionsControllerDigimarc)) as AndroidPermissionsControllerDigimarc;
+			var controller = go.GetComponent<AndroidPermissionsControllerDigimarc>();
 			return controller;
 		}
 		

@@ -30,7 +30,7 @@ public class EnergyUsedUICeremonyController : MonoBehaviour
 		m_energyBarText = m_energyBar.transform.FindChild(k_energyBarTextName);
 		m_energyBarIcon = m_energyBar.transform.FindChild(k_energyBarIconName);
 		m_energyBarIconUsed = m_energyBar.transform.FindChild(k_energyBarIconUsedName);
-		Image startIconUsed = m_energyBarIconUsed.gameObject.GetComponent(typeof(Image)) as Image;
+		Image startIconUsed = m_energyBarIconUsed.gameObject.GetComponent<Image>();
 		m_iconUsedStartColor = startIconUsed.color;
 		m_iconUsedStartRotation = startIconUsed.rectTransform.localRotation;
 		m_iconUsedStartAnchorPos = startIconUsed.rectTransform.anchoredPosition;
@@ -40,7 +40,7 @@ public class EnergyUsedUICeremonyController : MonoBehaviour
 		m_energyUseFlash.gameObject.SetActive(false);
 		
 		// The gleam is stopped at start so it only runs during the effect.
-		m_gleamAnimator = m_energyBarIcon.GetComponent(typeof(GleamAnimator)) as GleamAnimator;
+		m_gleamAnimator = m_energyBarIcon.GetComponent<GleamAnimator>();
 		m_gleamAnimator.Stop();
 	}
 
@@ -48,8 +48,8 @@ public class EnergyUsedUICeremonyController : MonoBehaviour
 	{
 		m_energyBarIconUsed.gameObject.SetActive(true);
 		m_energyUseFlash.gameObject.SetActive(true);
-		Image iconUsed = m_energyBarIconUsed.gameObject.GetComponent(typeof(Image)) as Image;
-		Image flashIcon = m_energyUseFlash.gameObject.GetComponent(typeof(Image)) as Image;
+		Image iconUsed = m_energyBarIconUsed.gameObject.GetComponent<Image>();
+		Image flashIcon = m_energyUseFlash.gameObject.GetComponent<Image>();
 		iconUsed.color = m_iconUsedStartColor;
 		iconUsed.rectTransform.localRotation = m_iconUsedStartRotation;
 		iconUsed.rectTransform.anchoredPosition = m_iconUsedStartAnchorPos;

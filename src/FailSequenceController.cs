@@ -231,7 +231,7 @@ public class FailSequenceController : SceneSingleton<FailSequenceController>
 
         GameObject darkenScreen = GameObject.Find(k_fullscreenDarkenCanvas);
         darkenScreen.SetActive(false);
-        m_fullscreenDarken = (Image)darkenScreen.GetComponent(typeof(Image));
+        m_fullscreenDarken = darkenScreen.GetComponent<Image>();
     }
 
     void SetLevelLabel(string in_levelName)

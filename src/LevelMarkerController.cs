@@ -120,7 +120,7 @@ public class LevelMarkerController : MonoBehaviour
             m_awardedParticleSystemNodes[i] = GameObjectUtils.FindChildByName(starBillboardNode, k_starAwardedParticleSystemName).GetValueOrDefault();
             m_awardedParticleSystemNodes[i].SetActive(false);
 
-            m_starShineUVControllers[i] = (ScrollUVs)m_starShineNodes[i].GetComponent(typeof(ScrollUVs));
+            m_starShineUVControllers[i] = m_starShineNodes[i].GetComponent<ScrollUVs>();
         }
 
 		// SetRank and SetState need the star arrays filled by the loop above, so these calls must

@@ -431,7 +431,7 @@ public class MapCeremonyController : SceneSingleton<MapCeremonyController>
             if (particleSystemToLeader.Value == null)
             {
                 // if the leader object was destroyed, stop the system and destroy the trail
-                ParticleSystem ps = (ParticleSystem)particleSystemToLeader.Key.gameObject.GetComponent(typeof(ParticleSystem));
+                ParticleSystem ps = particleSystemToLeader.Key.gameObject.GetComponent<ParticleSystem>();
                 // Emission is stopped rather than destroying the trail at once, so particles
                 // already emitted can fade during the 2 second destroy delay.
                 ps.enableEmission = false;
@@ -446,7 +446,7 @@ public class MapCeremonyController : SceneSingleton<MapCeremonyController>
             else
             {
                 // the particle trail must be in UI space, so we need to position it where the leader is in UI space
-                RectTransform leaderRectTransform = (RectTransform)particleSystemToLeader.Value.GetComponent(typeof(RectTransform));
+                RectTransform leaderRectTransform = particleSystemToLeader.Value.GetComponent<RectTransform>();
                 Vector3 leaderPos = leaderRectTransform.TransformPoint(Vector3.zero);
 
                 // then we need find the vector between the leader's Z and the camera position. We pull the point back to be in the same world position as the leader's RectTrans position

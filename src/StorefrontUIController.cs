@@ -185,10 +185,10 @@ public class StorefrontUIController : MonoBehaviour, IPopup {
 		m_storeIcon = storeIcon.gameObject;
 
 		Transform priorityLeft = gameObject.transform.FindChild(k_priorityCustomTextNameLeft);
-		m_priorityLeftCustomText = (TMPro.TextMeshProUGUI)priorityLeft.gameObject.GetComponent(typeof(TMPro.TextMeshProUGUI));
+		m_priorityLeftCustomText = priorityLeft.gameObject.GetComponent<TMPro.TextMeshProUGUI>();
 
 		Transform priorityRight = gameObject.transform.FindChild(k_priorityCustomTextNameRight);
-		m_priorityRightCustomText = (TMPro.TextMeshProUGUI)priorityRight.gameObject.GetComponent(typeof(TMPro.TextMeshProUGUI));
+		m_priorityRightCustomText = priorityRight.gameObject.GetComponent<TMPro.TextMeshProUGUI>();
 
 		// The ribbons start hidden and are reshown in ChangeStoreState only when their text is
 		// non-empty.

@@ -35,7 +35,7 @@ public class UIIslandSwapButton : MonoBehaviour
 
         go = GameObjectUtils.FindChildByName(transform.parent.gameObject, k_pigWavingName);
         m_animatedPig = go.GetValue();
-        m_pigSpriteAnimator = (SpriteAnimator)m_animatedPig.GetComponent(typeof(SpriteAnimator));
+        m_pigSpriteAnimator = m_animatedPig.GetComponent<SpriteAnimator>();
 
         go = GameObjectUtils.FindChildByName(transform.parent.gameObject, k_pigSpeechBubbleName);
         m_pigSpeechBubble = go.GetValue();

@@ -95,7 +95,7 @@ public class ZapparRewardConfirmController : SceneSingleton<ZapparRewardConfirmC
 		m_headerInitialScale = m_header.transform.localScale;
 		m_explanationInitialScale = m_explanation.transform.localScale;
 
-		var godbeamAnimationRect = (RectTransform)m_box.GetComponent(typeof(RectTransform));
+		var godbeamAnimationRect = m_box.GetComponent<RectTransform>();
 
 		// Endless yoyo bob of 50 units over 0.5s each way; it is never killed, so it runs for the
 		// object's lifetime.
@@ -106,7 +106,7 @@ public class ZapparRewardConfirmController : SceneSingleton<ZapparRewardConfirmC
         ;
 
 		//Set localised text key
-		m_textSetter = (UILocalisedTextSetter)(m_explanation.GetComponent(typeof(UILocalisedTextSetter)));
+		m_textSetter = m_explanation.GetComponent<UILocalisedTextSetter>();
 
 		m_okButton = GameObjectUtils.FindComponentFromChildObject<Button>(gameObject, k_okButtonName).GetValueOrDefault(null);
 		//Prevent clicking the back/ok buttons when animating
@@ -131,7 +131,7 @@ public class ZapparRewardConfirmController : SceneSingleton<ZapparRewardConfirmC
 
 		float barAnimationTime = 0.25f;
 
-		var barAnimationRect = (RectTransform)m_rootCanvas.GetComponent(typeof(RectTransform));
+		var barAnimationRect = m_rootCanvas.GetComponent<RectTransform>();
 
 		//Store starting values (which we programmatically set in the unity inspector)
 		m_boxInitialScale = m_box.transform.localScale;
@@ -172,7 +172,7 @@ public class ZapparRewardConfirmController : SceneSingleton<ZapparRewardConfirmC
 	void PlayDestructionSequence(System.Action in_completionDelegate)
 	{
 		float barAnimationTime = 0.24f;
-		var barAnimationRect = (RectTransform)m_rootCanvas.GetComponent(typeof(RectTransform));
+		var barAnimationRect = m_rootCanvas.GetComponent<RectTransform>();
 		// Reuses the construction field; the previous construction sequence is not killed here.
 		m_constructionSequence = DOTween.Sequence();
 
