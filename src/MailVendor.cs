@@ -112,7 +112,7 @@ public class MailVendor : RoomBehaviour, IAimLineTravellerCollision {
     }
 
     private GameObject CreateMailInstance() {
-        GameObject mail = (GameObject)Instantiate( m_mailPrefab, Vector3.zero, Quaternion.identity );
+        GameObject mail = Instantiate( m_mailPrefab, Vector3.zero, Quaternion.identity );
         mail.SetActive( false );
         return mail;
     }

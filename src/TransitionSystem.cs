@@ -45,7 +45,7 @@ public class TransitionSystem : AppSingleton<TransitionSystem>
 	void Initialise()
 	{
 		GameObject prefab 		= AssetBundleLoaderSystem.LoadResource<GameObject>(k_prefabName, ".prefab");
-		GameObject instance 	= (GameObject)Instantiate(prefab);
+		GameObject instance 	= Instantiate(prefab);
 		instance.name 			= prefab.name;
 		instance.transform.SetParent(gameObject.transform);
 		instance.transform.localPosition 	= Vector3.zero;

@@ -30,7 +30,7 @@ public class UIDebugInventoryButton : MonoBehaviour
             // Every set spawns a new GodRay object, so setting this twice leaves two.
             GameObject laserRayPrefab = AssetBundleLoaderSystem.LoadResource<GameObject>("PowerUps/GodRay", ".prefab");
             Transform parentBtnGroup = this.transform.parent;
-            GameObject laserRayGO = (GameObject) Instantiate(laserRayPrefab, transform.position, transform.rotation);
+            GameObject laserRayGO = Instantiate(laserRayPrefab, transform.position, transform.rotation);
             laserRayGO.transform.SetParent(parentBtnGroup);
             // Putting the ray first among its siblings draws it behind the buttons in the group.
             laserRayGO.transform.SetAsFirstSibling();

@@ -52,7 +52,7 @@ public class UIDebugSceneSelection : MonoBehaviour
         GameObject verticalGroupPrefab = AssetBundleLoaderSystem.LoadResource<GameObject>(UIDebugSceneSelection.k_verticalGroupPrefabName);
         GameObject buttonPrefab = AssetBundleLoaderSystem.LoadResource<GameObject>(UIDebugSceneSelection.k_buttonPrefabName);
 
-        GameObject verticalGroup = Object.Instantiate(verticalGroupPrefab) as GameObject;
+        GameObject verticalGroup = Object.Instantiate(verticalGroupPrefab);
         Transform verticalGroupTransform = verticalGroup.transform;
         RectTransform verticalGroupRect = verticalGroup.GetComponent<RectTransform>();
 
@@ -80,7 +80,7 @@ public class UIDebugSceneSelection : MonoBehaviour
     {
         for (int i = 0; i < in_levelsList.Count; i++)
         {
-            GameObject newButton = Instantiate(in_buttonPrefab) as GameObject;
+            GameObject newButton = Instantiate(in_buttonPrefab);
             
             newButton.transform.SetParent(in_verticalGroupTransform, false);
 

@@ -144,7 +144,7 @@ public class UIRoomCard : SceneSingleton<UIRoomCard>
 		Transform parentTransform = transform.FindChild(k_roomIconContainer);
 		for(int i = 0; i < in_numberRooms; i++)
         {
-            GameObject instance = (GameObject)GameObject.Instantiate(m_roomIconPrefab);
+            GameObject instance = GameObject.Instantiate(m_roomIconPrefab);
             instance.transform.SetParent(parentTransform);
             instance.transform.localScale = Vector3.one;
 

@@ -210,7 +210,7 @@ public class UIStackableListElementController : MonoBehaviour
 
         GameObject godrayPrefab = AssetBundleLoaderSystem.LoadResource<GameObject>("PowerUps/GodRay", ".prefab");
         Transform m_backgroundTransform = m_backgroundSetter.transform;
-        GameObject instantiatedGodray = (GameObject) Instantiate(godrayPrefab, m_backgroundTransform.position, m_backgroundTransform.rotation);
+        GameObject instantiatedGodray = Instantiate(godrayPrefab, m_backgroundTransform.position, m_backgroundTransform.rotation);
         instantiatedGodray.transform.SetParent(m_backgroundTransform);
         // Placed as the first sibling so the ray draws behind the background's other children.
         instantiatedGodray.transform.SetAsFirstSibling();

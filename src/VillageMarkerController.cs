@@ -42,7 +42,7 @@ public class VillageMarkerController : MonoBehaviour
     // Instantiate the actual building
     public GameObject InstantiateBuilding(GameObject in_prefab)
     {
-        GameObject gameObject = GameObject.Instantiate(in_prefab) as GameObject;
+        GameObject gameObject = GameObject.Instantiate(in_prefab);
         gameObject.name = in_prefab.name;
 
         gameObject.transform.SetParent(m_constructionNode);

@@ -149,12 +149,12 @@ public class WinSequenceController : SceneSingleton<WinSequenceController>
 
         for ( int i = 0; i < m_hatchlingKeysArray.Length; i++)
         {
-            m_hatchlingKeysArray[i] = (Instantiate(keyPrefab, Vector3.zero, Quaternion.identity) as GameObject).transform;
+            m_hatchlingKeysArray[i] = Instantiate(keyPrefab, Vector3.zero, Quaternion.identity).transform;
             m_hatchlingKeysArray[i].localScale *= k_keyScalar;
         }
         for(int i = 0; i < m_starKeysArray.Length; i++)
         {
-            m_starKeysArray[i] = (Instantiate(keyPrefab, Vector3.zero, Quaternion.identity) as GameObject).transform;
+            m_starKeysArray[i] = Instantiate(keyPrefab, Vector3.zero, Quaternion.identity).transform;
             m_starKeysArray[i].localScale *= k_keyScalar;
         }
 
@@ -641,7 +641,7 @@ public class WinSequenceController : SceneSingleton<WinSequenceController>
             {
                 m_bird = bird.GetValue();
 
-                m_giftObj = (GameObject)Instantiate(m_giftPrefab, m_bird.transform.position, m_bird.transform.rotation);
+                m_giftObj = Instantiate(m_giftPrefab, m_bird.transform.position, m_bird.transform.rotation);
                 m_birdViewController = m_bird.GetComponent<BirdViewController>();
                 m_birdViewController.ShowGiftWaiting(m_giftObj);
             }
