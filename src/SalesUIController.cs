@@ -203,7 +203,7 @@ public class SalesUIController : MonoBehaviour, IPopup
 
         m_loadingAnimController = GameObjectUtils.FindComponentFromChildObject<LoadingAnimController>( gameObject, k_loadingAnimName ).GetValue();
 
-		m_gleamController = (GleamAnimator)gameObject.GetComponent(typeof(GleamAnimator));
+		m_gleamController = gameObject.GetComponent<GleamAnimator>();
 
         m_loadingBar.SetActive(false);
 
@@ -627,7 +627,7 @@ public class SalesUIController : MonoBehaviour, IPopup
             // Index 0 is the main reward shown above, so the bonus items start at index 1.
             for (int i = 1; i <= bonusItemsDisplayed; ++i)
             {
-                GameObject item = GameObject.Instantiate( m_bonusItemPrefab ) as GameObject; 
+                GameObject item = GameObject.Instantiate( m_bonusItemPrefab ); 
                 m_bonusItems.Add(item);
 
                 RectTransform itemTransform = item.GetComponent<RectTransform>();
