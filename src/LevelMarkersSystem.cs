@@ -397,7 +397,7 @@ public class LevelMarkersSystem : SceneSingleton<LevelMarkersSystem>
                 // Each pip grows over 0.35s and starts 0.315s after the one before it, so
                 // neighbouring pips overlap slightly. With 4 pips the last one starts at 0.945s
                 // and finishes at 1.295s.
-                Tweener tweener = pipsList[i].transform.DOScale(Vector3.one, 0.35f).SetDelay((float)i * 0.315f).SetEase(Ease.OutBack);
+                Tweener tweener = pipsList[i].transform.DOScale(Vector3.one, 0.35f).SetDelay(i * 0.315f).SetEase(Ease.OutBack);
 
                 // The completion callback goes only on the last pip's tween. That tween has the
                 // longest delay, so it ends last.
