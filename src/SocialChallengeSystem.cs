@@ -738,23 +738,23 @@ public class SocialChallengeSystem : AppSingleton<SocialChallengeSystem>, IOnlin
 			this.m_invitePrefab = AssetBundleLoaderSystem.LoadResource<GameObject>("Messaging/OneButtonMessage", ".prefab");
 		}
 		Maybe<SocialChallengeSystem.SocialMessage> parsedMessage = JsonUtils.ParseJsonFileFromBuffer<SocialChallengeSystem.SocialMessage>(in_message.MsgContents);
-		GameObject gameObject = null;
+		GameObject messageElement = null;
 		if (!parsedMessage.HasValue())
 		{
-			return gameObject;
+			return messageElement;
 		}
 		SocialChallengeSystem.SocialMessage socialMessage = parsedMessage.GetValue();
 		if (socialMessage != null && socialMessage.m_saveData != null && socialMessage.m_msgType == SocialChallengeSystem.SocialMessage.MessageType.INVITE)
 		{
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(this.m_invitePrefab);
-			OneButtonMessageController oneButtonMessageController = OneButtonMessageController.AddAsComponent(gameObject);
+			messageElement = UnityEngine.Object.Instantiate<GameObject>(this.m_invitePrefab);
+			OneButtonMessageController oneButtonMessageController = OneButtonMessageController.AddAsComponent(messageElement);
 			oneButtonMessageController.Init(in_message.MsgSenderID, in_message.SenderName, "Join my social challenge", "Join");
 			oneButtonMessageController.SetUpButton("HUDRoomCardDone", delegate
 			{
 				this.OnAccept(socialMessage, in_message.MsgID);
 			});
 		}
-		return gameObject;
+		return messageElement;
 	}
 	
 	private SocialChallengeSystem.SocialMessage ParseJsonMessageToSocialMessage(JSONMessage in_jsonMsg)
