@@ -42,14 +42,14 @@ public class VillageMarkerController : MonoBehaviour
     // Instantiate the actual building
     public GameObject InstantiateBuilding(GameObject in_prefab)
     {
-        GameObject gameObject = GameObject.Instantiate(in_prefab);
-        gameObject.name = in_prefab.name;
+        GameObject building = GameObject.Instantiate(in_prefab);
+        building.name = in_prefab.name;
 
-        gameObject.transform.SetParent(m_constructionNode);
-        gameObject.transform.localPosition = Vector3.zero;
-        gameObject.transform.localRotation = Quaternion.identity;
+        building.transform.SetParent(m_constructionNode);
+        building.transform.localPosition = Vector3.zero;
+        building.transform.localRotation = Quaternion.identity;
 
-        return gameObject;
+        return building;
     }
 
     public void ShowLock()
