@@ -268,20 +268,6 @@ public class SocialChallengeTests : MetaTest
     }
 
     [Fact]
-    public void TheLocalPlayersMarkerOnTheChallengeScreenShowsNoGiftButton()
-    {
-        SocialChallengeSystem challenge = StartSession(false);
-        challenge.CreateNewChallenge();
-        AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(InventoryItemType.SOCIAL_CURRENCY, 1);
-        OpenChallengeScreen();
-
-        // The first marker is the local player's: shown with its name, but a player can't gift themselves.
-        UISocialPlayerMarkerController mine = GameObject.Find("SocialPlayerCanvases").GetComponentsInChildren<UISocialPlayerMarkerController>().First();
-        Assert.True(mine.transform.Find("AvatarBacking").gameObject.activeSelf);
-        Assert.False(mine.transform.Find("GiftButton").gameObject.activeSelf);
-    }
-
-    [Fact]
     public void TheChallengeScreenShowsTheTutorialChallengeWhosePlayButtonStartsItsFirstLevel()
     {
         SocialChallengeSystem challenge = StartSession(false);
@@ -290,6 +276,10 @@ public class SocialChallengeTests : MetaTest
         OpenChallengeScreen();
         Assert.True(AppSingleton<TutorialSystem>.GetInstance().HasTutorialCompleted("SocialChallengeTutorialOnShown1"));
         Assert.Equal("1", GameObject.Find("SocialChallengeCountText").GetComponent<TMPro.TMP_Text>().text);
+        // The first marker is the local player's: shown with its name, but a player can't gift themselves.
+        UISocialPlayerMarkerController mine = GameObject.Find("SocialPlayerCanvases").GetComponentsInChildren<UISocialPlayerMarkerController>().First();
+        Assert.True(mine.transform.Find("AvatarBacking").gameObject.activeSelf);
+        Assert.False(mine.transform.Find("GiftButton").gameObject.activeSelf);
         Assert.Matches(@"^(2d 00:00:00|1d 23:5\d:\d\d)$", GameObject.Find("TimeRemainingText").GetComponent<TMPro.TMP_Text>().text);
 
         GameObject.Find("PlayButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();

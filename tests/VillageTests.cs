@@ -70,23 +70,13 @@ public class VillageTests : MetaTest
         VillageBuildingController building = Assert.Single(Object.FindObjectsOfType<VillageBuildingController>());
         Assert.Equal(VillageBuilding.Type.STICKY, building.BuildingType);
         Assert.Equal("0", GameObject.Find("sticky_info").GetComponentInChildren<TMPro.TMP_Text>().text);
-
-        building.GetComponentInChildren<UICallToActionController>().transform.Find("CallToActionButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-        Assert.Equal(1, Inventory().GetAmount(InventoryItemType.POWERUP_STICKY));
-    }
-
-    [Fact]
-    public void TheMapsVillageSignOfABuiltBuildingShowsItsStockNotItsLock()
-    {
-        SceneTree.ProvidePrefabs(MapScreens.k_prefabs, MapScreens.Inspect);
-        AppSingleton<LocalisationSystem>.GetInstance().LoadLocalisedText();
-        CreateVillage();
-        SceneTree.Build(MapScreens.k_objects.Concat(MapScreens.k_village).ToArray(), null, MapScreens.Inspect);
-        EngineLoop.RunFrames(50, 0.05f);
-        Assert.Equal(VillageBuilding.State.BUILT, SceneSingleton<VillageBuildingSystem>.GetInstance().GetBuildingState(VillageBuilding.Type.STICKY));
+        // The built building's sign shows its stock, not its lock.
         Transform sign = GameObject.Find(VillageUtils.GetSignNodeForBuildingType(VillageBuilding.Type.STICKY)).GetComponentInChildren<UIBuildingSignController>().transform;
         Assert.False(sign.Find("Icon").gameObject.activeSelf);
         Assert.True(sign.Find("Amount").gameObject.activeSelf);
+
+        building.GetComponentInChildren<UICallToActionController>().transform.Find("CallToActionButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.Equal(1, Inventory().GetAmount(InventoryItemType.POWERUP_STICKY));
     }
 
     [Fact]
