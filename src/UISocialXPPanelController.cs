@@ -125,30 +125,15 @@ public class UISocialXPPanelController : SceneSingleton<UISocialXPPanelControlle
 				{
 					// One point moves from the pending pool to the display each frame, so the
 					// count-up speed follows the frame rate; 300 pending points take 300 frames.
-					AppSingleton<PlayerXP>.GetInstance().PointsToBeAwarded -= k_decrement;
-					AppSingleton<PlayerXP>.GetInstance().DisplayDelta += k_decrement;
-					// DisplayRank is 1-based while the per-rank tables are indexed from 0, hence
-					// the "- 1"; a negative result means the current rank isn't finished yet.
-					int newCurrentPoints = AppSingleton<PlayerXP>.GetInstance().DisplayDelta - AppSingleton<PlayerXP>.GetInstance().GetDeltaXPToNextSocialRank(AppSingleton<PlayerXP>.GetInstance().DisplayRank - 1);
-					if (newCurrentPoints >= 0)
+					int finishedRank = AwardPoint();
+					if (finishedRank >= 0)
 					{
-						// Rewards go into the inventory storage, which saves itself on each add.
-						Dictionary <InventoryItemType, int> rankAwards = SocialXPEconomyMetadata.GetRankRewards(AppSingleton<PlayerXP>.GetInstance().DisplayRank - 1 );
-						// add the items to the inventory
-						foreach ( KeyValuePair <InventoryItemType, int> kvp in rankAwards )
-						{
-							AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(kvp.Key, kvp.Value);
-						}
-						UpdateRewardsPanel( AppSingleton<PlayerXP>.GetInstance().DisplayRank - 1 );
+						UpdateRewardsPanel( finishedRank );
 						// This enters DISPLAY_REWARD while m_currState is still AWARDING_XP, so
 						// m_prevState becomes AWARDING_XP and SkipRewards resumes the count-up
 						// afterwards.
 						ChangeState(State.DISPLAY_REWARD);
-						// Leftover XP carries into the next rank: with a delta of 100 against 100
-						// needed, the new delta is 0 and the rank goes up by one.
-						AppSingleton<PlayerXP>.GetInstance().DisplayDelta = newCurrentPoints;
-						AppSingleton<PlayerXP>.GetInstance().DisplayRank++;
-					} 
+					}
 				}
 				UpdateDynamicContent();
 				break;
@@ -476,26 +461,43 @@ public class UISocialXPPanelController : SceneSingleton<UISocialXPPanelControlle
         AppSingleton<AnalyticsEventSystem>.GetInstance().SelectivelyPopUIStack( AnalyticsEventSystem.UIScreen.XP );
 	}
 
-	private void AwardPendingXp()
+	/// <summary>
+	/// Moves one decrement of pending XP to the display. When that finishes the displayed rank, its
+	/// rewards are added and the rank goes up; returns the finished rank's index, or -1.
+	/// </summary>
+	private int AwardPoint()
 	{
 		PlayerXP xp = AppSingleton<PlayerXP>.GetInstance();
-		while (xp.PointsToBeAwarded > 0)
+		xp.PointsToBeAwarded -= k_decrement;
+		xp.DisplayDelta += k_decrement;
+		// DisplayRank is 1-based while the per-rank tables are indexed from 0, hence the "- 1"; a
+		// negative result means the current rank isn't finished yet.
+		int finishedRank = xp.DisplayRank - 1;
+		int newCurrentPoints = xp.DisplayDelta - xp.GetDeltaXPToNextSocialRank(finishedRank);
+		if (newCurrentPoints < 0)
 		{
-			xp.PointsToBeAwarded -= k_decrement;
-			xp.DisplayDelta += k_decrement;
-			int newCurrentPoints = xp.DisplayDelta - xp.GetDeltaXPToNextSocialRank(xp.DisplayRank - 1);
-			if (newCurrentPoints >= 0)
-			{
-				Dictionary <InventoryItemType, int> rankAwards = SocialXPEconomyMetadata.GetRankRewards(xp.DisplayRank - 1);
-				foreach ( KeyValuePair <InventoryItemType, int> kvp in rankAwards )
-				{
-					AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(kvp.Key, kvp.Value);
-				}
-				xp.DisplayDelta = newCurrentPoints;
-				xp.DisplayRank++;
-			}
+			return -1;
 		}
-		xp.Save();
+
+		// Rewards go into the inventory storage, which saves itself on each add.
+		foreach ( KeyValuePair <InventoryItemType, int> kvp in SocialXPEconomyMetadata.GetRankRewards(finishedRank) )
+		{
+			AppSingleton<PlayerInventory>.GetInstance().GetStorage().AddItem(kvp.Key, kvp.Value);
+		}
+		// Leftover XP carries into the next rank: with a delta of 100 against 100 needed, the new
+		// delta is 0 and the rank goes up by one.
+		xp.DisplayDelta = newCurrentPoints;
+		xp.DisplayRank++;
+		return finishedRank;
+	}
+
+	private void AwardPendingXp()
+	{
+		while (AppSingleton<PlayerXP>.GetInstance().PointsToBeAwarded > 0)
+		{
+			AwardPoint();
+		}
+		AppSingleton<PlayerXP>.GetInstance().Save();
 	}
 
 	public void SkipRewards()
