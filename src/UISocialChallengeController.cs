@@ -477,6 +477,10 @@ public class UISocialChallengeController : SceneSingleton<UISocialChallengeContr
 		}
 	}
 
+	/// <summary>
+	/// Marker 0 belongs to the local player and the other players follow from 1 in list order, as in
+	/// AssembleAvatars.
+	/// </summary>
 	private int GetMarkerIndex(int in_participantIndex)
 	{
 		List<string> participants = AppSingleton<SocialChallengeSystem>.GetInstance().GetParticipantsList();
@@ -638,15 +642,11 @@ public class UISocialChallengeController : SceneSingleton<UISocialChallengeContr
 
 		float challengeTargetScore = AppSingleton<SocialChallengeSystem>.GetInstance().GetCurrentTargetScore();
 		float currentScore = 0;
-		string localAccountID = AppSingleton<LocalUserSystem>.GetInstance().GetAccountId().GetValue();
-		// Marker 0 belongs to the local player and other players follow from 1, as in AssembleAvatars.
-		for (int i = 0, j = 1; i < m_participantCount; i++)
+		for (int i = 0; i < m_participantCount; i++)
 		{
-			string participantID = AppSingleton<SocialChallengeSystem>.GetInstance().GetParticipantsList()[i];
-			int currentChallengeScore = AppSingleton<SocialChallengeSystem>.GetInstance().GetParticipant(participantID).DisplayScore;
+			int currentChallengeScore = AppSingleton<SocialChallengeSystem>.GetInstance().GetParticipant(AppSingleton<SocialChallengeSystem>.GetInstance().GetParticipantsList()[i]).DisplayScore;
 			currentScore += currentChallengeScore; 
-			int markerIndex = participantID == localAccountID ? 0 : j++;
-			m_teamPlayerMarkers[markerIndex].SetScore(currentChallengeScore);
+			m_teamPlayerMarkers[GetMarkerIndex(i)].SetScore(currentChallengeScore);
 		}
 
 		// Clamp01 holds the bar at full once the team overshoots. For example, 1500 of 1200 shows
