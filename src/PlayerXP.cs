@@ -76,22 +76,26 @@ public class PlayerXP : AppSingleton<PlayerXP>, IOnlineStorage
         OnlineStorageSystem.GetInstance().PullPrivate(PlayerXP.k_storageKey, delegate(string data)
         {
             OnPullSuccess(data);
-            DisplayRank = m_currSocialRank + 1;
-            DisplayDelta = GetDeltaXPToNextSocialRank(m_currSocialRank) - m_toNextSocialRank;
+            UpdateDisplay();
             in_completeDelegate();
         }, 
         delegate
         {
             // Nothing stored yet: a new player starts at rank 0 with its full threshold to go.
             Reset();
-            DisplayRank = m_currSocialRank + 1;
-            DisplayDelta = GetDeltaXPToNextSocialRank(m_currSocialRank) - m_toNextSocialRank;
+            UpdateDisplay();
             in_completeDelegate();
         });
 
+        // Pull is asynchronous, so this may use values from before the pulled data arrives; the
+        // display is recomputed once that data is applied.
+        UpdateDisplay();
+    }
+
+    private void UpdateDisplay()
+    {
         DisplayRank = m_currSocialRank + 1;
-        // DisplayDelta is XP already earned within the current rank. Pull is asynchronous, so this
-        // may use values from before the pulled data arrives; it is recomputed once that data is applied.
+        // DisplayDelta is XP already earned within the current rank.
         DisplayDelta = GetDeltaXPToNextSocialRank(m_currSocialRank) - m_toNextSocialRank;
     }
 
