@@ -180,7 +180,7 @@ public class TaggedResourceLoadSystem : AppSingleton<TaggedResourceLoadSystem>
             }
         }
 
-        return mayBeResource.HasValue() ? mayBeResource.GetValue() : null;
+        return mayBeResource.GetValueOrDefault();
     }
 
     private Maybe<UIAtlasResource> SearchUIAtlas(string in_filePath, Dictionary<string, UIAtlasResource> in_atlases)

@@ -38,7 +38,7 @@ public static class ThemeTypes {
 
         for(int valueIndex = 0; valueIndex < themeValues.Length; ++valueIndex) {
             // The match ignores case: "beach" and "Beach" both give BEACH.
-            if(string.Equals(((Theme)themeValues.GetValue(valueIndex)).ToString().ToLower(), in_name, StringComparison.OrdinalIgnoreCase))
+            if(string.Equals(((Theme)themeValues.GetValue(valueIndex)).ToString(), in_name, StringComparison.OrdinalIgnoreCase))
                 return (Theme)themeValues.GetValue(valueIndex);
         }
 
