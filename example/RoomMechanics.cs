@@ -121,7 +121,7 @@ public static class RoomMechanics
                 fan.m_fanComponent.m_interactionRestrictor = Tags("Bird");
                 break;
             case SimpleViewController view:
-                view.m_sfxId = "FanActive";
+                view.m_sfxId = string.Empty;
                 break;
             case Spookable spookable:
                 spookable.m_interactionRestricter = Tags("Bird");

@@ -29,6 +29,7 @@ public class Fan : RoomBehaviour, IFan
 
         m_fanComponent.OnEnterIdle += OnEnterIdle;
         m_fanComponent.OnStartBlowing += OnStartBlowing;
+        m_fanComponent.OnToggleSoundDelegate += ToggleSound;
         m_fanComponent.SetMonoBehaviour(this);
         m_fanComponent.OnFanStart(transform);
 

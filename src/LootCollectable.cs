@@ -39,8 +39,9 @@ public class LootCollectable : Collectable
     private void OnEnable()
     {
         // Cleared on enable so a pooled instance that was collected before can be collected again
-        // after reuse; the score is read here, as a spawner collects its drop as soon as it takes it from the pool.
+        // after reuse, and waits its full time to settle; the score is read here, as a spawner collects its drop as soon as it takes it from the pool.
         this.m_collected = false;
+        this.m_timeCounter = 0f;
         this.m_score = SceneSingleton<LevelScoreSystem>.GetInstance().GetGeneralScoreData(LootCollectable.k_lootScoresFile);
     }
 
@@ -91,6 +92,7 @@ public class LootCollectable : Collectable
 
     private void Collect()
     {
+        this.ChangeState(LootCollectable.CollectableState.IDLE);
         this.m_rigidbody.velocity = Vector3.zero;
         this.m_rigidbody.angularVelocity = Vector3.zero;
 

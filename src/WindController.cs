@@ -35,6 +35,7 @@ public class WindController : MonoBehaviour, IFan
 		m_particleSystems = GetComponentsInChildren<ParticleSystem>();
 		m_fanComponent.OnEnterIdle += new Action(OnEnterIdle);
 		m_fanComponent.OnStartBlowing += new Action(OnStartBlowing);
+		m_fanComponent.OnToggleSoundDelegate += ToggleSound;
 		m_fanComponent.SetMonoBehaviour(this);
 		// A blow duration of zero is set before OnFanStart runs.
 		m_fanComponent.m_blowDuration = 0f;

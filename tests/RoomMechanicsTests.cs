@@ -17,6 +17,9 @@ public class RoomMechanicsTests : LevelPlayTest
     public RoomMechanicsTests()
     {
         Build(new[] { "StagingInventory StagingInventory", "InLaunchableState InLaunchableState", "LaunchedState LaunchedState" });
+        // The level's sound bank, so the mechanics' loops play.
+        Build(new[] { "TaggedResourceLoadSystem TaggedResourceLoadSystem" }).GetComponent<TaggedResourceLoadSystem>().DetermineTags("English");
+        AppSingleton<AudioSystem>.GetInstance().LoadBanks(new[] { "Audio/Banks/LevelAudioBank" }, AudioSystem.AudioBankType.LOCAL);
     }
 
     protected override void Inspect(Component in_component)
@@ -61,7 +64,16 @@ public class RoomMechanicsTests : LevelPlayTest
         Assert.True(m_fastest > 10.1f);
         Assert.True(Mechanic("Scaredy").GetComponent<Rigidbody>().velocity.x > 5f);
         Assert.Equal(0, Mechanic("TNT").GetComponent<HealthStorage>().GetHealth());
-        EngineLoop.RunFrames(150, 0.02f);
+        // The blowing fan plays its loop, and the collected gem bounces up once (1.6) before it goes.
+        Assert.Contains(AppSingleton<AudioSystem>.GetInstance().GetComponentsInChildren<AudioSource>(), in_source => in_source.name == "FanActive" && in_source.isPlaying);
+        float gemHeight = 0f;
+        for (int i = 0; i < 150; i++)
+        {
+            if (Mechanic("Gem") != null) gemHeight = Mathf.Max(gemHeight, Mechanic("Gem").transform.localPosition.y);
+            EngineLoop.Tick(0.02f);
+        }
+        Assert.InRange(gemHeight, 1.6f, 2.2f);
+        Assert.Null(Mechanic("Gem"));
         Assert.Null(Mechanic("TNT"));
     }
 
@@ -99,6 +111,7 @@ public class RoomMechanicsTests : LevelPlayTest
         Vector3 shot = m_bird.GetComponent<Rigidbody>().velocity;
         EngineLoop.RunFrames(10, 1f / 30);
         Assert.True(Vector3.Dot(m_bird.GetComponent<Rigidbody>().velocity - shot, wind.transform.forward) > 0.01f);
+        Assert.Contains(AppSingleton<AudioSystem>.GetInstance().GetComponentsInChildren<AudioSource>(), in_source => in_source.name == "WindActive" && in_source.isPlaying);
     }
 
     [Fact]
