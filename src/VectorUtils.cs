@@ -28,7 +28,7 @@ public static class VectorUtils
     }
 
     //Extension method to parse a string vector representation into an actual Vector3
-    public static void Parse(this Vector3 in_vector, string stringVector)
+    public static void Parse(this ref Vector3 in_vector, string stringVector)
     {   
         // Starts at 1 to skip one leading character, such as an opening bracket.
         int splitPoint = 1;    
@@ -50,13 +50,13 @@ public static class VectorUtils
         prevComma = comma;
         float z = float.Parse(stringVector.Substring(splitPoint, comma - splitPoint));   
 
-        // The vector is passed by value, so this Set changes a copy, not the caller's vector.
+        // The vector is passed by reference, so this Set changes the caller's vector.
         in_vector.Set(x, y, z);
     }
 
 
     //Extension method to parse a string vector representation into an actual Vector2
-    public static void Parse(this Vector2 in_vector, string stringVector)
+    public static void Parse(this ref Vector2 in_vector, string stringVector)
     {
         int splitPoint = 1;     
 
@@ -72,7 +72,7 @@ public static class VectorUtils
         prevComma = comma;
         float y = float.Parse(stringVector.Substring(splitPoint, comma - splitPoint));
 
-        // Set acts on a copy here, the same as in the Vector3 overload.
+        // Set acts on the caller's vector here, the same as in the Vector3 overload.
         in_vector.Set(x, y);
     }
 }
