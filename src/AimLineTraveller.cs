@@ -319,8 +319,8 @@ public class AimLineTraveller : MonoBehaviour
 			// This collision has now been handled
 			List< AimLine.AimLineEvent > processedCollisions = null;
 			
-			// A null target reaches here after the break above; as a Dictionary key that throws
-			// ArgumentNullException.
+			// A destroyed target reaches here after the break above; it is still a live reference, so
+			// it is a valid Dictionary key.
 			if( !m_processedEvents.TryGetValue( m_events[ i ].m_target, out processedCollisions ) )
 			{
 				processedCollisions = new List< AimLine.AimLineEvent >();
